@@ -1,0 +1,68 @@
+public class CtiPackModule : CtiBaseModule
+{
+    float curWeight;
+    float maxWeight;
+
+    public override void Init(Evlanor.Game.Player.CtiAbstractPlayer entity)
+    {
+        base.Init(entity);
+        RegisterListener();
+    }
+
+    void RegisterListener()
+    {
+        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23006].BubbleEventHandler += OnPackCurWeightChanged;
+        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23005].BubbleEventHandler += OnPackMaxWeightChanged;
+
+        Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.RegisterListener(EventID.Pack_Weight_RequestUpdate, OnWeightRequestUpdate);
+    }
+
+    void RemoveListener()
+    {
+        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23006].BubbleEventHandler -= OnPackCurWeightChanged;
+        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23005].BubbleEventHandler -= OnPackMaxWeightChanged;
+
+        Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.RemoveListener(EventID.Pack_Weight_RequestUpdate, OnWeightRequestUpdate);
+    }
+
+    void UpdateCurWeight()
+    {
+        if (entity.Owner.isHost)
+        {
+            curWeight = Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().FightPlayerPM().backpack.currentLoad;
+            Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.BroadCast<float>(EventID.Pack_CurWeightChanged, curWeight);
+        }
+    }
+
+    void UpdateMaxWeight()
+    {
+        if (entity.Owner.isHost)
+        {
+            maxWeight = Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().FightPlayerPM().backpack.maxLoad;
+            Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.BroadCast<float>(EventID.Pack_MaxWeightChanged, maxWeight);
+        }
+    }
+
+    void OnWeightRequestUpdate()
+    {
+        UpdateCurWeight();
+        UpdateMaxWeight();
+    }
+
+    void OnPackCurWeightChanged(Evlanor.Network.ProxyModelUpdateEvent bubbleevent)
+    {
+        UpdateCurWeight();
+    }
+
+
+    void OnPackMaxWeightChanged(Evlanor.Network.ProxyModelUpdateEvent bubbleevent)
+    {
+        UpdateMaxWeight();
+    }
+
+    public override void Release()
+    {
+        RemoveListener();
+        base.Release();
+    }
+}

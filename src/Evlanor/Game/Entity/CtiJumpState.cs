@@ -1,0 +1,34 @@
+using System;
+
+using Evlanor.Game.Action;
+using Evlanor.Game.Entity;
+using Evlanor.Game.Weapon;
+using Evlanor.Game.Gameplay;
+
+
+namespace Evlanor.Game.Entity
+{
+    public class CtiJumpState : CtiEntityState
+    {
+
+        public CtiJumpState() : base() { }
+
+        public override void Init()
+        {
+            base.Init();
+
+            AutoStart = true;
+            TrackIndex = 0;
+        }
+
+        protected override Boolean CanStartState()
+        {
+            return !entityHandler.IsGround.Value && !entityHandler.IsSwiming && entityHandler.Master.entityActivity.currentVelocity.y > 0;
+        }
+
+        protected override Boolean CanStopState()
+        {
+            return entityHandler.Master.entityActivity.currentVelocity.y < 0 || entityHandler.IsGround.Value || entityHandler.IsSwiming;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class FriendAddContainerPanel : UIGridContainer<Friend, FriendAddCell> {
+
+    protected override void SetEventID(EventID id)
+    {
+        this.id = EventID.InvitationDataChange;
+        base.SetEventID(id);
+    }
+}

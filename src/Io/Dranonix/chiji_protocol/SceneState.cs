@@ -1,0 +1,9 @@
+namespace io.dranonix.chiji_protocol
+{
+    public enum SceneState : sbyte
+    {
+        INIT,
+        LOADING,
+        START,
+    };
+}

@@ -1,0 +1,10 @@
+namespace io.dranonix.chiji_protocol
+{
+    public enum TitanSceneState : sbyte
+    {
+        INIT,
+        LOADING,
+        START,
+        INTERCEPT,
+    };
+}

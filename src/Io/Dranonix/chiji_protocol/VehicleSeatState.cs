@@ -1,0 +1,9 @@
+namespace io.dranonix.chiji_protocol
+{
+    public enum VehicleSeatState : sbyte
+    {
+        AVAILABLE,
+        OCCUPIED,
+        UNAVAILABLE,
+    };
+}

@@ -1,0 +1,10 @@
+namespace io.dranonix.chiji_protocol
+{
+    public enum VehicleStatus : sbyte
+    {
+        NOT_DRIVEN,
+        IN_DRIVEN,
+        BROKEN,
+        DESTROYED,
+    };
+}

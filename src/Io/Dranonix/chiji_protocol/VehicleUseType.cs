@@ -1,0 +1,11 @@
+namespace io.dranonix.chiji_protocol
+{
+    public enum VehicleUseType : sbyte
+    {
+        Drive,
+        Sit,
+        Leave,
+        ChangeSeat,
+        ChangeToDriverSeat,
+    };
+}

@@ -1,0 +1,6 @@
+using Chiji.Gameplay.UI;
+using UnityEngine.UI;
+
+public class PickItemEquipWidget : UIComponent
+{
+}
