@@ -8,7 +8,6 @@ using Chiji.Network;
 using Chiji.Game.Data;
 using Chiji.Game.Weapon;
 using Chiji.Game.Player;
-using ChijiMod.Serialization;
 using Chiji.Gameplay.Utilities;
 
 public class AutoPick : MonoBehaviour
@@ -198,7 +197,7 @@ public class AutoPick : MonoBehaviour
             {
                 this.itemTimerMap.Start(itemCtx.mRId, ItemLimitTime);
                 if (parcelUid > 0)
-                    CtiCommoncmd.instance.PickUpParcel(parcelUid, itemUid, itemCtx.mRId);
+                    CtiCommoncmd.instance.PickUpParcel(parcelUid, itemUid, itemCtx.mRId, 0, int.MaxValue);
                 else
                     CtiCommoncmd.instance.PickUpItem(itemUid);
 
@@ -224,7 +223,7 @@ public class AutoPick : MonoBehaviour
             }
 
             if (parcelUid > 0)
-                CtiCommoncmd.instance.PickUpParcel(parcelUid, itemUid, itemCtx.mRId);
+                CtiCommoncmd.instance.PickUpParcel(parcelUid, itemUid, itemCtx.mRId, 0, int.MaxValue);
             else
                 CtiCommoncmd.instance.PickUpItem(itemUid);
             

@@ -1,3 +1,4 @@
+using Chiji;
 public class BattleActionConsoleWidget : Chiji.Gameplay.UI.UIComponent
 {
 	private enum EWidget

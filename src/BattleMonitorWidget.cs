@@ -53,7 +53,7 @@ public class BattleMonitorWidget : UIComponent
         var attackWarnWidget = inventory.AddComponent<BattleAttackWarnWidget>((int)EWidget.AttackWarnRoot);
         attackWarnWidget.Initialize(m_window);
 
-        var titanPanle = inventory.AddComponent<BattleTitanWidget>((int)EWidget.TitanRoot);
+        var titanPanle = inventory.AddComponent<Chiji.BattleTitanWidget>((int)EWidget.TitanRoot);
         titanPanle.InitializeSafely(m_window);
 
         var playerHp = inventory.AddComponent<BattleHostHpWidget>((int)EWidget.HpWidget);

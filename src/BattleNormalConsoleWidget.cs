@@ -2,7 +2,6 @@ using UnityEngine;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Game.Player;
-using Chiji.PlayerHandlerModule;
 
 public class BattleNormalConsoleWidget : UIComponent
 {

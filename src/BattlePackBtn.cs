@@ -1,7 +1,6 @@
 using UnityEngine.UI;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
-using Chiji.Input;
 using Chiji.Network;
 using Chiji.Util;
 using UnityEngine;

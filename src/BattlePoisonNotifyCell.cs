@@ -1,4 +1,3 @@
-using Chiji.Extension;
 using UnityEngine;
 using UnityEngine.UI;
 

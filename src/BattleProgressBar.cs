@@ -137,7 +137,7 @@ public class BattleProgressBar : UIComponent
 
     void Update()
     {
-        if (hostPlayer == null || hostPlayer.playerState == PlayerState.PS_Died) {
+        if (hostPlayer == null || hostPlayer.playerState == EPlayerState.E_PLAYER_ST_DEAD) {
             StopProgress();
         }
         if (isStart) {

@@ -1,4 +1,3 @@
-using MilitaryMessages;
 using Chiji.cache.proxy_model;
 using Chiji.Game.Controller;
 using Chiji.Game.Entity;

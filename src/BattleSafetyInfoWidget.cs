@@ -1,4 +1,3 @@
-using MilitaryMessages;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Chiji.cache.proxy_model;
 using Chiji.Game;
-using Chiji.Game.DataTable;
 using Chiji.Gameplay.Utilities;
 using Chiji.Game.Entity;
 using Chiji.Game.Player;

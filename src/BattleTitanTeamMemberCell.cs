@@ -91,9 +91,9 @@ public class BattleTitanTeamMemberCell : UIComponent
             {
                 switch (player.playerEntity.playerState)
                 {
-                    case EPlayerState.Normal:
+                    case EPlayerState.E_PLAYER_ST_STAND:
                         break;
-                    case EPlayerState.Dead:
+                    case EPlayerState.E_PLAYER_ST_DEAD:
                         state = EState.Dead;
                         break;
                 }

@@ -1,29 +1,14 @@
-using Evlanor.Gameplay.UI;
+using Chiji.Gameplay.UI;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Evlanor.ConfigData;
-using Evlanor.Game;
-using Evlanor.Game.Item;
-using Evlanor.Game.Logic;
-using Evlanor.Game.Mannequin.Manager;
-using Evlanor.Game.Model;
-using Evlanor.Network.Proto;
-using Evlanor.Util;
-using Evlanor.Game.Player;
-using Evlanor.Game.UI;
-using CommonLibs;
-using Evlanor.Gameplay.Utilities;
-using Evlanor.Gameplay.SceneManagement;
-using Evlanor.GraphicsSettings;
-using Evlanor.Game.Wind;
-using Evlanor.Game.Scene;
-using Evlanor.Game.Player.Actions;
-using Evlanor.Effect;
-using Evlanor.Debug;
-using Evlanor.Game.Formula;
+using Chiji.Game;
+using Chiji.Util;
+using Chiji.Game.Player;
+using Chiji.Game.UI;
+using Chiji.Gameplay.Utilities;
 
 public class BigMap : BattleMap {
 	private enum EWidget

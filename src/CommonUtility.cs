@@ -1,17 +1,7 @@
-using AOT;
 using Chiji.Game;
-using Chiji.Game.ActorDescripter;
-using Chiji.Game.Cmp;
 using Chiji.Game.Data;
-using Chiji.Game.Level;
-using Chiji.Game.Static;
 using Chiji.UI;
-using DataRepoLib.DataRepo;
 using DG.Tweening;
-using FastLib.FlatBuffer;
-using FastLib.Util;
-using GameIntro;
-using Iggy;
 using UnityEngine;
 
 public static class CommonUtility

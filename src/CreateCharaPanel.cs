@@ -1,5 +1,4 @@
 using System;
-using CommonLibs;
 using UnityEngine;
 using UnityEngine.UI;
 using Chiji.Gameplay.UI;

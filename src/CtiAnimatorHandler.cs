@@ -380,6 +380,7 @@ public class CtiAnimatorHandler : MonoBehaviour
         {
             tracks[i] = new List<CtiEntityState>();
         }
+        if (abilities.Length == 0) abilities = CtiEntityState.AddActorStates(gameObject);
     }
 
     public void Init(CtiEntityHandler entityHandler)

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using core;
 using Chiji.Game;
 using Chiji.Gameplay;
 using Chiji.Sound;

@@ -6,7 +6,7 @@ using Chiji.Game.Weapon;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
 using Chiji.Util;
-using FlatBuffers;
+using Google.FlatBuffers;
 using io.dranonix.chiji_protocol;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Calrorel.Network;
@@ -15,7 +15,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using UnityExtends;
 using Chiji.Game.Entity;
 
 public class CtiCommoncmd : Singleton<CtiCommoncmd> {

@@ -10,14 +10,14 @@ using Chiji.cache.proxy_model;
 
 
 public class CtiEquipmentModule : CtiBaseModule { // 目前主要是为了护甲和背包的功能实现的。
-    private CtiCharacterEquipmentWrapper mEquipmentWrapper;
+    private RenbetixCharacterEquipmentWrapper mEquipmentWrapper;
 
     public override void Init(CtiAbstractPlayer entity) //初始化
     {
         base.Init(entity);
         RegisterListener();
 
-        mEquipmentWrapper = entity.entityHandler.ActorModel.GetComponent<CtiCharacterEquipmentWrapper>();
+        mEquipmentWrapper = entity.entityHandler.ActorModel.GetComponent<RenbetixCharacterEquipmentWrapper>();
         mEquipmentWrapper.InitEquipment();
 
         InitEquipmenets();

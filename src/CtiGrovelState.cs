@@ -1,4 +1,4 @@
-using Evlanor.Game.Entity;
+using Chiji.Game.Entity;
 
 public class CtiGrovelState : CtiEntityState
 {

@@ -5,14 +5,11 @@ using SA.Common;
 using Chiji.Gameplay;
 using Chiji.Gameplay.Utilities;
 using System.Collections.Generic;
-using Chiji.Gameplay.UI.Battle;
 using Chiji.Game.Weapon;
 using Chiji.Game.Player;
 using Chiji.Game.Data;
 using Chiji.Util;
-using UnityEngine.AI;
 using io.dranonix.chiji.fbs;
-using Chiji.LevelDesign;
 using Chiji.Gameplay.UI;
 
 public class CtiGuideGameplay : CtiBaseLocalGameplay
@@ -506,7 +503,7 @@ public class CtiGuideGameplay : CtiBaseLocalGameplay
         var it = Singleton<ItemDataManager>.instance.mItemEntityMap.GetEnumerator();
         while(it.MoveNext())
         {
-            if(it.Current.Value.meState == ItemEntity.EItemState.None)
+            if(it.Current.Value.meState == ItemEntity.E_STATE.E_ONGROUND)
             {
                 emptyCount++;
             }

@@ -22,18 +22,18 @@ public class CtiIKHandler : MonoBehaviour {
     float m_HandIKAdjustmentSpeed = 4.0f;
 
     Animator animator;
-    Evlanor.Game.Entity.CtiEntityHandler    entityHandler;   
-    Evlanor.Game.Entity.CtiAbstractActivity activity;
+    Chiji.Game.Entity.CtiEntityHandler    entityHandler;   
+    Chiji.Game.Entity.CtiAbstractActivity activity;
 
 
     Vector3 lookPoint;
     RaycastHit[] cachedHits;
     RaycastHit   nearestHit;
 
-    public void Init(Evlanor.Game.Entity.CtiEntityHandler handler) 
+    public void Init(Chiji.Game.Entity.CtiEntityHandler handler) 
     {
         entityHandler = handler;
-        activity = entityHandler.Master.entityActivity as Evlanor.Game.Entity.CtiAbstractActivity;
+        activity = entityHandler.Master.entityActivity as Chiji.Game.Entity.CtiAbstractActivity;
         animator =  GetComponent<Animator>();
         m_Head = animator.GetBoneTransform(HumanBodyBones.Head);
     }
@@ -42,9 +42,9 @@ public class CtiIKHandler : MonoBehaviour {
 
         if (entityHandler.IsGrovel || entityHandler.IsSwiming || activity.IsSprint) return;
 
-        if ( entityHandler.Master.entityActivity is Evlanor.Game.Entity.CtiAbstractActivity)
+        if ( entityHandler.Master.entityActivity is Chiji.Game.Entity.CtiAbstractActivity)
         {
-            Evlanor.Game.Entity.CtiAbstractActivity activity = entityHandler.Master.entityActivity as Evlanor.Game.Entity.CtiAbstractActivity;
+            Chiji.Game.Entity.CtiAbstractActivity activity = entityHandler.Master.entityActivity as Chiji.Game.Entity.CtiAbstractActivity;
 
             lookPoint = CameraUtility.GetHitPoint(entityHandler.Master, Quaternion.LookRotation(activity.viewDir),
                 entityHandler.CameraStateType, ECameraCalcType.Rough);
@@ -126,7 +126,7 @@ public class CtiIKHandler : MonoBehaviour {
     void PositionHands() {
 
         AvatarIKGoal ikGoal = AvatarIKGoal.LeftHand;
-        Evlanor.Game.Weapon.CtiBaseCombatWeapon currentWeapon = entityHandler.Master.WeaponModule.GetCurrentWeapon();
+        Chiji.Game.Weapon.CtiBaseCombatWeapon currentWeapon = entityHandler.Master.WeaponModule.GetCurrentWeapon();
 
         if (currentWeapon != null)
         {

@@ -1,5 +1,4 @@
-using Evlanor.Editor.Config;
-using Evlanor.Game.Weapon;
+using Chiji.Game.Weapon;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ public class CtiPackModule : CtiBaseModule
     float curWeight;
     float maxWeight;
 
-    public override void Init(Evlanor.Game.Player.CtiAbstractPlayer entity)
+    public override void Init(Chiji.Game.Player.CtiAbstractPlayer entity)
     {
         base.Init(entity);
         RegisterListener();
@@ -11,26 +11,26 @@ public class CtiPackModule : CtiBaseModule
 
     void RegisterListener()
     {
-        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23006].BubbleEventHandler += OnPackCurWeightChanged;
-        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23005].BubbleEventHandler += OnPackMaxWeightChanged;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[23006].BubbleEventHandler += OnPackCurWeightChanged;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[23005].BubbleEventHandler += OnPackMaxWeightChanged;
 
-        Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.RegisterListener(EventID.Pack_Weight_RequestUpdate, OnWeightRequestUpdate);
+        Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.RegisterListener(EventID.Pack_Weight_RequestUpdate, OnWeightRequestUpdate);
     }
 
     void RemoveListener()
     {
-        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23006].BubbleEventHandler -= OnPackCurWeightChanged;
-        Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23005].BubbleEventHandler -= OnPackMaxWeightChanged;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[23006].BubbleEventHandler -= OnPackCurWeightChanged;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[23005].BubbleEventHandler -= OnPackMaxWeightChanged;
 
-        Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.RemoveListener(EventID.Pack_Weight_RequestUpdate, OnWeightRequestUpdate);
+        Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.RemoveListener(EventID.Pack_Weight_RequestUpdate, OnWeightRequestUpdate);
     }
 
     void UpdateCurWeight()
     {
         if (entity.Owner.isHost)
         {
-            curWeight = Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().FightPlayerPM().backpack.currentLoad;
-            Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.BroadCast<float>(EventID.Pack_CurWeightChanged, curWeight);
+            curWeight = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightPlayerPM().backpack.currentLoad;
+            Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.BroadCast<float>(EventID.Pack_CurWeightChanged, curWeight);
         }
     }
 
@@ -38,8 +38,8 @@ public class CtiPackModule : CtiBaseModule
     {
         if (entity.Owner.isHost)
         {
-            maxWeight = Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().FightPlayerPM().backpack.maxLoad;
-            Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.BroadCast<float>(EventID.Pack_MaxWeightChanged, maxWeight);
+            maxWeight = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightPlayerPM().backpack.maxLoad;
+            Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.BroadCast<float>(EventID.Pack_MaxWeightChanged, maxWeight);
         }
     }
 
@@ -49,13 +49,13 @@ public class CtiPackModule : CtiBaseModule
         UpdateMaxWeight();
     }
 
-    void OnPackCurWeightChanged(Evlanor.Network.ProxyModelUpdateEvent bubbleevent)
+    void OnPackCurWeightChanged(Chiji.Network.ProxyModelUpdateEvent bubbleevent)
     {
         UpdateCurWeight();
     }
 
 
-    void OnPackMaxWeightChanged(Evlanor.Network.ProxyModelUpdateEvent bubbleevent)
+    void OnPackMaxWeightChanged(Chiji.Network.ProxyModelUpdateEvent bubbleevent)
     {
         UpdateMaxWeight();
     }

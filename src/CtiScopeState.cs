@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 
-using Evlanor.Game.Action;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Weapon;
-using Evlanor.Game.Gameplay;
-using Evlanor.Game.UI;
-using Evlanor.Db.Loader;
+using Chiji.Game.Entity;
+using Chiji.Game.Weapon;
+using Chiji.Game.UI;
 
-using Evlanor.Gameplay.Utilities;
-using Evlanor.Game.Player;
+using Chiji.Gameplay.Utilities;
+using Chiji.Game.Player;
 
 public class CtiScopeState : CtiEntityState
 {

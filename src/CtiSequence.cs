@@ -1,11 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Evlanor.Gameplay.Utilities;
-using Evlanor.Gameplay.UI;
-using Evlanor.Sound;
-using Evlanor.Game;
-using Evlanor.Game.Player;
+using Chiji.Gameplay.Utilities;
+using Chiji.Gameplay.UI;
+using Chiji.Sound;
+using Chiji.Game;
+using Chiji.Game.Player;
 
 public class CtiSequence : MonoSingleton<CtiSequence>
 {

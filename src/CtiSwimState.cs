@@ -1,11 +1,9 @@
 using System;
 
-using Evlanor.Game.Action;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Weapon;
-using Evlanor.Game.Gameplay;
-using Evlanor.Game.UI;
-using Evlanor.Game.Player;
+using Chiji.Game.Entity;
+using Chiji.Game.Weapon;
+using Chiji.Game.UI;
+using Chiji.Game.Player;
 
 public class CtiSwimState : CtiEntityState
 {

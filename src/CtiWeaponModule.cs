@@ -561,7 +561,7 @@ public class CtiWeaponModule : CtiAbstractWeaponSystem
                 return;
             }
 
-            if (pm.slotType != WeaponSlotType.NoneSlot)
+            if (pm.slotType != (int)WeaponSlotType.NO_WEAPON_SLOT)
             {
                 if (pm.rid < 0)
                 {

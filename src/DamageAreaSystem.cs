@@ -2,7 +2,7 @@ using Chiji.cache.proxy_model;
 using Chiji.Game.Data;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
-using Chiji.Network.cache;
+using Chiji.Gameplay;
 using Chiji.Util;
 using Io.Dranonix.ChijiProtocol.Pb;
 using io.dranonix.chiji.fbs;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CommonLibs;
 using Chiji.Gameplay.UI;
 using io.dranonix.chiji.fbs;
 using Chiji.Game.Data;

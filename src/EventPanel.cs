@@ -3,7 +3,6 @@ using Chiji.cache.proxy_model;
 using Chiji.Gameplay.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
-using Facebook.Unity;
 
 public class EventPanel : UIComponent
 {

@@ -3,7 +3,6 @@ using Chiji.Gameplay.UI;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.Network;
 using Chiji.Gameplay.Utilities;
-using Cti.Bubble;
 using Chiji.cache.proxy_model;
 
 public class FriendAllOrDeleteCell : UICellTemp

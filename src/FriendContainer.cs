@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Cti.Bubble;
 using Chiji.cache.proxy_model;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.Gameplay.Utilities;

@@ -1,5 +1,5 @@
 using Chiji;
-using Chiji.Game.CtiGameplayFramework;
+using static Chiji.Game.CtiGameplayFramework;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;

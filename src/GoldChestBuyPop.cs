@@ -6,7 +6,6 @@ using Chiji.Gameplay.UI;
 using Chiji.Game.Mode;
 using Chiji.Gameplay.Utilities;
 using Io.Dranonix.ChijiProtocol.Pb;
-using Particle3DForApp;
 using Chiji.Network;
 
 public class GoldChestBuyPop : UIBase<GoldChestBuyPop>

@@ -1,5 +1,4 @@
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.UI.Window;
 using Chiji.Gameplay.Utilities;
 using io.dranonix.chiji.fbs;
 using UnityEngine;

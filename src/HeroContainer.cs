@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.UI.Window;
 using Chiji.Gameplay.Utilities;
 using UnityEngine;
 using Chiji.Game.Data;

@@ -125,7 +125,7 @@ public class HostEventListener
 						{
 							ehideFlagType = EHideFlagType.HostActor_InTitan;
 						}
-						else if (actionPoint.m_ActionType == ActionPoint.E_ACTION_TYPE.DRIVE)
+						else if (actionPoint.m_ActionType == ActionPoint.Action_Type.E_Vehicle_Steer)
 						{
 							ehideFlagType = EHideFlagType.HostActor_Driving;
 						}

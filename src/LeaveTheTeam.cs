@@ -1,7 +1,7 @@
 using UnityEngine;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Item;
-using Chiji.Game.CtiGameplayFramework;
+using static Chiji.Game.CtiGameplayFramework;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
 using Io.Dranonix.ChijiProtocol.Pb;
@@ -45,7 +45,7 @@ public class LeaveTheTeam : UIBase<LeaveTheTeam> {
 
     private void CheckGameStage(EGameStage obj)
     {
-        if (obj == EGameStage.SearchingMatchState)
+        if (obj == EGameStage.E_GAME_STAGE_MATCH)
         {
            ClosePanel();
         }

@@ -5,7 +5,6 @@ using Chiji.UI;
 using Chiji.UI.Menu;
 using io.dranonix.chiji.fbs;
 using Io.Dranonix.ChijiProtocol.Pb;
-using Particle3DForApp;
 using SA.Common.Pattern;
 using UnityEngine;
 

@@ -65,7 +65,7 @@ public class LoadingPanel : UIComponent
 
 		curTime = StaticDataManager.instance.GetGameConfig().LoadingCountDown;
 
-        if (CtiUtility.IsTitanMode())
+        if (Chiji.Util.CtiUtility.IsTitanMode())
         {
             ShowTitanGuide();
         }

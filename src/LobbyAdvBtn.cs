@@ -1,6 +1,5 @@
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
-using Chiji.Gameplay.Main;
 using Chiji.Network;
 using UnityEngine;
 using UnityEngine.UI;

@@ -389,7 +389,7 @@ public class LobbyPanelNew : UIBase<LobbyPanelNew>
         CtiUtility.s_is_reconnect_to_battle = reconnect;
         CtiUtility.s_cur_fight_scene_uid = fightUid;
 
-        CtiBaseNetworkClient<CtiAsyncClient>.instance.CreatePeer();
+        CtiBaseNetworkClient<CtiAsyncClient>.instance.CreatePeer((int)CtiMHFactory.EInitializerIndex.E_INIT_IDX_RAKNET);
         CtiReconnection.instance.BindAsyncClient();
         
         CtiBaseNetworkClient<CtiAsyncClient>.instance.AddDelegateOnConnected(OnBattleServerConnected);

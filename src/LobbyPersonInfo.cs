@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
+using Chiji.Sound;
 using Chiji.Network;
 using Chiji.cache.proxy_model;
 using Chiji.rpc;

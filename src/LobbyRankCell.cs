@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Chiji.Gameplay.UI;
 using Chiji.Sound;
-using CommonLibs;
 using Chiji.Gameplay.Utilities;
 
 public class LobbyRankCell : UICell

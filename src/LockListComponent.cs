@@ -2,7 +2,6 @@ using Chiji.Gameplay.UI;
 using Chiji.Network;
 using Chiji.UI.Menu;
 using Io.Dranonix.ChijiProtocol.Pb;
-using Particle3DForApp;
 using SA.Common.Pattern;
 using UnityEngine;
 using UnityEngine.UI;

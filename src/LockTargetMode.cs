@@ -4,7 +4,6 @@ using Chiji.Gameplay;
 using Chiji.Game.Entity;
 using Chiji.Game.Player;
 using Chiji.Game.Weapon;
-using Chiji.PbProtocol;
 using Chiji.Util;
 
 /// <summary>

@@ -7,7 +7,6 @@ using Chiji.Gameplay.UI;
 using Chiji.Network;
 using Chiji.Game;
 using Chiji.Game.Data;
-using Chiji.authsvr_protocol;
 
 public class MatchRootPanel : UIBase<MatchRootPanel>
 {

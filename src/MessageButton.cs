@@ -1,5 +1,4 @@
 using UnityEngine;
-using Chiji.Utilities;
 using Chiji.Gameplay.UI;
 
 public class MessageButton : UIComponent

@@ -1,4 +1,3 @@
-using Chiji.Utilities;
 using Chiji.Gameplay.UI;
 
 public class MessageButtonGroup : UIComponent

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Chiji.Utilities;
 using Chiji.Gameplay.Utilities;
 using Chiji.Gameplay.UI;
 

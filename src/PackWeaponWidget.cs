@@ -53,7 +53,7 @@ public class PackWeaponWidget : UIComponent
         CtiAbstractWeaponSystem weaponSystem = CtiPlayerManager.instance.HostPlayer.playerEntity.WeaponModule;
         for (int i = 1; i < weaponSystem.WeaponSlotCount; ++i)
         {
-            CtiBaseCombatWeapon combatWeapon = null;
+            Chiji.Game.Weapon.CtiBaseCombatWeapon combatWeapon = null;
             if (weaponSystem.GetWeapon(i, out combatWeapon))
             {
                 cells[i - 1].SetWeapon(combatWeapon);

@@ -3,7 +3,6 @@ using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Game;
 using Chiji.Game.Player;
-using Chiji.Game.Match;
 using io.dranonix.chiji.fbs;
 
 public class ParachuteBtn : UIComponent

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Game.Entity;
-using Chiji.Game.Match;
 using Chiji.Game;
 using Chiji.Game.Data;
 

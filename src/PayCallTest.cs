@@ -6,12 +6,10 @@ using Chiji.Game.PM.DataAccess;
 using Chiji.cache.proxy_model;
 using Chiji.Network;
 using Io.Dranonix.ChijiProtocol.Pb;
-using Chiji.Assistants;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using System.Collections.Generic;
 using Chiji.Game.Data;
-using Chiji.LogUtility;
 using Chiji.IAP;
 
 public class PayCallTest : MonoBehaviour
@@ -117,13 +115,13 @@ public class RechargeCellPanel : UICellTemp
 
     protected override void RegisterListener()
     {
-        Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20036].BubbleEventHandler += SetFirstCharge;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20036].BubbleEventHandler += SetFirstCharge;
         base.RegisterListener();
     }
 
     protected override void RemoveListener()
     {
-        Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20036].BubbleEventHandler -= SetFirstCharge;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20036].BubbleEventHandler -= SetFirstCharge;
         base.RemoveListener();
     }
 
@@ -137,7 +135,7 @@ public class RechargeCellPanel : UICellTemp
         if (null != recharge)
         {
             Diamond.Id = recharge.diamond;
-            PlayerPM player = Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().PlayerPM();
+            PlayerPM player = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().PlayerPM();
             if (player.rechargeRecord != null && player.rechargeRecord.Contains(recharge.GetRid()))
             {
                 Diamond.SetString(Diamond.LocalizationStr + " X " + recharge.diamondNum );
@@ -174,7 +172,7 @@ public class RechargeCellPanel : UICellTemp
         if (null != IAPPurchaser.instance)
         {
             IAPPurchaser.instance.BuyConsumable(recharge.LocalMoneyID);
-            PlayerPM player = Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().PlayerPM();
+            PlayerPM player = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().PlayerPM();
             if (player.rechargeRecord == null || !player.rechargeRecord.Contains(recharge.GetRid()))
             {
                 switch (recharge.index)
@@ -204,14 +202,14 @@ public class RechargeContainer : TemplateForContainer<RechargeContainer, Recharg
     {
         elementList = new List<Recharge>();
 
-        Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[25005].BubbleEventHandler += SetRecharge;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[25005].BubbleEventHandler += SetRecharge;
 
         base.InitContainer();
     }
 
     public override void ClearMQWhileClose()
     {
-        Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[25005].BubbleEventHandler -= SetRecharge;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[25005].BubbleEventHandler -= SetRecharge;
 
         base.ClearMQWhileClose();
     }
@@ -228,7 +226,7 @@ public class RechargeContainer : TemplateForContainer<RechargeContainer, Recharg
     private void SetRecharge(ProxyModelUpdateEvent bubbleevent)
     {
         ClearAllElement();
-        RechargeItemsDTO recharge = Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().ShopPM().rechargeData;
+        RechargeItemsDTO recharge = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().ShopPM().rechargeData;
         int index = 0;
         for (int i = 0; i < recharge.Items.Count; ++i)
         {

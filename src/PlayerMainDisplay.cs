@@ -7,7 +7,6 @@ using io.dranonix.chiji.fbs;
 using io.dranonix.chiji_protocol;
 using Io.Dranonix.Cti.Data;
 using Io.Dranonix.ChijiProtocol.Pb;
-using Pb.BaseProtocol;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Chiji.Gameplay.Utilities;
 
-public class RenbetixAnimEventNotifier : MonoBehaviour {
+public class CtiAnimEventNotifier : MonoBehaviour {
     private int playerId;
 
 	// Use this for initialization

@@ -41,10 +41,10 @@ public class RenbetixCharacterEquipmentWrapper : MonoBehaviour
     public CharacterEquipmentCtx mPants = new CharacterEquipmentCtx();
     public CharacterEquipmentCtx mBoots = new CharacterEquipmentCtx();
 
-    private RenbetixAvatarPlayer mAvatarPlayer;
+    private CtiAvatarPlayer mAvatarPlayer;
     public void InitEquipment()
     {
-        mAvatarPlayer = gameObject.GetComponent<RenbetixAvatarPlayer>();
+        mAvatarPlayer = gameObject.GetComponent<CtiAvatarPlayer>();
         
         mHelmets.Init();
         mSkirts.Init();
@@ -52,14 +52,14 @@ public class RenbetixCharacterEquipmentWrapper : MonoBehaviour
         mBoots.Init();
     }
 
-	public void Equip(Chiji.Game.Weapon.RenbetixEquipmentDataBase equipdata)
+	public void Equip(Chiji.Game.Weapon.CtiEquipmentDataBase equipdata)
     {
 		io.dranonix.chiji_protocol.EquipmentType tt = equipdata.meEquipmentType;
 		int iLv = equipdata.miLv - 1;
 		if (tt == io.dranonix.chiji_protocol.EquipmentType.HEAD)
         {
             //check if weared hat , don't equip HELMET
-            if (mAvatarPlayer != null && mAvatarPlayer.GetWeared(RenbetixAvatarPlayer.E_TYPE.E_HAT))
+            if (mAvatarPlayer != null && mAvatarPlayer.GetWeared(CtiAvatarPlayer.E_TYPE.E_HAT))
                 return;
             ChangeEquipemnt(mHelmets, iLv);
         }
@@ -81,7 +81,7 @@ public class RenbetixCharacterEquipmentWrapper : MonoBehaviour
 		if (tt == io.dranonix.chiji_protocol.EquipmentType.HEAD)
         {
             //check if weared hat , don't equip HELMET
-            if (mAvatarPlayer != null && mAvatarPlayer.GetWeared(RenbetixAvatarPlayer.E_TYPE.E_HAT))
+            if (mAvatarPlayer != null && mAvatarPlayer.GetWeared(CtiAvatarPlayer.E_TYPE.E_HAT))
                 return;
             UnEquip(mHelmets);
         }

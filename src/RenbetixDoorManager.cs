@@ -13,7 +13,7 @@ using Chiji.Network.BaseType;
 using Chiji.Sound;
 using Chiji.Util;
 
-public class RenbetixDoorManager : Singleton<RenbetixDoorManager> {
+public class CtiDoorManager : Singleton<CtiDoorManager> {
     Chiji.cache.proxy_model.ProxyModelHandler mProxyModelHandler;
     Dictionary<int, PhysxDynamicWrapper> mDoorMap = new Dictionary<int, PhysxDynamicWrapper>();
     public Dictionary<int, int> mDoorPrevStatusMap = new Dictionary<int, int>();
@@ -65,7 +65,7 @@ public class RenbetixDoorManager : Singleton<RenbetixDoorManager> {
 
     public void SendDoorToggle(int uid, DoorStatus doorState)
     {
-        RenbetixCommoncmd.instance.OpenDoor(uid, doorState);
+        CtiCommoncmd.instance.OpenDoor(uid, doorState);
     }
 
     PhysxDynamicWrapper GetDoor(int uid)
@@ -188,8 +188,8 @@ public class RenbetixDoorManager : Singleton<RenbetixDoorManager> {
 
     void OnRecvVehicleLocalPassengers(Chiji.Network.ProxyModelUpdateEvent bubbleEvent)
     {
-        var hostPlayer = RenbetixPlayerManager.instance.HostPlayer;
-        var hostPlayerActivity = hostPlayer.entityActivity as RenbetixTPCPlayerActivity;
+        var hostPlayer = CtiPlayerManager.instance.HostPlayer;
+        var hostPlayerActivity = hostPlayer.entityActivity as CtiTPCPlayerActivity;
         if (!hostPlayerActivity.IsSteer)
             return;
         var fsPM = ProxyModelManager.instance.chijiProxyModelHandler().FightScenePM();
@@ -213,7 +213,7 @@ public class RenbetixDoorManager : Singleton<RenbetixDoorManager> {
         actPoint.OnExit();
         if (hostPlayerActivity.IsSteer)
         {
-            RenbetixCommoncmd.instance.SendUseVehicle(actPoint.Owner.miID, hostPlayerActivity.IsDriver ? VehicleUseType.Drive : VehicleUseType.Sit);
+            CtiCommoncmd.instance.SendUseVehicle(actPoint.Owner.miID, hostPlayerActivity.IsDriver ? VehicleUseType.Drive : VehicleUseType.Sit);
         }
     }
 
@@ -225,8 +225,8 @@ public class RenbetixDoorManager : Singleton<RenbetixDoorManager> {
         FightVehiclePM vehiclePM = null;
         if (fsPM.vehicles.TryGetValue(vehicleUid, out vehiclePM))
         {
-            var vehicleWrapper = RenbetixPlayerManager.instance.GetPlayer(vehicleUid);
-            if ( vehicleWrapper.playerEntity is RenbetixVehicle )
+            var vehicleWrapper = CtiPlayerManager.instance.GetPlayer(vehicleUid);
+            if ( vehicleWrapper.playerEntity is CtiVehicle )
             {
                 var linkPoints = vehicleWrapper.playerEntity.playerController.LinkPoints;
                 for( int i=0; linkPoints != null && i<linkPoints.Length; ++i )
@@ -234,7 +234,7 @@ public class RenbetixDoorManager : Singleton<RenbetixDoorManager> {
                     var actPoint = linkPoints[i];
                     if( (int)(actPoint.m_ActionType) == linkPointId)
                     {
-                        var plyHandle = RenbetixPlayerManager.instance.GetPlayer( vehiclePM.passengers[linkPointId].ownerUId );
+                        var plyHandle = CtiPlayerManager.instance.GetPlayer( vehiclePM.passengers[linkPointId].ownerUId );
                         actPoint.OnEnter(plyHandle != null ? plyHandle.playerEntity.playerController : null );
                         break;
                     }

@@ -36,15 +36,15 @@ public class RenbetixPlayerEquipment
     {
         if (rid == -1)
             return;
-        RenbetixEquipmentDataBase equipdata = ItemDataManager.instance.GetItem(rid).mData as RenbetixEquipmentDataBase;
+        CtiEquipmentDataBase equipdata = ItemDataManager.instance.GetItem(rid).mData as CtiEquipmentDataBase;
         Equip(equipdata);
     }
     public void UnEquip(int rid)
     {
-        RenbetixEquipmentDataBase equipdata = ItemDataManager.instance.GetItem(rid).mData as RenbetixEquipmentDataBase;
+        CtiEquipmentDataBase equipdata = ItemDataManager.instance.GetItem(rid).mData as CtiEquipmentDataBase;
         UnEquip(equipdata.meEquipmentType);
     }
-	public void Equip(Chiji.Game.Weapon.RenbetixEquipmentDataBase equipdata)
+	public void Equip(Chiji.Game.Weapon.CtiEquipmentDataBase equipdata)
     {
         if (mEquipmentWrapper != null)
             mEquipmentWrapper.Equip(equipdata);

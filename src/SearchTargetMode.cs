@@ -2,9 +2,6 @@ using UnityEngine;
 using Chiji;
 using Chiji.Game.Player;
 using Chiji.Game.Entity;
-using Chiji.Game.RaidEvent;
-using Chiji.PbProtocol;
-using Chiji.HddTools;
 using Chiji.Util;
 using Chiji.cache.proxy_model;
 

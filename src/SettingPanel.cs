@@ -1,9 +1,7 @@
 using Chiji;
-using Chiji.Common.Utilities;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 public class SettingPanel : UIComponent

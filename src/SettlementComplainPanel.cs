@@ -1,12 +1,7 @@
 using Chiji;
-using Chiji.Common;
-using Chiji.Common.Utilities;
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.UI.Native;
 using Chiji.Gameplay.Utilities;
-using cfg.localrpg;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
 using Chiji.Util;
-using Foundation.Language;
 using Io.Dranonix.ChijiProtocol.Pb;
 using SA.Common.Pattern;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Chiji.Gameplay;
 using Chiji.Util;
-using MECS;
+using Chiji.Game.Data;
 using SA.Common.Pattern;
 using System.Collections.Generic;
 using UnityEngine;

@@ -9,6 +9,7 @@ using io.dranonix.chiji.fbs;
 using UnityEngine.Networking;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.Gameplay.Utilities;
+using Chiji.Game.Data;
 
 public class SignPanel : UIComponent
 {

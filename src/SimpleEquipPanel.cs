@@ -4,7 +4,6 @@ using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
 using Chiji.cache.proxy_model;
-using Chiji.Render.Data;
 using io.dranonix.chiji_protocol;
 using UnityEngine;
 using UnityEngine.UI;

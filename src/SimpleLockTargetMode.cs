@@ -2,7 +2,6 @@ using UnityEngine;
 using Chiji.Gameplay;
 using Chiji.Game.Entity;
 using Chiji.Game.Player;
-using Chiji.PbProtocol;
 using Chiji.Util;
 
 /// <summary>

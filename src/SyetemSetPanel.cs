@@ -1,7 +1,6 @@
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class SyetemSetPanel : UIComponent
 {

@@ -1,12 +1,10 @@
 using Chiji.cache.proxy_model;
 using Chiji.Game.Data;
-using Chiji.Gameplay.Resources;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
 using io.dranonix.chiji;
 using io.dranonix.chiji.fbs;
-using Pb.BaseProtocol;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using Chiji.Gameplay.UI;
 using Chiji.Network;
-using Pb.BaseProtocol;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using Evlanor.Gameplay.UI;
+using Chiji.Gameplay.UI;
 
 /// <summary>
 /// 各类toggle的父类

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Evlanor.Gameplay.Utilities;
-using Evlanor.Gameplay.UI;
+using Chiji.Gameplay.Utilities;
+using Chiji.Gameplay.UI;
 
 /// <summary>
 /// toggle父类，管理toggle栏里面的toggle格子

@@ -31,7 +31,7 @@ public class TogglePanel : ToggleCell
         base.SetSelected(isSelect);
     }
 
-    protected override void OnCellClicked(UIEvent e)
+    protected override void OnCellClicked(Chiji.Gameplay.UI.UIEvent e)
     {
         
         EventManager.instance.BroadCast<int>(EventID.UpGradeSelected, index);

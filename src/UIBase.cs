@@ -1,5 +1,5 @@
-using Evlanor.Gameplay.UI;
-using Evlanor.Gameplay.Utilities;
+using Chiji.Gameplay.UI;
+using Chiji.Gameplay.Utilities;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using Evlanor.Gameplay.UI;
+using Chiji.Gameplay.UI;
 
 /// <summary>
 /// UI格子的基类

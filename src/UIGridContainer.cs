@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Evlanor.Gameplay.Utilities;
-using Evlanor.Gameplay.UI;
+using Chiji.Gameplay.Utilities;
+using Chiji.Gameplay.UI;
 
 /// <summary>
 /// UI列表的父类，此类需要子类重载input and eventID.用来初始化列表，并设置刷新列表的方式。

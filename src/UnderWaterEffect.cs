@@ -5,11 +5,7 @@ using Chiji.Sound;
 using Chiji.Game.Player;
 using Chiji.Gameplay;
 using Chiji.Game.Entity;
-using Chiji.PbProtocol;
 using Chiji.Util;
-using Chiji.Game.IM;
-using Chiji.Game.GameShows;
-using Chiji.Game.IM.YunWeiIM;
 using Chiji.Game.Data;
 
 public class UnderWaterEffect : MonoBehaviour

@@ -11,8 +11,6 @@ using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.IAP;
 using io.dranonix.chiji.fbs;
 using Chiji.Game.Data;
-using cti.engine.@event.proto;
-using cti.engine.@event;
 
 public class MonthCardPanel : UIBase<MonthCardPanel>
 {
@@ -115,8 +113,8 @@ public class MonthCardPanel : UIBase<MonthCardPanel>
     protected override void RemoveListener()
     {
         Singleton<EventManager>.instance.RemoveListener(EventID.MonthCardPanelOpen, PanelOpen);
-        Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20038].BubbleEventHandler -= UpdateUI;
-        Singleton<Chiji.Game.PM.ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20037].BubbleEventHandler -= UpdateUI;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20038].BubbleEventHandler -= UpdateUI;
+        Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[20037].BubbleEventHandler -= UpdateUI;
         base.RemoveListener();
     }
 

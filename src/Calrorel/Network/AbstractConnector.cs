@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using Evlanor.Util;
+using Chiji.Util;
 
 namespace Calrorel.Network
 {
@@ -425,7 +425,7 @@ namespace Calrorel.Network
             {
                 byte[] data = null;
                 int byteLen = Serialize(msg, out data);
-                if (byteLen <= 0)
+                if (byteLen < 0)
                 {
                     byteLen = (len > 0) ? len : ((data != null) ? data.Length : 0);
                 }

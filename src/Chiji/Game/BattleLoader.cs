@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SA.Common;
-using FlatBuffers;
+using Google.FlatBuffers;
 using EVP;
 using Chiji.Util;
 using Chiji.Network;
@@ -269,7 +269,7 @@ namespace Chiji.Game
                     actor.name = remotePlayerPm.nickname;
                     actor.nation = remotePlayerPm.nation;
                     actor.entityState = remotePlayerPm.playerState;
-                    actor.gameState = remotePlayerPm.gameStatus == 0 ? EPlayerGameState.LIVE : EPlayerGameState.DEAD;
+                    actor.gameState = remotePlayerPm.gameStatus == 0 ? EPlayerGameState.e_PGAME_STATUS_NULL : EPlayerGameState.e_PGAME_STATUS_GIVEUP;
                     actor.motionState = remotePlayerPm.playerMotionState;
                     actor.clientAction = remotePlayerPm.clientAction;
                 }
@@ -321,7 +321,7 @@ namespace Chiji.Game
                         remoteActor.name = rp.nickname;
                         remoteActor.nation = rp.nation;
                         remoteActor.entityState = rp.playerState;
-                        remoteActor.gameState = rp.gameStatus == 0 ? EPlayerGameState.LIVE : EPlayerGameState.DEAD;
+                        remoteActor.gameState = rp.gameStatus == 0 ? EPlayerGameState.e_PGAME_STATUS_NULL : EPlayerGameState.e_PGAME_STATUS_GIVEUP;
                         remoteActor.motionState = rp.playerMotionState;
                         remoteActor.clientAction = rp.clientAction;
 

@@ -1,5 +1,3 @@
-using Chiji.Game.DataTable;
-using Chiji.Resource;
 using SA.Common;
 using System.Collections.Generic;
 using UnityEngine;

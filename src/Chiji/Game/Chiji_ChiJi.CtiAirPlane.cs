@@ -1,7 +1,7 @@
 using UnityEngine;
 using Chiji.Game.Player;
 using Chiji.Game.Data;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Chiji.Network;
 using Chiji.Gameplay.Utilities;
 using Chiji.Sound;

@@ -44,7 +44,7 @@ namespace Chiji.Game {
         private static CtiGameplayFramework s_instance = null;
 
         public CtiAirPlane m_airplane;
-        public CtiDamageArea m_damageArea;
+        public Chiji.Gameplay.CtiDamageArea m_damageArea;
         public CtiAirdropSmoke m_airdropSmoke;
 
         private bool m_isGameEnd = true;

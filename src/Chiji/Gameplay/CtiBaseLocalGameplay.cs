@@ -7,7 +7,6 @@ using Chiji.Util;
 using io.dranonix.chiji.fbs;
 using Chiji.Game.Data;
 using Chiji.Game.Weapon;
-using GUIInputer;
 using io.dranonix.chiji_protocol;
 using Chiji.Game.Player;
 using SA.Common;
@@ -401,7 +400,7 @@ namespace Chiji.Gameplay
 
         void onLocalServerConnected()
         {
-            Singleton<CtiUsercmdGenerator>.instance.isLocal = true;
+            Singleton<Chiji.Game.Entity.CtiUsercmdGenerator>.instance.isLocal = true;
             Singleton<CtiCommoncmd>.instance.isLocal = true;
 
             Chiji.Util.CtiUtility.s_cur_fight_scene_uid = -1;

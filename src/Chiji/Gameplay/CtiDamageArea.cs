@@ -40,7 +40,7 @@ namespace Chiji.Gameplay
             E_FC_NA,
         }
         private GameObject                          m_damageAreaEft = null;
-        private CtiStopWatch                        m_timer = null;
+        private CtiStopWatch                        m_timer;
         public  AreaShapeEx                         mAreaEx = new AreaShapeEx();
         private ProxyModelHandler                   mProxyModelHandler = null;
         public  float                               mCurrentPosionRadius = 0;

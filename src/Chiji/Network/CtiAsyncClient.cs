@@ -5,7 +5,7 @@ using Chiji.Gameplay.Utilities;
 using Chiji.Sound;
 using Chiji.Game.Entity;
 using io.dranonix.chiji_protocol;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Chiji.Game.Player;
 using Chiji.Game;
 using Chiji.Util;

@@ -1,10 +1,11 @@
 using UnityEngine;
-using FlatBuffers;
+using Google.FlatBuffers;
 using io.dranonix.chiji_protocol;
 using Chiji.Util;
 using Chiji.Game;
 using Chiji.PhysX;
 using Calrorel.Network;
+using Chiji.Game.Entity;
 
 namespace Chiji.Network
 {

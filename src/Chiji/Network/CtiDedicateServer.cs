@@ -5,7 +5,7 @@ using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.Game.Datum;
 using Chiji.Game.Player;
 using Chiji.Game;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Chiji.cache.proxy_model;
 using Chiji.Game.Entity;
 using Chiji.Util;
@@ -14,6 +14,7 @@ using io.dranonix.chiji;
 using Chiji.Game.Data;
 using io.dranonix.chiji_protocol;
 using UnityEngine;
+using Calrorel.Network;
 
 namespace Chiji.Network
 {
@@ -165,7 +166,7 @@ namespace Chiji.Network
 
             m_prespawnItems.Add(item);
 
-            if (type == ItemDataManager.E_TYPE.E_FIREARMS)
+            if (type == ItemDataManager.E_TYPE.E_WEAPON)
             {
                 ItemDataManager.ItemDataCtx ctx = Singleton<ItemDataManager>.instance.GetItem(rid);
 
@@ -2052,7 +2053,7 @@ namespace Chiji.Network
             {
                 onRequest_PickupGrenade(parcelUid, uid, rid);
             }
-            else if (type == ItemDataManager.E_TYPE.E_FIREARMS)
+            else if (type == ItemDataManager.E_TYPE.E_WEAPON)
             {
                 onRequest_PickupWeapon(parcelUid, uid, rid, weaponSlot, null);
             }
@@ -2913,7 +2914,7 @@ namespace Chiji.Network
                 int ammoRid = -1;
                 int maxClip = 0;
 
-                if (type == ItemDataManager.E_TYPE.E_FIREARMS)
+                if (type == ItemDataManager.E_TYPE.E_WEAPON)
                 {
                     ItemDataManager.ItemDataCtx weaponCtx = Singleton<ItemDataManager>.instance.GetItem(rid);
                     Weapon.CtiWeaponData weaponData = weaponCtx.mData as Weapon.CtiWeaponData;

@@ -103,6 +103,7 @@ namespace Chiji.Network
         /// implementation's initialize lists
         /// </summary>
         static IMHInitializer<Packet>[] s_factories = new IMHInitializer<Packet>[ (int)EInitializerIndex.num ];
+        static CtiMHFactory() { Prepare(); }
 
         /// <summary>
         /// implementation's prepare work

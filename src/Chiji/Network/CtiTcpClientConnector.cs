@@ -1,6 +1,6 @@
 using System;
 using Calrorel.Network;
-using FlatBuffers;
+using Google.FlatBuffers;
 using UnityEngine;
 using io.dranonix.common_protocol;
 
@@ -44,11 +44,22 @@ namespace Chiji.Network {
             data = null;
             int datalen = 0;
             if ( packet != null ) {
-                if( _sendSwapBuffer.Length < packet.dataLength ) {
-                    _sendSwapBuffer = new byte[Utility.NextPowerOfTwo( packet.dataLength )];
+                var builderHandle = FlatBufferBuilderPool.instance.Fetch();
+                var builder = builderHandle.Value;
+                VectorOffset dataVec = new VectorOffset();
+                if ( packet.dataLength > 0 ) {
+                    builder.StartVector( sizeof( byte ), packet.dataLength, sizeof( byte ) );
+                    for ( int i = packet.dataLength - 1; i >= 0; --i ) { builder.AddByte( packet.data[i] ); }
+                    dataVec = builder.EndVector();
                 }
-                datalen = packet.dataLength;
-                Array.Copy(packet.data,0,_sendSwapBuffer,0,packet.dataLength);
+                Offset<IdentifyI> identify = IdentifyI.CreateIdentifyI( builder, new VectorOffset(), (int)packet.sessionUid, Packet.messageSeq );
+                builder.Finish( NetMessageI.CreateNetMessageI( builder, (short)packet.msgID, identify, dataVec ).Value );
+                datalen = builder.SizedArrayLength;
+                if( _sendSwapBuffer.Length < datalen ) {
+                    _sendSwapBuffer = new byte[Utility.NextPowerOfTwo( datalen )];
+                }
+                builder.SizedByteArray( ref _sendSwapBuffer, 0 );
+                builderHandle.Release();
                 data    = _sendSwapBuffer;
             }
             return datalen;

@@ -1,9 +1,9 @@
 using System;
-using FlatBuffers;
+using Google.FlatBuffers;
 using io.dranonix.common_protocol;
 using Calrorel.Network;
 using UnityEngine;
-using Utility = Chiji.Util.CtiUtility;
+// "Utility" is Chiji.Util.CtiUtility for every file (global using in Chiji/Util/CtiUtility.Codec.cs).
 
 namespace Chiji.Network
 {

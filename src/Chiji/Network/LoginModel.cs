@@ -1,18 +1,19 @@
 using System;
 using System.Collections.Generic;
-using FlatBuffers;
+using System.IO;
+using System.Reflection;
+using Google.Protobuf;
+using Google.FlatBuffers;
 using Calrorel.Network;
 using Chiji.Network;
 using Chiji.Gameplay.UI;
 using UnityEngine;
 using UnityEngine.Networking;
 using Chiji.Util;
-using socket_message;
 using io.dranonix.game_protocol;
 using io.dranonix.common_protocol;
 using Chiji.cache.proxy_model;
 using Io.Dranonix.ChijiProtocol.Pb;
-using game_common;
 using barreleye.EndlessCats.Gameplay.UI;
 using barreleye.EndlessCats.Gameplay;
 
@@ -367,7 +368,7 @@ namespace Chiji.Network
 
         static public Packet Empty(UInt16 id)
         {
-            return Packet.New(id, null);
+            return Packet.New(id, (byte[])null);
         }
 
         public Packet Clone()

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Chiji;
 using Chiji.Network;
 using Chiji.Util;

@@ -8,7 +8,7 @@ using Io.Dranonix.ChijiProtocol.Pb;
 using Io.Dranonix.CommonProtocol.Pb;
 
 namespace Chiji.Network {
-    public class ProxyModelUpdateEvent : AbstractSmartObj {
+    public partial class ProxyModelUpdateEvent : AbstractSmartObj {
         public ProxyModelUpdateEvent() {
         }
 

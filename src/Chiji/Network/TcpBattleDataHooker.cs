@@ -2,7 +2,7 @@ using System;
 using Calrorel.Network;
 using UnityEngine;
 using io.dranonix.common_protocol;
-using Utility = Chiji.Util.CtiUtility;
+// "Utility" is Chiji.Util.CtiUtility for every file (global using in Chiji/Util/CtiUtility.Codec.cs).
 
 namespace Chiji.Network
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Chiji.Network;
 using Io.Dranonix.ChijiProtocol.Pb;
-using CommonLibs;
 using Chiji.Game.Player;
 using System;
 using Chiji.Game;
@@ -12,7 +11,7 @@ namespace Chiji.Util
     /// <summary>
     /// 统计类,负责收集统计数据.
     /// </summary>
-    public class CtiStatisticUtil : Util.Singleton<CtiStatisticUtil>
+    public class CtiStatisticUtil : Singleton<CtiStatisticUtil>
     {
         string m_fightUUid;
         CtiStopWatch m_battleTimer;

@@ -2,7 +2,7 @@ namespace Chiji.Util
 {
     using Chiji.cache.proxy_model;
     using Chiji.Game;
-    using Chiji.Game.CtiGameplayFramework;
+    using static Chiji.Game.CtiGameplayFramework;
     using Chiji.Game.Data;
     using Chiji.Game.Entity;
     using Chiji.Game.Player;
@@ -15,7 +15,7 @@ namespace Chiji.Util
     using System.Collections.Generic;
     using UnityEngine;
 
-    public static class CtiUtility
+    public static partial class CtiUtility
     {
         public static CtiCryptValue kGravityAccelerator = 9.81f;
         private static string s_baseLogPath = string.Empty;

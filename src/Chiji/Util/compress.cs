@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using FlatBuffers;
+using Google.FlatBuffers;
 
 namespace Chiji.Util
 {

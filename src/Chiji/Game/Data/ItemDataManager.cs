@@ -2,7 +2,6 @@ using com.ootii.Messages;
 using Chiji.Game.Weapon;
 using System.Collections.Generic;
 using UnityEngine;
-using ChijiProtocol.Item.Vo;
 using io.dranonix.chiji_protocol;
 using io.dranonix.chiji.fbs;
 using Io.Dranonix.ChijiProtocol.Pb;
@@ -272,7 +271,7 @@ namespace Chiji.Game.Data
             }
             else if (ctx.meType == E_TYPE.E_EQUIPMENT)
             {
-                entity = new CtiEquipmentBase();
+                entity = new RenbetixEquipmentBase();
                 entity.Spawn(uid, ctx.mData, pos);
             }
             else if (ctx.meType == E_TYPE.E_PACKAGE)

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using Chiji.Network;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Io.Dranonix.CommonProtocol.Pb;
 using io.dranonix.chiji.fbs;
 using Chiji.Game.Data;

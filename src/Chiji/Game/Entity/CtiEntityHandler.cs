@@ -15,7 +15,6 @@ using Chiji.Game.UI;
 using Chiji;
 using Chiji.Util;
 using Chiji.cache.proxy_model;
-using MarsCommon;
 using EVP;
 
 namespace Chiji.Game.Entity {

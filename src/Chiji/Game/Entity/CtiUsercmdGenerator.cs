@@ -3,7 +3,7 @@ namespace Chiji.Game.Entity
     using System;
     using System.Collections;
     using System.Collections.Generic;
-    using FlatBuffers;
+    using Google.FlatBuffers;
     using io.dranonix.chiji_protocol;
     using Chiji.Gameplay.Utilities;
     using Chiji.Network;

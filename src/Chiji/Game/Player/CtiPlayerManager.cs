@@ -478,7 +478,7 @@ namespace Chiji.Game.Player
                 {
                     if ((filter & (uint)InquireFiliter.e_IF_OtherPlayers) != 0 && it.Current.Key != HostPlayerID)
                     {
-                        if ((filter & (uint)InquireFiliter.e_IF_OnlyAlive) != 0 && it.Current.Value.playerEntity.playerState == EPlayerState.e_PLAYER_STATE_DEAD)
+                        if ((filter & (uint)InquireFiliter.e_IF_OnlyAlive) != 0 && it.Current.Value.playerEntity.playerState == EPlayerState.E_PLAYER_ST_DEAD)
                             continue;
                         ret.Add(it.Current.Value);
                     }
@@ -488,7 +488,7 @@ namespace Chiji.Game.Player
             if ((filter & (uint)InquireFiliter.e_IF_HostPlayer) != 0)
             {
                 if ((filter & (uint)InquireFiliter.e_IF_OnlyAlive) == 0 ||
-                     HostPlayer.playerEntity.playerState != EPlayerState.e_PLAYER_STATE_DEAD)
+                     HostPlayer.playerEntity.playerState != EPlayerState.E_PLAYER_ST_DEAD)
                     ret.Add(HostPlayer);
             }
             return ret.ToArray();

@@ -145,7 +145,7 @@ namespace Chiji.Game.Player
 
         protected override IEntityDataSheet CreateDataSheet()
         {
-            CtiVehicleData data = new CtiVehicleData(this);
+            RenbetixVehicleData data = new RenbetixVehicleData(this);
             TitanInfo info = new TitanInfo();
             if (Singleton<Chiji.Game.Data.StaticDataManager>.instance.getTitanInfo(m_rid, out info))
             {

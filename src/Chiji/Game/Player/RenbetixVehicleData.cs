@@ -3,16 +3,13 @@ using io.dranonix.chiji_protocol;
 
 using Chiji.Game.Entity;
 using Chiji.Game.Weapon;
-using Chiji.Game.Boss;
-using Chiji.Game.ClientLogic;
 using Chiji.Util;
-using Chiji.Misc;
 
 namespace Chiji.Game.Player
 {
-    public class RenbetixVehicleData : RenbetixAbstractEntityDataSheet
+    public class RenbetixVehicleData : CtiAbstractEntityDataSheet
     {
-        RenbetixCryptValue m_movementSpeed = 0; 
+        CtiCryptValue m_movementSpeed = 0; 
         Vector3 m_muzzleOffset = Vector3.zero;
 
         public RenbetixVehicleData(IEntity masterEntity)
@@ -87,7 +84,7 @@ namespace Chiji.Game.Player
         //==================================================================
         public override int GetAmmoCount(BulletType bulletType)
         {
-            if (RenbetixUtility.IsTitanMode())
+            if (CtiUtility.IsTitanMode())
                 return 100;
             return 0;
         }

@@ -64,7 +64,7 @@ namespace Chiji.Game.Weapon
             }
             else if (e.eventID == (int)E_AMMO_EVENT.E_EVENT_RECYCLE_AMMO)
             {
-                Gameplay.Utilities.Singleton<ItemDataManager>.instance.RecycleRid(this);
+                Singleton<ItemDataManager>.instance.RecycleRid(this);
             }
             return true;
         }

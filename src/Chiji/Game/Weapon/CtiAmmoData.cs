@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 using Chiji.Game.Data;
 using io.dranonix.chiji.fbs;
 using io.dranonix.chiji_protocol;

@@ -120,7 +120,7 @@ namespace Chiji.Game.Weapon
                                         Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightPlayerPM();
                                     if (players[i].playerEntity as CtiVehicle != null)
                                     {
-                                        int playerUid = CtiUtility.GetVehicleDriver(players[i].playerEntity.entityUid);
+                                        int playerUid = Chiji.Util.CtiUtility.GetVehicleDriver(players[i].playerEntity.entityUid);
                                         findTarget = !playerPM.teamMembers.Contains(playerUid);
                                     }
                                     else

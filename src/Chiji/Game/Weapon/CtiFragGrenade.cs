@@ -1,6 +1,5 @@
 using SA.Common;
 using Chiji.Util;
-using Chiji.Game.Prop;
 using Chiji.Sound;
 using Chiji.Network;
 using Chiji.Gameplay.Utilities; 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using FlatBuffers;
+using Google.FlatBuffers;
 using io.dranonix.chiji.fbs;
 using UnityEngine;
 using SA.Common;

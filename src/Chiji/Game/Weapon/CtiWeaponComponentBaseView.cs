@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
-using FlatBuffers;
+using Google.FlatBuffers;
 using SA.Common;
-using Chiji.Tools;
 
 namespace Chiji.Game.Weapon
 {

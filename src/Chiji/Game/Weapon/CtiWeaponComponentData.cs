@@ -1,9 +1,8 @@
 using Chiji.Game.Data;
 using UnityEngine;
 using SA.Common;
-using FlatBuffers;
+using Google.FlatBuffers;
 using Chiji.Network;
-using Chiji.Tools;
 
 namespace Chiji.Game.Weapon
 {

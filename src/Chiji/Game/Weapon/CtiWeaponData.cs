@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FlatBuffers;
+using Google.FlatBuffers;
 using SA.Common;
 using Chiji.Game.Data;
 using Chiji.Sound;
 using Chiji.Game.Player;
 using Chiji.Network;
-using Chiji.Tools;
 
 namespace Chiji.Game.Weapon
 {

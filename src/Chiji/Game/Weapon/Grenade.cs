@@ -12,7 +12,6 @@ using Chiji.Util;
 using Chiji.PhysX;
 using Chiji.Utilities.Extension.Pool;
 using Chiji.Scheduler;
-using BehaviourMachine;
 using Chiji.Network.Proto;
 using Chiji.Gameplay.Utilities;
 

@@ -19,7 +19,7 @@ namespace Chiji.Game.Weapon
             E_EVENT_RECYCLE_EQUIPMENT = 3,
             E_EVENT_DELETE_EQUIPMENT = 4,
         }
-		public RenbetixEquipmentDataBase mEquipmentData;
+		public CtiEquipmentDataBase mEquipmentData;
 		
 		RenbetixEquipmentViewBase mView;
 
@@ -31,7 +31,7 @@ namespace Chiji.Game.Weapon
         public override void Spawn(int uid, ItemData wpData, Vector3 pos)
 		{
             //init ammo data , 
-			mEquipmentData = (RenbetixEquipmentDataBase)wpData;
+			mEquipmentData = (CtiEquipmentDataBase)wpData;
             mEquipmentData.Precache();
             
             //set view
@@ -47,11 +47,11 @@ namespace Chiji.Game.Weapon
             base.Remove();
         }
 
-		public override bool ProcessEvent(RenbetixClientEvent e)
+		public override bool ProcessEvent(CtiClientEvent e)
 		{
 			if(e.eventID == (int)E_EQUIPMENT_EVENT.E_EVENT_SPAWN_EQUIPMENT)
 			{
-				RenbetixAmmoData renbetixAmmo = e.Get<RenbetixAmmoData>("equipmentdata");
+				CtiAmmoData renbetixAmmo = e.Get<CtiAmmoData>("equipmentdata");
 				Vector3 vPos = e.Get<Vector3>("position");
                 int uid = e.Get<int>("uid");
 				Spawn (uid, renbetixAmmo, vPos);
@@ -63,7 +63,7 @@ namespace Chiji.Game.Weapon
 			}
             else if (e.eventID == (int)E_EQUIPMENT_EVENT.E_EVENT_PICKUP_EQUIPMENT)
 			{
-				RenbetixAbstractPlayer player = e.Get<RenbetixAbstractPlayer>("player");
+				CtiAbstractPlayer player = e.Get<CtiAbstractPlayer>("player");
 				PickUp (player);
 			}
             else if (e.eventID == (int)E_EQUIPMENT_EVENT.E_EVENT_RECYCLE_EQUIPMENT)
@@ -111,7 +111,7 @@ namespace Chiji.Game.Weapon
             base.UnUse();
         }
 	}
-	public class RenbetixEquipmentDataBase : ItemData
+	public class CtiEquipmentDataBase : ItemData
 	{
 		public EquipmentType meEquipmentType = EquipmentType.BODY;
 		public	string			msPrefabName;
@@ -124,7 +124,7 @@ namespace Chiji.Game.Weapon
 		Sprite          mIcon;
         io.dranonix.chiji.fbs.Equipment mRawData;
 		bool			mbInit = false;
-        public RenbetixEquipmentDataBase()
+        public CtiEquipmentDataBase()
         {
 
         }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
-using CommonLibs;
 using Chiji.cache.proxy_model;
 namespace Chiji.Gameplay.UI
 {

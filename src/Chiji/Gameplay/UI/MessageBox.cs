@@ -35,7 +35,7 @@ namespace Chiji.Gameplay.UI
             return instance;
         }
 
-        public static int Show(int titleId, int contentId, EMsgBtnType btnType1, System.Action cb1, params object[] prms)
+        public static int Show(int titleId, int contentId, EMsgBtnType btnType1 = EMsgBtnType.Confirm, System.Action cb1 = null, params object[] prms)
         {
             CreateWindow();
             MessageBoxContext context = Singleton<SmartReferencePool>.instance.Fetch<MessageBoxContext>();
@@ -51,7 +51,7 @@ namespace Chiji.Gameplay.UI
             return context.uid;
         }
 
-        public static int Show(int titleId, int contentId, EMsgBtnType btnType1, System.Action cb1, EMsgBtnType btnType2, System.Action cb2, params object[] prms)
+        public static int Show(int titleId, int contentId, EMsgBtnType btnType1, System.Action cb1, EMsgBtnType btnType2, System.Action cb2 = null, params object[] prms)
         {
             CreateWindow();
             MessageBoxContext context = Singleton<SmartReferencePool>.instance.Fetch<MessageBoxContext>();

@@ -52,7 +52,7 @@ namespace Chiji.cache.proxy_model
       }
       caches.Add (cacheId, this);
 
-      var evt = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>( SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+      var evt = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>( SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
       evt.updateObj = this;
       evt.eventType = cacheId;
       eventHandlers[evt.eventType].Bubble (evt);
@@ -98,7 +98,7 @@ namespace Chiji.cache.proxy_model
         switch (_item.FieldIndex)
         {
           case 29002:
-            var _evt0 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt0 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             chestShopFreshTime = _item.Value.VInt;
             _evt0.Value = _item.Value.VInt; _evt0.eventType = _item.FieldIndex; _evt0.updateWay = _item.Way; _evt0.curs = _item.Curs;
             _evt0.updateObj = chestShopFreshTime;
@@ -106,7 +106,7 @@ namespace Chiji.cache.proxy_model
             _evt0.Release();
           break;
           case 29003:
-            var _evt1 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt1 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             if(_item.Way == global::Io.Dranonix.CommonProtocol.Pb.PMUpdatePackDTO.Types.CollectionUpdateWayENUM.Add){
               var itemchestShopItems = chestShopItems_blood(_item.Value.Data);
               if (chestShopItems.ContainsKey(itemchestShopItems.rid)) {
@@ -130,7 +130,7 @@ namespace Chiji.cache.proxy_model
             _evt1.Release();
           break;
           case 29004:
-            var _evt2 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt2 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             if (chestShopItems.ContainsKey (_item.Curs[0])){
               chestShopItems[_item.Curs[0]].rid = _item.Value.VInt;
             }
@@ -142,7 +142,7 @@ namespace Chiji.cache.proxy_model
             _evt2.Release();
           break;
           case 29005:
-            var _evt3 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt3 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             if (chestShopItems.ContainsKey (_item.Curs[0])){
               chestShopItems[_item.Curs[0]].data = global::Io.Dranonix.ChijiProtocol.Pb.ChestShopItemDTO.Parser.ParseFrom(_item.Value.VBytes);
             }
@@ -154,7 +154,7 @@ namespace Chiji.cache.proxy_model
             _evt3.Release();
           break;
           case 29006:
-            var _evt4 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt4 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             getChestTrigger = _item.Value.VBool;
             _evt4.Value = _item.Value.VBool; _evt4.eventType = _item.FieldIndex; _evt4.updateWay = _item.Way; _evt4.curs = _item.Curs;
             _evt4.updateObj = getChestTrigger;
@@ -163,7 +163,7 @@ namespace Chiji.cache.proxy_model
             _evt4.Release();
           break;
           case 29007:
-            var _evt5 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt5 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             getItemTrigger = _item.Value.VBool;
             _evt5.Value = _item.Value.VBool; _evt5.eventType = _item.FieldIndex; _evt5.updateWay = _item.Way; _evt5.curs = _item.Curs;
             _evt5.updateObj = getItemTrigger;

@@ -60,7 +60,7 @@ namespace Chiji.cache.proxy_model
       }
       caches.Add (cacheId, this);
 
-      var evt = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>( SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+      var evt = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>( SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
       evt.updateObj = this;
       evt.eventType = cacheId;
       eventHandlers[evt.eventType].Bubble (evt);
@@ -161,7 +161,7 @@ namespace Chiji.cache.proxy_model
         switch (_item.FieldIndex)
         {
           case 26002:
-            var _evt0 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt0 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             if(_item.Way == global::Io.Dranonix.CommonProtocol.Pb.PMUpdatePackDTO.Types.CollectionUpdateWayENUM.Add){
               var itemmails = mails_blood(_item.Value.Data);
               if (mails.ContainsKey(itemmails.uid)) {
@@ -185,7 +185,7 @@ namespace Chiji.cache.proxy_model
             _evt0.Release();
           break;
           case 26003:
-            var _evt1 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt1 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             if (mails.ContainsKey (_item.Curs[0])){
               mails[_item.Curs[0]].uid = _item.Value.VInt;
             }
@@ -197,7 +197,7 @@ namespace Chiji.cache.proxy_model
             _evt1.Release();
           break;
           case 26004:
-            var _evt2 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt2 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             if (mails.ContainsKey (_item.Curs[0])){
               mails[_item.Curs[0]].status = _item.Value.VInt;
             }
@@ -209,7 +209,7 @@ namespace Chiji.cache.proxy_model
             _evt2.Release();
           break;
           case 26005:
-            var _evt3 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt3 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             if (mails.ContainsKey (_item.Curs[0])){
               mails[_item.Curs[0]].data = global::Io.Dranonix.ChijiProtocol.Pb.MailDTO.Parser.ParseFrom(_item.Value.VBytes);
             }
@@ -221,7 +221,7 @@ namespace Chiji.cache.proxy_model
             _evt3.Release();
           break;
           case 26006:
-            var _evt4 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt4 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             unread = _item.Value.VInt;
             _evt4.Value = _item.Value.VInt; _evt4.eventType = _item.FieldIndex; _evt4.updateWay = _item.Way; _evt4.curs = _item.Curs;
             _evt4.updateObj = unread;
@@ -229,7 +229,7 @@ namespace Chiji.cache.proxy_model
             _evt4.Release();
           break;
           case 26007:
-            var _evt5 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt5 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             rewardMailDataMD5 = global::Io.Dranonix.ChijiProtocol.Pb.RewardMails_MD5_DTO.Parser.ParseFrom(_item.Value.VBytes);
             _evt5.eventType = _item.FieldIndex; _evt5.updateWay = _item.Way; _evt5.curs = _item.Curs;
             _evt5.updateObj = rewardMailDataMD5;
@@ -237,7 +237,7 @@ namespace Chiji.cache.proxy_model
             _evt5.Release();
           break;
           case 26008:
-            var _evt6 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt6 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             rewardMailData = global::Io.Dranonix.ChijiProtocol.Pb.RewardMailsDTO.Parser.ParseFrom(_item.Value.VBytes);
             _evt6.eventType = _item.FieldIndex; _evt6.updateWay = _item.Way; _evt6.curs = _item.Curs;
             _evt6.updateObj = rewardMailData;
@@ -245,7 +245,7 @@ namespace Chiji.cache.proxy_model
             _evt6.Release();
           break;
           case 26009:
-            var _evt7 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt7 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             notGainedRewardMails = global::Io.Dranonix.ChijiProtocol.Pb.NotGainRewardMailsDTO.Parser.ParseFrom(_item.Value.VBytes);
             _evt7.eventType = _item.FieldIndex; _evt7.updateWay = _item.Way; _evt7.curs = _item.Curs;
             _evt7.updateObj = notGainedRewardMails;
@@ -253,7 +253,7 @@ namespace Chiji.cache.proxy_model
             _evt7.Release();
           break;
           case 26010:
-            var _evt8 = Chiji.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
+            var _evt8 = Chiji.resources.Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(SmartPoolKey.PROXY_MODEL_UPDATE_EVENT, 4);
             mailGainTrigger = global::Io.Dranonix.ChijiProtocol.Pb.GoodsExchangePackDTO.Parser.ParseFrom(_item.Value.VBytes);
             _evt8.eventType = _item.FieldIndex; _evt8.updateWay = _item.Way; _evt8.curs = _item.Curs;
             _evt8.updateObj = mailGainTrigger;

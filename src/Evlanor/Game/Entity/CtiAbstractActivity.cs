@@ -1,9 +1,8 @@
-using ClientServiceLib;
 using UnityEngine;
-using Evlanor.Game.Player;
-using Evlanor.Network;
-using Evlanor.Gameplay.Utilities;
-namespace Evlanor.Game.Entity
+using Chiji.Game.Player;
+using Chiji.Network;
+using Chiji.Gameplay.Utilities;
+namespace Chiji.Game.Entity
 {
     public abstract class CtiAbstractActivity : IEntityActivity, IClientTickable, ISnapshotable
     {
@@ -247,7 +246,7 @@ namespace Evlanor.Game.Entity
             if (m_master == null) { return; }
 
             if (player.playerState == EPlayerState.E_PLAYER_ST_DEAD) { return; }
-            if (player.gameState == EPlayerGameState.PlayerPlaying) { return; }
+            if (player.gameState == EPlayerGameState.E_GAME_PLAYER_ST_DEATH_DESTROY) { return; }
 
             if (m_master.cachedTrans != null)
             {
@@ -265,7 +264,7 @@ namespace Evlanor.Game.Entity
             if (m_master == null) { return; }
 
             if (player.playerState == EPlayerState.E_PLAYER_ST_DEAD) { return; }
-            if (player.gameState == EPlayerGameState.PlayerPlaying) { return; }
+            if (player.gameState == EPlayerGameState.E_GAME_PLAYER_ST_DEATH_DESTROY) { return; }
 
             if (m_master != null && m_master.cachedTrans != null)
             {

@@ -1,14 +1,13 @@
 using System;
 
-using Evlanor.Game.Action;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Weapon;
-using Evlanor.Game.Player;
-using Evlanor.Network;
+using Chiji.Game.Entity;
+using Chiji.Game.Weapon;
+using Chiji.Game.Player;
+using Chiji.Network;
 
-using Evlanor.Gameplay.Utilities;
+using Chiji.Gameplay.Utilities;
 
-namespace Evlanor.Game.Entity
+namespace Chiji.Game.Entity
 {
     public class CtiEquipState : CtiEntityState
     {

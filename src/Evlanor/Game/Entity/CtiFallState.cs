@@ -1,13 +1,11 @@
 using System;
 
-using Evlanor.Game.Action;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Weapon;
-using Evlanor.Game.Gameplay;
+using Chiji.Game.Entity;
+using Chiji.Game.Weapon;
 
-using Evlanor.Gameplay.Utilities;
+using Chiji.Gameplay.Utilities;
 
-namespace Evlanor.Game.Entity
+namespace Chiji.Game.Entity
 {
     public class CtiFallState : CtiEntityState
     {

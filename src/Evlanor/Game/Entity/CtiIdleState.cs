@@ -1,4 +1,4 @@
-namespace Evlanor.Game.Entity
+namespace Chiji.Game.Entity
 {
     public class CtiIdleState : CtiEntityState
     {

@@ -1,12 +1,10 @@
 using System;
 
-using Evlanor.Game.Action;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Weapon;
-using Evlanor.Game.Gameplay;
+using Chiji.Game.Entity;
+using Chiji.Game.Weapon;
 
 
-namespace Evlanor.Game.Entity
+namespace Chiji.Game.Entity
 {
     public class CtiJumpState : CtiEntityState
     {

@@ -1,11 +1,9 @@
-using Evlanor.Game.Action;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Weapon;
-using Evlanor.Game.Gameplay;
-using Evlanor.Game.Player;
+using Chiji.Game.Entity;
+using Chiji.Game.Weapon;
+using Chiji.Game.Player;
 
 
-namespace Evlanor.Game.Entity
+namespace Chiji.Game.Entity
 {
     public class CtiMoveState : CtiEntityState
     {

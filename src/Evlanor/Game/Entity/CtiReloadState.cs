@@ -1,16 +1,13 @@
 using System;
 
-using Evlanor.Game.Component;
-using Evlanor.Game.Action;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Weapon;
-using Evlanor.Db.Loader;
-using Evlanor.Network;
+using Chiji.Game.Entity;
+using Chiji.Game.Weapon;
+using Chiji.Network;
 
-using Evlanor.Game.Player;
-using Evlanor.Gameplay.Utilities;
+using Chiji.Game.Player;
+using Chiji.Gameplay.Utilities;
 
-namespace Evlanor.Game.Entity
+namespace Chiji.Game.Entity
 {
     public class CtiReloadState : CtiEntityState
     {
@@ -27,7 +24,7 @@ namespace Evlanor.Game.Entity
             Singleton<EventManager>.instance.RegisterListener<int, int>(EventID.Weapon_Reload, OnWeaponReload);
 
 
-            Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23012]
+            Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[23012]
                 .BubbleEventHandler += OnReloadACK;
         }
 
@@ -35,7 +32,7 @@ namespace Evlanor.Game.Entity
         {
             Singleton<EventManager>.instance.RemoveListener<int, int>(EventID.Weapon_Reload, OnWeaponReload);
 
-            Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[23012]
+            Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[23012]
                 .BubbleEventHandler -= OnReloadACK;
         }
 

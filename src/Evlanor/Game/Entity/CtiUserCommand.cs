@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Evlanor.Game.Entity
+namespace Chiji.Game.Entity
 {
     public class CtiShootTarget : AbstractSmartObj
     {

@@ -1,8 +1,8 @@
 using UnityEngine;
 using com.ootii.Actors;
-using Evlanor.Game.Entity;
+using Chiji.Game.Entity;
 
-namespace Evlanor.Game.Player
+namespace Chiji.Game.Player
 {
     public class ActionPoint : MonoBehaviour
     {

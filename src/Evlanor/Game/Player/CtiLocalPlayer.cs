@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Evlanor.Game.Player
+namespace Chiji.Game.Player
 {
 	public class CtiLocalPlayer : CtiAbstractPlayer
 	{
@@ -16,11 +16,11 @@ namespace Evlanor.Game.Player
 			return true;
 		}
 						
-		public override Evlanor.Game.Entity.SyncEntityState syncState
+		public override Chiji.Game.Entity.SyncEntityState syncState
 		{
 			get
 			{
-				return Evlanor.Game.Entity.SyncEntityState.e_Local_Entity;
+				return Chiji.Game.Entity.SyncEntityState.e_Local_Entity;
 			}
 			set{}
 		}
@@ -46,12 +46,12 @@ namespace Evlanor.Game.Player
 			set{}
 		}
 
-		protected override Evlanor.Game.Entity.IEntityActivity CreateActivity()
+		protected override Chiji.Game.Entity.IEntityActivity CreateActivity()
 		{
 			return new CtiTPCPlayerActivity(this);
 		}
 
-		protected override Evlanor.Game.Entity.IEntityDataSheet CreateDataSheet()
+		protected override Chiji.Game.Entity.IEntityDataSheet CreateDataSheet()
 		{
 			return new CtiPlayerData(this);
 		}
@@ -68,7 +68,7 @@ namespace Evlanor.Game.Player
 		}
 
 
-		protected override Evlanor.Game.Entity.IEntityTargeting CreateTargeting()
+		protected override Chiji.Game.Entity.IEntityTargeting CreateTargeting()
 		{
 			return new CtiSimpleTargeting(this);
 		}
@@ -111,7 +111,7 @@ namespace Evlanor.Game.Player
 		}
 
 		// override
-	    public override void Attach(Transform trans, Evlanor.Game.Entity.EntityAttachableData attachData=null)
+	    public override void Attach(Transform trans, Chiji.Game.Entity.EntityAttachableData attachData=null)
 	    {
 			if (attachData != null)
 			{
@@ -133,14 +133,14 @@ namespace Evlanor.Game.Player
 				m_entityActivity = CreateActivity();
 				m_entityTargeting = CreateTargeting();
 				m_entityAttachPoint = CreateEntityAttachPoint();
-				m_colliders = new Evlanor.Game.Entity.CtiCollider[3];
+				m_colliders = new Chiji.Game.Entity.CtiCollider[3];
 				
 				GameObjectInventory inventory = trans.GetComponent<GameObjectInventory>();
 				if (inventory != null)
 				{
 					for (int i = 0; i < m_colliders.Length; ++i)
 					{
-						m_colliders[i] = inventory.AddComponent<Evlanor.Game.Entity.CtiCollider>((int)i);
+						m_colliders[i] = inventory.AddComponent<Chiji.Game.Entity.CtiCollider>((int)i);
 						m_colliders[i].Attach(this, (EEntityColliderType)i);
 					}
 				}	

@@ -1,6 +1,6 @@
 using System;
 
-namespace Evlanor.Game.Player
+namespace Chiji.Game.Player
 {
 	public class CtiPlayerHandle
 	{
@@ -37,7 +37,7 @@ namespace Evlanor.Game.Player
 		}
 
 		// get the player activity instance
-		public Evlanor.Game.Entity.IEntityActivity entityActivity
+		public Chiji.Game.Entity.IEntityActivity entityActivity
 		{
 			get { return (m_playerEnt != null) ? m_playerEnt.entityActivity : null;}
 		}

@@ -1,7 +1,7 @@
 using UnityEngine;
-using Evlanor.Game.Entity;
+using Chiji.Game.Entity;
 
-namespace Evlanor.Game.Player
+namespace Chiji.Game.Player
 {
     public class CtiRemotePlayer : CtiAbstractPlayer
     {

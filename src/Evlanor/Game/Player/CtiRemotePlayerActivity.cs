@@ -1,12 +1,11 @@
 using UnityEngine;
-using Evlanor;
-using Evlanor.Util;
+using Chiji;
+using Chiji.Util;
 using DG.Tweening;
-using Evlanor.Network;
-using Evlanor.Game.Entity;
-using Evlanor.Game.Controller;
+using Chiji.Network;
+using Chiji.Game.Entity;
 
-namespace Evlanor.Game.Player
+namespace Chiji.Game.Player
 {
 	public class CtiRemotePlayerActivity : CtiAbstractActivity
 	{
@@ -42,7 +41,7 @@ namespace Evlanor.Game.Player
 		public override ActionID Ride_AbilityStopped (int to_outside)
 		{
 			ActionID res = base.Ride_AbilityStopped (to_outside);
-			if(res == ActionID.Start)
+			if(res == ActionID.None)
 			{
 				master.playerController.Transform.parent = null;
 				master.playerController.Transform.localScale = Vector3.one;
@@ -228,7 +227,7 @@ namespace Evlanor.Game.Player
 		{
 			if(player.playerState == EPlayerState.E_PLAYER_ST_NONE) return;
 			if(IsSteer) return;
-			if(player.gameState == EGamePlayState.E_GAMEPLAY_ST_NONE) return;
+			if(player.gameState == EPlayerGameState.E_PLAYER_GS_NOT_SPAWNED) return;
 			if(!CtiAsyncClient.c_client_trusted)
 			{
 				FrameTick_Normally (deltaTime);
@@ -283,9 +282,9 @@ namespace Evlanor.Game.Player
 			base.Suicide ();
 			m_currentVelocity = Vector3.zero;
 		}
-		Evlanor.Util.compressed_quaternion c_quat = new Evlanor.Util.compressed_quaternion ();
-		Evlanor.Util.compressed_linear_velocity c_vel = new Evlanor.Util.compressed_linear_velocity ();
-		Evlanor.Util.compressed_64bit_postion c_pos = new Evlanor.Util.compressed_64bit_postion ();
+		Chiji.Util.compressed_quaternion c_quat = new Chiji.Util.compressed_quaternion ();
+		Chiji.Util.compressed_linear_velocity c_vel = new Chiji.Util.compressed_linear_velocity ();
+		Chiji.Util.compressed_64bit_postion c_pos = new Chiji.Util.compressed_64bit_postion ();
 		bool _initalSnapShot = true;
 	}
 }

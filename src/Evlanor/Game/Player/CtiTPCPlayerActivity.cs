@@ -1,13 +1,12 @@
 using UnityEngine;
 using com.ootii.Actors;
-using Evlanor.Game.Entity;
-using Evlanor.Network;
-using Evlanor.Util;
-using Evlanor.Sound;
-using Evlanor.Gameplay.Utilities;
-using Evlanor.Game.Module;
+using Chiji.Game.Entity;
+using Chiji.Network;
+using Chiji.Util;
+using Chiji.Sound;
+using Chiji.Gameplay.Utilities;
 
-namespace Evlanor.Game.Player
+namespace Chiji.Game.Player
 {
     public class CtiTPCPlayerActivity : CtiAbstractActivity
     {

@@ -1,33 +1,30 @@
 using UnityEngine;
 
-using Evlanor.Network;
-using Evlanor.cache.proxy_model;
-using Evlanor.Game.Player;
-using Evlanor.Game.LBS;
-using Evlanor.Game.Common;
-using Evlanor.Game.Entity.Benefit;
-using Evlanor.Gameplay.Utilities;
-using Evlanor.Util;
+using Chiji.Network;
+using Chiji.cache.proxy_model;
+using Chiji.Game.Player;
+using Chiji.Gameplay.Utilities;
+using Chiji.Util;
 
 
-namespace Evlanor.Game.Weapon
+namespace Chiji.Game.Weapon
 {
-    public class CtiVehicleWeaponModule : Evlanor.Game.Entity.CtiAbstractWeaponSystem
+    public class CtiVehicleWeaponModule : Chiji.Game.Entity.CtiAbstractWeaponSystem
     {
-        public CtiVehicleWeaponModule(Evlanor.Game.Entity.IEntity owner) : base(owner) { }
+        public CtiVehicleWeaponModule(Chiji.Game.Entity.IEntity owner) : base(owner) { }
 
         public override void Refresh() {}
 
         protected override void OnInitialize()
         {
-            Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[22127].BubbleEventHandler += OnShootNotify;
-            Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[22128].BubbleEventHandler += OnCurrentWeaponChanged;
+            Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[22127].BubbleEventHandler += OnShootNotify;
+            Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[22128].BubbleEventHandler += OnCurrentWeaponChanged;
         }
 
         public override void Release()
         {
-            Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[22127].BubbleEventHandler -= OnShootNotify;
-            Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().eventHandlers[22128].BubbleEventHandler -= OnCurrentWeaponChanged; 
+            Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[22127].BubbleEventHandler -= OnShootNotify;
+            Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[22128].BubbleEventHandler -= OnCurrentWeaponChanged; 
         }
 
         void OnCurrentWeaponChanged(ProxyModelUpdateEvent e)
@@ -48,11 +45,11 @@ namespace Evlanor.Game.Weapon
 
         void OnActiveWeaponChangedNotf()
         {
-            Singleton<Evlanor.Gameplay.Utilities.EventManager>.instance.BroadCast<int>(EventID.Titan_Weapon_Update, master.entityUid);
+            Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.BroadCast<int>(EventID.Titan_Weapon_Update, master.entityUid);
         }
 
         
-        void OnShootNotify(Evlanor.Network.ProxyModelUpdateEvent e)
+        void OnShootNotify(Chiji.Network.ProxyModelUpdateEvent e)
         {
             int titanId = e.curs[0];
 
@@ -60,7 +57,7 @@ namespace Evlanor.Game.Weapon
             {
                 int playerId = Singleton<CtiPlayerManager>.instance.HostPlayerID;
                 
-                FightScenePM proxyModel = Singleton<ProxyModelManager>.instance.evlanorProxyModelHandler().FightScenePM();
+                FightScenePM proxyModel = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM();
 
                 RemoteFightPlayerPM remoteFightPlayerPM = null;
 

@@ -1,6 +1,5 @@
-using Evlanor.Editor.Config;
 
-namespace Evlanor.Game.Weapon
+namespace Chiji.Game.Weapon
 {
    public class ItemData : ISerialize
    {

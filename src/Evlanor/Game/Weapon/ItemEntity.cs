@@ -1,9 +1,8 @@
-using Evlanor.Game.Entity;
-using Evlanor.Game.Player;
-using Evlanor.Editor.Config;
+using Chiji.Game.Entity;
+using Chiji.Game.Player;
 using UnityEngine;
 
-namespace Evlanor.Game.Weapon
+namespace Chiji.Game.Weapon
 {
    public class ItemEntity : IItemInterface, IClientTickable
    {
@@ -24,7 +23,7 @@ namespace Evlanor.Game.Weapon
 
       public int miRid = -1;
 
-      public virtual bool ProcessEvent(Evlanor.Network.CtiClientEvent e)
+      public virtual bool ProcessEvent(Chiji.Network.CtiClientEvent e)
       {
          return true;
       }

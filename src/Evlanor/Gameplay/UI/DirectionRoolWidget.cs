@@ -2,11 +2,9 @@ using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Evlanor.ConfigData;
-using Evlanor.Util;
-using Evlanor.Game;
-using Evlanor.Game.Player.Actions;
-using Evlanor.Game.Wind;
+using Chiji.Util;
+using Chiji.Game;
+using Chiji.Gameplay.Utilities;
 
 public class DirectionRoolContext{
 	public float dir;
@@ -16,7 +14,7 @@ public class DirectionRoolContext{
 	public Quaternion inverseRotation;
 }
 
-namespace Evlanor.Gameplay.UI
+namespace Chiji.Gameplay.UI
 {
 	public class DirectionRoolWidget : UIComponent
 	{
@@ -153,7 +151,7 @@ namespace Evlanor.Gameplay.UI
 			public void Set(int degree, string str = ""){
 				this.degree = degree;
 				if(string.IsNullOrEmpty(str))
-					degText.text = Singleton<Evlanor.Gameplay.Utilities.NumericStringManager>.instance.GetNumber(degree);
+					degText.text = Singleton<Chiji.Gameplay.Utilities.NumericStringManager>.instance.GetNumber(degree);
 				else
 					degText.text = str;
 			}
@@ -172,7 +170,7 @@ namespace Evlanor.Gameplay.UI
 			Vector3 angle = myEntity.cachedTrans.eulerAngles;
 
 			//如果在坐飞机且拿到了飞机对象，则用飞机的对象计算，而不是玩家自己
-			if(myEntity.gameState == EPlayerGameState.InHelicopter && 
+			if(myEntity.gameState == Chiji.Game.Player.EPlayerGameState.E_PLAYER_GS_NOT_SPAWNED && 
 				CtiGameplayFramework.instance.m_airplane != null &&
 				CtiGameplayFramework.instance.m_airplane.transform != null)
 			{

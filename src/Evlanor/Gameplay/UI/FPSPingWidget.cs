@@ -1,13 +1,10 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Evlanor.ConfigData;
-using Evlanor.Util;
-using Evlanor.Game;
-using Evlanor.Game.Player.Actions;
-using Evlanor.Game.Wind;
-using Evlanor.Network;
-namespace Evlanor.Gameplay.UI
+using Chiji.Util;
+using Chiji.Game;
+using Chiji.Network;
+namespace Chiji.Gameplay.UI
 {
 	public class FPSPingWidget : UIComponent
 	{
@@ -44,13 +41,13 @@ namespace Evlanor.Gameplay.UI
 
 			if (curTime > updateInterval){
 				sfFPS = (int)accum / frames;
-				fpsText.text = Singleton<Evlanor.Gameplay.Utilities.NumericStringManager>.instance.GetNumber(sfFPS);
+				fpsText.text = Singleton<Chiji.Gameplay.Utilities.NumericStringManager>.instance.GetNumber(sfFPS);
 				curTime -= updateInterval;
 				accum = 0;
 				frames = 0;
 			}
 
-			pingText.text = Singleton<Evlanor.Gameplay.Utilities.NumericStringManager>.instance.GetNumber(Mathf.Min(CtiBaseNetworkClient<CtiAsyncClient>.instance.ping,1000));
+			pingText.text = Singleton<Chiji.Gameplay.Utilities.NumericStringManager>.instance.GetNumber(Mathf.Min(CtiBaseNetworkClient<CtiAsyncClient>.instance.ping,1000));
 
 		}
 	}

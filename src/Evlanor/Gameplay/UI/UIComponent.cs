@@ -1,9 +1,8 @@
 using System;
 using UnityEngine;
-using HandLanguage;
 using UnityEngine.UI;
 
-namespace Evlanor.Gameplay.UI {
+namespace Chiji.Gameplay.UI {
 	/// <summary>
 	/// UICell 基类
 	/// </summary>

@@ -7,5 +7,6 @@ namespace io.dranonix.chiji_protocol
         MATCH,
         LOADING,
         FIGHT,
+        PVP_LOBBY,
     };
 }

@@ -110,6 +110,46 @@ namespace Io.Dranonix.ChijiProtocol.Pb {
     [pbr::OriginalName("REFINE_HAT")] RefineHat = 1306,
     [pbr::OriginalName("OPEN_REFINE_BAG_UI")] OpenRefineBagUi = 1307,
     [pbr::OriginalName("REFINE_BAG")] RefineBag = 1308,
+    [pbr::OriginalName("SETTLEMENT_DATA", PreferredAlias = false)] SettlementData = 1007,
+    [pbr::OriginalName("ENTER_GUIDE_POLLUTION_PAGE", PreferredAlias = false)] EnterGuidePollutionPage = 1070,
+    [pbr::OriginalName("ENTER_SYSTEM_SETTING_PAGE", PreferredAlias = false)] EnterSystemSettingPage = 1071,
+    [pbr::OriginalName("ENTER_FRIEND_PAGE", PreferredAlias = false)] EnterFriendPage = 1072,
+    [pbr::OriginalName("ENTER_CAREER_PAGE", PreferredAlias = false)] EnterCareerPage = 1073,
+    [pbr::OriginalName("ADD_FRIEND", PreferredAlias = false)] AddFriend = 1075,
+    [pbr::OriginalName("ADD_FRIEND_FROM_VIEWING", PreferredAlias = false)] AddFriendFromViewing = 1076,
+    [pbr::OriginalName("ADD_FRIEND_FORM_SETTLEMENT", PreferredAlias = false)] AddFriendFormSettlement = 1077,
+    [pbr::OriginalName("ENTER_MAIL_PAGE", PreferredAlias = false)] EnterMailPage = 1084,
+    [pbr::OriginalName("ENTER_HELP_PAGE", PreferredAlias = false)] EnterHelpPage = 1079,
+    [pbr::OriginalName("ENTER_ERROR_REPORT_PAGE", PreferredAlias = false)] EnterErrorReportPage = 1080,
+    [pbr::OriginalName("ENTER_RECHARGE_PAGE", PreferredAlias = false)] EnterRechargePage = 1081,
+    [pbr::OriginalName("ENTER_RECHARGE_PAGE_WITHOUT_ENOUGH_CURRENCY", PreferredAlias = false)] EnterRechargePageWithoutEnoughCurrency = 1082,
+    [pbr::OriginalName("CLICK_HAT_MALL_TAB", PreferredAlias = false)] ClickHatMallTab = 1091,
+    [pbr::OriginalName("CLICK_BACKPACK_MALL_TAB", PreferredAlias = false)] ClickBackpackMallTab = 1090,
+    [pbr::OriginalName("CLICK_TOOL_TAB", PreferredAlias = false)] ClickToolTab = 1096,
+    [pbr::OriginalName("CLICK_NORMAL_GIFT_WITHDRAW_MONEY_BTN", PreferredAlias = false)] ClickNormalGiftWithdrawMoneyBtn = 1301,
+    [pbr::OriginalName("CLICK_ADVANCED_GIFT_WITHDRAW_MONEY_BTN", PreferredAlias = false)] ClickAdvancedGiftWithdrawMoneyBtn = 1302,
+    [pbr::OriginalName("CLICK_MADE_HAT_PIECE_BTN", PreferredAlias = false)] ClickMadeHatPieceBtn = 1303,
+    [pbr::OriginalName("CLICK_MADE_BAGPACK_PIECE_BTN", PreferredAlias = false)] ClickMadeBagpackPieceBtn = 1304,
+    [pbr::OriginalName("ENTER_HAT_MAKE_PAGE", PreferredAlias = false)] EnterHatMakePage = 1305,
+    [pbr::OriginalName("ENTER_BAGPACK_MAKE_PAGE", PreferredAlias = false)] EnterBagpackMakePage = 1307,
+    [pbr::OriginalName("CLICK_HAT_MAKE_BTN", PreferredAlias = false)] ClickHatMakeBtn = 1306,
+    [pbr::OriginalName("CLICK_BAGPACK_MAKE_BTN", PreferredAlias = false)] ClickBagpackMakeBtn = 1308,
+    [pbr::OriginalName("NEWBIE_GUIDE_TEACHING_START", PreferredAlias = false)] NewbieGuideTeachingStart = 1067,
+    [pbr::OriginalName("NEWBIE_GUIDE_TEACHING_END", PreferredAlias = false)] NewbieGuideTeachingEnd = 1068,
+    [pbr::OriginalName("ENTER_GUIDE_MAP_CONFIRM", PreferredAlias = false)] EnterGuideMapConfirm = 1085,
+    [pbr::OriginalName("ENTER_GUIDE_MAP_CANCEL", PreferredAlias = false)] EnterGuideMapCancel = 1086,
+    [pbr::OriginalName("ENTER_GUIDE_MAP_CANCEL_FOR_SURE", PreferredAlias = false)] EnterGuideMapCancelForSure = 1087,
+    [pbr::OriginalName("UPGRADE_PLAYER_ACCOUNT", PreferredAlias = false)] UpgradePlayerAccount = 1092,
+    [pbr::OriginalName("TI_X", PreferredAlias = false)] TiX = 1093,
+    [pbr::OriginalName("JIE_TI_X", PreferredAlias = false)] JieTiX = 1094,
+    [pbr::OriginalName("JIAO_K_H", PreferredAlias = false)] JiaoKH = 1095,
+    [pbr::OriginalName("RECONNECT_CANCEL", PreferredAlias = false)] ReconnectCancel = 1037,
+    [pbr::OriginalName("RECONNECT_LEAVE_FIGHT", PreferredAlias = false)] ReconnectLeaveFight = 1035,
+    [pbr::OriginalName("BACK_TO_LOBBY", PreferredAlias = false)] BackToLobby = 1036,
+    [pbr::OriginalName("TOTAL_TIME_120", PreferredAlias = false)] TotalTime120 = 1049,
+    [pbr::OriginalName("TOTAL_TIME_285", PreferredAlias = false)] TotalTime285 = 1050,
+    [pbr::OriginalName("TOTAL_TIME_540", PreferredAlias = false)] TotalTime540 = 1051,
+    [pbr::OriginalName("TOTAL_TIME_650", PreferredAlias = false)] TotalTime650 = 1052,
   }
 
   /// <summary>
@@ -163,6 +203,7 @@ namespace Io.Dranonix.ChijiProtocol.Pb {
     [pbr::OriginalName("NEWBIE_GUIDE")] NewbieGuide = 5,
     [pbr::OriginalName("LOCAL_TESTSCENE")] LocalTestscene = 6,
     [pbr::OriginalName("TITAN")] Titan = 7,
+    [pbr::OriginalName("CLONE_SELF_BATTLE")] CloneSelfBattle = 8,
   }
 
   /// <summary>
@@ -171,6 +212,7 @@ namespace Io.Dranonix.ChijiProtocol.Pb {
   public enum GameServiceStatus {
     [pbr::OriginalName("OPEN")] Open = 0,
     [pbr::OriginalName("MAINTAIN")] Maintain = 1,
+    [pbr::OriginalName("RUNNING", PreferredAlias = false)] Running = 0,
   }
 
   /// <summary>
@@ -260,6 +302,7 @@ namespace Io.Dranonix.ChijiProtocol.Pb {
     [pbr::OriginalName("VEHICLE_HIT")] VehicleHit = 7,
     [pbr::OriginalName("VEHICLE_LEAVE")] VehicleLeave = 8,
     [pbr::OriginalName("VEHICLE_CRASH")] VehicleCrash = 9,
+    [pbr::OriginalName("NORMAL", PreferredAlias = false)] Normal = 0,
   }
 
   /// <summary>
@@ -307,6 +350,7 @@ namespace Io.Dranonix.ChijiProtocol.Pb {
     [pbr::OriginalName("BOTH")] Both = 0,
     [pbr::OriginalName("IN_FIGHT")] InFight = 1,
     [pbr::OriginalName("OUT_FIGHT")] OutFight = 2,
+    [pbr::OriginalName("ALL", PreferredAlias = false)] All = 0,
   }
 
   /// <summary>

@@ -1,0 +1,352 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+using UnityEngine;
+
+/// <summary>
+/// 视图文件（Views/views.json）：没有预制时，给出代码会数数或按名字查找的子物体，
+/// 以及预制上序列化的配置值。
+/// "widgets": 键为控件路径的末尾几段，每段是物体名或该物体上控件脚本的类名（"SignPanel/GridRoot"），
+///   单段的键也可以是将要添加的控件脚本类名（"MultiToggle"），
+///   值可含 "count"（子物体个数，名为 "0".."n-1"）或 "names"（子物体名），
+///   "components"（每个子物体上添加的组件类名）、"configs"（本物体上的组件及其字段值）。
+/// "prefabs": 键为资源路径，值为该预制上的组件及其字段值（"BattleMapConfig"）。
+/// </summary>
+public static class UIView
+{
+    public const string ViewFile = "Views/views.json";
+
+    private class WidgetShape
+    {
+        public string key;
+        public string[] keySegments;
+        public int count = -1;
+        public string[] names;
+        public string[] components;
+        public JsonElement configs;
+    }
+
+    private static List<WidgetShape> widgetShapes;
+    private static Dictionary<string, JsonElement> prefabConfigs;
+    private static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
+
+    private static void Load()
+    {
+        if (widgetShapes != null)
+        {
+            return;
+        }
+        widgetShapes = new List<WidgetShape>();
+        prefabConfigs = new Dictionary<string, JsonElement>();
+
+        string file = FindViewFile();
+        if (file == null)
+        {
+            Debug.LogError("UIView: view file not found: " + ViewFile);
+            return;
+        }
+        JsonDocumentOptions options = new JsonDocumentOptions();
+        options.CommentHandling = JsonCommentHandling.Skip;
+        options.AllowTrailingCommas = true;
+        JsonElement root = JsonDocument.Parse(File.ReadAllText(file), options).RootElement;
+
+        JsonElement widgets;
+        if (root.TryGetProperty("widgets", out widgets))
+        {
+            foreach (JsonProperty property in widgets.EnumerateObject())
+            {
+                WidgetShape shape = new WidgetShape();
+                shape.key = property.Name;
+                shape.keySegments = property.Name.Split('/');
+                JsonElement value = property.Value;
+                JsonElement element;
+                if (value.TryGetProperty("count", out element))
+                {
+                    shape.count = element.GetInt32();
+                }
+                if (value.TryGetProperty("names", out element))
+                {
+                    shape.names = ReadStrings(element);
+                }
+                if (value.TryGetProperty("components", out element))
+                {
+                    shape.components = ReadStrings(element);
+                }
+                if (value.TryGetProperty("configs", out element))
+                {
+                    shape.configs = element;
+                }
+                widgetShapes.Add(shape);
+            }
+        }
+
+        JsonElement prefabs;
+        if (root.TryGetProperty("prefabs", out prefabs))
+        {
+            foreach (JsonProperty property in prefabs.EnumerateObject())
+            {
+                prefabConfigs[property.Name] = property.Value;
+            }
+        }
+    }
+
+    private static string FindViewFile()
+    {
+        string[] dirs = new string[]
+        {
+            AppContext.BaseDirectory,
+            Path.GetDirectoryName(typeof(UIView).Assembly.Location),
+        };
+        for (int i = 0; i < dirs.Length; i++)
+        {
+            if (string.IsNullOrEmpty(dirs[i]))
+            {
+                continue;
+            }
+            string file = Path.Combine(dirs[i], ViewFile);
+            if (File.Exists(file))
+            {
+                return file;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// 按物体在界面中的路径与名字整形（物体刚创建时）
+    /// </summary>
+    public static void Shape(GameObject go)
+    {
+        Load();
+        List<GameObject> path = null;
+        for (int i = 0; i < widgetShapes.Count; i++)
+        {
+            WidgetShape shape = widgetShapes[i];
+            if (shape.keySegments.Length == 1)
+            {
+                if (go.name == shape.key)
+                {
+                    Apply(go, shape);
+                }
+                continue;
+            }
+            if (path == null)
+            {
+                path = PathOf(go);
+            }
+            if (EndsWith(path, shape.keySegments))
+            {
+                Apply(go, shape);
+            }
+        }
+    }
+
+    /// <summary>
+    /// 按将要放在物体上的控件脚本类型（及其基类）整形
+    /// </summary>
+    public static void Shape(GameObject go, Type type)
+    {
+        Load();
+        // 基类在前，派生类的设置覆盖基类
+        List<string> names = new List<string>();
+        for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+        {
+            names.Insert(0, TypeName(t));
+        }
+        for (int n = 0; n < names.Count; n++)
+        {
+            for (int i = 0; i < widgetShapes.Count; i++)
+            {
+                if (widgetShapes[i].keySegments.Length == 1 && widgetShapes[i].key == names[n])
+                {
+                    Apply(go, widgetShapes[i]);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// 给加载出的占位预制加上视图文件为该资源路径给出的序列化组件
+    /// </summary>
+    public static void DressPrefab(string path, GameObject prefab)
+    {
+        Load();
+        JsonElement configs;
+        if (prefab != null && path != null && prefabConfigs.TryGetValue(path, out configs))
+        {
+            SetConfigs(prefab, configs);
+        }
+    }
+
+    private static void Apply(GameObject go, WidgetShape shape)
+    {
+        GameObjectInventory inventory = go.GetComponent<GameObjectInventory>();
+        if (inventory == null)
+        {
+            inventory = go.AddComponent<GameObjectInventory>();
+        }
+        if (inventory.appliedShapes.Contains(shape.key))
+        {
+            return;
+        }
+        inventory.appliedShapes.Add(shape.key);
+
+        int count = shape.names != null ? shape.names.Length : shape.count;
+        if (count >= 0)
+        {
+            if (shape.names != null)
+            {
+                inventory.shapeNames = shape.names;
+            }
+            inventory.shapeCount = Math.Max(inventory.shapeCount, count);
+            for (int i = 0; i < count; i++)
+            {
+                string childName = shape.names != null ? shape.names[i] : i.ToString();
+                Transform child = go.transform.Find(childName);
+                GameObject childObj = child != null ? child.gameObject : inventory.CreateChild(childName);
+                if (shape.components != null)
+                {
+                    for (int j = 0; j < shape.components.Length; j++)
+                    {
+                        Type componentType = FindType(shape.components[j]);
+                        if (componentType != null && childObj.GetComponent(componentType) == null)
+                        {
+                            childObj.AddComponent(componentType);
+                        }
+                    }
+                }
+            }
+        }
+        if (shape.configs.ValueKind == JsonValueKind.Object)
+        {
+            SetConfigs(go, shape.configs);
+        }
+    }
+
+    private static void SetConfigs(GameObject go, JsonElement configs)
+    {
+        foreach (JsonProperty config in configs.EnumerateObject())
+        {
+            Type componentType = FindType(config.Name);
+            if (componentType == null)
+            {
+                Debug.LogError("UIView: unknown component " + config.Name);
+                continue;
+            }
+            Component component = go.GetComponent(componentType);
+            if (component == null)
+            {
+                component = go.AddComponent(componentType);
+            }
+            foreach (JsonProperty value in config.Value.EnumerateObject())
+            {
+                FieldInfo field = componentType.GetField(value.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+                if (field == null)
+                {
+                    Debug.LogError("UIView: unknown field " + config.Name + "." + value.Name);
+                    continue;
+                }
+                field.SetValue(component, ReadValue(value.Value, field.FieldType));
+            }
+        }
+    }
+
+    private static object ReadValue(JsonElement value, Type type)
+    {
+        if (type == typeof(bool)) return value.GetBoolean();
+        if (type == typeof(int)) return value.GetInt32();
+        if (type == typeof(float)) return value.GetSingle();
+        if (type == typeof(string)) return value.GetString();
+        if (type == typeof(string[])) return ReadStrings(value);
+        if (type.IsEnum) return Enum.Parse(type, value.GetString());
+        if (type == typeof(Vector2)) return new Vector2(value[0].GetSingle(), value[1].GetSingle());
+        if (type == typeof(Vector3)) return new Vector3(value[0].GetSingle(), value[1].GetSingle(), value[2].GetSingle());
+        throw new NotSupportedException("UIView: field type " + type);
+    }
+
+    private static string[] ReadStrings(JsonElement array)
+    {
+        string[] result = new string[array.GetArrayLength()];
+        for (int i = 0; i < result.Length; i++)
+        {
+            result[i] = array[i].GetString();
+        }
+        return result;
+    }
+
+    private static List<GameObject> PathOf(GameObject go)
+    {
+        List<GameObject> path = new List<GameObject>();
+        for (Transform t = go.transform; t != null; t = t.parent)
+        {
+            path.Insert(0, t.gameObject);
+        }
+        return path;
+    }
+
+    // 路径的末尾几段与键相符：每段是物体名，或物体上某个控件脚本的类名
+    private static bool EndsWith(List<GameObject> path, string[] segments)
+    {
+        if (segments.Length > path.Count)
+        {
+            return false;
+        }
+        int offset = path.Count - segments.Length;
+        for (int i = 0; i < segments.Length; i++)
+        {
+            if (!SegmentMatches(path[offset + i], segments[i]))
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    private static bool SegmentMatches(GameObject go, string segment)
+    {
+        if (go.name == segment)
+        {
+            return true;
+        }
+        MonoBehaviour[] behaviours = go.GetComponents<MonoBehaviour>();
+        for (int i = 0; i < behaviours.Length; i++)
+        {
+            for (Type t = behaviours[i] != null ? behaviours[i].GetType() : null; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                if (TypeName(t) == segment)
+                {
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    private static string TypeName(Type t)
+    {
+        string name = t.Name;
+        int tick = name.IndexOf('`');
+        return tick >= 0 ? name.Substring(0, tick) : name;
+    }
+
+    private static Type FindType(string name)
+    {
+        Type type;
+        if (typeCache.TryGetValue(name, out type))
+        {
+            return type;
+        }
+        foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+        {
+            type = assembly.GetType(name, false);
+            if (type != null)
+            {
+                break;
+            }
+        }
+        typeCache[name] = type;
+        return type;
+    }
+}

@@ -1,0 +1,91 @@
+// The host's entry to the Unity engine stand-in: not a Unity API. Unity's player runs the frames, reads the
+// devices and shows the scene; here the host program (and the tests) do it through this class:
+//   EngineHost.Step(dt)            runs one frame of the player loop (Start, FixedUpdate at the fixed rate,
+//                                  Update, Invoke calls, coroutines, LateUpdate, end-of-frame coroutines,
+//                                  destruction, and scene loads requested in an earlier frame);
+//   EngineHost.GetRootGameObjects() lists the scene's root objects (to find the open windows);
+//   EngineHost.SetKey / SetMouseButton / SetMousePosition / SetAxis / SetTouches feed Input;
+//   EngineHost.Reset()             destroys every object and clears the clock, input, coroutines and scenes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        // ---- frames ----
+
+        // Runs one frame that advances the clock by deltaTime seconds of unscaled time.
+        public static void Step(float deltaTime) { PlayerLoopCore.Step(deltaTime); }
+
+        // The root GameObjects of the scene (objects kept by DontDestroyOnLoad included), in sibling order.
+        public static GameObject[] GetRootGameObjects()
+        {
+            var list = new List<GameObject>();
+            foreach (var t in PlayerLoopCore.Roots)
+                if (!t.m_GameObject.m_Destroyed) list.Add(t.m_GameObject);
+            return list.ToArray();
+        }
+
+        // Destroys every scene object at once and resets the clock, input, coroutines, invokes, scenes, the
+        // Resources cache, quitRequested and openedUrls (PlayerPrefs and the log settings stay).
+        public static void Reset() { PlayerLoopCore.Reset(); }
+
+        // ---- input ----
+
+        // Presses (down = true) or releases a key; GetKeyDown/GetKeyUp see it in the next frame.
+        public static void SetKey(KeyCode key, bool down) { Input.SetKey(key, down); }
+
+        // Presses or releases a mouse button (0 left, 1 right, 2 middle).
+        public static void SetMouseButton(int button, bool down) { Input.SetKey(KeyCode.Mouse0 + button, down); }
+
+        public static void SetMousePosition(Vector3 position) { Input.s_MousePosition = position; }
+
+        // Sets the value Input.GetAxis returns for that axis name until it is set again.
+        public static void SetAxis(string axisName, float value) { Input.SetAxis(axisName, value); }
+
+        // The touches Input reports during the next frame only (the host sends them again, with their new
+        // phases, for each frame a finger stays down).
+        public static void SetTouches(params Touch[] touches) { Input.SetTouches(touches); }
+
+        // ---- application ----
+
+        // Set by Application.Quit: the host ends the program when it sees it.
+        public static bool quitRequested { get; internal set; }
+
+        // The URLs that Application.OpenURL was asked to open, oldest first.
+        public static readonly List<string> openedUrls = new List<string>();
+
+        // Where Application.persistentDataPath points (default: the folder ".chiji" in the user's home).
+        public static string persistentDataPath
+        {
+            get { return Application.s_PersistentDataPath; }
+            set
+            {
+                Application.s_PersistentDataPath = value;
+                PlayerPrefs.Reload();
+            }
+        }
+
+        // What Application.internetReachability reports.
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        // ---- log ----
+
+        // Where Debug writes its messages (standard error by default; null for nowhere).
+        public static TextWriter logWriter { get; set; } = Console.Error;
+
+        // The least severe kind of message that is written: LogType.Log writes everything, LogType.Warning
+        // warnings and errors, LogType.Error errors and exceptions only.
+        public static LogType logLevel { get; set; } = LogType.Log;
+
+        // Raised for every message Debug receives (message, stack trace or "", type), written or not.
+        public static event Action<string, string, LogType> logMessageReceived;
+
+        internal static void RaiseLog(string message, string stackTrace, LogType type)
+        {
+            logMessageReceived?.Invoke(message, stackTrace, type);
+        }
+    }
+}
