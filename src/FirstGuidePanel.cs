@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using Chiji.Gameplay;
 using Chiji.Gameplay.Utilities;
 using Chiji.Gameplay.UI;
 

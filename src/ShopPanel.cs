@@ -565,21 +565,21 @@ public class ShopPanel : UIComponent
         RepeatedField<ShopItemDTO> list = ProxyModelManager.instance.chijiProxyModelHandler().ShopPM().shopData.Items;
         for (int i = 0; i < list.Count; ++i)
         {
-            ShopItem tempItem = null;
+            ShopItem tempItem = default;
             if (StaticDataManager.instance.ShopItemMap.TryGetValue(list[i].Rid, out tempItem))
             {
                 AddInfo(tempItem, list[i]);
             }
             else
             {
-                ShopSkill tempShopSkill = null;
+                ShopSkill tempShopSkill = default;
                 if (StaticDataManager.instance.getShopSkillMap().TryGetValue(list[i].Rid, out tempShopSkill))
                 {
                     AddInfo(tempShopSkill, list[i]);
                 }
                 else
                 {
-                    ShopAgent tempShopAgent = null;
+                    ShopAgent tempShopAgent = default;
                     if (StaticDataManager.instance.getShopAgentMap().TryGetValue(list[i].Rid, out tempShopAgent))
                     {
                         AddInfo(tempShopAgent, list[i]);
@@ -705,21 +705,21 @@ public class ShopPanel : UIComponent
             ShopItemInfo info;
             if (!infoMap.TryGetValue(index, out info))
             {
-                ShopItem tempItem = null;
+                ShopItem tempItem = default;
                 if (StaticDataManager.instance.ShopItemMap.TryGetValue(index, out tempItem))
                 {
                     info = AddInfo(tempItem, null);
                 }
                 else
                 {
-                    ShopSkill tempShopSkill = null;
+                    ShopSkill tempShopSkill = default;
                     if (StaticDataManager.instance.getShopSkillMap().TryGetValue(index, out tempShopSkill))
                     {
                         info = AddInfo(tempShopSkill, null);
                     }
                     else
                     {
-                        ShopAgent tempShopAgent = null;
+                        ShopAgent tempShopAgent = default;
                         if (StaticDataManager.instance.getShopAgentMap().TryGetValue(index, out tempShopAgent))
                         {
                             info = AddInfo(tempShopAgent, null);

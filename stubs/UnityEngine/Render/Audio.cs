@@ -23,9 +23,7 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public float spatialBlend { get; set; }
-        public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public bool playOnAwake { get; set; } = true;
 
         public bool isPlaying
         {

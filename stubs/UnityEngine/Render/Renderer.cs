@@ -66,7 +66,25 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
+        private Sprite m_Sprite;
+        private bool m_SpriteSet;
+
+        // The art of a sprite renderer that was never given one is missing: a blank sprite named after its object.
+        public Sprite sprite
+        {
+            get
+            {
+                if (!m_SpriteSet)
+                {
+                    m_Sprite = new Sprite();
+                    m_Sprite.name = name;
+                    m_SpriteSet = true;
+                }
+                return m_Sprite;
+            }
+            set { m_Sprite = value; m_SpriteSet = true; }
+        }
+
         public Color color { get; set; } = Color.white;
     }
 

@@ -64,6 +64,7 @@ namespace UnityEngine.EventSystems
             data.clickCount = 1;
             s_Data = data;
             s_Over = target;
+            RaycastGraphics(screenPosition);
             if (target == null) return;
 
             data.pointerEnter = target;
@@ -134,6 +135,20 @@ namespace UnityEngine.EventSystems
             s_Data = null;
             s_Over = null;
             return clicked;
+        }
+
+        // The raycast pass of Unity's graphic raycaster: every raycast-target image under the point is asked
+        // whether the point hits it (images may react to being touched there). The host has already named the
+        // target, so the answers do not change it.
+        private static void RaycastGraphics(Vector2 screenPosition)
+        {
+            foreach (UnityEngine.UI.Image image in Object.FindObjectsOfType<UnityEngine.UI.Image>())
+            {
+                if (!image.isActiveAndEnabled || !image.raycastTarget || image.rectTransform == null) continue;
+                if (!RectTransformUtility.RectangleContainsScreenPoint(image.rectTransform, screenPosition, null)) continue;
+                try { image.IsRaycastLocationValid(screenPosition, null); }
+                catch (System.Exception e) { Debug.LogException(e); }
+            }
         }
 
         private static List<GameObject> SelfAndParents(GameObject go)

@@ -7,6 +7,7 @@ using io.dranonix.chiji.fbs;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.cache.proxy_model;
 using System;
+using Vec3 = io.dranonix.chiji_protocol.Vec3;
 
 namespace Chiji.Game.Data
 {

@@ -12,6 +12,7 @@ using Chiji.Game.Data;
 
 namespace Chiji.Game.Data
 {
+	using Sound = io.dranonix.chiji.fbs.Sound;
 	/// <summary>
 	/// StaticDataManager: 用于管理静态数据。
 	/// 静态数据试比较神奇的玩意，原本是有服务器来下发的，后面考虑到SDK的原因，

@@ -1,0 +1,132 @@
+// Stand-in for ootii's com.ootii.Actors.AnimationControllers.MotionController (Motion Controller asset) and the
+// motions this project reaches through it: WalkStrafe, BasicAimShooterAttack, BasicShooterReload,
+// BasicWeaponEquip (the project names that one under com.ootii.AnimationControllers), and the camera rig anchor.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace com.ootii.Cameras
+{
+    /// <summary>A camera rig that follows an anchor.</summary>
+    public interface IBaseCameraRig
+    {
+        Transform Anchor { get; set; }
+    }
+}
+
+namespace com.ootii.Actors.AnimationControllers
+{
+    /// <summary>One motion of a MotionController layer.</summary>
+    public class MotionControllerMotion
+    {
+        public MotionController MotionController;
+    }
+
+    public delegate void ControllerLateUpdateDelegate(MotionController rController, float rDeltaTime, int rUpdateIndex);
+
+    /// <summary>Drives the actor's animator through layers of motions; calls OnControllerPostLateUpdate after each late update.</summary>
+    public class MotionController : MonoBehaviour
+    {
+        public bool IsEnabled = true;
+
+        public ControllerLateUpdateDelegate OnControllerPostLateUpdate;
+
+        public com.ootii.Cameras.IBaseCameraRig CameraRig;
+
+        /// <summary>Motions by layer index.</summary>
+        public List<List<MotionControllerMotion>> MotionLayers = new List<List<MotionControllerMotion>>();
+
+        private Animator m_animator;
+
+        public Animator Animator
+        {
+            get
+            {
+                if (m_animator == null)
+                    m_animator = GetComponentInChildren<Animator>();
+                return m_animator;
+            }
+        }
+
+        public Transform _Transform { get { return transform; } }
+
+        /// <summary>The first motion of type T on the layer (activeOnly: only one that runs), or null.</summary>
+        public T GetMotion<T>(int rLayerIndex, bool rActiveOnly = false) where T : MotionControllerMotion
+        {
+            if (rLayerIndex < 0 || rLayerIndex >= MotionLayers.Count)
+                return null;
+            foreach (MotionControllerMotion m in MotionLayers[rLayerIndex])
+            {
+                if (m is T) return (T)m;
+            }
+            return null;
+        }
+
+        void LateUpdate()
+        {
+            if (IsEnabled && OnControllerPostLateUpdate != null)
+                OnControllerPostLateUpdate(this, Time.deltaTime, 1);
+        }
+    }
+
+    /// <summary>Walking and running with strafing.</summary>
+    public class WalkStrafe : MotionControllerMotion
+    {
+        public float WalkSpeed;
+        public float RunSpeed;
+    }
+
+    /// <summary>Aiming and shooting of a held weapon; its animator state ids are read once with s_LoadAnimatorData.</summary>
+    public class BasicAimShooterAttack : MotionControllerMotion
+    {
+        public static int s_STATE_RifleShoot = -1;
+        public static int s_STATE_RocketShoot = -1;
+        public static int s_STATE_RifleAimIdlePose = -1;
+        public static int s_TRANS_RifleAimIdlePose_RifleIdlePoseExit = -1;
+
+        /// <summary>Weapon form: 0 gatling, 1 rocket.</summary>
+        public int Form;
+        public bool IsFiring;
+        public bool IsAiming;
+
+        public static void s_LoadAnimatorData(Animator animator, int layerIndex)
+        {
+            s_STATE_RifleShoot = Animator.StringToHash("Base Layer.BasicAimShooterAttack-SM.RifleShoot");
+            s_STATE_RocketShoot = Animator.StringToHash("Base Layer.BasicAimShooterAttack-SM.RocketShoot");
+            s_STATE_RifleAimIdlePose = Animator.StringToHash("Base Layer.BasicAimShooterAttack-SM.RifleAimIdlePose");
+            s_TRANS_RifleAimIdlePose_RifleIdlePoseExit = Animator.StringToHash("Base Layer.BasicAimShooterAttack-SM.RifleAimIdlePose -> Base Layer.BasicAimShooterAttack-SM.RifleIdlePose");
+        }
+
+        public void SetFiring(bool firing) { IsFiring = firing; }
+
+        public void SetAiming(bool aiming) { IsAiming = aiming; }
+    }
+
+    /// <summary>Reloading of a held weapon.</summary>
+    public class BasicShooterReload : MotionControllerMotion
+    {
+        public int Form;
+        public bool IsReloading;
+
+        public void SetReload(bool reload) { IsReloading = reload; }
+    }
+}
+
+namespace com.ootii.AnimationControllers
+{
+    /// <summary>Drawing and holstering weapons; SetSwitch asks for a switch to the next weapon.</summary>
+    public class BasicWeaponEquip : com.ootii.Actors.AnimationControllers.MotionControllerMotion
+    {
+        public bool SwitchRequested;
+
+        public void SetSwitch() { SwitchRequested = true; }
+    }
+}
+
+// Namespaces the project imports without using a type from them.
+namespace com.ootii.Actors.ActorMountables { }
+namespace com.ootii.Actors.LifeCores { }
+namespace com.ootii.Actors.Combat { }
+namespace com.ootii.Actors.Inventory { }
+namespace com.ootii.Messages { }
+namespace com.ootii.Networking { }
+namespace com.ootii.Base { }
