@@ -3,11 +3,6 @@ using UnityEngine;
 using RootMotion.FinalIK;
 using com.ootii.Actors.AnimationControllers;
 using com.ootii.Actors;
-using com.ootii.Actors.ActorMountables;
-using com.ootii.Actors.LifeCores;
-using com.ootii.Actors.Combat;
-using com.ootii.Actors.Inventory;
-using com.ootii.Messages;
 using com.ootii.Cameras;
 using com.ootii.Networking;
 using Chiji.Network;
@@ -292,7 +287,7 @@ public class ActorEntityWrapper : CtiEntityWrapper
     {
         if (isLocal == false)
         {
-            const float lFrameRate = Chiji.Network.CtiAsyncClient.c_client_tick_interval * 0.001f;
+            float lFrameRate = Chiji.Network.CtiAsyncClient.c_client_tick_interval * 0.001f;
             _RayDir = Quaternion.Lerp(_RayDir, _toRayDir, Time.deltaTime / lFrameRate);
         }
         Ray ray = CameraUtility.GetRay(this.cameraAttachRoot, _RayDir, ECameraStateType.Titan, ECameraCalcType.Rough);

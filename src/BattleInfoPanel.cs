@@ -27,7 +27,7 @@ public class BattleInfoPanel : UIComponent
 		component.AddComponent<BattleInfoTeamCell>(1).Initialize(m_window, true);
 		component.AddComponent<BattleInfoTeamCell>(2).Initialize(m_window, isHost: false);
 		UIEventListener.Get(val).SetEvent(UIEventType.PointerClick, OnReturnBtnClicked);
-		SetActive(active: false);
+		SetActive(false);
 		return base.Init();
 	}
 
@@ -47,12 +47,12 @@ public class BattleInfoPanel : UIComponent
 
 	private void OnPanelOpened()
 	{
-		SetActive(active: true);
+		SetActive(true);
 	}
 
 	private void OnPanelClosed()
 	{
-		SetActive(active: false);
+		SetActive(false);
 	}
 
 	private void OnReturnBtnClicked(UIEvent obj)

@@ -19,6 +19,7 @@ public class BattleProgressBar : UIComponent
         DescText
     }
 
+    public enum EProgressBarNetStatusType { AID = (int)EProgressBarType.Aid } // a bar started on the host's own request (OnStartProgress casts it to EProgressBarType)
     const int UseDescId = 16104;
     const int AidDescId = 16105;
 

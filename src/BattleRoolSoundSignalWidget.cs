@@ -1,5 +1,4 @@
 using Chiji.cache.proxy_model;
-using Chiji.Game.Controller;
 using Chiji.Game.Entity;
 using Chiji.Game.Player;
 using Chiji.Gameplay.UI;

@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Chiji.Gameplay.FSM;
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.Animations;
-using Chiji.Gameplay.Extensions;
 using Chiji.Gameplay.Utilities;
-using Chiji.Scripts.Tutorial;
 using Chiji.Game.Player;
 using Chiji.Network;
 using Chiji.cache.proxy_model;
-using Chiji.Proxy.UI.BattleWidget;
+using io.dranonix.chiji.fbs;
 using UnityEngine.EventSystems;
 using Chiji.Game.Data;
 

@@ -1,16 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Chiji.Gameplay.FSM;
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.Animations;
-using Chiji.Gameplay.Extensions;
 using Chiji.Gameplay.Utilities;
-using Chiji.Scripts.Tutorial;
 using Chiji.Game.Player;
 using Chiji.Game.Entity;
 using Chiji.Network;
 using Chiji.cache.proxy_model;
-using Chiji.Proxy.UI.BattleWidget;
 using Chiji.Game.Weapon;
 using UnityEngine.EventSystems;
 

@@ -1,6 +1,5 @@
 using Chiji.cache.proxy_model;
 using Chiji.Gameplay;
-using Chiji.Gameplay.Reddot;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using DG.Tweening;

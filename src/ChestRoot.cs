@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using Chiji.UI.Menu;
 using SA.Common.Pattern;
 using UnityEngine;
 using Chiji.Gameplay.UI;
-using Chiji.Game.Mode;
 using Chiji.Gameplay.Utilities;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.Network;

@@ -14,7 +14,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-
+using RakNet;
 using Chiji.Game.Entity;
 
 public class CtiCommoncmd : Singleton<CtiCommoncmd> {

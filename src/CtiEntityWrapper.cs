@@ -153,7 +153,7 @@ public class CtiEntityWrapper : MonoBehaviour
         for (int index = 0;_actPoints != null && index < _actPoints.Length; ++index)
         {
             _actPoints[index].Owner = this;
-            if (_actPoints[index].m_ActionType == eActionType.E_CONTROL)
+            if (_actPoints[index].m_ActionType == Chiji.Game.Player.ActionPoint.Action_Type.E_Vehicle_Steer)
             {
                 _steerPoint = _actPoints[index];
             }

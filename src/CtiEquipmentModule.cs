@@ -5,7 +5,6 @@ using io.dranonix.chiji_protocol;
 using Chiji.Game.Player;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
-using Chiji.Data;
 using Chiji.cache.proxy_model;
 
 

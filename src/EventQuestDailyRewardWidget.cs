@@ -1,5 +1,4 @@
 using Chiji.cache.proxy_model;
-using Chiji.game.Effect;
 using Chiji.Game.Data;
 using Chiji.Gameplay.UI;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Chiji.game.Effect;
 using Chiji.Gameplay.Utilities;
 using io.dranonix.chiji.fbs;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.Item;
 using Chiji.Gameplay.Utilities;
 
 using System;

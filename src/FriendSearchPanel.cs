@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
-using Chiji.Name;
 using Chiji.Network;
 
 using Io.Dranonix.ChijiProtocol.Pb;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.Item;
 using static Chiji.Game.CtiGameplayFramework;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;

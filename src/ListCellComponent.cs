@@ -2,7 +2,6 @@ using Chiji.Game.Data;
 using Chiji.Gameplay.UI;
 using Chiji.Network;
 using Chiji.UI;
-using Chiji.UI.Menu;
 using io.dranonix.chiji.fbs;
 using Io.Dranonix.ChijiProtocol.Pb;
 using SA.Common.Pattern;

@@ -6,7 +6,6 @@ using io.dranonix.chiji_protocol;
 using Chiji.Game.Data;
 using Chiji.Game.Entity;
 using Chiji.Network;
-using Io.Dranonix.ChijiProtocol.Pb.Bomb;
 using Chiji.Gameplay.Utilities;
 using Calrorel.Network;
 using Chiji.cache.proxy_model;

@@ -7,7 +7,6 @@ using Chiji.Gameplay.Utilities;
 using Chiji.Sound;
 using Chiji.Network;
 using Chiji.cache.proxy_model;
-using Chiji.rpc;
 
 public class LobbyPersonInfo : UIBase<LobbyPersonInfo>
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Chiji.cache.proxy_model;
-using Chiji.rpc;
 
 public class LobbyRankInfo : AbstractSmartObj
 {

@@ -1,8 +1,6 @@
 using Chiji.Gameplay;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
-using Chiji.Gameplay.Utilities.Animation;
-using Chiji.GameplayServices;
 using Chiji.Network;
 using Chiji.Sound;
 using Google.Protobuf;

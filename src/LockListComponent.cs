@@ -1,6 +1,5 @@
 using Chiji.Gameplay.UI;
 using Chiji.Network;
-using Chiji.UI.Menu;
 using Io.Dranonix.ChijiProtocol.Pb;
 using SA.Common.Pattern;
 using UnityEngine;

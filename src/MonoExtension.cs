@@ -44,8 +44,24 @@ public static class MonoExtension
         }
     }
 
+    public static void SetTextSafely(this Text text, string value)
+    {
+        if (text != null && text.text != value)
+        {
+            text.text = value;
+        }
+    }
+
+    public static void SetEnableSafely(this Behaviour behaviour, bool enable)
+    {
+        if (behaviour != null && behaviour.enabled != enable)
+        {
+            behaviour.enabled = enable;
+        }
+    }
+
     /// <summary>Puts <paramref name="child"/> under <paramref name="parent"/>, keeping its local position, rotation and scale.</summary>
-    public static void SetParent(GameObject child, GameObject parent)
+    public static void SetParent(this GameObject child, GameObject parent)
     {
         if (child != null)
         {
@@ -53,15 +69,25 @@ public static class MonoExtension
         }
     }
 
-    /// <summary>The first object named <paramref name="name"/> below <paramref name="go"/> (any depth), or null.</summary>
+    /// <summary>
+    /// The object below <paramref name="go"/> at the path <paramref name="name"/> ("Head/NameText"), or, for a plain
+    /// name, the first object so named at any depth; null when there is none.
+    /// </summary>
     public static GameObject FindChild(this GameObject go, string name)
     {
         if (go == null)
         {
             return null;
         }
-        Transform found = FindChild(go.transform, name);
+        Transform found = name.IndexOf('/') >= 0 ? go.transform.Find(name) : FindChild(go.transform, name);
         return found != null ? found.gameObject : null;
+    }
+
+    /// <summary>The <typeparamref name="T"/> of the object that <see cref="FindChild(GameObject, string)"/> finds, or null.</summary>
+    public static T FindChildComponent<T>(this GameObject go, string name) where T : Component
+    {
+        GameObject child = go.FindChild(name);
+        return child != null ? child.GetComponent<T>() : null;
     }
 
     private static Transform FindChild(Transform parent, string name)

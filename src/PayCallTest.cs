@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Chiji.Game.PM;
 using System;
-using Chiji.Game.PM.DataAccess;
 using Chiji.cache.proxy_model;
 using Chiji.Network;
 using Io.Dranonix.ChijiProtocol.Pb;

@@ -5,7 +5,6 @@ using Chiji.Network;
 using io.dranonix.chiji;
 using io.dranonix.chiji.fbs;
 using io.dranonix.chiji_protocol;
-using Io.Dranonix.Cti.Data;
 using Io.Dranonix.ChijiProtocol.Pb;
 using System;
 using System.Collections.Generic;

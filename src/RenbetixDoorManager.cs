@@ -7,9 +7,7 @@ using Chiji.cache.proxy_model;
 using Chiji.Game.Entity;
 using Chiji.Game.Player;
 using Chiji.Game.Scene;
-using Chiji.Game.UIBehavior;
 using Chiji.Network;
-using Chiji.Network.BaseType;
 using Chiji.Sound;
 using Chiji.Util;
 

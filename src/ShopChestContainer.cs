@@ -7,7 +7,6 @@ using Chiji.Util;
 using io.dranonix.chiji.fbs;
 using Chiji.Game.Data;
 using System;
-using Chiji.Gameplay.Fight;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.Gameplay.UI;
 using SA.Common;

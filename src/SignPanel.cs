@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 using Chiji.Gameplay.UI;
-using Io.Dranonix.protocol.entity;
 using Chiji.Network;
 using System;
 using io.dranonix.chiji.fbs;

@@ -25,7 +25,7 @@ public class TemplateForCell
 //带ID的容器
 public class TemplateForContainer<K,T> where K :IContainerManager, new() where T : TemplateForCell
 {
-    private static K instance = null;
+    private static K instance = default(K);
     
     protected List<T> elementList = null;
     protected T selectedElement = default(T);

@@ -6,7 +6,6 @@ using Chiji.Network;
 using Chiji.Game.Player;
 using Chiji.Game.Weapon;
 using Chiji.Gameplay.Utilities;
-using Chiji.Proxy.UI.BattleWidget;
 
 public class TitanReloadBtn : UIComponent
 {

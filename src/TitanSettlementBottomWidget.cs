@@ -1,15 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Chiji.Gameplay.FSM;
 using Chiji.Gameplay.UI;
-using Chiji.Gameplay.Animations;
-using Chiji.Gameplay.Extensions;
 using Chiji.Gameplay.Utilities;
-using Chiji.Scripts.Tutorial;
 using Chiji.Game.Player;
 using Chiji.Network;
 using Chiji.cache.proxy_model;
-using Chiji.Proxy.UI.BattleWidget;
 using Io.Dranonix.ChijiProtocol.Pb;
 using Chiji.Game.Data;
 using Google.Protobuf.Collections;

@@ -49,6 +49,8 @@ public class UIBase<T> : UIComponent where T : UIComponent
     protected virtual void SetUIObject ()
     {
     }
+    protected static GameObject FindChild (GameObject go, string path) { return go.FindChild(path); }
+    protected static C FindChildComponent<C> (GameObject go, string path) where C : Component { return go.FindChildComponent<C>(path); }
      /// <summary>
      /// 刷新
      /// </summary>

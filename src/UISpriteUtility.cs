@@ -89,7 +89,7 @@ public static class UISpriteUtility
         if (item is CtiSupplyData) return ((CtiSupplyData)item).GetIcon();
         if (item is CtiAmmoData) return ((CtiAmmoData)item).GetIcon();
         if (item is CtiPackageData) return ((CtiPackageData)item).GetIcon();
-        if (item is RenbetixEquipmentDataBase) return ((RenbetixEquipmentDataBase)item).GetIcon();
+        if (item is CtiEquipmentDataBase) return ((CtiEquipmentDataBase)item).GetIcon();
         return null;
     }
 

@@ -1,8 +1,6 @@
 using SA.Common;
 using UnityEngine;
 using UnityEngine.UI;
-using Chiji.Game.PM;
-using Chiji.Game.PM.DataAccess;
 using Chiji.cache.proxy_model;
 using Chiji.Network;
 using Chiji.Gameplay.UI;

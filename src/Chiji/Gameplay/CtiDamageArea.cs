@@ -9,6 +9,7 @@ namespace Chiji.Gameplay
     using SA.Common;
     using Chiji.Gameplay.Utilities;
     using Chiji.Util;
+    using io.dranonix.chiji.fbs;
 
     public class CtiDamageArea : MonoBehaviour
     {

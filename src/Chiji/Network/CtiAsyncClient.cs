@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Chiji.Game.PlayerWeapon;
 using Chiji.Gameplay.Utilities;
 using Chiji.Sound;
 using Chiji.Game.Entity;

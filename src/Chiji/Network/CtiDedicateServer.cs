@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Io.Dranonix.ChijiProtocol.Pb;
-using Chiji.Game.Datum;
+using Weapon = Chiji.Game.Weapon;
 using Chiji.Game.Player;
 using Chiji.Game;
 using Google.FlatBuffers;

@@ -14,8 +14,6 @@ using io.dranonix.game_protocol;
 using io.dranonix.common_protocol;
 using Chiji.cache.proxy_model;
 using Io.Dranonix.ChijiProtocol.Pb;
-using barreleye.EndlessCats.Gameplay.UI;
-using barreleye.EndlessCats.Gameplay;
 
 namespace Chiji.Network
 {

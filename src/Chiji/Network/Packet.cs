@@ -12,7 +12,7 @@ namespace Chiji.Network
     {
         private Dictionary<string, System.Object> m_args = new Dictionary<string, System.Object>();
 
-        public int eventID;
+        public long eventID;
 
         public CtiClientEvent()
         {

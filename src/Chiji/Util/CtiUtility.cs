@@ -6,9 +6,7 @@ namespace Chiji.Util
     using Chiji.Game.Data;
     using Chiji.Game.Entity;
     using Chiji.Game.Player;
-    using Chiji.Game.Team;
     using com.ootii.Actors;
-    using com.ootii.Base;
     using EVP;
     using io.dranonix.chiji.fbs;
     using System;
@@ -462,7 +460,7 @@ namespace Chiji.Util
             return EGameStage.E_GAME_STAGE_UNKNOWN;
         }
 
-        public static void SetLayerRecursively(GameObject obj, int newLayer)
+        public static void SetLayerRecursively(this GameObject obj, int newLayer)
         {
             if (null != obj)
             {

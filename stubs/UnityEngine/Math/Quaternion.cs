@@ -198,6 +198,8 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
 
+        public void SetFromToRotation(Vector3 fromDirection, Vector3 toDirection) { this = FromToRotation(fromDirection, toDirection); }
+
         public static Quaternion Inverse(Quaternion rotation)
         {
             float n = Dot(rotation, rotation);

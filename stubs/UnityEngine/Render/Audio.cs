@@ -24,6 +24,7 @@ namespace UnityEngine
         public bool mute { get; set; }
         public float spatialBlend { get; set; }
         public float maxDistance { get; set; } = 500f;
+        public bool playOnAwake { get; set; } = true;
 
         public bool isPlaying
         {

@@ -65,8 +65,8 @@ public class BattleCamera : MonoBehaviour
     /// <summary>View angles (pitch x, yaw y) with the extra look added.</summary>
     public Vector3 EulerAngles { get { return m_euler + m_extraEuler; } }
 
-    /// <summary>The entity followed (null when following a plain object such as the airplane).</summary>
-    public IEntity AttachedEntity { get { return m_attached != null ? m_attached.master : null; } }
+    /// <summary>The player or vehicle followed (null when following a plain object such as the airplane).</summary>
+    public CtiAbstractPlayer AttachedEntity { get { return m_attached != null ? m_attached.master as CtiAbstractPlayer : null; } }
 
     /// <summary>The object followed.</summary>
     public GameObject AttachedTarget

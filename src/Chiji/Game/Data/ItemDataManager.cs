@@ -1,4 +1,3 @@
-using com.ootii.Messages;
 using Chiji.Game.Weapon;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,6 +33,7 @@ namespace Chiji.Game.Data
             E_TITAN_WEAPON,
             NONE = -1,
         }
+        public enum E_TITAN_WEAPON_TYPE { E_GATLING_TITAN = 11 } // a titan gun's firearmsType: the gatling is FirearmsType.ASSAULT_RIFLE, the other (the cannon) is not
 
         public class ItemDataCtx
         {
@@ -617,6 +617,13 @@ namespace Chiji.Game.Data
                 }
             }
         }
+
+		// The item data is read as soon as the manager exists, so that every way into a battle (login, tutorial,
+		// reconnection) finds it.
+		public override void Init()
+		{
+			Parse();
+		}
 
 		public void Parse()
 		{

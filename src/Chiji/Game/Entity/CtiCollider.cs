@@ -6,6 +6,7 @@ namespace Chiji.Game.Entity
 {
     public class CtiCollider : MonoBehaviour
     {
+        public enum ECollderLayer { OUTER = 21, INNER = 26 } // layers of the outer lock sphere and of the inner body collider
         private IEntity entity;
 
         private SphereCollider sphere;

@@ -13,8 +13,7 @@ namespace Chiji.Game.Entity
     using UnityEngine;
     using Calrorel.Network;
     using Chiji.UI;
-    using Chiji.UI.Hud;
-    using Chiji.Gameplay.Environment;
+    using RakNet;
 
     public class CtiUsercmdGenerator : Singleton<CtiUsercmdGenerator>
     {

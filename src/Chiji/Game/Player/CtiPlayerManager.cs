@@ -246,7 +246,7 @@ namespace Chiji.Game.Player
                 return m_hostPlayer;
             }
             CtiAbstractPlayer spawnEntity = null;
-            spawnEntity = CtiEntityManager.instance.SpawnEX<CtiVehicle>(ctx.resPath, ctx.uid, ctx.spawnPosition, ctx.spawnViewDir, buildAttachableData(ctx));
+            spawnEntity = (CtiAbstractPlayer)CtiEntityManager.instance.SpawnEX<CtiVehicle>(ctx.resPath, ctx.uid, ctx.spawnPosition, ctx.spawnViewDir, buildAttachableData(ctx));
             if (spawnEntity != null)
             {
                 spawnEntity.vehicleState = (EVehicleState)ctx.entityState;
@@ -310,11 +310,11 @@ namespace Chiji.Game.Player
             CtiAbstractPlayer spawnEntity = null;
             if (ctx.entityType == e_ActorType.e_local_player)
             {
-                spawnEntity = CtiEntityManager.instance.Spawn<CtiLocalPlayer>(ctx.resPath, ctx.uid, ctx.spawnPosition, ctx.spawnViewDir);
+                spawnEntity = (CtiAbstractPlayer)CtiEntityManager.instance.Spawn<CtiLocalPlayer>(ctx.resPath, ctx.uid, ctx.spawnPosition, ctx.spawnViewDir);
             }
             else if (ctx.entityType == e_ActorType.e_remote_player)
             {
-                spawnEntity = CtiEntityManager.instance.Spawn<CtiRemotePlayer>(ctx.resPath, ctx.uid, ctx.spawnPosition, ctx.spawnViewDir);
+                spawnEntity = (CtiAbstractPlayer)CtiEntityManager.instance.Spawn<CtiRemotePlayer>(ctx.resPath, ctx.uid, ctx.spawnPosition, ctx.spawnViewDir);
             }
 
             if (spawnEntity != null)

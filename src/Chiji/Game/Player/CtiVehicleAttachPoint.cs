@@ -8,7 +8,6 @@ using Chiji.Game.Entity;
 using Chiji.Game.Weapon;
 using Chiji.Network;
 using Chiji.Sound;
-using Chiji.Ui;
 using Chiji.Util;
 using io.dranonix.chiji.fbs;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using Chiji.Game.Weapon;
-using Chiji.Animation;
 using Chiji.Network;
 using Chiji.cache.proxy_model;
 using Chiji.Game.Data;
@@ -10,9 +9,6 @@ using Chiji.Game.Fight.Common;
 using Chiji.Game.Player;
 using Chiji.Util;
 using Chiji.PhysX;
-using Chiji.Utilities.Extension.Pool;
-using Chiji.Scheduler;
-using Chiji.Network.Proto;
 using Chiji.Gameplay.Utilities;
 
 namespace Chiji.Game.Weapon

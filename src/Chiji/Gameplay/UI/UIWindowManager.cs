@@ -95,9 +95,9 @@ namespace Chiji.Gameplay.UI
         }
 
         /// <summary>
-        /// 关闭所有非常驻窗口：先关闭窗口内组件（移除监听），再销毁窗口
+        /// 关闭所有非常驻窗口（exceptPaths 中列出的预制路径除外）：先关闭窗口内组件（移除监听），再销毁窗口
         /// </summary>
-        public void CloseAllWindow()
+        public void CloseAllWindow(params string[] exceptPaths)
         {
             List<UIWindow> closing = new List<UIWindow>();
             for (int i = m_windows.Count - 1; i >= 0; i--)
@@ -107,7 +107,7 @@ namespace Chiji.Gameplay.UI
                 {
                     m_windows.RemoveAt(i);
                 }
-                else if (!window.IsImmortal)
+                else if (!window.IsImmortal && System.Array.IndexOf(exceptPaths, window.Path) < 0)
                 {
                     m_windows.RemoveAt(i);
                     closing.Add(window);

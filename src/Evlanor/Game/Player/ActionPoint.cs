@@ -14,6 +14,7 @@ namespace Chiji.Game.Player
             E_Vehicle_Seat_2,
             E_Vehicle_Seat_3,
             E_Vehicle_Seat_4,
+            E_Titan_Enter,
         }
         public Action_Type m_ActionType;
         public Vector3[] points;
@@ -52,7 +53,7 @@ namespace Chiji.Game.Player
             if (!(linkEntity && linkEntity.master.entityActivity is CtiAbstractActivity curActivity))
                 return;
 
-            if (curActivity.IsSteer && curActivity.Ride_AbilityStopped((int)m_ActionType))
+            if (curActivity.IsSteer && curActivity.Ride_AbilityStopped((int)m_ActionType) != CtiAbstractActivity.ActionID.None)
                 return;
 
             if (curActivity.Ride_AbilityStarted(this) != CtiAbstractActivity.ActionID.Stay)
@@ -70,7 +71,7 @@ namespace Chiji.Game.Player
             if (!(_linkEntity.master.entityActivity is CtiAbstractActivity curActivity))
                 return;
 
-            if (curActivity.Ride_AbilityStopped((int)m_ActionType))
+            if (curActivity.Ride_AbilityStopped((int)m_ActionType) != CtiAbstractActivity.ActionID.None)
                 return;
 
             if (m_ActionType == Action_Type.E_Vehicle_Steer

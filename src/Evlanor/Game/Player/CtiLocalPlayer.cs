@@ -1,5 +1,5 @@
 using UnityEngine;
-
+using Chiji.Game.Entity;
 namespace Chiji.Game.Player
 {
 	public class CtiLocalPlayer : CtiAbstractPlayer
