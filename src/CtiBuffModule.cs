@@ -25,7 +25,8 @@ public class CtiBuffModule : CtiBaseModule
         m_instantBuffs.Clear();
 
         RemoteFightPlayerPM remotePlayer = null;
-        if (Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM().remotePlayers.TryGetValue(playerId, out remotePlayer))
+        FightScenePM fightScenePM = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM();
+        if (fightScenePM != null && fightScenePM.remotePlayers.TryGetValue(playerId, out remotePlayer))
         {
             UpdateBuffs(remotePlayer.attachedBuffEffects);
         }

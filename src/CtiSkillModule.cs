@@ -26,7 +26,8 @@ public class CtiSkillModule : CtiBaseModule
     public int GetSkillID()
     {
         RemoteFightPlayerPM remotePlayer = null;
-        if (Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM().remotePlayers.TryGetValue(playerId, out remotePlayer))
+        FightScenePM fightScenePM = Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM();
+        if (fightScenePM != null && fightScenePM.remotePlayers.TryGetValue(playerId, out remotePlayer))
         {
             return remotePlayer.carriedSkillRId;
         }

@@ -91,7 +91,8 @@ namespace Chiji.GameServer
             Player p = new Player { uid = m_nextUid++, uuid = key };
             foreach (Goods g in tables.newAccount)
             {
-                AddCash(p, g.rid, g.count);
+                Goods r = Resolve(g);
+                AddCash(p, r.rid, r.count);
             }
             // free agents (no price in either cash) and their skills, the default skill
             foreach (Agent a in data.agents.Values)
@@ -155,10 +156,10 @@ namespace Chiji.GameServer
         void GiveMail(Player p, int templateRid)
         {
             MailState m = new MailState { uid = m_nextMail++, rid = templateRid, effectTime = Now() };
-            List<Goods> attach;
-            if (tables.mailAttachments.TryGetValue(templateRid, out attach))
+            int position = data.mailTemplates.Keys.OrderBy(r => r).ToList().IndexOf(templateRid);
+            if (position >= 0 && position < tables.mailAttachments.Count)
             {
-                m.attach.AddRange(attach);
+                m.attach.AddRange(tables.mailAttachments[position].Select(Resolve));
             }
             p.mails.Add(m);
         }
@@ -435,6 +436,35 @@ namespace Chiji.GameServer
 
         #region cash and goods
 
+        /// <summary>The item rid of a currency kind (1..4: GameConfig.Cash1RId..Cash4RId), 0 for others.</summary>
+        int CashRid(int kind)
+        {
+            switch (kind)
+            {
+                case 1: return Config.Cash1RId;
+                case 2: return Config.Cash2RId;
+                case 3: return Config.Cash3RId;
+                case 4: return Config.Cash4RId;
+                default: return 0;
+            }
+        }
+
+        /// <summary>The currency kind (1..4) of an item rid, 0 when it is no currency of GameConfig.</summary>
+        int CashKind(int rid)
+        {
+            for (int k = 1; k <= 4; ++k)
+            {
+                if (CashRid(k) == rid) return k;
+            }
+            return 0;
+        }
+
+        /// <summary>Goods of the lobby's tables with their currency kind turned into the item rid.</summary>
+        Goods Resolve(Goods g)
+        {
+            return new Goods { rid = g.cash != 0 ? CashRid(g.cash) : g.rid, count = g.count };
+        }
+
         /// <summary>Adds (or with a negative count takes) an amount of a currency; returns the update of its field.</summary>
         void AddCash(Player p, int rid, int count, PmUpdate u = null)
         {
@@ -446,12 +476,7 @@ namespace Chiji.GameServer
             else if (rid == Config.Cash2RId)
             {
                 p.cash2 += count;
-                if (count > 0) p.weeklyEarnCash2 += count;
-                if (u != null)
-                {
-                    u.Int(PMI.PlayerPM_cash2, p.cash2);
-                    if (count > 0) u.Int(PMI.PlayerPM_weeklyEarnCash2, p.weeklyEarnCash2);
-                }
+                if (u != null) u.Int(PMI.PlayerPM_cash2, p.cash2);
             }
             else
             {

@@ -37,10 +37,30 @@ namespace Chiji.GameServer
                 }
                 return prices;
             }
-            List<Goods> table;
-            if (tables.shopPrices.TryGetValue(shopRid, out table))
+            // the n-th row of a shop type costs n times the type's price
+            int type;
+            List<int> sameType;
+            ShopItem si;
+            ShopSkill ss;
+            if (data.shopItems.TryGetValue(shopRid, out si))
             {
-                prices.AddRange(table);
+                type = si.ShopItemType;
+                sameType = data.shopItems.Values.Where(r => r.ShopItemType == type).OrderBy(r => r.Sort).ThenBy(r => r.Rid).Select(r => r.Rid).ToList();
+            }
+            else if (data.shopSkills.TryGetValue(shopRid, out ss))
+            {
+                type = ss.ShopSkillType;
+                sameType = data.shopSkills.Values.Where(r => r.ShopSkillType == type).OrderBy(r => r.Sort).ThenBy(r => r.Rid).Select(r => r.Rid).ToList();
+            }
+            else
+            {
+                return prices;
+            }
+            List<Goods> table;
+            if (tables.shopPriceByType.TryGetValue(type, out table))
+            {
+                int n = sameType.IndexOf(shopRid) + 1;
+                prices.AddRange(table.Select(g => new Goods { rid = Resolve(g).rid, count = g.count * n }));
             }
             return prices;
         }
@@ -92,11 +112,13 @@ namespace Chiji.GameServer
         RechargeItemsDTO RechargeItems()
         {
             RechargeItemsDTO dto = new RechargeItemsDTO();
-            foreach (int rid in data.rechargeItems.Keys.OrderBy(r => r))
+            List<int> rids = data.rechargeItems.Keys.OrderBy(r => r).ToList();
+            for (int i = 0; i < rids.Count; ++i)
             {
-                int gold;
-                float money;
-                bool priced = tables.rechargeGold.TryGetValue(rid, out gold) & tables.rechargeMoney.TryGetValue(rid, out money);
+                int rid = rids[i];
+                bool priced = i < tables.rechargeGold.Count && i < tables.rechargeMoney.Count;
+                int gold = priced ? tables.rechargeGold[i] : 0;
+                float money = priced ? tables.rechargeMoney[i] : 0f;
                 dto.Items.Add(new RechargeItemDTO
                 {
                     Rid = rid,
@@ -335,10 +357,16 @@ namespace Chiji.GameServer
                 .Bool(PMI.ChestPM_getItemTrigger, false);
         }
 
+        /// <summary>A chest's price: the lobby's table by the chest's position.</summary>
+        Goods ChestPrice(int rid)
+        {
+            int i = data.chests.Keys.OrderBy(r => r).ToList().IndexOf(rid);
+            return i >= 0 && i < tables.chestPrices.Count ? Resolve(tables.chestPrices[i]) : null;
+        }
+
         PmFields ChestItem(int rid)
         {
-            Goods price;
-            tables.chestPrices.TryGetValue(rid, out price);
+            Goods price = ChestPrice(rid);
             return new PmFields()
                 .Int(PMI.ChestPM_chestShopItems_rid, rid)
                 .Msg(PMI.ChestPM_chestShopItems_data, new ChestShopItemDTO
@@ -381,7 +409,7 @@ namespace Chiji.GameServer
         {
             ChestShopInfo chest;
             Goods price;
-            if (!data.chests.TryGetValue(b.ShopItemRId, out chest) || !tables.chestPrices.TryGetValue(b.ShopItemRId, out price))
+            if (!data.chests.TryGetValue(b.ShopItemRId, out chest) || (price = ChestPrice(b.ShopItemRId)) == null)
             {
                 Log.Warn("lobby: " + p.uid + " unknown chest " + b.ShopItemRId);
                 return;
@@ -417,7 +445,7 @@ namespace Chiji.GameServer
             if (drop != 0)
             {
                 int count;
-                if (!IsCash(drop) || !tables.chestDropCount.TryGetValue(drop, out count)) count = 1;
+                if (!tables.chestDropCount.TryGetValue(CashKind(drop), out count)) count = 1;
                 got = GiveAll(p, new[] { new Goods { rid = drop, count = count } }, u);
             }
             Push(p, u);
@@ -425,6 +453,10 @@ namespace Chiji.GameServer
                 .Trigger(PMI.ChestPM_getChestTrigger, true, new GetChestDTO { ChestId = b.ShopItemRId })
                 .Trigger(PMI.ChestPM_getItemTrigger, true, got));
             Progress(p, DailyTaskType.DailytaskBuychest, 1, true);
+            if (tables.marqueeChests.Contains(data.chests.Keys.OrderBy(r => r).ToList().IndexOf(b.ShopItemRId) + 1))
+            {
+                Marquee(tables.marqueeChestNotice, p.nickname);
+            }
         }
 
         #endregion
@@ -520,11 +552,16 @@ namespace Chiji.GameServer
 
         #region friends
 
+        // the client's Friend.FriendState
+        const int kFriendOnline = 0;
+        const int kFriendBusy = 1;
+        const int kFriendOffline = 2;
+
         int FriendState(Player o)
         {
-            if (o.connection == null || !o.connection.IsOpen) return (int)Friend.FriendState.offline;
-            if (o.status != Player.kStatusLobby || o.team != null) return (int)Friend.FriendState.bussy;
-            return (int)Friend.FriendState.online;
+            if (o.connection == null || !o.connection.IsOpen) return kFriendOffline;
+            if (o.status != Player.kStatusLobby || o.team != null) return kFriendBusy;
+            return kFriendOnline;
         }
 
         PmFields FriendElement(Player o)
@@ -817,27 +854,28 @@ namespace Chiji.GameServer
                 return;
             }
             int day;
-            int[] drop;
+            List<Goods> goods = new List<Goods>();
             if (p.signRewardRecord < 7)
             {
                 day = p.signRewardRecord + 1;
                 NewSignReward r = data.newSignRewards.FirstOrDefault(x => x.Day == day);
-                drop = r.ByteBuffer != null ? r.GetChestDropArray() : null;
+                for (int i = 0; r.ByteBuffer != null && i < r.ChestDropLength; ++i)
+                {
+                    goods.Add(new Goods { rid = r.ChestDrop(i).Value.DropID, count = r.ChestDrop(i).Value.Count });
+                }
                 p.signRewardRecord = day;
             }
             else
             {
                 day = p.signRewardRecord >= 10 && p.signRewardRecord < 17 ? p.signRewardRecord - 10 + 1 : 1;
                 SignReward r = data.signRewards.FirstOrDefault(x => x.Day == day);
-                drop = r.ByteBuffer != null ? r.GetChestDropArray() : null;
+                for (int i = 0; r.ByteBuffer != null && i < r.ChestDropLength; ++i)
+                {
+                    goods.Add(new Goods { rid = r.ChestDrop(i).Value.DropID, count = r.ChestDrop(i).Value.Count });
+                }
                 p.signRewardRecord = 10 + day;
             }
             p.signRewardFreshTime = NextMidnight();
-            List<Goods> goods = new List<Goods>();
-            for (int i = 0; drop != null && i + 1 < drop.Length; i += 2)
-            {
-                goods.Add(new Goods { rid = drop[i], count = drop[i + 1] });
-            }
             PmUpdate u = new PmUpdate(PMI.PlayerPM);
             GoodsExchangePackDTO got = GiveAll(p, goods, u);
             u.Int(PMI.PlayerPM_signRewardRecord, p.signRewardRecord)
@@ -925,7 +963,7 @@ namespace Chiji.GameServer
             List<Goods> goods;
             tables.activityRewards.TryGetValue(g.RewardRId, out goods);
             PmUpdate u = new PmUpdate(PMI.PlayerPM);
-            GoodsExchangePackDTO pack = GiveAll(p, goods ?? new List<Goods>(), u);
+            GoodsExchangePackDTO pack = GiveAll(p, (goods ?? new List<Goods>()).Select(Resolve), u);
             u.Ints(weekly ? PMI.PlayerPM_weeklyRewards : PMI.PlayerPM_dailyRewards, got)
              .Trigger(PMI.PlayerPM_dailyTaskGetItemTrigger, true, pack);
             Push(p, u);
@@ -1090,28 +1128,35 @@ namespace Chiji.GameServer
             Log.Info("lobby: report by " + p.uid + " of " + r.BeReportedUId + " in fight " + r.FightUId + "/" + r.FightUUId + " type " + r.ReportType);
         }
 
-        /// <summary>A marquee line to every connected player.</summary>
-        public void Marquee(string content, int priority)
+        /// <summary>A marquee to every connected player: a NoticeInfo template filled with the params.</summary>
+        public void Marquee(int noticeRid, params string[] args)
         {
+            NoticeInfo n;
+            if (!data.notices.Any(x => x.Rid == noticeRid))
+            {
+                return;
+            }
+            n = data.notices.First(x => x.Rid == noticeRid);
             MarqueeDTO m = new MarqueeDTO
             {
-                Priority = priority,
-                IsTemplate = false,
-                Content = content,
+                Rid = noticeRid,
+                Priority = n.Priority,
+                IsTemplate = true,
                 PopupType = (int)MarqueePopupType.Both,
                 PopupCount = 1,
             };
+            m.Params.AddRange(args);
             foreach (Player o in Online())
             {
                 Push(o, new PmUpdate(PMI.GameSystemPM).Trigger(PMI.GameSystemPM_marqueeTrigger, true, m));
             }
         }
 
-        /// <summary>The announcement in a language: the notices of the static data, by priority.</summary>
+        /// <summary>The announcement in a language: the texts of the lobby's announcement notices.</summary>
         public AnnouncementDTO Announcement(int language)
         {
             List<string> lines = new List<string>();
-            foreach (NoticeInfo n in data.notices)
+            foreach (NoticeInfo n in data.notices.Where(x => tables.announcementNotices.Contains(x.Rid)))
             {
                 string t = data.Text(n.Text, language);
                 if (!string.IsNullOrEmpty(t))

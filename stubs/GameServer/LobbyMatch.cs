@@ -201,6 +201,8 @@ namespace Chiji.GameServer
             if (r.Cash2 > 0)
             {
                 AddCash(p, Config.Cash2RId, r.Cash2, u);
+                p.weeklyEarnCash2 += r.Cash2;
+                u.Int(PMI.PlayerPM_weeklyEarnCash2, p.weeklyEarnCash2);
             }
             AddExp(p, tables.fight.expPerFight, u);
             int field = (FightMode)mode == FightMode.Team2 ? PMI.PlayerPM_team2Stat : (FightMode)mode == FightMode.Team4 ? PMI.PlayerPM_team4Stat : PMI.PlayerPM_soloStat;
@@ -218,7 +220,7 @@ namespace Chiji.GameServer
             NotifyFriendsOfState(p);
             if (r.Rank == 1 && fightPlayers > 1)
             {
-                Marquee(p.nickname + " won a " + (FightMode)mode + " fight of " + fightPlayers + " players", 1);
+                Marquee(tables.marqueeWinNotice, p.nickname);
             }
         }
 

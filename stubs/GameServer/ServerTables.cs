@@ -5,8 +5,10 @@ using System.Text.Json;
 
 namespace Chiji.GameServer
 {
+    /// <summary>An amount of a currency (cash: 1..4 = GameConfig.CashNRId) or of an item (rid).</summary>
     public class Goods
     {
+        public int cash;
         public int rid;
         public int count;
     }
@@ -24,15 +26,18 @@ namespace Chiji.GameServer
     public class ServerTables
     {
         public List<Goods> newAccount = new List<Goods>();
-        public Dictionary<int, List<Goods>> shopPrices = new Dictionary<int, List<Goods>>();
-        public Dictionary<int, Goods> chestPrices = new Dictionary<int, Goods>();
+        public Dictionary<int, List<Goods>> shopPriceByType = new Dictionary<int, List<Goods>>();
+        public List<Goods> chestPrices = new List<Goods>();
         public Dictionary<int, int> chestDropCount = new Dictionary<int, int>();
         public int chestShopFreshSeconds = 86400;
-        public Dictionary<int, int> rechargeGold = new Dictionary<int, int>();
-        public Dictionary<int, float> rechargeMoney = new Dictionary<int, float>();
-        public Dictionary<int, List<Goods>> mailAttachments = new Dictionary<int, List<Goods>>();
+        public List<int> rechargeGold = new List<int>();
+        public List<float> rechargeMoney = new List<float>();
+        public List<List<Goods>> mailAttachments = new List<List<Goods>>();
         public Dictionary<int, List<Goods>> activityRewards = new Dictionary<int, List<Goods>>();
-        public int monthCardDailyGold;
+        public List<int> announcementNotices = new List<int>();
+        public int marqueeWinNotice;
+        public int marqueeChestNotice;
+        public List<int> marqueeChests = new List<int>();
         public FightTable fight = new FightTable();
 
         public static ServerTables Load(string path)

@@ -1,0 +1,34 @@
+using System.IO;
+using Chiji.Gameplay.UI;
+using Chiji.Gameplay.Utilities;
+using UnityEngine;
+using Chiji.resources;
+using Xunit;
+
+// The engine stand-in is one global world: the tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Chiji.Tests
+{
+    // A fresh world for each test: no objects, no windows, no listeners; saved data in a folder of the tests' own.
+    internal static class TestGame
+    {
+        static TestGame()
+        {
+            EngineHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "chiji-tests");
+            EngineHost.logWriter = null;
+        }
+
+        public static void Fresh()
+        {
+            EngineHost.Reset();
+            Singleton<UIWindowManager>.DestroyInstance();
+            Singleton<EventManager>.DestroyInstance();
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++) EngineHost.Step(1f / 30f);
+        }
+    }
+}
