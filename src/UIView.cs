@@ -11,8 +11,9 @@ using UnityEngine;
 /// "widgets": 键为控件路径的末尾几段，每段是物体名或该物体上控件脚本的类名（"SignPanel/GridRoot"），
 ///   单段的键也可以是将要添加的控件脚本类名（"MultiToggle"），
 ///   值可含 "count"（子物体个数，名为 "0".."n-1"）或 "names"（子物体名），
-///   "components"（每个子物体上添加的组件类名）、"configs"（本物体上的组件及其字段值）。
-/// "prefabs": 键为资源路径，值为该预制上的组件及其字段值（"BattleMapConfig"）。
+///   "components"（每个子物体上添加的组件类名）、"configs"（本物体上的组件及其字段值），
+///   "active": false（预制上初始隐藏的物体）。
+/// "prefabs": 键为资源路径，值为该预制上的组件及其字段值（"BattleMapConfig"），"children" 给出按名字查找的子物体。
 /// </summary>
 public static class UIView
 {
@@ -26,6 +27,7 @@ public static class UIView
         public string[] names;
         public string[] components;
         public JsonElement configs;
+        public bool inactive;
     }
 
     private static List<WidgetShape> widgetShapes;
@@ -77,6 +79,10 @@ public static class UIView
                 if (value.TryGetProperty("configs", out element))
                 {
                     shape.configs = element;
+                }
+                if (value.TryGetProperty("active", out element))
+                {
+                    shape.inactive = !element.GetBoolean();
                 }
                 widgetShapes.Add(shape);
             }
@@ -168,6 +174,15 @@ public static class UIView
     }
 
     /// <summary>
+    /// 程序集载入时登记：引擎替身造出的每个空白预制都由视图文件填上内容
+    /// </summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void RegisterPrefabContent()
+    {
+        EngineHost.prefabContent = DressPrefab;
+    }
+
+    /// <summary>
     /// 给加载出的占位预制加上视图文件为该资源路径给出的序列化组件
     /// </summary>
     public static void DressPrefab(string path, GameObject prefab)
@@ -223,12 +238,28 @@ public static class UIView
         {
             SetConfigs(go, shape.configs);
         }
+        if (shape.inactive)
+        {
+            go.SetActive(false);
+        }
     }
 
     private static void SetConfigs(GameObject go, JsonElement configs)
     {
         foreach (JsonProperty config in configs.EnumerateObject())
         {
+            // "children": 子物体名 -> 其上的组件及字段值（代码按名字查找的子物体）
+            if (config.Name == "children")
+            {
+                foreach (JsonProperty child in config.Value.EnumerateObject())
+                {
+                    Transform existing = go.transform.Find(child.Name);
+                    GameObject childObj = existing != null ? existing.gameObject : new GameObject(child.Name);
+                    childObj.transform.SetParent(go.transform, false);
+                    SetConfigs(childObj, child.Value);
+                }
+                continue;
+            }
             Type componentType = FindType(config.Name);
             if (componentType == null)
             {
@@ -345,6 +376,12 @@ public static class UIView
             {
                 break;
             }
+        }
+        // 尚未载入的被引用程序集（插件）
+        AssemblyName[] references = typeof(UIView).Assembly.GetReferencedAssemblies();
+        for (int i = 0; type == null && i < references.Length; i++)
+        {
+            type = Assembly.Load(references[i]).GetType(name, false);
         }
         typeCache[name] = type;
         return type;

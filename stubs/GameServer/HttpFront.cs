@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: the HTTP side on GameConfig.LoginUrl's host and port: the server list
-// (LoginUrl, BackuploginUrl), the announcement (AnnouncementUrl/<language>), /api/ping, /api/login, and the lobby
-// WebSocket (ws://host:port, authenticated by the TOKEN and PLATFORM_ID cookies).
+// (LoginUrl, BackuploginUrl), the announcement (AnnouncementUrl/<language>), /api/ping, /api/login; and the lobby
+// WebSocket on the same host at GameConfig.lobbyPort (ws://host:lobbyPort, authenticated by the TOKEN and
+// PLATFORM_ID cookies).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -15,17 +16,21 @@ namespace Chiji.GameServer
     {
         readonly Lobby m_lobby;
         readonly HttpListener m_listener = new HttpListener();
+        readonly HttpListener m_lobbyListener = new HttpListener();
         readonly string m_host;
         readonly int m_port;
+        readonly int m_lobbyPort;
         readonly string m_listPath;
         readonly string m_backupListPath;
         readonly string m_announcementPath;
 
-        public HttpFront(Lobby lobby, Uri loginUrl, Uri backupUrl, Uri announcementUrl)
+        public HttpFront(Lobby lobby, Uri loginUrl, Uri backupUrl, Uri announcementUrl, int lobbyPort)
         {
             m_lobby = lobby;
             m_host = loginUrl.Host;
             m_port = loginUrl.Port;
+            m_lobbyPort = lobbyPort;
+            m_lobbyListener.Prefixes.Add("http://" + m_host + ":" + m_lobbyPort + "/");
             m_listPath = loginUrl.AbsolutePath.TrimEnd('/');
             m_backupListPath = backupUrl != null ? backupUrl.AbsolutePath.TrimEnd('/') : m_listPath;
             m_announcementPath = announcementUrl != null ? announcementUrl.AbsolutePath.TrimEnd('/') : "/announcement";
@@ -41,39 +46,74 @@ namespace Chiji.GameServer
 
         public string Host { get { return m_host; } }
         public int Port { get { return m_port; } }
+        public int LobbyPort { get { return m_lobbyPort; } }
         public string LoginApi { get { return "http://" + m_host + ":" + m_port + "/api/login"; } }
 
         public void Start()
         {
             m_listener.Start();
-            Task.Run(AcceptLoop);
+            try
+            {
+                m_lobbyListener.Start();
+            }
+            catch (Exception)
+            {
+                Stop();
+                throw;
+            }
+            Task.Run(() => AcceptLoop(m_listener, Serve));
+            Task.Run(() => AcceptLoop(m_lobbyListener, ServeLobby));
         }
 
         public void Stop()
         {
-            try
+            foreach (HttpListener l in new[] { m_listener, m_lobbyListener })
             {
-                m_listener.Stop();
-            }
-            catch (Exception)
-            {
+                try
+                {
+                    if (l.IsListening) l.Stop();
+                    l.Close();
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
-        async Task AcceptLoop()
+        static async Task AcceptLoop(HttpListener listener, Func<HttpListenerContext, Task> serve)
         {
-            while (m_listener.IsListening)
+            while (listener.IsListening)
             {
                 HttpListenerContext ctx;
                 try
                 {
-                    ctx = await m_listener.GetContextAsync().ConfigureAwait(false);
+                    ctx = await listener.GetContextAsync().ConfigureAwait(false);
                 }
                 catch (Exception)
                 {
                     return;
                 }
-                _ = Task.Run(() => Serve(ctx));
+                _ = Task.Run(() => serve(ctx));
+            }
+        }
+
+        /// <summary>The lobby port: WebSocket upgrades only.</summary>
+        async Task ServeLobby(HttpListenerContext ctx)
+        {
+            try
+            {
+                if (ctx.Request.IsWebSocketRequest)
+                {
+                    await ServeLobbySocket(ctx).ConfigureAwait(false);
+                }
+                else
+                {
+                    Reply(ctx, 400, null);
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Warn("lobby socket: " + e.Message);
             }
         }
 
@@ -81,11 +121,6 @@ namespace Chiji.GameServer
         {
             try
             {
-                if (ctx.Request.IsWebSocketRequest)
-                {
-                    await ServeLobbySocket(ctx).ConfigureAwait(false);
-                    return;
-                }
                 string path = ctx.Request.Url.AbsolutePath.TrimEnd('/');
                 if (path == "/api/login")
                 {
@@ -182,7 +217,7 @@ namespace Chiji.GameServer
             Player p = m_lobby.Login(key);
             dto.Uid = p.uid;
             dto.Token = ByteString.CopyFrom(p.token);
-            dto.LobbyNodeAddress = new LobbyNodeAddressDTO { Ip = m_host, Port = m_port };
+            dto.LobbyNodeAddress = new LobbyNodeAddressDTO { Ip = m_host, Port = m_lobbyPort };
             dto.LobbyStatus = LobbyStatus.Success;
             Log.Info("login " + key + " -> uid " + p.uid);
             return dto.ToByteArray();

@@ -91,8 +91,7 @@ namespace Chiji.GameServer
             Player p = new Player { uid = m_nextUid++, uuid = key };
             foreach (Goods g in tables.newAccount)
             {
-                Goods r = Resolve(g);
-                AddCash(p, r.rid, r.count);
+                AddCash(p, g.rid, g.count);
             }
             // free agents (no price in either cash) and their skills, the default skill
             foreach (Agent a in data.agents.Values)
@@ -156,10 +155,10 @@ namespace Chiji.GameServer
         void GiveMail(Player p, int templateRid)
         {
             MailState m = new MailState { uid = m_nextMail++, rid = templateRid, effectTime = Now() };
-            int position = data.mailTemplates.Keys.OrderBy(r => r).ToList().IndexOf(templateRid);
-            if (position >= 0 && position < tables.mailAttachments.Count)
+            List<Goods> attach;
+            if (tables.mailAttachments.TryGetValue(templateRid, out attach))
             {
-                m.attach.AddRange(tables.mailAttachments[position].Select(Resolve));
+                m.attach.AddRange(attach);
             }
             p.mails.Add(m);
         }
@@ -285,6 +284,7 @@ namespace Chiji.GameServer
                 case CC.E_MVP_REWARD: OnMvpReward(p); return;
                 case CC.E_REPORT: OnReport(p, m.Parse(ReportParam.Parser)); return;
                 case CC.E_FETCH_ADV_DATA: p.connection.SendPm(AdvPM(p), PMI.AdvPM); return;
+                case CC.E_SDK_BIND: OnSdkBind(p, m.Parse(SDKBindParam.Parser)); return;
                 case CC.E_CLIENT_CHECKPOINT: return;
             }
             switch ((CH)m.channel)
@@ -370,6 +370,33 @@ namespace Chiji.GameServer
             Log.Info("lobby: " + p.uid + " created '" + p.nickname + "'");
         }
 
+        // SDKBindResultDTO.result as the client's CtiLobbyClient reads it
+        const int kBindFailed = 2;
+        const int kSwitchDone = 5;
+        const int kOperationFailed = 7;
+
+        /// <summary>
+        /// E_SDK_BIND: the Facebook and Google sign-in services are stand-ins that report "not available", so no
+        /// request can carry a token that they issued: a bind or a switch is refused, and with no account ever
+        /// bound there is nothing to unbind and no bound account's reward to claim.
+        /// </summary>
+        void OnSdkBind(Player p, SDKBindParam b)
+        {
+            SDKBindResultDTO r = new SDKBindResultDTO { Type = b.Type, SdkID = b.SdkID ?? string.Empty };
+            switch (b.Op)
+            {
+                case 0: r.Result = kBindFailed; break;
+                case 2: r.Result = kSwitchDone; r.Type = 0; break;   // result 5 with a type other than 1: the switch failed
+                default: r.Result = kOperationFailed; break;
+            }
+            Log.Info("lobby: " + p.uid + " sdk op " + b.Op + " (type " + b.Type + ") refused: no sign-in service");
+            p.connection.Send((int)CC.E_SDK_BIND, r);
+            Push(p, new PmUpdate(PMI.PlayerPM)
+                .Bool(PMI.PlayerPM_facebookBind, false)
+                .Bool(PMI.PlayerPM_googleBind, false)
+                .Bool(PMI.PlayerPM_sdkReward, false));
+        }
+
         void OnFetchStatus(Player p)
         {
             PmUpdate u = new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_status, p.status);
@@ -435,35 +462,6 @@ namespace Chiji.GameServer
         #endregion
 
         #region cash and goods
-
-        /// <summary>The item rid of a currency kind (1..4: GameConfig.Cash1RId..Cash4RId), 0 for others.</summary>
-        int CashRid(int kind)
-        {
-            switch (kind)
-            {
-                case 1: return Config.Cash1RId;
-                case 2: return Config.Cash2RId;
-                case 3: return Config.Cash3RId;
-                case 4: return Config.Cash4RId;
-                default: return 0;
-            }
-        }
-
-        /// <summary>The currency kind (1..4) of an item rid, 0 when it is no currency of GameConfig.</summary>
-        int CashKind(int rid)
-        {
-            for (int k = 1; k <= 4; ++k)
-            {
-                if (CashRid(k) == rid) return k;
-            }
-            return 0;
-        }
-
-        /// <summary>Goods of the lobby's tables with their currency kind turned into the item rid.</summary>
-        Goods Resolve(Goods g)
-        {
-            return new Goods { rid = g.cash != 0 ? CashRid(g.cash) : g.rid, count = g.count };
-        }
 
         /// <summary>Adds (or with a negative count takes) an amount of a currency; returns the update of its field.</summary>
         void AddCash(Player p, int rid, int count, PmUpdate u = null)

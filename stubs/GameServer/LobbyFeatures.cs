@@ -22,45 +22,25 @@ namespace Chiji.GameServer
 
         #region shop
 
-        /// <summary>The prices of a shop row: the agent's static price, or the lobby's table.</summary>
+        /// <summary>The prices of a shop row, from its static row (ShopItem/ShopSkill/ShopAgent.cash): one per currency.</summary>
         List<Goods> PricesOf(int shopRid)
         {
             List<Goods> prices = new List<Goods>();
-            ShopAgent sa;
-            if (data.shopAgents.TryGetValue(shopRid, out sa))
-            {
-                Agent a;
-                if (data.agents.TryGetValue(sa.AgentID, out a))
-                {
-                    if (a.Cash1 > 0) prices.Add(new Goods { rid = Config.Cash1RId, count = a.Cash1 });
-                    if (a.Cash2 > 0) prices.Add(new Goods { rid = Config.Cash2RId, count = a.Cash2 });
-                }
-                return prices;
-            }
-            // the n-th row of a shop type costs n times the type's price
-            int type;
-            List<int> sameType;
+            Func<int, CashData?> cash = null;
+            int n = 0;
             ShopItem si;
             ShopSkill ss;
-            if (data.shopItems.TryGetValue(shopRid, out si))
+            ShopAgent sa;
+            if (data.shopItems.TryGetValue(shopRid, out si)) { cash = si.Cash; n = si.CashLength; }
+            else if (data.shopSkills.TryGetValue(shopRid, out ss)) { cash = ss.Cash; n = ss.CashLength; }
+            else if (data.shopAgents.TryGetValue(shopRid, out sa)) { cash = sa.Cash; n = sa.CashLength; }
+            for (int i = 0; i < n; ++i)
             {
-                type = si.ShopItemType;
-                sameType = data.shopItems.Values.Where(r => r.ShopItemType == type).OrderBy(r => r.Sort).ThenBy(r => r.Rid).Select(r => r.Rid).ToList();
-            }
-            else if (data.shopSkills.TryGetValue(shopRid, out ss))
-            {
-                type = ss.ShopSkillType;
-                sameType = data.shopSkills.Values.Where(r => r.ShopSkillType == type).OrderBy(r => r.Sort).ThenBy(r => r.Rid).Select(r => r.Rid).ToList();
-            }
-            else
-            {
-                return prices;
-            }
-            List<Goods> table;
-            if (tables.shopPriceByType.TryGetValue(type, out table))
-            {
-                int n = sameType.IndexOf(shopRid) + 1;
-                prices.AddRange(table.Select(g => new Goods { rid = Resolve(g).rid, count = g.count * n }));
+                CashData? c = cash(i);
+                if (c.HasValue && c.Value.Count > 0)
+                {
+                    prices.Add(new Goods { rid = c.Value.CashType, count = c.Value.Count });
+                }
             }
             return prices;
         }
@@ -112,19 +92,19 @@ namespace Chiji.GameServer
         RechargeItemsDTO RechargeItems()
         {
             RechargeItemsDTO dto = new RechargeItemsDTO();
-            List<int> rids = data.rechargeItems.Keys.OrderBy(r => r).ToList();
-            for (int i = 0; i < rids.Count; ++i)
+            foreach (RechargeItem r in data.rechargeItems.Values.OrderBy(r => r.Rid))
             {
-                int rid = rids[i];
-                bool priced = i < tables.rechargeGold.Count && i < tables.rechargeMoney.Count;
-                int gold = priced ? tables.rechargeGold[i] : 0;
-                float money = priced ? tables.rechargeMoney[i] : 0f;
+                bool priced = r.GameMoney.HasValue && r.RealMoney > 0f;
                 dto.Items.Add(new RechargeItemDTO
                 {
-                    Rid = rid,
+                    Rid = r.Rid,
                     Status = priced ? 0 : 2,
-                    RealMoney = money,
-                    GameMoney = new CashDTO { CashType = Config.Cash1RId, Count = gold },
+                    RealMoney = r.RealMoney,
+                    GameMoney = new CashDTO
+                    {
+                        CashType = priced ? r.GameMoney.Value.CashType : 0,
+                        Count = priced ? r.GameMoney.Value.Count : 0,
+                    },
                 });
             }
             return dto;
@@ -357,11 +337,15 @@ namespace Chiji.GameServer
                 .Bool(PMI.ChestPM_getItemTrigger, false);
         }
 
-        /// <summary>A chest's price: the lobby's table by the chest's position.</summary>
+        /// <summary>A chest's price: its static row's cash (ChestShopInfo.cash).</summary>
         Goods ChestPrice(int rid)
         {
-            int i = data.chests.Keys.OrderBy(r => r).ToList().IndexOf(rid);
-            return i >= 0 && i < tables.chestPrices.Count ? Resolve(tables.chestPrices[i]) : null;
+            ChestShopInfo chest;
+            if (!data.chests.TryGetValue(rid, out chest) || !chest.Cash.HasValue)
+            {
+                return null;
+            }
+            return new Goods { rid = chest.Cash.Value.CashType, count = chest.Cash.Value.Count };
         }
 
         PmFields ChestItem(int rid)
@@ -445,7 +429,7 @@ namespace Chiji.GameServer
             if (drop != 0)
             {
                 int count;
-                if (!tables.chestDropCount.TryGetValue(CashKind(drop), out count)) count = 1;
+                if (!tables.chestDropCount.TryGetValue(drop, out count)) count = 1;
                 got = GiveAll(p, new[] { new Goods { rid = drop, count = count } }, u);
             }
             Push(p, u);
@@ -453,7 +437,7 @@ namespace Chiji.GameServer
                 .Trigger(PMI.ChestPM_getChestTrigger, true, new GetChestDTO { ChestId = b.ShopItemRId })
                 .Trigger(PMI.ChestPM_getItemTrigger, true, got));
             Progress(p, DailyTaskType.DailytaskBuychest, 1, true);
-            if (tables.marqueeChests.Contains(data.chests.Keys.OrderBy(r => r).ToList().IndexOf(b.ShopItemRId) + 1))
+            if (tables.marqueeChests.Contains(b.ShopItemRId))
             {
                 Marquee(tables.marqueeChestNotice, p.nickname);
             }
@@ -963,7 +947,7 @@ namespace Chiji.GameServer
             List<Goods> goods;
             tables.activityRewards.TryGetValue(g.RewardRId, out goods);
             PmUpdate u = new PmUpdate(PMI.PlayerPM);
-            GoodsExchangePackDTO pack = GiveAll(p, (goods ?? new List<Goods>()).Select(Resolve), u);
+            GoodsExchangePackDTO pack = GiveAll(p, goods ?? new List<Goods>(), u);
             u.Ints(weekly ? PMI.PlayerPM_weeklyRewards : PMI.PlayerPM_dailyRewards, got)
              .Trigger(PMI.PlayerPM_dailyTaskGetItemTrigger, true, pack);
             Push(p, u);

@@ -1,18 +1,101 @@
-// Stand-in for the game's servers: the console program. It reads the static data the client ships, binds the HTTP
-// side and the lobby WebSocket to GameConfig.LoginUrl's host and port, the fight server to UDP on the same port,
-// and serves until Ctrl+C (or the end of standard input with --stdin).
-//   GameServer [--data <staticdata folder>] [--tables <ServerTables.json>]
+// Stand-in for the game's servers: the console program and its start/stop entry. It reads the static data the
+// client ships and binds, on GameConfig.LoginUrl's host: the HTTP side on LoginUrl's port, the lobby WebSocket on
+// GameConfig.lobbyPort and the fight server (UDP) on GameConfig.fightPort; it serves until Ctrl+C (or the end of
+// standard input with --stdin).
+//   GameServer [--data <staticdata folder>] [--tables <ServerTables.json>] [--stdin]
 using System;
 using System.IO;
 using System.Threading;
+using io.dranonix.chiji.fbs;
 
 namespace Chiji.GameServer
 {
+    /// <summary>The servers running in this process: started from a static data folder, stopped by Stop.</summary>
+    public sealed class GameServerHost : IDisposable
+    {
+        readonly Lobby m_lobby;
+        readonly HttpFront m_http;
+        readonly FightServer m_fight;
+        readonly Timer m_tick;
+        readonly string m_serverList;
+
+        GameServerHost(Lobby lobby, HttpFront http, FightServer fight, string serverList)
+        {
+            m_lobby = lobby;
+            m_http = http;
+            m_fight = fight;
+            m_serverList = serverList;
+            m_tick = new Timer(_ => m_lobby.Tick(), null, 1000, 1000);
+        }
+
+        /// <summary>The address of the server list (GameConfig.LoginUrl).</summary>
+        public string ServerListUrl { get { return m_serverList; } }
+
+        /// <summary>The login API of the one zone that the server list names.</summary>
+        public string LoginApi { get { return m_http.LoginApi; } }
+
+        /// <summary>Folder of the static data beside the program (StreamingAssets/staticdata).</summary>
+        public static string DefaultDataFolder { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "staticdata"); } }
+
+        /// <summary>Starts the servers; throws with the reason when the data lacks an address or a port cannot be bound.</summary>
+        public static GameServerHost Start(string dataDir, string tablesPath)
+        {
+            StaticData data = new StaticData(dataDir);
+            data.Load();
+            GameConfigFields(data);
+            ServerTables tables = ServerTables.Load(tablesPath);
+            Uri login = new Uri(data.gameConfig.LoginUrl);
+            Uri backup = string.IsNullOrEmpty(data.gameConfig.BackuploginUrl) ? null : new Uri(data.gameConfig.BackuploginUrl);
+            Uri announcement = string.IsNullOrEmpty(data.gameConfig.AnnouncementUrl) ? null : new Uri(data.gameConfig.AnnouncementUrl);
+
+            Lobby lobby = new Lobby(data, tables);
+            HttpFront http = new HttpFront(lobby, login, backup, announcement, data.gameConfig.LobbyPort);
+            FightServer fight = new FightServer(lobby, data, tables, login.Host, data.gameConfig.FightPort);
+            lobby.fightServer = fight;
+
+            http.Start();
+            if (!fight.Start())
+            {
+                http.Stop();
+                throw new InvalidOperationException("the fight server could not bind UDP " + login.Host + ":" + data.gameConfig.FightPort);
+            }
+            Log.Info("server list " + data.gameConfig.LoginUrl + ", lobby ws://" + login.Host + ":" + http.LobbyPort
+                + ", fight udp " + login.Host + ":" + fight.Port);
+            return new GameServerHost(lobby, http, fight, data.gameConfig.LoginUrl);
+        }
+
+        static void GameConfigFields(StaticData data)
+        {
+            GameConfig c = data.gameConfig;
+            if (c.ByteBuffer == null || string.IsNullOrEmpty(c.LoginUrl))
+            {
+                throw new InvalidOperationException("GameConfig.flat with a loginUrl is needed (looked in " + data.folder + ")");
+            }
+            if (c.LobbyPort <= 0 || c.FightPort <= 0)
+            {
+                throw new InvalidOperationException("GameConfig has no lobbyPort or fightPort");
+            }
+        }
+
+        public void Stop()
+        {
+            m_tick.Dispose();
+            m_fight.Stop();
+            m_http.Stop();
+            m_lobby.Stop();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+    }
+
     public static class Program
     {
         public static int Main(string[] args)
         {
-            string dataDir = Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "staticdata");
+            string dataDir = GameServerHost.DefaultDataFolder;
             string tablesPath = Path.Combine(AppContext.BaseDirectory, "ServerTables.json");
             bool stdin = false;
             for (int i = 0; i < args.Length; ++i)
@@ -27,32 +110,16 @@ namespace Chiji.GameServer
                 }
             }
 
-            StaticData data = new StaticData(dataDir);
-            data.Load();
-            if (data.gameConfig.ByteBuffer == null || string.IsNullOrEmpty(data.gameConfig.LoginUrl))
+            GameServerHost host;
+            try
             {
-                Console.Error.WriteLine("GameConfig.flat with a LoginUrl is needed (looked in " + dataDir + ")");
+                host = GameServerHost.Start(dataDir, tablesPath);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e.Message);
                 return 1;
             }
-            ServerTables tables = ServerTables.Load(tablesPath);
-            Uri login = new Uri(data.gameConfig.LoginUrl);
-            Uri backup = string.IsNullOrEmpty(data.gameConfig.BackuploginUrl) ? null : new Uri(data.gameConfig.BackuploginUrl);
-            Uri announcement = string.IsNullOrEmpty(data.gameConfig.AnnouncementUrl) ? null : new Uri(data.gameConfig.AnnouncementUrl);
-
-            Lobby lobby = new Lobby(data, tables);
-            HttpFront http = new HttpFront(lobby, login, backup, announcement);
-            FightServer fight = new FightServer(lobby, data, http.Host, http.Port);
-            lobby.fightServer = fight;
-
-            http.Start();
-            if (!fight.Start())
-            {
-                Console.Error.WriteLine("the fight server could not bind UDP " + http.Host + ":" + http.Port);
-                http.Stop();
-                return 1;
-            }
-            Log.Info("server list " + data.gameConfig.LoginUrl + ", lobby ws://" + http.Host + ":" + http.Port
-                + ", fight udp " + http.Host + ":" + http.Port);
 
             ManualResetEvent quit = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit.Set(); };
@@ -60,12 +127,8 @@ namespace Chiji.GameServer
             {
                 new Thread(() => { while (Console.In.ReadLine() != null) { } quit.Set(); }) { IsBackground = true }.Start();
             }
-            while (!quit.WaitOne(1000))
-            {
-                lobby.Tick();
-            }
-            fight.Stop();
-            http.Stop();
+            quit.WaitOne();
+            host.Stop();
             return 0;
         }
     }

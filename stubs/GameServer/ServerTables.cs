@@ -1,14 +1,14 @@
-// Stand-in for the game's servers: the lobby's own tables (ServerTables.json beside the program).
+// Stand-in for the game's servers: the lobby's own tables (ServerTables.json beside the program), the few numbers
+// for which the client's static data has no field.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
 
 namespace Chiji.GameServer
 {
-    /// <summary>An amount of a currency (cash: 1..4 = GameConfig.CashNRId) or of an item (rid).</summary>
+    /// <summary>An amount of a currency or of an item, by its static-data rid (36001 gold, 36002 silver, ...).</summary>
     public class Goods
     {
-        public int cash;
         public int rid;
         public int count;
     }
@@ -21,18 +21,15 @@ namespace Chiji.GameServer
         public int expPerFight;
         public int matchWaitSeconds = 5;
         public int matchMaxPlayers = 100;
+        public float itemSpread = 8f;
     }
 
     public class ServerTables
     {
         public List<Goods> newAccount = new List<Goods>();
-        public Dictionary<int, List<Goods>> shopPriceByType = new Dictionary<int, List<Goods>>();
-        public List<Goods> chestPrices = new List<Goods>();
         public Dictionary<int, int> chestDropCount = new Dictionary<int, int>();
         public int chestShopFreshSeconds = 86400;
-        public List<int> rechargeGold = new List<int>();
-        public List<float> rechargeMoney = new List<float>();
-        public List<List<Goods>> mailAttachments = new List<List<Goods>>();
+        public Dictionary<int, List<Goods>> mailAttachments = new Dictionary<int, List<Goods>>();
         public Dictionary<int, List<Goods>> activityRewards = new Dictionary<int, List<Goods>>();
         public List<int> announcementNotices = new List<int>();
         public int marqueeWinNotice;
@@ -47,6 +44,7 @@ namespace Chiji.GameServer
                 IncludeFields = true,
                 ReadCommentHandling = JsonCommentHandling.Skip,
                 AllowTrailingCommas = true,
+                NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowReadingFromString,
             };
             return JsonSerializer.Deserialize<ServerTables>(File.ReadAllText(path), options);
         }

@@ -97,6 +97,7 @@ namespace Chiji.Network
         {
             if ( m_peer != null ) {
                 m_peer.Close();
+                CtiPeerPool.releasePeer( m_peerHandle );
             }
             m_onLoginSuccess = null;
             m_onLoginFailed = null;

@@ -5,6 +5,7 @@
 //                                  destruction, and scene loads requested in an earlier frame);
 //   EngineHost.GetRootGameObjects() lists the scene's root objects (to find the open windows);
 //   EngineHost.SetKey / SetMouseButton / SetMousePosition / SetAxis / SetTouches feed Input;
+//   EngineHost.prefabContent      fills the blank prefab templates that Resources makes;
 //   EngineHost.Reset()             destroys every object and clears the clock, input, coroutines and scenes.
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,12 @@ namespace UnityEngine
         // Destroys every scene object at once and resets the clock, input, coroutines, invokes, scenes, the
         // Resources cache, quitRequested and openedUrls (PlayerPrefs and the log settings stay).
         public static void Reset() { PlayerLoopCore.Reset(); }
+
+        // ---- assets ----
+
+        // The content of a prefab asset: called with the resource path and the blank template each time
+        // Resources makes a prefab, before anyone clones it (Unity reads it from the project's asset data).
+        public static Action<string, GameObject> prefabContent { get; set; }
 
         // ---- input ----
 

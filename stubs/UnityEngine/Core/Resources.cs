@@ -90,11 +90,11 @@ namespace UnityEngine
                 if (type == typeof(TextAsset)) return null;
             }
             if (type == typeof(Object) || type == typeof(GameObject))
-                return new GameObject(ShortName(path), true);
+                return Prefab(path);
             if (typeof(Component).IsAssignableFrom(type))
             {
-                var template = new GameObject(ShortName(path), true);
-                return template.AddComponent(type);
+                var template = Prefab(path);
+                return template.GetComponent(type) ?? template.AddComponent(type);
             }
             if (type.IsAbstract) return null;
             try
@@ -107,6 +107,14 @@ namespace UnityEngine
             {
                 return null;
             }
+        }
+
+        // A blank prefab template, filled with the content the host gives for that path.
+        private static GameObject Prefab(string path)
+        {
+            var template = new GameObject(ShortName(path), true);
+            EngineHost.prefabContent?.Invoke(path, template);
+            return template;
         }
 
         internal static void Reset() { s_Cache.Clear(); }

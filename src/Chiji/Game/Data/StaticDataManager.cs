@@ -1487,7 +1487,8 @@ namespace Chiji.Game.Data
 				{
 					byte[] data = reader.bytes;
 					lpath = SA.Common.FileSystem.GetFullName( lpath );
-					LoadStruct( lpath, data );
+					try { LoadStruct( lpath, data ); }
+					catch ( Exception e ) { Debug.LogError( "StaticDataManager: damaged data file " + lpath + ": " + e.Message ); }
 				}
 			}
 			for(int i=0;i<_UrlsNeedDownload.Count;i++)
