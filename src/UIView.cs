@@ -279,13 +279,25 @@ public static class UIView
                     Debug.LogError("UIView: unknown field " + config.Name + "." + value.Name);
                     continue;
                 }
-                field.SetValue(component, ReadValue(value.Value, field.FieldType));
+                field.SetValue(component, ReadValue(value.Value, field.FieldType, go));
             }
         }
     }
 
-    private static object ReadValue(JsonElement value, Type type)
+    private static object ReadValue(JsonElement value, Type type, GameObject owner)
     {
+        // 引用本物体下的子物体：值为子物体的路径（没有则创建）
+        if (type == typeof(Transform)) return ChildAt(owner, value.GetString()).transform;
+        if (type == typeof(GameObject)) return ChildAt(owner, value.GetString());
+        if (type == typeof(Transform[]) || type == typeof(GameObject[]))
+        {
+            Array refs = Array.CreateInstance(type.GetElementType(), value.GetArrayLength());
+            for (int i = 0; i < refs.Length; i++)
+            {
+                refs.SetValue(ReadValue(value[i], type.GetElementType(), owner), i);
+            }
+            return refs;
+        }
         if (type == typeof(bool)) return value.GetBoolean();
         if (type == typeof(int)) return value.GetInt32();
         if (type == typeof(float)) return value.GetSingle();
@@ -295,6 +307,22 @@ public static class UIView
         if (type == typeof(Vector2)) return new Vector2(value[0].GetSingle(), value[1].GetSingle());
         if (type == typeof(Vector3)) return new Vector3(value[0].GetSingle(), value[1].GetSingle(), value[2].GetSingle());
         throw new NotSupportedException("UIView: field type " + type);
+    }
+
+    private static GameObject ChildAt(GameObject owner, string path)
+    {
+        Transform parent = owner.transform;
+        foreach (string name in path.Split('/'))
+        {
+            Transform child = parent.Find(name);
+            if (child == null)
+            {
+                child = new GameObject(name).transform;
+                child.SetParent(parent, false);
+            }
+            parent = child;
+        }
+        return parent.gameObject;
     }
 
     private static string[] ReadStrings(JsonElement array)

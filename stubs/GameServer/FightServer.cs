@@ -1,12 +1,16 @@
 // Stand-in for the game's servers: the fight server on the RakNet link (the project's RakNetUdpWrapper as its peer,
-// UDP on the lobby's port number). Handshake 37/38, FightScenePM and FightPlayerPM for the matched players, loading
-// and scene start, snapshot acks, time sync, hits and damage from the clients' shots, bullet hits and grenades, and
-// each player's FightResultDTO when the fight ends (one player or team left, or the players leave).
+// UDP on GameConfig.fightPort). Handshake 37/38, FightScenePM and FightPlayerPM for the matched players, loading and
+// scene start, the clients' own states (the z_ClientSyncSnapshot in each 9001 CMDMessage) sent back to everyone as
+// the frame's z_SyncSnapShot (9002) with the acks (9004), time sync, the items of the fight (FightItems.cs), hits and
+// damage from the clients' shots, bullet hits and grenades (at the players' reported positions), and each player's
+// FightResultDTO when the fight ends (one player or team left, or a player leaves).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Calrorel.Network;
+using Chiji.Network;
+using Chiji.Util;
 using Google.FlatBuffers;
 using Google.Protobuf;
 using Io.Dranonix.ChijiProtocol.Pb;
@@ -36,9 +40,14 @@ namespace Chiji.GameServer
         public int killWeapon;
         public bool killHead;
         public KillByType killBy;
-        public int weaponRid;       // slot 1's firearm
-        public int ammo;
-        public float x, y, z;       // last known position (spawn, then the client's grenade/throw reports)
+        public Fight fight;
+        public float x, y, z;       // last known position: the spawn point, then the client's own snapshots
+        public bool hasSnapshot;
+        public z_ServerSnapShot snapshot = new z_ServerSnapShot();
+        public int activeSlot;      // WeaponSlotType; 0 none
+        public readonly SortedDictionary<int, WeaponSlot> weapons = new SortedDictionary<int, WeaponSlot>();
+        public readonly SortedDictionary<int, int> equipment = new SortedDictionary<int, int>();     // EquipmentType -> rid
+        public readonly SortedDictionary<int, SceneItem> backpack = new SortedDictionary<int, SceneItem>();
         public DateTime joined = DateTime.UtcNow;
         public DateTime diedAt;
         public readonly List<int> acks = new List<int>();
@@ -57,6 +66,11 @@ namespace Chiji.GameServer
         public bool over;
         public readonly List<FightPlayer> players = new List<FightPlayer>();
         public int grenadeSeq;
+        public int nextItemUid = 200001;
+        public long magic;          // the sceneUUId & magicPos mask that the clients' CtiUsercmdGenerator.MagicData applies
+        public readonly SortedDictionary<int, SceneItem> items = new SortedDictionary<int, SceneItem>();
+        public readonly SortedDictionary<int, Parcel> parcels = new SortedDictionary<int, Parcel>();
+        public readonly SortedDictionary<int, ThrownGrenade> grenades = new SortedDictionary<int, ThrownGrenade>();
 
         public FightPlayer Get(int uid)
         {
@@ -66,14 +80,16 @@ namespace Chiji.GameServer
         public int Teams { get { return players.Select(p => p.team).Distinct().Count(); } }
     }
 
-    public class FightServer
+    public partial class FightServer
     {
         const int kTickMs = 60;
         const int kLoadingTimeoutSeconds = 60;
         const int kNoShowSeconds = 120;
+        const int kMagicPos = 0;    // FightScenePM.magicPos: no scrambling of the 9001/9002 payloads
 
         readonly Lobby m_lobby;
         readonly StaticData m_data;
+        readonly ServerTables m_tables;
         readonly string m_host;
         readonly int m_port;
         readonly Dictionary<int, Fight> m_fights = new Dictionary<int, Fight>();
@@ -84,10 +100,11 @@ namespace Chiji.GameServer
         volatile bool m_running;
         int m_nextFight = 1;
 
-        public FightServer(Lobby lobby, StaticData data, string host, int port)
+        public FightServer(Lobby lobby, StaticData data, ServerTables tables, string host, int port)
         {
             m_lobby = lobby;
             m_data = data;
+            m_tables = tables;
             m_host = host;
             m_port = port;
         }
@@ -200,31 +217,36 @@ namespace Chiji.GameServer
 
         #region fights
 
-        /// <summary>A fight for the matched groups (each group one team), with spawn points around the map's centre.</summary>
+        /// <summary>A fight for the matched groups (each group one team): spawn points by the map's recommended spots,
+        /// empty hands, and the fight's items laid out.</summary>
         public Fight CreateFight(int mode, List<List<Player>> groups)
         {
             Fight f = new Fight { uid = m_nextFight++, mode = mode, sceneStatus = 1 };
             f.uuid = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() * 1000 + f.uid;
+            f.magic = f.uuid & kMagicPos;
             int maxHp = MaxHp();
-            Firearms? gun = m_data.firearms.Values.OrderBy(g => g.Rid).Cast<Firearms?>().FirstOrDefault();
+            List<RecommendSpot> spots = m_data.recommendSpots;
             for (int t = 0; t < groups.Count; ++t)
             {
                 foreach (Player p in groups[t])
                 {
-                    FightPlayer fp = new FightPlayer { player = p, uid = p.uid, team = t, hp = maxHp };
-                    if (gun.HasValue)
+                    FightPlayer fp = new FightPlayer { player = p, uid = p.uid, team = t, hp = maxHp, fight = f };
+                    for (int slot = (int)WeaponSlotType.SLOT1; slot <= (int)WeaponSlotType.SLOT4; ++slot)
                     {
-                        fp.weaponRid = gun.Value.Rid;
-                        fp.ammo = gun.Value.AmmoPerMag;
+                        fp.weapons[slot] = new WeaponSlot();
                     }
-                    double angle = 2 * Math.PI * f.players.Count / Math.Max(1, groups.Sum(g => g.Count));
-                    fp.x = (float)(Math.Cos(angle) * 50);
-                    fp.z = (float)(Math.Sin(angle) * 50);
+                    // a team lands together: by its team's spot, a few metres apart
+                    int n = f.players.Count(o => o.team == t);
+                    float sx = spots.Count > 0 ? spots[t % spots.Count].X : 0f;
+                    float sz = spots.Count > 0 ? spots[t % spots.Count].Y : 0f;
+                    fp.x = sx + 3f * n;
+                    fp.z = sz + 3f * (t / Math.Max(1, spots.Count));
                     f.players.Add(fp);
                 }
             }
+            LayOutItems(f);
             m_fights.Add(f.uid, f);
-            Log.Info("fight " + f.uid + ": " + (FightMode)mode + " with " + string.Join(",", f.players.Select(p => p.uid)));
+            Log.Info("fight " + f.uid + ": " + (FightMode)mode + " with " + string.Join(",", f.players.Select(p => p.uid)) + ", " + f.items.Count + " items");
             return f;
         }
 
@@ -271,16 +293,12 @@ namespace Chiji.GameServer
         PmFields RemotePlayer(Fight f, FightPlayer fp)
         {
             Player p = fp.player;
-            PmFields weapon = new PmFields()
-                .Int(PMI.FightScenePM_remotePlayers_weaponSlot_slotType, (int)WeaponSlotType.SLOT1)
-                .Int(PMI.FightScenePM_remotePlayers_weaponSlot_uid, fp.uid * 10 + 1)
-                .Int(PMI.FightScenePM_remotePlayers_weaponSlot_rid, fp.weaponRid)
-                .Int(PMI.FightScenePM_remotePlayers_weaponSlot_rest_ammo, fp.ammo);
-            PmFields f2 = new PmFields()
+            return new PmFields()
                 .Int(PMI.FightScenePM_remotePlayers_uid, fp.uid)
                 .Int(PMI.FightScenePM_remotePlayers_rid, p.equipAgent)
+                .Int(PMI.FightScenePM_remotePlayers_gameStatus, Player.kStatusFight)
                 .Int(PMI.FightScenePM_remotePlayers_playerState, fp.dead ? (int)PlayerState.PLAYER_ST_DEAD : (int)PlayerState.PLAYER_ST_STAND)
-                .Int(PMI.FightScenePM_remotePlayers_activeWeaponSlot, fp.weaponRid != 0 ? (int)WeaponSlotType.SLOT1 : 0)
+                .Int(PMI.FightScenePM_remotePlayers_activeWeaponSlot, fp.activeSlot)
                 .Str(PMI.FightScenePM_remotePlayers_nickname, p.nickname)
                 .Int(PMI.FightScenePM_remotePlayers_hp, fp.hp)
                 .Int(PMI.FightScenePM_remotePlayers_nation, p.nation)
@@ -291,29 +309,39 @@ namespace Chiji.GameServer
                 .Int(PMI.FightScenePM_remotePlayers_killCount, fp.kills)
                 .Int(PMI.FightScenePM_remotePlayers_carriedSkillRId, p.equipSkill)
                 .Bytes(PMI.FightScenePM_remotePlayers_pos, Vec3Blob(fp.x, fp.y, fp.z))
-                .Int(PMI.FightScenePM_remotePlayers_myTeamIndex, fp.team);
-            if (fp.weaponRid != 0)
-            {
-                f2.Elements(PMI.FightScenePM_remotePlayers_weaponSlot, new[] { weapon });
-            }
-            return f2;
+                .Int(PMI.FightScenePM_remotePlayers_myTeamIndex, fp.team)
+                .Elements(PMI.FightScenePM_remotePlayers_weaponSlot, fp.weapons.Select(kv => WeaponFields(kv.Key, kv.Value)))
+                .Elements(PMI.FightScenePM_remotePlayers_equipmentSlot, fp.equipment.Select(kv => EquipmentFields(kv.Key, kv.Value)));
         }
 
         PmFields FightScenePM(Fight f, FightPlayer me)
         {
-            float height = m_data.fightConfig.ByteBuffer != null ? m_data.fightConfig.ParachutingHeight : 500f;
+            FightConfig fc = m_data.fightConfig;
+            float height = fc.ByteBuffer != null ? fc.ParachutingHeight : 500f;
+            // the plane crosses the parachuting area (FightConfig.parachutingArgs) corner to corner
+            float left = -1000f, top = 1000f, width = 2000f, depth = 2000f;
+            if (fc.ByteBuffer != null && fc.ParachutingArgs.HasValue)
+            {
+                ParachuteConf a = fc.ParachutingArgs.Value;
+                left = a.CParachutingAreaLeft;
+                top = a.CParachutingAreaTop;
+                width = a.CParachutingAreaWidth;
+                depth = a.CParachutingAreaHeight;
+            }
             return new PmFields()
                 .Int(PMI.FightScenePM_sceneUId, f.uid)
                 .Str(PMI.FightScenePM_sceneUUId, f.uuid.ToString())
-                .Int(PMI.FightScenePM_magicPos, 0)
+                .Int(PMI.FightScenePM_magicPos, kMagicPos)
                 .Int(PMI.FightScenePM_currentFrame, f.frame)
                 .Int(PMI.FightScenePM_currentServerTime, f.frame * kTickMs)
                 .Int(PMI.FightScenePM_fightMode, f.mode)
                 .Msg(PMI.FightScenePM_battleConf, BattleConf())
                 .Elements(PMI.FightScenePM_remotePlayers, f.players.Where(p => !p.left).Select(p => RemotePlayer(f, p)))
                 .Bytes(PMI.FightScenePM_playerSpawnPoint, Vec3Blob(me.x, me.y, me.z))
-                .Bytes(PMI.FightScenePM_planeStartPos, Vec3Blob(-1000f, height, -1000f))
-                .Bytes(PMI.FightScenePM_planeEndPos, Vec3Blob(1000f, height, 1000f))
+                .Bytes(PMI.FightScenePM_planeStartPos, Vec3Blob(left, height, top - depth))
+                .Bytes(PMI.FightScenePM_planeEndPos, Vec3Blob(left + width, height, top))
+                .Elements(PMI.FightScenePM_spawnItems, f.items.Values.Select(ItemFields))
+                .Elements(PMI.FightScenePM_spawnParcels, f.parcels.Values.Select(ParcelFields))
                 .Int(PMI.FightScenePM_sceneStatus, f.sceneStatus)
                 .Int(PMI.FightScenePM_loadingEndPlayerCount, f.players.Count(p => p.loaded))
                 .Int(PMI.FightScenePM_remainPlayer, f.players.Count(p => !p.dead && !p.left))
@@ -331,7 +359,8 @@ namespace Chiji.GameServer
                 .Int(PMI.FightPlayerPM_rid, fp.player.equipAgent)
                 .Child(PMI.FightPlayerPM_backpack, new PmFields()
                     .Float(PMI.FightPlayerPM_backpack_maxLoad, maxLoad)
-                    .Float(PMI.FightPlayerPM_backpack_currentLoad, 0f))
+                    .Float(PMI.FightPlayerPM_backpack_currentLoad, Load(fp))
+                    .Elements(PMI.FightPlayerPM_backpack_items, fp.backpack.Values.Select(BackpackItemFields)))
                 .Int(PMI.FightPlayerPM_hp, fp.hp)
                 .Int(PMI.FightPlayerPM_energy, 0)
                 .Ints(PMI.FightPlayerPM_teamMembers, f.players.Where(o => o.team == fp.team).Select(o => o.uid))
@@ -482,15 +511,71 @@ namespace Chiji.GameServer
             m_lobby.SetStatus(fp.player, Player.kStatusFight);
         }
 
-        /// <summary>9001: the per-tick command bundle; its frame is acknowledged and its commands applied.</summary>
+        /// <summary>The clients' scrambling of 9001 and 9002 payloads (CtiUsercmdGenerator.MagicData): its own inverse.</summary>
+        static void Magic(long magic, byte[] data, int length)
+        {
+            int offset = 0;
+            for (int i = 0; i < length; ++i)
+            {
+                long magicByte = magic << offset;
+                data[i] ^= (byte)magicByte;
+                offset = (offset + 1) % 32;
+            }
+        }
+
+        /// <summary>9001: the per-tick command bundle: its frame is acknowledged, the sender's own state (position,
+        /// rotation, velocity, view, motion) kept for the next snapshot, and its commands applied.</summary>
         void OnCmdMessage(Fight f, FightPlayer fp, byte[] data)
         {
+            Magic(f.magic, data, data.Length);
             CMDMessage msg = CMDMessage.GetRootAsCMDMessage(new ByteBuffer(data));
             fp.acks.Add(msg.ClientFrame);
+            sbyte[] raw = msg.GetSnapshotArray();
+            if (raw != null && raw.Length > 0 && !fp.dead)
+            {
+                byte[] bytes = new byte[raw.Length];
+                Buffer.BlockCopy(raw, 0, bytes, 0, raw.Length);
+                z_ClientSyncSnapshot own = new z_ClientSyncSnapshot();
+                int offset = 0;
+                own.read(bytes, ref offset);
+                fp.snapshot.Uid = fp.uid;
+                fp.snapshot.pos = own.pos;
+                fp.snapshot.quat = own.quat;
+                fp.snapshot.velocity = own.velocity;
+                fp.snapshot.param0 = own.view;
+                fp.snapshot.param1 = own.playerMotionState;
+                UnityEngine.Vector3 at = new compressed_64bit_postion().FromI64ToVector(own.pos);
+                fp.x = at.x;
+                fp.y = at.y;
+                fp.z = at.z;
+                fp.hasSnapshot = true;
+            }
             for (int i = 0; i < msg.CmdsLength; ++i)
             {
                 CMDData? c = msg.Cmds(i);
                 if (c.HasValue) OnCmd(f, fp, c.Value);
+            }
+        }
+
+        /// <summary>9002: the frame's snapshot, every player in the fight whose state is known, to each player.</summary>
+        void SendSnapshots(Fight f)
+        {
+            z_SyncSnapShot snap = new z_SyncSnapShot
+            {
+                ServerFrameNo = f.frame,
+                ServerTime = f.frame * kTickMs,
+                Snapshots = f.players.Where(p => p.hasSnapshot && !p.left).Select(p => p.snapshot).ToArray(),
+            };
+            byte[] buffer = new byte[snap.size];
+            int offset = 0;
+            snap.write(buffer, ref offset);
+            Magic(f.magic, buffer, buffer.Length);
+            foreach (FightPlayer fp in f.players)
+            {
+                if (fp.fetched && fp.authed && !fp.left)
+                {
+                    Send(fp, (int)CC.E_CMD1_SYNC, buffer);
+                }
             }
         }
 
@@ -512,44 +597,65 @@ namespace Chiji.GameServer
             {
                 case CMDType.SHOOT:
                 {
-                    if (fp.weaponRid == 0) return;
-                    if (fp.ammo > 0) fp.ammo--;
+                    WeaponSlot w = Shoot(fp);
+                    if (w == null) return;
                     CMD_SHOOT_Data_1 shot = CMD_SHOOT_Data_1.GetRootAsCMD_SHOOT_Data_1(Sub(c));
                     for (int i = 0; i < shot.TargetListLength; ++i)
                     {
                         SHOOT_HIT_TARGET_Data t = shot.TargetList(i).Value;
-                        Hit(f, fp, t.TargetUId, fp.weaponRid, Damage(fp.weaponRid, t.HitPart == 0), t.HitPart == 0, KillByType.Weapon);
+                        Hit(f, fp, t.TargetUId, w.rid, Damage(w.rid, t.HitPart == 0), t.HitPart == 0, KillByType.Weapon);
                     }
                     return;
                 }
                 case CMDType.BULLET_HIT:
                 {
-                    if (fp.weaponRid == 0) return;
                     CMD_BULLET_HIT_Data hit = CMD_BULLET_HIT_Data.GetRootAsCMD_BULLET_HIT_Data(Sub(c));
+                    WeaponSlot w;
+                    if (!fp.weapons.TryGetValue(hit.WeaponSlot != 0 ? hit.WeaponSlot : fp.activeSlot, out w) || !m_data.firearms.ContainsKey(w.rid)) return;
                     for (int i = 0; i < hit.TargetListLength; ++i)
                     {
                         SHOOT_HIT_TARGET_Data t = hit.TargetList(i).Value;
-                        Hit(f, fp, t.TargetUId, fp.weaponRid, Damage(fp.weaponRid, t.HitPart == 0), t.HitPart == 0, KillByType.Weapon);
+                        Hit(f, fp, t.TargetUId, w.rid, Damage(w.rid, t.HitPart == 0), t.HitPart == 0, KillByType.Weapon);
                     }
                     return;
                 }
                 case CMDType.THROW_GRENADE:
-                {
-                    CMD_THROW_GRENADE_Data g = CMD_THROW_GRENADE_Data.GetRootAsCMD_THROW_GRENADE_Data(Sub(c));
-                    Explode(f, fp, g.X, g.Y, g.Z);
+                    Throw(f, fp, CMD_THROW_GRENADE_Data.GetRootAsCMD_THROW_GRENADE_Data(Sub(c)));
                     return;
-                }
+                case CMDType.SYNC_GRENADE:
+                    SyncGrenade(f, fp, CMD_SYNC_GRENADE_Data.GetRootAsCMD_SYNC_GRENADE_Data(Sub(c)));
+                    return;
+                case CMDType.EQUIP_GRENADE:
+                    EquipGrenade(f, fp, CMD_EQUIP_GRENADE_Data.GetRootAsCMD_EQUIP_GRENADE_Data(Sub(c)).Rid);
+                    return;
                 case CMDType.RELOAD_WEAPON:
-                {
-                    Firearms gun;
-                    if (m_data.firearms.TryGetValue(fp.weaponRid, out gun))
-                    {
-                        fp.ammo = gun.AmmoPerMag;
-                        ToAll(f, o => new PmUpdate(PMI.FightScenePM).Int(PMI.FightScenePM_remotePlayers_weaponSlot_rest_ammo, fp.ammo, fp.uid, (int)WeaponSlotType.SLOT1));
-                    }
+                    Reload(f, fp);
                     return;
-                }
+                case CMDType.CHANGE_WEAPON:
+                    ChangeWeapon(f, fp, CMD_CHANGE_WEAPON_Data.GetRootAsCMD_CHANGE_WEAPON_Data(Sub(c)));
+                    return;
+                case CMDType.PICK_ITEM:
+                    PickItem(f, fp, CMD_PICK_ITEM_Data.GetRootAsCMD_PICK_ITEM_Data(Sub(c)));
+                    return;
+                case CMDType.PICK_PARCEL:
+                    PickParcel(f, fp, CMD_PICK_PARCEL_Data.GetRootAsCMD_PICK_PARCEL_Data(Sub(c)));
+                    return;
+                case CMDType.DROP_ITEM:
+                    DropItem(f, fp, CMD_DROP_ITEM_Data.GetRootAsCMD_DROP_ITEM_Data(Sub(c)));
+                    return;
             }
+        }
+
+        /// <summary>A shot of the active firearm: one round out of its magazine; null when there is no firearm or no round.</summary>
+        WeaponSlot Shoot(FightPlayer fp)
+        {
+            WeaponSlot w;
+            if (!fp.weapons.TryGetValue(fp.activeSlot, out w) || !m_data.firearms.ContainsKey(w.rid) || w.ammo <= 0)
+            {
+                return null;
+            }
+            w.ammo--;
+            return w;
         }
 
         int Damage(int weaponRid, bool head)
@@ -557,33 +663,6 @@ namespace Chiji.GameServer
             Firearms gun;
             int d = m_data.firearms.TryGetValue(weaponRid, out gun) ? gun.Damage : 0;
             return head ? d * 2 : d;
-        }
-
-        /// <summary>A grenade explodes where the thrower's command says: damage falls off with the distance to the players.</summary>
-        void Explode(Fight f, FightPlayer thrower, float x, float y, float z)
-        {
-            Grenade? g = m_data.grenades.Values.Where(r => r.GrenadeType == 11).Cast<Grenade?>().FirstOrDefault();
-            if (!g.HasValue)
-            {
-                return;
-            }
-            int uid = ++f.grenadeSeq;
-            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_grenadesExplosionPoints, new PmFields()
-                .Int(PMI.FightScenePM_grenadesExplosionPoints_uid, uid)
-                .Int(PMI.FightScenePM_grenadesExplosionPoints_rid, g.Value.Rid)
-                .Bytes(PMI.FightScenePM_grenadesExplosionPoints_pos, Vec3Blob(x, y, z))));
-            foreach (FightPlayer t in f.players.Where(p => !p.dead && !p.left).ToList())
-            {
-                float dx = t.x - x, dy = t.y - y, dz = t.z - z;
-                float dist = (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
-                if (dist > g.Value.ExplodeRadius)
-                {
-                    continue;
-                }
-                float ratio = dist <= g.Value.InnerDamageRadius ? 1f
-                    : 1f - (1f - g.Value.MaxDecayRatio) * (dist - g.Value.InnerDamageRadius) / Math.Max(0.001f, g.Value.ExplodeRadius - g.Value.InnerDamageRadius);
-                Hit(f, thrower, t.uid, g.Value.Rid, (int)(g.Value.Damage * ratio), false, KillByType.Explosion);
-            }
         }
 
         void Hit(Fight f, FightPlayer attacker, int targetUid, int weaponRid, int damage, bool head, KillByType by)
@@ -621,6 +700,7 @@ namespace Chiji.GameServer
                 .Msg(PMI.FightScenePM_killReport, kill)
                 .Int(PMI.FightScenePM_remainPlayer, f.players.Count(p => !p.dead && !p.left)));
             SendPm(attacker, new PmUpdate(PMI.FightPlayerPM).Int(PMI.FightPlayerPM_killCount, attacker.kills));
+            DeadParcel(f, t);
             SendResult(f, t);
             CheckEnd(f);
         }
@@ -660,6 +740,12 @@ namespace Chiji.GameServer
                 }
                 return;
             }
+            UpdateGrenades(f);
+            if (f.over)
+            {
+                return;
+            }
+            SendSnapshots(f);
             foreach (FightPlayer fp in f.players)
             {
                 if (fp.acks.Count > 0 && fp.authed && !fp.left)
@@ -687,6 +773,7 @@ namespace Chiji.GameServer
         {
             if (!fp.dead)
             {
+                DeadParcel(f, fp);
                 fp.dead = true;
                 fp.diedAt = DateTime.UtcNow;
                 fp.rank = f.players.Count(p => !p.dead && !p.left) + 1;

@@ -190,6 +190,21 @@ namespace Chiji.GameServer
             }
         }
 
+        /// <summary>Closes every lobby socket (the servers stop).</summary>
+        public void Stop()
+        {
+            lock (Gate)
+            {
+                foreach (Player p in m_byUid.Values)
+                {
+                    if (p.connection != null)
+                    {
+                        p.connection.Close();
+                    }
+                }
+            }
+        }
+
         public void Disconnected(LobbyConnection conn)
         {
             lock (Gate)
@@ -317,7 +332,7 @@ namespace Chiji.GameServer
         {
             LobbyConnection c = p.connection;
             int now = Now();
-            c.SendPm(p.PlayerPM(now), PMI.PlayerPM);
+            // every other model first: the client leaves the login on the first PlayerPM and builds the lobby from them
             c.SendPm(new PmFields().Bool(PMI.GameSystemPM_marqueeTrigger, false), PMI.GameSystemPM);
             c.SendPm(ShopPM(p, true), PMI.ShopPM);
             c.SendPm(MailPM(p), PMI.MailDataPM);
@@ -328,6 +343,7 @@ namespace Chiji.GameServer
             c.SendPm(LeaderboardSystemPM(p), PMI.LeaderboardSystemPM);
             c.SendPm(MatchScenePM(p), PMI.MatchScenePM);
             c.SendPm(new PmFields(), PMI.ChatPM);
+            c.SendPm(p.PlayerPM(now), PMI.PlayerPM);
             NotifyFriendsOfState(p);
             // the login quest of the day
             Progress(p, DailyTaskType.DailytaskLogin, 1, true);

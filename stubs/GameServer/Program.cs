@@ -1,10 +1,13 @@
 // Stand-in for the game's servers: the console program and its start/stop entry. It reads the static data the
 // client ships and binds, on GameConfig.LoginUrl's host: the HTTP side on LoginUrl's port, the lobby WebSocket on
 // GameConfig.lobbyPort and the fight server (UDP) on GameConfig.fightPort; it serves until Ctrl+C (or the end of
-// standard input with --stdin).
-//   GameServer [--data <staticdata folder>] [--tables <ServerTables.json>] [--stdin]
+// standard input with --stdin). With --free-ports the three take ports that the system finds free on that host
+// instead (to run beside another copy); the server list's address is then printed.
+//   GameServer [--data <staticdata folder>] [--tables <ServerTables.json>] [--free-ports] [--stdin]
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using io.dranonix.chiji.fbs;
 
@@ -37,8 +40,11 @@ namespace Chiji.GameServer
         /// <summary>Folder of the static data beside the program (StreamingAssets/staticdata).</summary>
         public static string DefaultDataFolder { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "staticdata"); } }
 
-        /// <summary>Starts the servers; throws with the reason when the data lacks an address or a port cannot be bound.</summary>
-        public static GameServerHost Start(string dataDir, string tablesPath)
+        /// <summary>
+        /// Starts the servers on GameConfig's host and ports, or with freePorts on ports of that host that the system
+        /// finds free; throws with the reason when the data lacks an address or a port cannot be bound.
+        /// </summary>
+        public static GameServerHost Start(string dataDir, string tablesPath, bool freePorts = false)
         {
             StaticData data = new StaticData(dataDir);
             data.Load();
@@ -47,10 +53,22 @@ namespace Chiji.GameServer
             Uri login = new Uri(data.gameConfig.LoginUrl);
             Uri backup = string.IsNullOrEmpty(data.gameConfig.BackuploginUrl) ? null : new Uri(data.gameConfig.BackuploginUrl);
             Uri announcement = string.IsNullOrEmpty(data.gameConfig.AnnouncementUrl) ? null : new Uri(data.gameConfig.AnnouncementUrl);
+            int lobbyPort = data.gameConfig.LobbyPort;
+            int fightPort = data.gameConfig.FightPort;
+            if (freePorts)
+            {
+                IPAddress ip = IPAddress.Parse(login.Host);
+                Uri old = login;
+                login = new UriBuilder(login) { Port = FreePort(ip, SocketType.Stream, ProtocolType.Tcp) }.Uri;
+                backup = SameServer(backup, old, login);
+                announcement = SameServer(announcement, old, login);
+                lobbyPort = FreePort(ip, SocketType.Stream, ProtocolType.Tcp);
+                fightPort = FreePort(ip, SocketType.Dgram, ProtocolType.Udp);
+            }
 
             Lobby lobby = new Lobby(data, tables);
-            HttpFront http = new HttpFront(lobby, login, backup, announcement, data.gameConfig.LobbyPort);
-            FightServer fight = new FightServer(lobby, data, tables, login.Host, data.gameConfig.FightPort);
+            HttpFront http = new HttpFront(lobby, login, backup, announcement, lobbyPort);
+            FightServer fight = new FightServer(lobby, data, tables, login.Host, fightPort);
             lobby.fightServer = fight;
 
             http.Start();
@@ -59,9 +77,29 @@ namespace Chiji.GameServer
                 http.Stop();
                 throw new InvalidOperationException("the fight server could not bind UDP " + login.Host + ":" + data.gameConfig.FightPort);
             }
-            Log.Info("server list " + data.gameConfig.LoginUrl + ", lobby ws://" + login.Host + ":" + http.LobbyPort
+            Log.Info("server list " + login + ", lobby ws://" + login.Host + ":" + http.LobbyPort
                 + ", fight udp " + login.Host + ":" + fight.Port);
-            return new GameServerHost(lobby, http, fight, data.gameConfig.LoginUrl);
+            return new GameServerHost(lobby, http, fight, login.ToString());
+        }
+
+        /// <summary>A port of the address that the system reports free now.</summary>
+        static int FreePort(IPAddress ip, SocketType type, ProtocolType protocol)
+        {
+            using (Socket s = new Socket(ip.AddressFamily, type, protocol))
+            {
+                s.Bind(new IPEndPoint(ip, 0));
+                return ((IPEndPoint)s.LocalEndPoint).Port;
+            }
+        }
+
+        /// <summary>An address served by the login server moves with it.</summary>
+        static Uri SameServer(Uri u, Uri oldLogin, Uri newLogin)
+        {
+            if (u == null || u.Host != oldLogin.Host || u.Port != oldLogin.Port)
+            {
+                return u;
+            }
+            return new UriBuilder(u) { Port = newLogin.Port }.Uri;
         }
 
         static void GameConfigFields(StaticData data)
@@ -98,14 +136,16 @@ namespace Chiji.GameServer
             string dataDir = GameServerHost.DefaultDataFolder;
             string tablesPath = Path.Combine(AppContext.BaseDirectory, "ServerTables.json");
             bool stdin = false;
+            bool freePorts = false;
             for (int i = 0; i < args.Length; ++i)
             {
                 if (args[i] == "--data" && i + 1 < args.Length) dataDir = args[++i];
                 else if (args[i] == "--tables" && i + 1 < args.Length) tablesPath = args[++i];
                 else if (args[i] == "--stdin") stdin = true;
+                else if (args[i] == "--free-ports") freePorts = true;
                 else
                 {
-                    Console.Error.WriteLine("usage: GameServer [--data <staticdata folder>] [--tables <ServerTables.json>] [--stdin]");
+                    Console.Error.WriteLine("usage: GameServer [--data <staticdata folder>] [--tables <ServerTables.json>] [--free-ports] [--stdin]");
                     return 2;
                 }
             }
@@ -113,7 +153,7 @@ namespace Chiji.GameServer
             GameServerHost host;
             try
             {
-                host = GameServerHost.Start(dataDir, tablesPath);
+                host = GameServerHost.Start(dataDir, tablesPath, freePorts);
             }
             catch (Exception e)
             {

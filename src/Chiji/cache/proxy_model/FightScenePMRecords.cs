@@ -36,7 +36,7 @@ namespace Chiji.cache.proxy_model
         public int quat;
         public int titanEnergy;
         public int score;
-        public TitanPM spawnTitan;
+        public TitanPM spawnTitan = new TitanPM();
         public int killTitanCount;
         public int myTeamIndex;
     }
