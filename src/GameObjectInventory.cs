@@ -15,6 +15,8 @@ public class GameObjectInventory : MonoBehaviour
     [NonSerialized] public string[] shapeNames;
     [NonSerialized] public List<string> appliedShapes = new List<string>();
     private int shapedComponentCount = -1;
+    // 预制上没有的控件（EWidget 成员名，视图文件的预制项给出）：取用时为 null，调用方以 ...Safely 处理
+    public string[] absentNames;
 
     private static readonly Dictionary<Type, Type> widgetEnumCache = new Dictionary<Type, Type>();
 
@@ -59,6 +61,10 @@ public class GameObjectInventory : MonoBehaviour
     {
         ShapeByComponents();
         string name = SlotName(index);
+        if (absentNames != null && Array.IndexOf(absentNames, name) >= 0)
+        {
+            return null;
+        }
         Transform child = FindDirectChild(name);
         if (child == null)
         {
@@ -81,6 +87,10 @@ public class GameObjectInventory : MonoBehaviour
     public T GetComponent<T>(int index, bool logIfMissing = true) where T : Component
     {
         GameObject go = Get(index);
+        if (go == null)
+        {
+            return null;
+        }
         UIView.Shape(go, typeof(T));
         T component = go.GetComponent<T>();
         if (component == null)
@@ -96,6 +106,10 @@ public class GameObjectInventory : MonoBehaviour
     public T AddComponent<T>(int index) where T : Component
     {
         GameObject go = Get(index);
+        if (go == null)
+        {
+            return null;
+        }
         UIView.Shape(go, typeof(T));
         return go.AddComponent<T>();
     }

@@ -11,6 +11,7 @@ public class UIGridAdapter : UIComponent
 {
     private Type cellType;
     private readonly List<UICell> cells = new List<UICell>();
+    private IList pendingData;
 
     /// <summary>
     /// 指定单元类型，预先准备 preloadCount 个隐藏单元
@@ -32,6 +33,13 @@ public class UIGridAdapter : UIComponent
     public void Refresh(IList data)
     {
         int count = data != null ? data.Count : 0;
+        // 隐藏时不新建单元（单元初始化要在显示中查找子控件），显示时再刷新
+        if (count > cells.Count && !gameObject.activeInHierarchy)
+        {
+            pendingData = data;
+            return;
+        }
+        pendingData = null;
         for (int i = 0; i < count; i++)
         {
             UICell cell = i < cells.Count ? cells[i] : CreateCell(i);
@@ -45,6 +53,14 @@ public class UIGridAdapter : UIComponent
                 cells[i].OnRecycle();
                 cells[i].SetActive(false);
             }
+        }
+    }
+
+    private void OnEnable()
+    {
+        if (pendingData != null)
+        {
+            Refresh(pendingData);
         }
     }
 

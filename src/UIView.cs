@@ -286,9 +286,14 @@ public static class UIView
 
     private static object ReadValue(JsonElement value, Type type, GameObject owner)
     {
-        // 引用本物体下的子物体：值为子物体的路径（没有则创建）
+        // 引用本物体下的子物体（".." 为上一级）：值为路径（没有则创建），组件字段取该物体上的组件
         if (type == typeof(Transform)) return ChildAt(owner, value.GetString()).transform;
         if (type == typeof(GameObject)) return ChildAt(owner, value.GetString());
+        if (typeof(Component).IsAssignableFrom(type))
+        {
+            GameObject target = ChildAt(owner, value.GetString());
+            return target.GetComponent(type) ?? target.AddComponent(type);
+        }
         if (type == typeof(Transform[]) || type == typeof(GameObject[]))
         {
             Array refs = Array.CreateInstance(type.GetElementType(), value.GetArrayLength());
@@ -314,6 +319,11 @@ public static class UIView
         Transform parent = owner.transform;
         foreach (string name in path.Split('/'))
         {
+            if (name == "..")
+            {
+                parent = parent.parent;
+                continue;
+            }
             Transform child = parent.Find(name);
             if (child == null)
             {

@@ -595,7 +595,7 @@ namespace Chiji.GameServer
         }
 
         /// <summary>The damage at a distance, by the rule of the client's local server: full within the inner radius,
-        /// then Damage * (distance share between the radii) * MaxDecayRatio out to the explosion radius.</summary>
+        /// then Damage decaying by up to MaxDecayRatio (by the distance share between the radii) out to the explosion radius.</summary>
         public static int GrenadeDamage(GrenadeRow g, float dx, float dy, float dz)
         {
             float distance = (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
@@ -606,7 +606,7 @@ namespace Chiji.GameServer
             if (distance <= g.ExplodeRadius)
             {
                 float ratio = (distance - g.InnerDamageRadius) / Math.Max(0.001f, g.ExplodeRadius - g.InnerDamageRadius);
-                return Math.Max(0, (int)Math.Round(g.Damage * ratio * g.MaxDecayRatio, MidpointRounding.AwayFromZero));
+                return Math.Max(0, (int)Math.Round(g.Damage * (1f - ratio * g.MaxDecayRatio), MidpointRounding.AwayFromZero));
             }
             return 0;
         }

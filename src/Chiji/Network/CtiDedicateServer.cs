@@ -88,7 +88,7 @@ namespace Chiji.Network
                 else if (distance <= config.ExplodeRadius)
                 {
                     float ratio = (distance - config.InnerDamageRadius) / (config.ExplodeRadius - config.InnerDamageRadius);
-                    result = Mathf.RoundToInt(config.Damage * ratio * config.MaxDecayRatio);
+                    result = Mathf.RoundToInt(config.Damage * (1f - ratio * config.MaxDecayRatio));
                 }
 
                 return Mathf.Max(result, 0);

@@ -136,6 +136,8 @@ namespace UnityEngine.UI
 
         private string m_Text = "";
         private int m_CharacterLimit;
+        // The Text that shows what was typed (set in the prefab).
+        [SerializeField] protected Text m_TextComponent;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
@@ -156,6 +158,7 @@ namespace UnityEngine.UI
                 if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit) v = v.Substring(0, m_CharacterLimit);
                 if (m_Text == v) return;
                 m_Text = v;
+                if (m_TextComponent != null) m_TextComponent.text = v;
                 onValueChanged.Invoke(v);
             }
         }
