@@ -174,6 +174,7 @@ public class BattleState : State {
             BattleStart();
             mbInitBattle = true;
         }
+        if (mbInitBattle) Singleton<InputHandler>.instance.Update(deltaTime);
 
 
     }

@@ -14,6 +14,7 @@ using UnityEngine;
 ///   "components"（每个子物体上添加的组件类名）、"configs"（本物体上的组件及其字段值），
 ///   "active": false（预制上初始隐藏的物体）。
 /// "prefabs": 键为资源路径，值为该预制上的组件及其字段值（"BattleMapConfig"），"children" 给出按名字查找的子物体。
+/// "scenes": 键为场景名，值为场景的根物体（名字 -> 同 "prefabs" 的内容，"position" 为其位置）。
 /// </summary>
 public static class UIView
 {
@@ -32,6 +33,7 @@ public static class UIView
 
     private static List<WidgetShape> widgetShapes;
     private static Dictionary<string, JsonElement> prefabConfigs;
+    private static Dictionary<string, JsonElement> sceneConfigs;
     private static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
 
     private static void Load()
@@ -42,6 +44,7 @@ public static class UIView
         }
         widgetShapes = new List<WidgetShape>();
         prefabConfigs = new Dictionary<string, JsonElement>();
+        sceneConfigs = new Dictionary<string, JsonElement>();
 
         string file = FindViewFile();
         if (file == null)
@@ -94,6 +97,15 @@ public static class UIView
             foreach (JsonProperty property in prefabs.EnumerateObject())
             {
                 prefabConfigs[property.Name] = property.Value;
+            }
+        }
+
+        JsonElement scenes;
+        if (root.TryGetProperty("scenes", out scenes))
+        {
+            foreach (JsonProperty property in scenes.EnumerateObject())
+            {
+                sceneConfigs[property.Name] = property.Value;
             }
         }
     }
@@ -180,6 +192,23 @@ public static class UIView
     internal static void RegisterPrefabContent()
     {
         EngineHost.prefabContent = DressPrefab;
+        EngineHost.sceneContent = BuildScene;
+    }
+
+    /// <summary>
+    /// 场景载入时：按视图文件 "scenes" 为该场景给出的根物体（名字 -> 组件及字段值）放入场景
+    /// </summary>
+    public static void BuildScene(string sceneName)
+    {
+        Load();
+        JsonElement roots;
+        if (sceneName != null && sceneConfigs.TryGetValue(sceneName, out roots))
+        {
+            foreach (JsonProperty root in roots.EnumerateObject())
+            {
+                SetConfigs(new GameObject(root.Name), root.Value);
+            }
+        }
     }
 
     /// <summary>
@@ -249,6 +278,12 @@ public static class UIView
         foreach (JsonProperty config in configs.EnumerateObject())
         {
             // "children": 子物体名 -> 其上的组件及字段值（代码按名字查找的子物体）
+            // "position": 物体的世界坐标
+            if (config.Name == "position")
+            {
+                go.transform.position = (Vector3)ReadValue(config.Value, typeof(Vector3), go);
+                continue;
+            }
             if (config.Name == "children")
             {
                 foreach (JsonProperty child in config.Value.EnumerateObject())

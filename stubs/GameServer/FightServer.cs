@@ -43,6 +43,7 @@ namespace Chiji.GameServer
         public Fight fight;
         public float x, y, z;       // last known position: the spawn point, then the client's own snapshots
         public bool hasSnapshot;
+        public bool spawned;        // out of the plane (FightScenePM.isHostPlayerSpawned)
         public z_ServerSnapShot snapshot = new z_ServerSnapShot();
         public int activeSlot;      // WeaponSlotType; 0 none
         public readonly SortedDictionary<int, WeaponSlot> weapons = new SortedDictionary<int, WeaponSlot>();
@@ -68,6 +69,9 @@ namespace Chiji.GameServer
         public int grenadeSeq;
         public int nextItemUid = 200001;
         public long magic;          // the sceneUUId & magicPos mask that the clients' CtiUsercmdGenerator.MagicData applies
+        public float planeY, planeX0, planeZ0, planeX1, planeZ1;   // the plane's path, start to end, at its height
+        public float planeSeconds;  // the plane's time from start to end (FightConfig.planeTravelTime)
+        public float forceJumpDist; // metres before the end where everyone still aboard jumps (cForceParachuteDist)
         public readonly SortedDictionary<int, SceneItem> items = new SortedDictionary<int, SceneItem>();
         public readonly SortedDictionary<int, Parcel> parcels = new SortedDictionary<int, Parcel>();
         public readonly SortedDictionary<int, ThrownGrenade> grenades = new SortedDictionary<int, ThrownGrenade>();
@@ -224,6 +228,7 @@ namespace Chiji.GameServer
             Fight f = new Fight { uid = m_nextFight++, mode = mode, sceneStatus = 1 };
             f.uuid = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() * 1000 + f.uid;
             f.magic = f.uuid & kMagicPos;
+            PlanePath(f);
             int maxHp = MaxHp();
             List<RecommendSpot> spots = m_data.recommendSpots;
             for (int t = 0; t < groups.Count; ++t)
@@ -316,18 +321,10 @@ namespace Chiji.GameServer
 
         PmFields FightScenePM(Fight f, FightPlayer me)
         {
-            FightConfig fc = m_data.fightConfig;
-            float height = fc.ByteBuffer != null ? fc.ParachutingHeight : 500f;
-            // the plane crosses the parachuting area (FightConfig.parachutingArgs) corner to corner
-            float left = -1000f, top = 1000f, width = 2000f, depth = 2000f;
-            if (fc.ByteBuffer != null && fc.ParachutingArgs.HasValue)
-            {
-                ParachuteConf a = fc.ParachutingArgs.Value;
-                left = a.CParachutingAreaLeft;
-                top = a.CParachutingAreaTop;
-                width = a.CParachutingAreaWidth;
-                depth = a.CParachutingAreaHeight;
-            }
+            float px, pz;
+            PlaneAt(f, out px, out pz);
+            float fx, fz;
+            ForceJumpPoint(f, out fx, out fz);
             return new PmFields()
                 .Int(PMI.FightScenePM_sceneUId, f.uid)
                 .Str(PMI.FightScenePM_sceneUUId, f.uuid.ToString())
@@ -338,8 +335,11 @@ namespace Chiji.GameServer
                 .Msg(PMI.FightScenePM_battleConf, BattleConf())
                 .Elements(PMI.FightScenePM_remotePlayers, f.players.Where(p => !p.left).Select(p => RemotePlayer(f, p)))
                 .Bytes(PMI.FightScenePM_playerSpawnPoint, Vec3Blob(me.x, me.y, me.z))
-                .Bytes(PMI.FightScenePM_planeStartPos, Vec3Blob(left, height, top - depth))
-                .Bytes(PMI.FightScenePM_planeEndPos, Vec3Blob(left + width, height, top))
+                .Bytes(PMI.FightScenePM_planeStartPos, Vec3Blob(f.planeX0, f.planeY, f.planeZ0))
+                .Bytes(PMI.FightScenePM_planeEndPos, Vec3Blob(f.planeX1, f.planeY, f.planeZ1))
+                .Bytes(PMI.FightScenePM_planeCurrentPos, Vec3Blob(px, f.planeY, pz))
+                .Bytes(PMI.FightScenePM_forceParachutePos, Vec3Blob(fx, f.planeY, fz))
+                .Bool(PMI.FightScenePM_isHostPlayerSpawned, me.spawned)
                 .Elements(PMI.FightScenePM_spawnItems, f.items.Values.Select(ItemFields))
                 .Elements(PMI.FightScenePM_spawnParcels, f.parcels.Values.Select(ParcelFields))
                 .Int(PMI.FightScenePM_sceneStatus, f.sceneStatus)
@@ -643,6 +643,9 @@ namespace Chiji.GameServer
                 case CMDType.DROP_ITEM:
                     DropItem(f, fp, CMD_DROP_ITEM_Data.GetRootAsCMD_DROP_ITEM_Data(Sub(c)));
                     return;
+                case CMDType.PARACHUTING:
+                    Jump(f, fp, CMD_PARACHUTING_Data.GetRootAsCMD_PARACHUTING_Data(Sub(c)).Method);
+                    return;
             }
         }
 
@@ -707,6 +710,76 @@ namespace Chiji.GameServer
 
         #endregion
 
+        #region plane
+
+        /// <summary>The plane crosses the parachuting area (FightConfig.parachutingArgs) corner to corner at the
+        /// parachuting height, in the plane's travel time.</summary>
+        void PlanePath(Fight f)
+        {
+            FightConfig fc = m_data.fightConfig;
+            float left = -1000f, top = 1000f, width = 2000f, depth = 2000f;
+            f.planeY = 500f;
+            f.planeSeconds = 120f;
+            if (fc.ByteBuffer != null)
+            {
+                if (fc.ParachutingHeight > 0) f.planeY = fc.ParachutingHeight;
+                if (fc.PlaneTravelTime > 0) f.planeSeconds = fc.PlaneTravelTime;
+                if (fc.ParachutingArgs.HasValue)
+                {
+                    ParachuteConf a = fc.ParachutingArgs.Value;
+                    left = a.CParachutingAreaLeft;
+                    top = a.CParachutingAreaTop;
+                    width = a.CParachutingAreaWidth;
+                    depth = a.CParachutingAreaHeight;
+                    f.forceJumpDist = Math.Max(0f, a.CForceParachuteDist);
+                }
+            }
+            f.planeX0 = left;
+            f.planeZ0 = top - depth;
+            f.planeX1 = left + width;
+            f.planeZ1 = top;
+        }
+
+        /// <summary>Where the plane is now: it takes off when the fight starts.</summary>
+        static void PlaneAt(Fight f, out float x, out float z)
+        {
+            double t = f.started == default(DateTime) ? 0 : (DateTime.UtcNow - f.started).TotalSeconds / f.planeSeconds;
+            float k = (float)Math.Max(0, Math.Min(1, t));
+            x = f.planeX0 + (f.planeX1 - f.planeX0) * k;
+            z = f.planeZ0 + (f.planeZ1 - f.planeZ0) * k;
+        }
+
+        static void ForceJumpPoint(Fight f, out float x, out float z)
+        {
+            float dx = f.planeX1 - f.planeX0, dz = f.planeZ1 - f.planeZ0;
+            float len = (float)Math.Sqrt(dx * dx + dz * dz);
+            float k = len > 0 ? Math.Max(0, len - f.forceJumpDist) / len : 1f;
+            x = f.planeX0 + dx * k;
+            z = f.planeZ0 + dz * k;
+        }
+
+        /// <summary>PARACHUTING: a player still aboard jumps where the plane is now (OPEN), or (0, InputHandler.Spawn)
+        /// is put on the team's spawn point; the player's spawn point goes to that player.</summary>
+        void Jump(Fight f, FightPlayer fp, int method)
+        {
+            if (fp.spawned)
+            {
+                return;
+            }
+            fp.spawned = true;
+            if (method == (int)Chiji.Game.ParachutePacket.EParachuteStatus.OPEN)
+            {
+                PlaneAt(f, out fp.x, out fp.z);
+                fp.y = f.planeY;
+            }
+            SendPm(fp, new PmUpdate(PMI.FightScenePM)
+                .Bytes(PMI.FightScenePM_playerSpawnPoint, Vec3Blob(fp.x, fp.y, fp.z))
+                .Bool(PMI.FightScenePM_isHostPlayerSpawned, true));
+            Log.Info("fight " + f.uid + ": " + fp.uid + " jumps at " + (int)fp.x + "," + (int)fp.y + "," + (int)fp.z);
+        }
+
+        #endregion
+
         #region flow
 
         void Tick(Fight f)
@@ -746,6 +819,11 @@ namespace Chiji.GameServer
                 return;
             }
             SendSnapshots(f);
+            if (f.frame % (10000 / kTickMs) == 0)
+            {
+                Log.Info("fight " + f.uid + ": " + string.Join("; ", f.players.Where(p => !p.left).Select(p =>
+                    p.uid + " at " + (int)p.x + "," + (int)p.y + "," + (int)p.z + " hp " + p.hp)));
+            }
             foreach (FightPlayer fp in f.players)
             {
                 if (fp.acks.Count > 0 && fp.authed && !fp.left)

@@ -18,7 +18,7 @@ namespace Chiji.Tests
     // client's own login, lobby connection and requests, as LoginPanel, CreateCharaPanel and the shop send them.
     public class GameServerTests
     {
-        static GameServerHost StartServer()
+        internal static GameServerHost StartServer()
         {
             return GameServerHost.Start(GameServerHost.DefaultDataFolder, Path.Combine(AppContext.BaseDirectory, "ServerTables.json"), true);
         }
@@ -28,7 +28,7 @@ namespace Chiji.Tests
             return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().PlayerPM();
         }
 
-        static bool StepUntil(Func<bool> done)
+        internal static bool StepUntil(Func<bool> done)
         {
             Stopwatch watch = Stopwatch.StartNew();
             while (!done())

@@ -132,11 +132,13 @@ namespace Chiji.Gameplay
             nextState = EStateType.LobbyState;
         }
 
-        /// <summary>The battle server sent the fight scene and the player's fight model: the battle begins.</summary>
+        /// <summary>The battle server sent the fight scene and the player's fight model: the battle begins, with the
+        /// plane's and the parachute's constants taken from the static data's fight configuration.</summary>
         private void OnPlayerLogin()
         {
             if (stateMachine.currentState is LobbyState)
             {
+                Chiji.Util.CtiUtility.PrepareStaticData();
                 nextState = EStateType.BattleState;
             }
         }

@@ -6,6 +6,7 @@
 //   EngineHost.GetRootGameObjects() lists the scene's root objects (to find the open windows);
 //   EngineHost.SetKey / SetMouseButton / SetMousePosition / SetAxis / SetTouches feed Input;
 //   EngineHost.prefabContent      fills the blank prefab templates that Resources makes;
+//   EngineHost.sceneContent       puts a loaded scene's objects in place;
 //   EngineHost.Reset()             destroys every object and clears the clock, input, coroutines and scenes.
 using System;
 using System.Collections.Generic;
@@ -38,6 +39,10 @@ namespace UnityEngine
         // The content of a prefab asset: called with the resource path and the blank template each time
         // Resources makes a prefab, before anyone clones it (Unity reads it from the project's asset data).
         public static Action<string, GameObject> prefabContent { get; set; }
+
+        // The content of a scene: called with the scene's name each time a scene is loaded, after the old
+        // scene's objects are gone (Unity reads it from the scene file).
+        public static Action<string> sceneContent { get; set; }
 
         // ---- input ----
 

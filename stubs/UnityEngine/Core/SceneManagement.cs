@@ -77,6 +77,7 @@ namespace UnityEngine.SceneManagement
                     }
                     s_ActiveScene = load.name;
                 }
+                EngineHost.sceneContent?.Invoke(load.name);
                 load.op.SetDone();
             }
         }
