@@ -74,6 +74,7 @@ public class GoldChestBuyPop : UIBase<GoldChestBuyPop>
             ChestBuyParam param = new ChestBuyParam();
             param.ShopItemRId = shopchest.GetRid();
             param.CashRId = shopchest.CostType;
+            TemplateForContainer<ShopChestContainer, ShopChest>.GetInstance().SetChestTriger(shopchest.GetRid());
             Packet packet = Packet.New(8041, param);
             CtiBaseNetworkClient<CtiLobbyClient>.instance.Send(packet);
             WaitingPanel.TryOpen(WaitingID.WaitChestPay);

@@ -63,6 +63,7 @@ public class ShopChestCell : UICellTemp
     protected override void OnCellClicked(Chiji.Gameplay.UI.UIEvent e)
     {
         ShopChestContainer.GetInstance().SetSelectedElement(shopChest);
+        Chiji.Gameplay.Utilities.EventManager.instance.BroadCast(EventID.ChestBuyGoldChestPop);
         base.OnCellClicked(e);
         switch (shopChest.GetRid())
         {

@@ -309,12 +309,14 @@ public static class UIView
             foreach (JsonProperty value in config.Value.EnumerateObject())
             {
                 FieldInfo field = componentType.GetField(value.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
-                if (field == null)
+                PropertyInfo property = field == null ? componentType.GetProperty(value.Name, BindingFlags.Public | BindingFlags.Instance) : null;
+                if (field == null && (property == null || !property.CanWrite))
                 {
                     Debug.LogError("UIView: unknown field " + config.Name + "." + value.Name);
                     continue;
                 }
-                field.SetValue(component, ReadValue(value.Value, field.FieldType, go));
+                if (field != null) field.SetValue(component, ReadValue(value.Value, field.FieldType, go));
+                else property.SetValue(component, ReadValue(value.Value, property.PropertyType, go));
             }
         }
     }
@@ -340,6 +342,7 @@ public static class UIView
         }
         if (type == typeof(bool)) return value.GetBoolean();
         if (type == typeof(int)) return value.GetInt32();
+        if (type == typeof(LayerMask)) return (LayerMask)value.GetInt32();
         if (type == typeof(float)) return value.GetSingle();
         if (type == typeof(string)) return value.GetString();
         if (type == typeof(string[])) return ReadStrings(value);

@@ -51,4 +51,17 @@ public class WaitingPanel : UIComponent
         SetActive(openIds.Count > 0);
         return base.Init();
     }
+
+    // A wait belongs to the state that opened it: leaving the lobby or the battle ends every wait.
+    protected override void RegisterListener()
+    {
+        Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.RegisterListener(Chiji.Gameplay.Utilities.EventID.Exit_Lobby, ForceClose);
+        Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.RegisterListener(Chiji.Gameplay.Utilities.EventID.Exit_Battle, ForceClose);
+    }
+
+    protected override void RemoveListener()
+    {
+        Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.RemoveListener(Chiji.Gameplay.Utilities.EventID.Exit_Lobby, ForceClose);
+        Singleton<Chiji.Gameplay.Utilities.EventManager>.instance.RemoveListener(Chiji.Gameplay.Utilities.EventID.Exit_Battle, ForceClose);
+    }
 }

@@ -251,6 +251,8 @@ namespace Chiji.GameServer
             }
             LayOutItems(f);
             m_fights.Add(f.uid, f);
+            Log.Info("fight " + f.uid + ": plane from " + (int)f.planeX0 + "," + (int)f.planeZ0 + " to " + (int)f.planeX1 + "," + (int)f.planeZ1
+                + " in " + (int)f.planeSeconds + " s");
             Log.Info("fight " + f.uid + ": " + (FightMode)mode + " with " + string.Join(",", f.players.Select(p => p.uid)) + ", " + f.items.Count + " items");
             return f;
         }
@@ -524,14 +526,14 @@ namespace Chiji.GameServer
         }
 
         /// <summary>9001: the per-tick command bundle: its frame is acknowledged, the sender's own state (position,
-        /// rotation, velocity, view, motion) kept for the next snapshot, and its commands applied.</summary>
+        /// rotation, velocity, view, motion) kept for the next snapshot once out of the plane, and its commands applied.</summary>
         void OnCmdMessage(Fight f, FightPlayer fp, byte[] data)
         {
             Magic(f.magic, data, data.Length);
             CMDMessage msg = CMDMessage.GetRootAsCMDMessage(new ByteBuffer(data));
             fp.acks.Add(msg.ClientFrame);
             sbyte[] raw = msg.GetSnapshotArray();
-            if (raw != null && raw.Length > 0 && !fp.dead)
+            if (raw != null && raw.Length > 0 && !fp.dead && fp.spawned)
             {
                 byte[] bytes = new byte[raw.Length];
                 Buffer.BlockCopy(raw, 0, bytes, 0, raw.Length);
@@ -712,8 +714,9 @@ namespace Chiji.GameServer
 
         #region plane
 
-        /// <summary>The plane crosses the parachuting area (FightConfig.parachutingArgs) corner to corner at the
-        /// parachuting height, in the plane's travel time.</summary>
+        /// <summary>The plane crosses the parachuting area (FightConfig.parachutingArgs) from its south edge to its
+        /// north edge over the first team's recommended spot (where its items lie), at the parachuting height, in the
+        /// plane's travel time.</summary>
         void PlanePath(Fight f)
         {
             FightConfig fc = m_data.fightConfig;
@@ -734,9 +737,10 @@ namespace Chiji.GameServer
                     f.forceJumpDist = Math.Max(0f, a.CForceParachuteDist);
                 }
             }
-            f.planeX0 = left;
+            List<RecommendSpot> spots = m_data.recommendSpots;
+            float x = spots.Count > 0 ? spots[0].X : left + width / 2;
+            f.planeX0 = f.planeX1 = Math.Max(left, Math.Min(left + width, x));
             f.planeZ0 = top - depth;
-            f.planeX1 = left + width;
             f.planeZ1 = top;
         }
 

@@ -82,12 +82,13 @@ namespace Chiji.GameServer
             q.Add(new QueueEntry { players = group, since = DateTime.UtcNow });
             foreach (Player m in group)
             {
+                // the match's countdown is in place before the status that makes the match widget read it
                 m.matchMode = mode;
-                SetStatus(m, Player.kStatusMatch);
                 Push(m, new PmUpdate(PMI.MatchScenePM)
                     .Int(PMI.MatchScenePM_sceneUId, m_queueScene[mode])
                     .Int(PMI.MatchScenePM_fightMode, mode)
                     .Int(PMI.MatchScenePM_countdown, Countdown(mode)));
+                SetStatus(m, Player.kStatusMatch);
             }
             Log.Info("lobby: " + string.Join(",", group.Select(m => m.uid)) + " wait for a " + (FightMode)mode + " fight");
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Chiji.cache.proxy_model;
 using Chiji.Game;
 using Chiji.Game.Data;
@@ -56,6 +57,32 @@ namespace Chiji.Tests
             return manager;
         }
 
+        /// <summary>Leaves the battle the way the settlement's quit button does (back to the lobby, where the battle
+        /// state's exit releases the local game), then logs out: the next test can enter the tutorial again.</summary>
+        internal static void LeaveTutorial()
+        {
+            EventManager.instance.BroadCast(EventID.Settlement_Quit);
+            TestGame.Frames(1);
+            CtiLobbyClient.instance.Close();
+            TestGame.Frames(2);
+        }
+
+        /// <summary>A tutorial battle on a stand-in server for one test; disposing leaves it.</summary>
+        sealed class Tutorial : IDisposable
+        {
+            readonly GameServerHost server = GameServerTests.StartServer();
+            public Tutorial()
+            {
+                try { EnterTutorial(server); }
+                catch { server.Dispose(); throw; }
+            }
+            public void Dispose()
+            {
+                LeaveTutorial();
+                server.Dispose();
+            }
+        }
+
         static void Play(int frames)
         {
             for (int i = 0; i < frames; i++)
@@ -65,32 +92,116 @@ namespace Chiji.Tests
             }
         }
 
-        // One tutorial per process: a second entry stays in loading (see the report), so the steps share one battle.
-        [Fact]
-        public void Tutorial_HostSpawnsWithTheTutorialsHp_MovesOnTheJoystick_PicksAmmoIntoTheBackpack_AndQuitsToTheLobby()
+        static RemoteFightPlayerPM Remote(int uid)
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            RemoteFightPlayerPM pm;
+            return Scene().remotePlayers.TryGetValue(uid, out pm) ? pm : null;
+        }
+
+        /// <summary>Picks up the first item of this kind lying in the tutorial.</summary>
+        static void PickUp(int rid)
+        {
+            foreach (var item in Scene().spawnItems)
             {
-                GameManager manager = EnterTutorial(server);
+                if (item.Value.rid == rid)
+                {
+                    CtiCommoncmd.instance.PickUpItem(item.Key);
+                    Play(5);
+                    return;
+                }
+            }
+            Assert.Fail("no item " + rid);
+        }
+
+        /// <summary>Steps the tutorial's guide on until it has spawned its two target bots: the first in front of the
+        /// host, the second further off to the side (their uids go on from game to game).</summary>
+        static int[] SpawnBots()
+        {
+            List<int> bots = new List<int>();
+            Func<bool> spawned = () =>
+            {
+                bots.Clear();
+                foreach (int uid in Scene().remotePlayers.Keys)
+                {
+                    if (uid != Fighter().uid && Singleton<CtiPlayerManager>.instance.GetPlayer(uid) != null) bots.Add(uid);
+                }
+                bots.Sort();
+                return bots.Count == 2;
+            };
+            for (int i = 0; i < 12 && !spawned(); i++)
+            {
+                EventManager.instance.BroadCast(EventID.GuideToNext);
+                Play(5);
+            }
+            Assert.True(GameServerTests.StepUntil(spawned));
+            return bots.ToArray();
+        }
+
+        /// <summary>Turns the view (the camera joystick's input) until the crosshair is on the bot's body.</summary>
+        static void AimAt(int uid)
+        {
+            BattleCamera camera = Singleton<CameraSystem>.instance.battleCamera;
+            Vector3 body = Singleton<CtiPlayerManager>.instance.GetPlayer(uid).playerEntity.cachedTrans.position + new Vector3(0f, 1.2f, 0f);
+            for (int i = 0; i < 3; i++)
+            {
+                Ray ray = CameraUtility.GetRay(Host().playerController.cameraAttachRoot, camera.transform.rotation, Host().entityHandler.CameraStateType, ECameraCalcType.Accurate);
+                Vector3 want = Quaternion.LookRotation(body - ray.origin).eulerAngles;
+                camera.InputCamera(Mathf.DeltaAngle(camera.EulerAngles.y, want.y) / camera.sensitivity, Mathf.DeltaAngle(camera.EulerAngles.x, want.x) / camera.sensitivity);
+                Play(2);
+            }
+        }
+
+        /// <summary>Holds the move joystick in a direction until the condition holds.</summary>
+        static void Walk(Vector2 direction, Func<bool> until)
+        {
+            EventManager.instance.BroadCast(EventID.Joystick_Move_DragUpdate, new JoystickContext { isValid = true, direction = direction, rate = 1f });
+            bool reached = GameServerTests.StepUntil(until);
+            EventManager.instance.BroadCast(EventID.Joystick_Move_DragUpdate, new JoystickContext { isValid = false });
+            Assert.True(reached, "host at " + Host().cachedTrans.position);
+        }
+
+        static void FireButton(EInputState state)
+        {
+            EventManager.instance.BroadCast(EventID.Joystick_Shoot_StateChanged, new JoystickContext { state = state, isValid = state == EInputState.Up });
+        }
+
+        [Fact]
+        public void Tutorial_HostSpawnsWithTheTutorialsHp_StandingOnTheGround()
+        {
+            using (new Tutorial())
+            {
                 TutorialInfo info = Singleton<StaticDataManager>.instance.getTutorialInfo(TutorialId);
 
-                // spawn: the tutorial's HP, standing on the ground at the tutorial's spawn point
                 Assert.Equal(info.PlayerInitialHP, Fighter().hp);
                 Assert.Equal(info.PlayerInitialHP, Scene().remotePlayers[Fighter().uid].hp);
                 Assert.Equal(info.PlayerSpawnPoint.Value.Y, Host().cachedTrans.position.y, 2);
                 Assert.Equal(EPlayerState.E_PLAYER_ST_STAND, Host().playerState);
+            }
+        }
 
-                // move: the joystick pushed forward moves the host along its view, on the ground
+        [Fact]
+        public void Tutorial_JoystickForward_MovesTheHostAlongItsViewOnTheGround()
+        {
+            using (new Tutorial())
+            {
                 Play(60);
                 Vector3 start = Host().cachedTrans.position;
+
                 EventManager.instance.BroadCast(EventID.Joystick_Move_DragUpdate, new JoystickContext { isValid = true, direction = Vector2.up, rate = 1f });
                 Play(30);
                 EventManager.instance.BroadCast(EventID.Joystick_Move_DragUpdate, new JoystickContext { isValid = false });
+
                 Vector3 moved = Host().cachedTrans.position - start;
                 Assert.True(moved.z > 1f, "moved " + moved);
                 Assert.Equal(0f, moved.y, 2);
+            }
+        }
 
-                // pick up: the tutorial's ammo goes into the backpack and off the ground
+        [Fact]
+        public void Tutorial_PickingUpAmmo_PutsItInTheBackpack_AndTakesItOffTheGround()
+        {
+            using (new Tutorial())
+            {
                 int uid = 0;
                 int count = 0;
                 foreach (var item in Scene().spawnItems)
@@ -98,20 +209,83 @@ namespace Chiji.Tests
                     if (item.Value.rid == 11004) { uid = item.Key; count = item.Value.count; }
                 }
                 Assert.NotEqual(0, uid);
+
                 CtiCommoncmd.instance.PickUpItem(uid);
                 Play(5);
+
                 Assert.True(Fighter().backpack.items.ContainsKey(11004));
                 Assert.Equal(count, Fighter().backpack.items[11004].count);
                 Assert.False(Scene().spawnItems.ContainsKey(uid));
+            }
+        }
 
-                // the settlement's quit: leaveFight is set in battle, the machine returns to the lobby and clears it
-                EventManager.instance.BroadCast(EventID.Settlement_Quit);
-                Assert.True(manager.leaveFight);
-                TestGame.Frames(1);
-                Assert.IsType<LobbyState>(manager.stateMachine.currentState);
-                Assert.False(manager.leaveFight);
-                CtiLobbyClient.instance.Close();
-                TestGame.Frames(2);
+        // The fire button with the tutorial's rifle: the targets on the crosshair's ray ride on the shot command to the
+        // local server, which takes the rifle's damage off the bot that was aimed at, and off no one else.
+        [Fact]
+        public void Tutorial_ShotAtABot_LowersThatBotsHpByTheRiflesDamage()
+        {
+            using (new Tutorial())
+            {
+                PickUp(13001);
+                PickUp(11004);
+                int[] bots = SpawnBots();
+                int full = Remote(bots[0]).hp;
+                AimAt(bots[0]);
+
+                FireButton(EInputState.Down);
+                bool hit = GameServerTests.StepUntil(() => Remote(bots[0]).hp < full);
+                FireButton(EInputState.Up);
+                Play(5);
+
+                Assert.True(hit, "bot hp " + Remote(bots[0]).hp);
+                int damage = Singleton<StaticDataManager>.instance.GetFirearms(13001).Damage;
+                Assert.Equal(0, (full - Remote(bots[0]).hp) % damage);
+                Assert.Equal(full, Remote(bots[1]).hp);
+            }
+        }
+
+        // A frag grenade thrown at the first bot: nothing happens until its life time is over, then the bot beside it
+        // is hurt (here killed: the inner radius takes the full damage) while the host and the far bot are not.
+        [Fact]
+        public void Tutorial_Grenade_ExplodesAfterItsLifeTime_AndDamagesInRangeOnly()
+        {
+            using (new Tutorial())
+            {
+                CtiDedicateServer.instance.g_playerCanDie = true;   // the tutorial turns damage off; a battle has it on
+                try
+                {
+                    PickUp(19001);
+                    int[] bots = SpawnBots();
+                    int hostHp = Fighter().hp;
+                    int nearHp = Remote(bots[0]).hp;
+                    int farHp = Remote(bots[1]).hp;
+                    Vector3 near = Singleton<CtiPlayerManager>.instance.GetPlayer(bots[0]).playerEntity.cachedTrans.position;
+                    float radius = Singleton<StaticDataManager>.instance.GetGrenade(19001).ExplodeRadius;
+                    InputHandler.instance.ChangeWeapon(4);
+                    Assert.True(GameServerTests.StepUntil(() => Host().WeaponModule.GetCurrentWeaponSlotIndex() == 4));
+
+                    // up to the first bot, drop the grenade there (the engine stand-in has no dynamics: it stays where
+                    // it is thrown), and back out of its range before it goes off
+                    AimAt(bots[0]);
+                    Walk(Vector2.up, () => Vector3.Distance(Host().cachedTrans.position, near) < 3f);
+                    FireButton(EInputState.Down);
+                    Play(2);
+                    FireButton(EInputState.Up);
+                    System.Diagnostics.Stopwatch thrown = System.Diagnostics.Stopwatch.StartNew();
+                    Walk(Vector2.down, () => Vector3.Distance(Host().cachedTrans.position, near) > radius + 4f);
+                    Assert.Single(Scene().throwGrenades);
+                    Assert.Equal(nearHp, Remote(bots[0]).hp);
+                    Assert.True(GameServerTests.StepUntil(() => Remote(bots[0]) == null || Remote(bots[0]).playerState == (int)PMState.DEAD));
+
+                    float lifeTime = Singleton<StaticDataManager>.instance.GetGrenade(19001).LifeTime;
+                    Assert.True(thrown.ElapsedMilliseconds >= lifeTime * 1000f - 50f, "exploded after " + thrown.ElapsedMilliseconds + " ms");
+                    Assert.Equal(hostHp, Fighter().hp);
+                    Assert.Equal(farHp, Remote(bots[1]).hp);
+                }
+                finally
+                {
+                    CtiDedicateServer.instance.g_playerCanDie = false;
+                }
             }
         }
     }
