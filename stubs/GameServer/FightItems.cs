@@ -197,7 +197,7 @@ namespace Chiji.GameServer
             }
             if (!Near(fp, it.x, it.y, it.z))
             {
-                Log.Warn("fight " + f.uid + ": " + fp.uid + " too far from item " + it.uid);
+                Log.Warn("fight " + f.uid + ": " + fp.uid + " at " + (int)fp.x + "," + (int)fp.z + " too far from item " + it.uid + " at " + (int)it.x + "," + (int)it.z);
                 return;
             }
             int taken = Take(f, fp, it, (int)d.WeaponSlot, (int)d.EquipmentSlot);

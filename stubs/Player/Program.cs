@@ -172,6 +172,7 @@ static class Program
             else if (mb is Selectable && !((Selectable)mb).interactable) sb.Append(' ').Append(mb.GetType().Name).Append("(disabled)");
             else if (!(mb is Graphic)) sb.Append(' ').Append(mb.GetType().Name);
         }
+        if (t.root != UIRoot.root) sb.Append(" at ").Append(t.position.ToString());
         Console.WriteLine(sb.ToString());
         if (level >= depth) return;
         for (int i = 0; i < t.childCount; i++) Show(t.GetChild(i), level + 1, depth);
