@@ -206,6 +206,7 @@ namespace Chiji.GameServer
                 return;
             }
             it.count -= taken;
+            Log.Info("fight " + f.uid + ": " + fp.uid + " picks up " + taken + " of " + it.rid);
             if (it.count <= 0 || KindOf(it.rid) == ItemType.Firearms)
             {
                 f.items.Remove(it.uid);

@@ -595,6 +595,7 @@ namespace Chiji.GameServer
             {
                 return;
             }
+            if (c.CmdType != CMDType.NO_CMD) Log.Info("fight " + f.uid + ": " + fp.uid + " " + c.CmdType);
             switch (c.CmdType)
             {
                 case CMDType.SHOOT:
