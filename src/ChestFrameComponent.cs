@@ -1,5 +1,3 @@
-using Chiji.Gameplay.Utilities;
-
 /// <summary>
 /// 宝箱商店的宝箱列表：随 ChestFrameChange 刷新
 /// </summary>

@@ -1,5 +1,3 @@
-using Chiji.Gameplay.Utilities;
-
 /// <summary>
 /// 开宝箱获得道具弹窗中的道具列表：随 ChestGetItemsPop 刷新
 /// </summary>

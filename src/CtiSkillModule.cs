@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using io.dranonix.chiji.fbs;
 using Chiji.Game.Data;
 using Chiji.Game.Player;
-using Chiji.Network;
 using Chiji.cache.proxy_model;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Chiji.cache.proxy_model;
 
 /// <summary>
 /// The daily reset clock of the lobby: daily quests and rewards are renewed at PlayerPM.dailyFreshTime, a Unix time

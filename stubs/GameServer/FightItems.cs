@@ -286,7 +286,7 @@ namespace Chiji.GameServer
                     w.uid = it.uid;
                     w.rid = it.rid;
                     w.ammo = it.ammo;
-                    PmUpdate u = new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(slot, w), fp.uid);
+                    PmUpdate u = new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(slot, w), fp.uid, slot);
                     if (fp.activeSlot == 0)
                     {
                         fp.activeSlot = slot;
@@ -303,7 +303,7 @@ namespace Chiji.GameServer
                         g.uid = it.uid;
                         g.rid = it.rid;
                         g.ammo = 1;
-                        ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(4, g), fp.uid));
+                        ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(4, g), fp.uid, 4));
                         return 1 + AddToBackpack(fp, it.rid, it.count - 1);
                     }
                     return AddToBackpack(fp, it.rid, it.count);
@@ -322,7 +322,7 @@ namespace Chiji.GameServer
                         DropToGround(f, fp, old, 1, 0);
                     }
                     fp.equipment[slot] = it.rid;
-                    ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_equipmentSlot, EquipmentFields(slot, it.rid), fp.uid));
+                    ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_equipmentSlot, EquipmentFields(slot, it.rid), fp.uid, slot));
                     return 1;
                 }
                 default:
@@ -353,7 +353,7 @@ namespace Chiji.GameServer
             {
                 bag = new SceneItem { uid = fp.fight.nextItemUid++, rid = rid, count = count };
                 fp.backpack.Add(bag.uid, bag);
-                u.Add(PMI.FightPlayerPM_backpack_items, BackpackItemFields(bag));
+                u.Add(PMI.FightPlayerPM_backpack_items, BackpackItemFields(bag), bag.uid);
             }
             else
             {
@@ -394,7 +394,7 @@ namespace Chiji.GameServer
         {
             SceneItem it = NewItem(f, rid, count, fp.x, fp.y, fp.z);
             it.ammo = ammo;
-            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_spawnItems, ItemFields(it)));
+            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_spawnItems, ItemFields(it), it.uid));
         }
 
         /// <summary>DROP_ITEM: a backpack item, a weapon or a piece of equipment put on the ground at the player's feet.</summary>
@@ -407,7 +407,7 @@ namespace Chiji.GameServer
                 DropToGround(f, fp, w.rid, 1, w.ammo);
                 w.rid = -1;
                 w.ammo = 0;
-                PmUpdate u = new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(slot, w), fp.uid);
+                PmUpdate u = new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(slot, w), fp.uid, slot);
                 if (fp.activeSlot == slot)
                 {
                     fp.activeSlot = 0;
@@ -459,7 +459,7 @@ namespace Chiji.GameServer
                 return;
             }
             f.parcels.Add(p.uid, p);
-            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_spawnParcels, ParcelFields(p)));
+            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_spawnParcels, ParcelFields(p), p.uid));
         }
 
         #endregion
@@ -496,6 +496,7 @@ namespace Chiji.GameServer
                 return;
             }
             fp.activeSlot = slot;
+            Log.Info("fight " + f.uid + ": " + fp.uid + " holds slot " + slot);
             ToAll(f, o => new PmUpdate(PMI.FightScenePM).Int(PMI.FightScenePM_remotePlayers_activeWeaponSlot, slot, fp.uid));
         }
 
@@ -514,7 +515,7 @@ namespace Chiji.GameServer
             g.uid = f.nextItemUid++;
             g.rid = rid;
             g.ammo = 1;
-            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(4, g), fp.uid));
+            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(4, g), fp.uid, 4));
         }
 
         #endregion
@@ -545,7 +546,7 @@ namespace Chiji.GameServer
                 .Int(PMI.FightScenePM_throwGrenades_seq, d.Seq)
                 .Int(PMI.FightScenePM_throwGrenades_ownerUid, fp.uid)
                 .Bytes(PMI.FightScenePM_throwGrenades_pos, Vec3Blob(d.X, d.Y, d.Z))
-                .Bytes(PMI.FightScenePM_throwGrenades_dir, Vec3Blob(d.FireX, d.FireY, d.FireZ))));
+                .Bytes(PMI.FightScenePM_throwGrenades_dir, Vec3Blob(d.FireX, d.FireY, d.FireZ)), t.uid));
             int rid = g.rid;
             g.rid = -1;
             g.ammo = 0;
@@ -555,7 +556,7 @@ namespace Chiji.GameServer
                 g.rid = rid;
                 g.ammo = 1;
             }
-            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(4, g), fp.uid));
+            ToAll(f, o => new PmUpdate(PMI.FightScenePM).Add(PMI.FightScenePM_remotePlayers_weaponSlot, WeaponFields(4, g), fp.uid, 4));
         }
 
         /// <summary>SYNC_GRENADE: where the thrower's client sees its grenade now.</summary>
@@ -581,7 +582,7 @@ namespace Chiji.GameServer
                     .Add(PMI.FightScenePM_grenadesExplosionPoints, new PmFields()
                         .Int(PMI.FightScenePM_grenadesExplosionPoints_uid, t.uid)
                         .Int(PMI.FightScenePM_grenadesExplosionPoints_rid, t.rid)
-                        .Bytes(PMI.FightScenePM_grenadesExplosionPoints_pos, Vec3Blob(t.x, t.y, t.z))));
+                        .Bytes(PMI.FightScenePM_grenadesExplosionPoints_pos, Vec3Blob(t.x, t.y, t.z)), t.uid));
                 FightPlayer thrower = f.Get(t.owner);
                 GrenadeRow row = m_data.grenades[t.rid];
                 foreach (FightPlayer target in f.players.Where(p => !p.dead && !p.left).ToList())

@@ -130,12 +130,13 @@ namespace Chiji.GameServer
             return Put(field, new PMValueDTO { VInt = v }, Way.Update, Append(parentCurs, key), null);
         }
 
-        /// <summary>An element added to (or replacing one in) a collection.</summary>
-        public PmUpdate Add(int field, PmFields element, params int[] parentCurs)
+        /// <summary>An element added to (or replacing one in) a collection: curs are the parents' keys then the
+        /// element's own key, as the client's handlers read them (e.g. CtiWeaponModule.OnWeaponSlotUpdate: player, slot).</summary>
+        public PmUpdate Add(int field, PmFields element, params int[] curs)
         {
             PMValueDTO value = new PMValueDTO();
             value.Data.AddRange(element.list);
-            return Put(field, value, Way.Add, parentCurs, null);
+            return Put(field, value, Way.Add, curs, null);
         }
 
         /// <summary>The element of key removed from a collection.</summary>

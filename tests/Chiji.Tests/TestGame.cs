@@ -1,6 +1,7 @@
 using System.IO;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
+using Chiji.Network;
 using UnityEngine;
 using Chiji.resources;
 using Xunit;
@@ -24,6 +25,7 @@ namespace Chiji.Tests
             EngineHost.Reset();
             Singleton<UIWindowManager>.DestroyInstance();
             Singleton<EventManager>.DestroyInstance();
+            Singleton<LoginModel>.DestroyInstance();
         }
 
         public static void Frames(int count)

@@ -1,7 +1,5 @@
 using BestHTTP.Cookies;
-using BestHTTP.SocketIO;
 using BestHTTP.WebSocket;
-using BestHTTP.WebSocket.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -30,19 +30,9 @@ namespace YouMe
             m_SpeakerMute = mute;
         }
 
-        public bool GetSpeakerMute()
-        {
-            return m_SpeakerMute;
-        }
-
         public void SetMicrophoneMute(bool mute)
         {
             m_MicrophoneMute = mute;
-        }
-
-        public bool GetMicrophoneMute()
-        {
-            return m_MicrophoneMute;
         }
     }
 }

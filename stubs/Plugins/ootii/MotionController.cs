@@ -121,12 +121,3 @@ namespace com.ootii.AnimationControllers
         public void SetSwitch() { SwitchRequested = true; }
     }
 }
-
-// Namespaces the project imports without using a type from them.
-namespace com.ootii.Actors.ActorMountables { }
-namespace com.ootii.Actors.LifeCores { }
-namespace com.ootii.Actors.Combat { }
-namespace com.ootii.Actors.Inventory { }
-namespace com.ootii.Messages { }
-namespace com.ootii.Networking { }
-namespace com.ootii.Base { }

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UnityEngine.Application, RuntimePlatform, NetworkReachability, SystemInfo, Screen and
-// SleepTimeout. persistentDataPath is the folder ".chiji" in the user's home; dataPath and streamingAssetsPath
+// Stand-in for Unity's UnityEngine.Application, RuntimePlatform, NetworkReachability, SystemInfo and Screen.
+// persistentDataPath is the folder ".chiji" in the user's home; dataPath and streamingAssetsPath
 // are beside the program.
 using System;
 using System.IO;
@@ -65,13 +65,7 @@ namespace UnityEngine
             }
         }
 
-        public static bool isMobilePlatform { get { return false; } }
-
         public static bool isPlaying { get { return true; } }
-
-        public static bool runInBackground { get; set; } = true;
-
-        public static int targetFrameRate { get; set; } = -1;
 
         public static string version { get { return "1.0"; } }
 
@@ -103,12 +97,6 @@ namespace UnityEngine
         public static string graphicsDeviceName { get { return "None"; } }
     }
 
-    public static class SleepTimeout
-    {
-        public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
-    }
-
     // A fixed 1280x720 screen.
     public static class Screen
     {
@@ -120,8 +108,6 @@ namespace UnityEngine
         public static int height { get { return s_Height; } }
 
         public static float dpi { get { return 160f; } }
-
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {

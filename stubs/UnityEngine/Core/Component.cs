@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Component and UnityEngine.Behaviour: the component's GameObject, its transform
 // and tag, GetComponent lookups forwarded to the GameObject, and the enabled state.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

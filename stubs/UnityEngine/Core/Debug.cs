@@ -78,18 +78,5 @@ namespace UnityEngine
         {
             if (!condition) Write(LogType.Assert, Text(message), null);
         }
-
-        // Lines are drawn in the editor's scene view only; there is none here.
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 }

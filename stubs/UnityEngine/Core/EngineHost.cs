@@ -1,10 +1,11 @@
-// The host's entry to the Unity engine stand-in: not a Unity API. Unity's player runs the frames, reads the
-// devices and shows the scene; here the host program (and the tests) do it through this class:
+// Stand-in for the Unity player's side of the engine: the host's entry to the engine stand-in, not a Unity API.
+// Unity's player runs the frames, reads the devices and shows the scene; here the host program (and the tests)
+// do it through this class:
 //   EngineHost.Step(dt)            runs one frame of the player loop (Start, FixedUpdate at the fixed rate,
 //                                  Update, Invoke calls, coroutines, LateUpdate, end-of-frame coroutines,
 //                                  destruction, and scene loads requested in an earlier frame);
 //   EngineHost.GetRootGameObjects() lists the scene's root objects (to find the open windows);
-//   EngineHost.SetKey / SetMouseButton / SetMousePosition / SetAxis / SetTouches feed Input;
+//   EngineHost.SetKey / SetTouches feed Input;
 //   EngineHost.prefabContent      fills the blank prefab templates that Resources makes;
 //   EngineHost.sceneContent       puts a loaded scene's objects in place;
 //   EngineHost.Reset()             destroys every object and clears the clock, input, coroutines and scenes.
@@ -46,16 +47,8 @@ namespace UnityEngine
 
         // ---- input ----
 
-        // Presses (down = true) or releases a key; GetKeyDown/GetKeyUp see it in the next frame.
+        // Presses (down = true) or releases a key; GetKeyDown sees a press in the next frame.
         public static void SetKey(KeyCode key, bool down) { Input.SetKey(key, down); }
-
-        // Presses or releases a mouse button (0 left, 1 right, 2 middle).
-        public static void SetMouseButton(int button, bool down) { Input.SetKey(KeyCode.Mouse0 + button, down); }
-
-        public static void SetMousePosition(Vector3 position) { Input.s_MousePosition = position; }
-
-        // Sets the value Input.GetAxis returns for that axis name until it is set again.
-        public static void SetAxis(string axisName, float value) { Input.SetAxis(axisName, value); }
 
         // The touches Input reports during the next frame only (the host sends them again, with their new
         // phases, for each frame a finger stays down).

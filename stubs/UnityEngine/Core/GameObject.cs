@@ -3,7 +3,6 @@
 // Resources) are templates that never run and that Instantiate clones.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -245,14 +244,6 @@ namespace UnityEngine
             foreach (var go in PlayerLoopCore.EnumerateSceneObjects(false))
                 if (go.m_Tag == tag) return go;
             return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in PlayerLoopCore.EnumerateSceneObjects(false))
-                if (go.m_Tag == tag) list.Add(go);
-            return list.ToArray();
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Input, Touch, TouchPhase and KeyCode. The values come from the host
-// (EngineHost.SetKey, SetMouseButton, SetMousePosition, SetAxis, SetTouches).
+// (EngineHost.SetKey, SetTouches).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,9 +18,6 @@ namespace UnityEngine
         DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
-        Mouse0 = 323,
-        Mouse1 = 324,
-        Mouse2 = 325,
     }
 
     public enum TouchPhase
@@ -34,44 +31,22 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
     {
         private static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_PressedSinceFrame = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> s_ReleasedSinceFrame = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_DownThisFrame = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> s_UpThisFrame = new HashSet<KeyCode>();
-        private static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         private static Touch[] s_PendingTouches = new Touch[0];
         private static Touch[] s_Touches = new Touch[0];
-        internal static Vector3 s_MousePosition;
 
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key) || s_DownThisFrame.Contains(key); }
 
         public static bool GetKeyDown(KeyCode key) { return s_DownThisFrame.Contains(key); }
-
-        public static bool GetKeyUp(KeyCode key) { return s_UpThisFrame.Contains(key); }
-
-        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-
-        public static Vector3 mousePosition { get { return s_MousePosition; } }
-
-        public static float GetAxis(string axisName)
-        {
-            float v;
-            return s_Axes.TryGetValue(axisName, out v) ? v : 0f;
-        }
 
         public static int touchCount { get { return s_Touches.Length; } }
 
@@ -87,24 +62,19 @@ namespace UnityEngine
             {
                 if (s_Held.Add(key)) s_PressedSinceFrame.Add(key);
             }
-            else if (s_Held.Remove(key))
+            else
             {
-                s_ReleasedSinceFrame.Add(key);
+                s_Held.Remove(key);
             }
         }
-
-        internal static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
 
         internal static void SetTouches(Touch[] touches) { s_PendingTouches = touches ?? new Touch[0]; }
 
         internal static void BeginFrame()
         {
             s_DownThisFrame.Clear();
-            s_UpThisFrame.Clear();
             s_DownThisFrame.UnionWith(s_PressedSinceFrame);
-            s_UpThisFrame.UnionWith(s_ReleasedSinceFrame);
             s_PressedSinceFrame.Clear();
-            s_ReleasedSinceFrame.Clear();
             s_Touches = s_PendingTouches;
             s_PendingTouches = new Touch[0];
         }
@@ -112,7 +82,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             s_DownThisFrame.Clear();
-            s_UpThisFrame.Clear();
             s_Touches = new Touch[0];
         }
 
@@ -120,13 +89,9 @@ namespace UnityEngine
         {
             s_Held.Clear();
             s_PressedSinceFrame.Clear();
-            s_ReleasedSinceFrame.Clear();
             s_DownThisFrame.Clear();
-            s_UpThisFrame.Clear();
-            s_Axes.Clear();
             s_PendingTouches = new Touch[0];
             s_Touches = new Touch[0];
-            s_MousePosition = Vector3.zero;
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.JsonUtility: JSON of an object's public fields (properties are left out, as
 // in Unity), through System.Text.Json.
-using System;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization.Metadata;
@@ -38,12 +37,6 @@ namespace UnityEngine
         {
             if (obj == null) return string.Empty;
             return JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? s_Pretty : s_Options);
-        }
-
-        public static T FromJson<T>(string json)
-        {
-            if (string.IsNullOrEmpty(json)) return default(T);
-            return JsonSerializer.Deserialize<T>(json, s_Options);
         }
     }
 }

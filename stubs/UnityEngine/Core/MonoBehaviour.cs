@@ -1,7 +1,6 @@
-// Stand-in for Unity's UnityEngine.MonoBehaviour: coroutines, Invoke/InvokeRepeating by method name, print.
+// Stand-in for Unity's UnityEngine.MonoBehaviour: coroutines, Invoke/InvokeRepeating by method name.
 // The player loop (EngineHost.Step) calls the script's Awake/OnEnable/Start/FixedUpdate/Update/LateUpdate/
 // OnDisable/OnDestroy methods by reflection, whatever their visibility.
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -45,7 +44,5 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
 
         public bool IsInvoking(string methodName) { return Invokes.IsInvoking(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

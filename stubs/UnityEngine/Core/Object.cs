@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Object: names, instance ids, Unity's "destroyed equals null" comparison,
 // Instantiate (clones a hierarchy and its components' fields), Destroy at the end of the frame, DontDestroyOnLoad.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -115,13 +114,6 @@ namespace UnityEngine
         }
 
         // ---- Find ----
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var o in PlayerLoopCore.EnumerateActiveSceneComponents())
-                if (o is T t) return t;
-            return null;
-        }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {

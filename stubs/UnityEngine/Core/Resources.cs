@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Resources, TextAsset and ResourceRequest. There is no asset database: a
+// Stand-in for Unity's UnityEngine.Resources and TextAsset. There is no asset database: a
 // text asset is read from the program's folder "Resources" (<path>.txt, .json, .bytes, ... or the path as
 // given); a prefab is a blank, empty template GameObject named after its path that Instantiate clones; any
 // other asset (sprite, texture, material, audio clip, animator controller ...) is a blank object of the asked
@@ -23,15 +23,6 @@ namespace UnityEngine
         public override string ToString() { return text; }
     }
 
-    public class ResourceRequest : AsyncOperation
-    {
-        private readonly Object m_Asset;
-
-        internal ResourceRequest(Object asset) { m_Asset = asset; SetDone(); }
-
-        public Object asset { get { return m_Asset; } }
-    }
-
     public static class Resources
     {
         private static readonly string[] s_TextExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
@@ -54,10 +45,6 @@ namespace UnityEngine
             if (asset != null) s_Cache[key] = asset;
             return asset;
         }
-
-        public static ResourceRequest LoadAsync(string path) { return new ResourceRequest(Load(path)); }
-
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest(Load(path, typeof(T))); }
 
         public static AsyncOperation UnloadUnusedAssets()
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.SceneManagement (SceneManager, Scene, LoadSceneMode). There are no scene
+// Stand-in for Unity's UnityEngine.SceneManagement (SceneManager, LoadSceneMode). There are no scene
 // files: loading a scene by name destroys every root object not kept by DontDestroyOnLoad (single mode) and
 // reports the scene loaded at the start of the next frame.
 using System.Collections.Generic;
@@ -9,19 +9,6 @@ namespace UnityEngine.SceneManagement
     {
         Single = 0,
         Additive = 1,
-    }
-
-    public struct Scene
-    {
-        private readonly string m_Name;
-
-        internal Scene(string name) { m_Name = name; }
-
-        public string name { get { return m_Name ?? string.Empty; } }
-
-        public bool isLoaded { get { return m_Name != null; } }
-
-        public bool IsValid() { return m_Name != null; }
     }
 
     public static class SceneManager
@@ -35,9 +22,6 @@ namespace UnityEngine.SceneManagement
         }
 
         private static readonly List<PendingLoad> s_Pending = new List<PendingLoad>();
-        private static string s_ActiveScene = string.Empty;
-
-        public static Scene GetActiveScene() { return new Scene(s_ActiveScene); }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
@@ -75,7 +59,6 @@ namespace UnityEngine.SceneManagement
                         GameObject go = root.m_GameObject;
                         if (!go.m_DontDestroyOnLoad) PlayerLoopCore.DestroyNow(go);
                     }
-                    s_ActiveScene = load.name;
                 }
                 EngineHost.sceneContent?.Invoke(load.name);
                 load.op.SetDone();
@@ -85,7 +68,6 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             s_Pending.Clear();
-            s_ActiveScene = string.Empty;
         }
     }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public static float smoothDeltaTime { get { return s_SmoothDeltaTime; } }
 
-        public static float unscaledTime { get { return (float)s_UnscaledTime; } }
-
         public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 
         public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }

@@ -130,17 +130,10 @@ namespace UnityEngine
             return false;
         }
 
-        public void DetachChildren()
-        {
-            foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
-        }
-
         private List<Transform> Siblings
         {
             get { return ReferenceEquals(m_Parent, null) ? PlayerLoopCore.Roots : m_Parent.m_Children; }
         }
-
-        public int GetSiblingIndex() { return Siblings.IndexOf(this); }
 
         public void SetSiblingIndex(int index)
         {
@@ -150,8 +143,6 @@ namespace UnityEngine
             if (index > list.Count) index = list.Count;
             list.Insert(index, this);
         }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
@@ -267,8 +258,6 @@ namespace UnityEngine
                 return ReferenceEquals(m_Parent, null) ? local : m_Parent.localToWorldMatrix * local;
             }
         }
-
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
         // ---- conversions ----
 

@@ -38,8 +38,6 @@ namespace UnityEngine
             Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
             return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
         }
-        public Vector3 ClosestPoint(Vector3 point) { return Vector3.Min(Vector3.Max(point, min), max); }
-        public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
 
         public bool IntersectRay(Ray ray)
         {

@@ -38,11 +38,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= 32) return "";
-            return s_LayerNames[layer] ?? "";
-        }
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;

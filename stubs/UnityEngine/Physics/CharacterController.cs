@@ -9,10 +9,8 @@ namespace UnityEngine
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public float slopeLimit { get; set; } = 45f;
-        public float stepOffset { get; set; } = 0.3f;
         public float skinWidth { get; set; } = 0.08f;
         public float minMoveDistance { get; set; } = 0.001f;
-        public bool detectCollisions { get; set; } = true;
 
         public bool isGrounded { get; private set; }
         public CollisionFlags collisionFlags { get; private set; }

@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.Collider: a shape on a GameObject that the physics queries test.
-using System;
-
 namespace UnityEngine
 {
     public class Collider : Component
@@ -64,12 +62,6 @@ namespace UnityEngine
                 if (!IsLive) return new Bounds(Vector3.zero, Vector3.zero);
                 return ShapeBounds();
             }
-        }
-
-        /// <summary>The point of the shape nearest to position (position itself when inside).</summary>
-        public Vector3 ClosestPoint(Vector3 position)
-        {
-            return ShapeClosestPoint(position);
         }
 
         /// <summary>Casts a ray against this collider alone.</summary>

@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEngine.Physics: real scene queries against the live colliders (no dynamics solver).
-using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -267,16 +266,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            foreach (Collider c in Candidates(layerMask, queryTriggerInteraction))
-            {
-                if (Overlaps(c, position, position, radius)) return true;
-            }
-            return false;
-        }
-
         // ---- Collision filtering (used by CharacterController.Move) ----
 
         private static long PairKey(Collider a, Collider b)
@@ -299,21 +288,6 @@ namespace UnityEngine
         public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
         {
             return s_IgnoredPairs.Contains(PairKey(collider1, collider2));
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) return;
-            if (ignore)
-            {
-                s_LayerCollisionMasks[layer1] &= ~(1 << layer2);
-                s_LayerCollisionMasks[layer2] &= ~(1 << layer1);
-            }
-            else
-            {
-                s_LayerCollisionMasks[layer1] |= 1 << layer2;
-                s_LayerCollisionMasks[layer2] |= 1 << layer1;
-            }
         }
 
         internal static int GetLayerCollisionMask(int layer)

@@ -1,5 +1,5 @@
 // Stand-in for Unity's physics value types: UnityEngine.RaycastHit, QueryTriggerInteraction, ForceMode,
-// RigidbodyConstraints, CollisionFlags, PhysicMaterial and Collision.
+// CollisionFlags, PhysicMaterial and Collision.
 using System;
 
 namespace UnityEngine
@@ -17,21 +17,6 @@ namespace UnityEngine
         Impulse = 1,
         VelocityChange = 2,
         Acceleration = 5
-    }
-
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
     }
 
     [Flags]
@@ -63,7 +48,6 @@ namespace UnityEngine
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
         public Collider collider { get { return m_Collider; } }
         public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
     }
 
     public class PhysicMaterial : Object
@@ -103,6 +87,5 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; private set; }
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 }

@@ -8,10 +8,7 @@ namespace UnityEngine
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public float mass { get; set; } = 1f;
-        public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public RigidbodyConstraints constraints { get; set; }
 
         public Vector3 position
         {
@@ -24,9 +21,6 @@ namespace UnityEngine
             get { return transform.rotation; }
             set { transform.rotation = value; }
         }
-
-        public void MovePosition(Vector3 position) { transform.position = position; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 
         /// <summary>Changes the velocity as a force of this mode applied for one physics step would.</summary>
         public void AddForce(Vector3 force, ForceMode mode)

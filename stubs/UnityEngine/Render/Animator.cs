@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Animator and its companions (AnimatorStateInfo, AnimatorTransitionInfo,
 // AnimatorCullingMode, RuntimeAnimatorController, AvatarIKGoal, HumanBodyBones). No clips are evaluated: the
-// animator keeps its parameters, the state each layer was told to play and the cross-fades in progress, with time
+// animator keeps its parameters, the state each layer was told to play, with time
 // running from Time.time (each state lasts one second of animation).
 using System.Collections.Generic;
 
@@ -25,25 +25,14 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_FullPath;
-        internal int m_ShortName;
         internal float m_NormalizedTime;
         internal float m_Length;
         internal float m_Speed;
 
         public int fullPathHash { get { return m_FullPath; } }
-        public int shortNameHash { get { return m_ShortName; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return m_Length; } }
         public float speed { get { return m_Speed; } }
-
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == m_FullPath || hash == m_ShortName;
-        }
-
-        // Blank controllers carry no state tags.
-        public bool IsTag(string tag) { return false; }
     }
 
     public struct AnimatorTransitionInfo
@@ -62,7 +51,6 @@ namespace UnityEngine
         private class StateRecord
         {
             public int fullPath;
-            public int shortName;
             public float startTime;
             public float startNormalized;
         }
@@ -70,10 +58,6 @@ namespace UnityEngine
         private class LayerRecord
         {
             public StateRecord current = new StateRecord();
-            public StateRecord next;
-            public float fadeStart;
-            public float fadeDuration;
-            public float weight;
         }
 
         private readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
@@ -147,7 +131,6 @@ namespace UnityEngine
             if (!m_Layers.TryGetValue(layer, out rec))
             {
                 rec = new LayerRecord();
-                rec.weight = layer == 0 ? 1f : 0f;
                 m_Layers[layer] = rec;
             }
             return rec;
@@ -157,8 +140,6 @@ namespace UnityEngine
         {
             var s = new StateRecord();
             s.fullPath = StringToHash(stateName);
-            int dot = stateName.LastIndexOf('.');
-            s.shortName = dot >= 0 ? StringToHash(stateName.Substring(dot + 1)) : s.fullPath;
             s.startTime = Time.time;
             s.startNormalized = float.IsInfinity(normalizedTime) || float.IsNaN(normalizedTime) ? 0f : normalizedTime;
             return s;
@@ -168,20 +149,9 @@ namespace UnityEngine
         {
             var s = new StateRecord();
             s.fullPath = stateHash;
-            s.shortName = stateHash;
             s.startTime = Time.time;
             s.startNormalized = float.IsInfinity(normalizedTime) || float.IsNaN(normalizedTime) ? 0f : normalizedTime;
             return s;
-        }
-
-        // Ends a cross-fade whose time is up.
-        private void Settle(LayerRecord rec)
-        {
-            if (rec.next != null && Time.time - rec.fadeStart >= rec.fadeDuration)
-            {
-                rec.current = rec.next;
-                rec.next = null;
-            }
         }
 
         private float NormalizedTime(StateRecord s)
@@ -194,7 +164,6 @@ namespace UnityEngine
             var info = new AnimatorStateInfo();
             if (s == null) return info;
             info.m_FullPath = s.fullPath;
-            info.m_ShortName = s.shortName;
             info.m_NormalizedTime = NormalizedTime(s);
             info.m_Length = StateLength;
             info.m_Speed = 1f;
@@ -205,88 +174,24 @@ namespace UnityEngine
         {
             LayerRecord rec = Layer(layer);
             rec.current = MakeState(stateName, normalizedTime);
-            rec.next = null;
         }
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             LayerRecord rec = Layer(layer);
             rec.current = MakeState(stateNameHash, normalizedTime);
-            rec.next = null;
-        }
-
-        // Cross-fade over a duration given as a fraction of the state's length.
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            StartFade(Layer(layer), MakeState(stateName, normalizedTimeOffset), normalizedTransitionDuration * StateLength);
-        }
-
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            StartFade(Layer(layer), MakeState(stateHashName, normalizedTimeOffset), normalizedTransitionDuration * StateLength);
-        }
-
-        // Cross-fade over a duration given in seconds.
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            StartFade(Layer(layer), MakeState(stateName, fixedTimeOffset / StateLength), fixedTransitionDuration);
-        }
-
-        public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)
-        {
-            StartFade(Layer(layer), MakeState(stateHashName, fixedTimeOffset / StateLength), fixedTransitionDuration);
-        }
-
-        private void StartFade(LayerRecord rec, StateRecord target, float seconds)
-        {
-            Settle(rec);
-            if (seconds <= 0f)
-            {
-                rec.current = target;
-                rec.next = null;
-                return;
-            }
-            rec.next = target;
-            rec.fadeStart = Time.time;
-            rec.fadeDuration = seconds;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            LayerRecord rec = Layer(layerIndex);
-            Settle(rec);
-            return Info(rec.current);
+            return Info(Layer(layerIndex).current);
         }
 
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-        {
-            LayerRecord rec = Layer(layerIndex);
-            Settle(rec);
-            return Info(rec.next);
-        }
-
-        public bool IsInTransition(int layerIndex)
-        {
-            LayerRecord rec = Layer(layerIndex);
-            Settle(rec);
-            return rec.next != null;
-        }
-
+        // Blank controllers have no transitions of their own, so no layer is ever between two states.
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex)
         {
-            LayerRecord rec = Layer(layerIndex);
-            Settle(rec);
-            var info = new AnimatorTransitionInfo();
-            if (rec.next != null)
-            {
-                info.m_FullPath = StringToHash(rec.current.fullPath + " -> " + rec.next.fullPath);
-                info.m_NormalizedTime = rec.fadeDuration > 0f ? (Time.time - rec.fadeStart) / rec.fadeDuration : 1f;
-            }
-            return info;
+            return new AnimatorTransitionInfo();
         }
-
-        public void SetLayerWeight(int layerIndex, float weight) { Layer(layerIndex).weight = weight; }
-        public float GetLayerWeight(int layerIndex) { return Layer(layerIndex).weight; }
 
         // ---- bones and IK
         // A bone is the child named after it; a model without that child has all its bones at its root.

@@ -13,9 +13,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         private bool m_Playing;
-        private bool m_Paused;
         private float m_StartTime;
-        private float m_PausedAt;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
@@ -30,7 +28,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!m_Playing || m_Paused) return false;
+                if (!m_Playing) return false;
                 if (loop || clip == null) return clip != null;
                 float p = Mathf.Abs(pitch) > 0f ? Mathf.Abs(pitch) : 1f;
                 return (Time.time - m_StartTime) * p < clip.length;
@@ -40,34 +38,13 @@ namespace UnityEngine
         public void Play()
         {
             m_Playing = true;
-            m_Paused = false;
             m_StartTime = Time.time;
         }
 
         public void Stop()
         {
             m_Playing = false;
-            m_Paused = false;
         }
-
-        public void Pause()
-        {
-            if (!m_Playing || m_Paused) return;
-            m_Paused = true;
-            m_PausedAt = Time.time;
-        }
-
-        public void UnPause()
-        {
-            if (!m_Paused) return;
-            m_Paused = false;
-            m_StartTime += Time.time - m_PausedAt;
-        }
-
-        // A one-shot plays over whatever the source plays and does not change isPlaying.
-        public void PlayOneShot(AudioClip clip) { }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public class AudioListener : Behaviour

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        private static readonly Dictionary<string, int> s_PropertyIds = new Dictionary<string, int>();
         private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
 
         public Shader() { }
@@ -24,20 +23,6 @@ namespace UnityEngine
                     s_Shaders[name] = shader;
                 }
                 return shader;
-            }
-        }
-
-        public static int PropertyToID(string name)
-        {
-            lock (s_PropertyIds)
-            {
-                int id;
-                if (!s_PropertyIds.TryGetValue(name, out id))
-                {
-                    id = s_PropertyIds.Count + 1;
-                    s_PropertyIds[name] = id;
-                }
-                return id;
             }
         }
     }

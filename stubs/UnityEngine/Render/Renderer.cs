@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
 
         // A renderer is seen when it is enabled on an active object (there is no culling here).
         public bool isVisible { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }

@@ -48,19 +48,9 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : UIBehaviour
     {
-        private GameObject m_Selected;
-
         public static EventSystem current { get; set; }
 
         public int pixelDragThreshold { get; set; } = 10;
-
-        public GameObject currentSelectedGameObject { get { return m_Selected; } }
-
-        public void SetSelectedGameObject(GameObject selected) { m_Selected = selected; }
-
-        // True while the host's pointer is held on a UI object.
-        public bool IsPointerOverGameObject() { return PointerInput.IsOverGameObject(-1); }
-        public bool IsPointerOverGameObject(int pointerId) { return PointerInput.IsOverGameObject(pointerId); }
 
         private void OnEnable()
         {

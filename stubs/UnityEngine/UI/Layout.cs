@@ -13,7 +13,5 @@ namespace UnityEngine.UI
     public static class LayoutRebuilder
     {
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 }

@@ -1,4 +1,5 @@
-// The host's entry for pointer input (not a Unity API). Unity's input module turns touches into pointer events;
+// Stand-in for Unity's touch input module (StandaloneInputModule): the host's entry for pointer input, not a
+// Unity API. Unity's input module turns touches into pointer events;
 // here the host names the GameObject under its finger and this class delivers the events a touch on it brings,
 // in the order Unity's touch input sends them: enter and down on press, initialize-potential-drag, begin-drag and
 // drag on moves, then up, click (when released on the object that took the press), end-drag and exit on release.
@@ -10,17 +11,6 @@ namespace UnityEngine.EventSystems
     {
         private static PointerEventData s_Data;
         private static GameObject s_Over;
-
-        // True while the host's pointer is held on an object.
-        public static bool IsPressed { get { return s_Data != null; } }
-
-        // The GameObject the held pointer went down on, or null.
-        public static GameObject PressedObject { get { return s_Data != null ? s_Over : null; } }
-
-        internal static bool IsOverGameObject(int pointerId)
-        {
-            return s_Data != null && s_Over != null;
-        }
 
         // Screen position of an object's centre: a UI rectangle's centre (screen-space overlay), or the camera
         // projection of a world object.

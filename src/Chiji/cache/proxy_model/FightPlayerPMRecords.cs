@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Google.Protobuf.Collections;
-using Io.Dranonix.ChijiProtocol.Pb;
 
 namespace Chiji.cache.proxy_model
 {

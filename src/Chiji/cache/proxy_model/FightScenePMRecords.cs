@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Google.Protobuf.Collections;
-using Io.Dranonix.ChijiProtocol.Pb;
 
 namespace Chiji.cache.proxy_model
 {

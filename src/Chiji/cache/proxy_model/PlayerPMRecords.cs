@@ -1,7 +1,3 @@
-using System.Collections.Generic;
-using Google.Protobuf.Collections;
-using Io.Dranonix.ChijiProtocol.Pb;
-
 namespace Chiji.cache.proxy_model
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using Chiji;
 using Chiji.Network;
 using Google.Protobuf.Collections;
 using Io.Dranonix.CommonProtocol.Pb;
