@@ -1051,6 +1051,12 @@ namespace Chiji.GameServer
                 element.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board);
             }
             PmUpdate u = new PmUpdate(PMI.LeaderboardSystemPM).Add(PMI.LeaderboardSystemPM_leaderboards, element);
+            // The rank page listens to the board's field updates (data, then md5), keyed by the board.
+            if (f.NeedData)
+            {
+                u.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board, key);
+            }
+            u.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardMD5, new Leaderboard_MD5_DTO { Md5 = Md5(board) }, key);
             foreach (LeaderboardType t in s_boards)
             {
                 u.Int(PMI.LeaderboardSystemPM_mySoloWinRank + Array.IndexOf(s_boards, t), MyRank(p, t));

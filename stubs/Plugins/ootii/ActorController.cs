@@ -163,9 +163,10 @@ namespace com.ootii.Actors
                 m_fallVelocity += Physics.gravity * dt;
             pos += m_fallVelocity * dt;
 
-            // ground under the body
+            // ground under the body, searched over the whole drop of this frame (a fast fall does not pass through it)
             RaycastHit hit;
-            float probe = 0.5f;
+            float drop = Mathf.Max(0f, start.y - pos.y);
+            float probe = 0.5f + drop;
             float reach = probe + (ForceGrounding && State.IsGrounded ? ForceGroundingDistance + StepDownSpeed * dt : 0.05f);
             if (m_fallVelocity.y <= 0f && FindGround(pos + Vector3.up * probe, Vector3.down, reach, out hit))
             {
