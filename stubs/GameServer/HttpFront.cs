@@ -194,19 +194,15 @@ namespace Chiji.GameServer
             return dto;
         }
 
-        /// <summary>/api/login: the account of the UUID header (or of SDKID and SDKTYPE), a fresh token and the lobby's address.</summary>
+        /// <summary>/api/login: the account of the UUID header, a fresh token and the lobby's address. A login by SDKID is
+        /// refused: the sign-in services are not available, so no account is ever bound to one.</summary>
         byte[] Login(HttpListenerRequest req)
         {
             string uuid = req.Headers["UUID"];
-            string sdkId = req.Headers["SDKID"];
             string key = null;
             if (!string.IsNullOrEmpty(uuid))
             {
                 key = "uuid:" + uuid;
-            }
-            else if (!string.IsNullOrEmpty(sdkId))
-            {
-                key = "sdk:" + (req.Headers["SDKTYPE"] ?? "0") + ":" + sdkId;
             }
             LoginResultDTO dto = new LoginResultDTO();
             if (key == null)
