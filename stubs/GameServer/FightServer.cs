@@ -601,7 +601,7 @@ namespace Chiji.GameServer
                 case CMDType.SHOOT:
                 {
                     WeaponSlot w = Shoot(fp);
-                    if (w == null) return;
+                    if (w == null || c.CmdDataLength == 0) return; // a shot that hit no one carries no target list
                     CMD_SHOOT_Data_1 shot = CMD_SHOOT_Data_1.GetRootAsCMD_SHOOT_Data_1(Sub(c));
                     for (int i = 0; i < shot.TargetListLength; ++i)
                     {
