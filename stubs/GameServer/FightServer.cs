@@ -336,6 +336,7 @@ namespace Chiji.GameServer
                 .Int(PMI.FightScenePM_fightMode, f.mode)
                 .Msg(PMI.FightScenePM_battleConf, BattleConf())
                 .Elements(PMI.FightScenePM_remotePlayers, f.players.Where(p => !p.left).Select(p => RemotePlayer(f, p)))
+                .Ints(PMI.FightScenePM_aoi, f.players.Where(p => !p.left).Select(p => p.uid))   // no interest areas: everyone sees everyone
                 .Bytes(PMI.FightScenePM_playerSpawnPoint, Vec3Blob(me.x, me.y, me.z))
                 .Bytes(PMI.FightScenePM_planeStartPos, Vec3Blob(f.planeX0, f.planeY, f.planeZ0))
                 .Bytes(PMI.FightScenePM_planeEndPos, Vec3Blob(f.planeX1, f.planeY, f.planeZ1))
