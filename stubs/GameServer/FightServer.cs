@@ -680,6 +680,7 @@ namespace Chiji.GameServer
                 return;
             }
             t.hp = Math.Max(0, t.hp - damage);
+            Log.Info("fight " + f.uid + ": " + attacker.uid + " hits " + t.uid + (head ? " in the head" : "") + " for " + damage + ", hp " + t.hp);
             HitDTO hit = new HitDTO { Attack = attacker.uid, Target = t.uid, WeaponRId = weaponRid, IsHitHead = head, HitX = t.x, HitY = t.y, HitZ = t.z };
             ToAll(f, o => new PmUpdate(PMI.FightScenePM)
                 .Int(PMI.FightScenePM_remotePlayers_hp, t.hp, t.uid)

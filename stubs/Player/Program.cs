@@ -169,6 +169,7 @@ static class Program
             else if (mb is InputField) sb.Append(" InputField=\"").Append(((InputField)mb).text).Append('"');
             else if (mb is UnityEngine.UI.Toggle) sb.Append(" Toggle=").Append(((UnityEngine.UI.Toggle)mb).isOn ? "on" : "off");
             else if (mb is Slider) sb.Append(" Slider=").Append(((Slider)mb).value.ToString(CultureInfo.InvariantCulture));
+            else if (mb is Image && ((Image)mb).fillAmount < 1f) sb.Append(" Fill=").Append(((Image)mb).fillAmount.ToString(CultureInfo.InvariantCulture));
             else if (mb is Selectable && !((Selectable)mb).interactable) sb.Append(' ').Append(mb.GetType().Name).Append("(disabled)");
             else if (!(mb is Graphic)) sb.Append(' ').Append(mb.GetType().Name);
         }
