@@ -55,10 +55,7 @@ namespace UnityEngine
             Vector3 a, b;
             float r;
             World(out a, out b, out r);
-            Vector3 c = PhysicsGeometry.ClosestPointOnSegment(position, a, b);
-            Vector3 d = position - c;
-            if (d.sqrMagnitude <= r * r) return position;
-            return c + d.normalized * r;
+            return PhysicsGeometry.CapsuleClosestPoint(position, a, b, r);
         }
 
         internal override Bounds ShapeBounds()
@@ -66,19 +63,15 @@ namespace UnityEngine
             Vector3 a, b;
             float r;
             World(out a, out b, out r);
-            Bounds bounds = new Bounds(a, new Vector3(r, r, r) * 2f);
-            bounds.Encapsulate(new Bounds(b, new Vector3(r, r, r) * 2f));
-            return bounds;
+            return PhysicsGeometry.CapsuleBounds(a, b, r);
         }
 
         internal override float ShapeSegmentDistance(Vector3 p, Vector3 q, out Vector3 onSegment, out Vector3 onShape)
         {
-            Vector3 a, b, c;
+            Vector3 a, b;
             float r;
             World(out a, out b, out r);
-            PhysicsGeometry.ClosestPointsSegmentSegment(p, q, a, b, out onSegment, out c);
-            onShape = ShapeClosestPoint(onSegment);
-            return Math.Max(0f, (onSegment - c).magnitude - r);
+            return PhysicsGeometry.CapsuleSegmentDistance(p, q, a, b, r, out onSegment, out onShape);
         }
     }
 }

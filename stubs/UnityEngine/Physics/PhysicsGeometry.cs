@@ -216,5 +216,30 @@ namespace UnityEngine
 
         internal static Vector3 Abs(Vector3 v) { return new Vector3(Math.Abs(v.x), Math.Abs(v.y), Math.Abs(v.z)); }
         internal static float MaxComponent(Vector3 v) { return Math.Max(Math.Max(v.x, v.y), v.z); }
+
+        /// <summary>The capsule's point nearest to position (position itself when inside).</summary>
+        internal static Vector3 CapsuleClosestPoint(Vector3 position, Vector3 a, Vector3 b, float r)
+        {
+            Vector3 c = ClosestPointOnSegment(position, a, b);
+            Vector3 d = position - c;
+            if (d.sqrMagnitude <= r * r) return position;
+            return c + d.normalized * r;
+        }
+
+        internal static Bounds CapsuleBounds(Vector3 a, Vector3 b, float r)
+        {
+            Bounds bounds = new Bounds(a, new Vector3(r, r, r) * 2f);
+            bounds.Encapsulate(new Bounds(b, new Vector3(r, r, r) * 2f));
+            return bounds;
+        }
+
+        /// <summary>The gap between the segment p-q and the capsule, with the nearest points on each.</summary>
+        internal static float CapsuleSegmentDistance(Vector3 p, Vector3 q, Vector3 a, Vector3 b, float r, out Vector3 onSegment, out Vector3 onShape)
+        {
+            Vector3 c;
+            ClosestPointsSegmentSegment(p, q, a, b, out onSegment, out c);
+            onShape = CapsuleClosestPoint(onSegment, a, b, r);
+            return Math.Max(0f, (onSegment - c).magnitude - r);
+        }
     }
 }
