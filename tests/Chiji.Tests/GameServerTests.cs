@@ -23,7 +23,7 @@ namespace Chiji.Tests
             return GameServerHost.Start(GameServerHost.DefaultDataFolder, Path.Combine(AppContext.BaseDirectory, "ServerTables.json"), true);
         }
 
-        static PlayerPM Player()
+        internal static PlayerPM Player()
         {
             return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().PlayerPM();
         }
@@ -41,7 +41,7 @@ namespace Chiji.Tests
         }
 
         // LoginPanel's path: the login API of the zone the ping picked, LoginModel.Login, the lobby socket, the PlayerPM.
-        static void LogIn(GameServerHost server)
+        internal static void LogIn(GameServerHost server)
         {
             TestGame.Fresh();
             Singleton<LoginModel>.DestroyInstance();
@@ -51,7 +51,7 @@ namespace Chiji.Tests
             Assert.True(StepUntil(() => LoginModel.instance.State == LoginModel.ELoginState.E_LOGIN_ST_ONLINE));
         }
 
-        static void LogOut()
+        internal static void LogOut()
         {
             CtiLobbyClient.instance.Close();
             TestGame.Frames(2);
