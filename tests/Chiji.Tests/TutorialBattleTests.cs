@@ -27,7 +27,7 @@ namespace Chiji.Tests
 
         static FightPlayerPM Fighter() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightPlayerPM(); }
         static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
-        static CtiAbstractPlayer Host() { return Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity; }
+        internal static CtiAbstractPlayer Host() { return Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity; }
 
         /// <summary>Boots the game, logs a new account in, creates its character and clicks the lobby's tutorial box.</summary>
         internal static GameManager EnterTutorial(GameServerHost server)
@@ -68,7 +68,7 @@ namespace Chiji.Tests
         }
 
         /// <summary>A tutorial battle on a stand-in server for one test; disposing leaves it.</summary>
-        sealed class Tutorial : IDisposable
+        internal sealed class Tutorial : IDisposable
         {
             readonly GameServerHost server = GameServerTests.StartServer();
             public Tutorial()
@@ -83,7 +83,7 @@ namespace Chiji.Tests
             }
         }
 
-        static void Play(int frames)
+        internal static void Play(int frames)
         {
             for (int i = 0; i < frames; i++)
             {

@@ -32,8 +32,10 @@ namespace com.ootii.Actors
         /// <summary>Speed (m/s) at which the actor follows the ground down a step.</summary>
         public float StepDownSpeed = 10f;
         public float OverlapRadius = 0.4f;
+        /// <summary>Height (m) of the body shapes' lowest sphere above the ground under the feet.</summary>
+        const float kGroundClearance = 0.05f;
         public float MaxSlopeAngle = 45f;
-        public float Mass = 70f;
+        public float Mass = 1f;
 
         public ActorState State = new ActorState();
 
@@ -116,13 +118,14 @@ namespace com.ootii.Actors
             else m_ignored.Remove(collider);
         }
 
-        /// <summary>Whether the body shapes given by bodyLayers, placed at position, overlap something solid.</summary>
+        /// <summary>Whether the body shapes given by bodyLayers, placed at position, overlap something solid (the
+        /// lowest sphere rests kGroundClearance above the feet: the ground stood on is no obstacle).</summary>
         public bool CollisionOverlapEX(Vector3 position, Quaternion rotation, float radiusScale, int bodyLayers)
         {
             float radius = OverlapRadius * radiusScale;
             float height = BodyHeight(bodyLayers);
             Vector3 up = rotation * Vector3.up;
-            for (float h = radius; h <= Mathf.Max(radius, height - radius) + 0.001f; h += radius)
+            for (float h = radius + kGroundClearance; h <= Mathf.Max(radius + kGroundClearance, height - radius) + 0.001f; h += radius)
             {
                 foreach (Collider c in Physics.OverlapSphere(position + up * h, radius))
                 {

@@ -23,7 +23,8 @@ namespace com.ootii.Actors.AnimationControllers
 
     public delegate void ControllerLateUpdateDelegate(MotionController rController, float rDeltaTime, int rUpdateIndex);
 
-    /// <summary>Drives the actor's animator through layers of motions; calls OnControllerPostLateUpdate after each late update.</summary>
+    /// <summary>Drives the actor's animator through layers of motions, turns the actor to the camera's heading; calls
+    /// OnControllerPostLateUpdate after each late update.</summary>
     public class MotionController : MonoBehaviour
     {
         public bool IsEnabled = true;
@@ -36,6 +37,8 @@ namespace com.ootii.Actors.AnimationControllers
         public List<List<MotionControllerMotion>> MotionLayers = new List<List<MotionControllerMotion>>();
 
         private Animator m_animator;
+        private com.ootii.Actors.ActorController m_actorController;
+        private Camera m_camera;
 
         public Animator Animator
         {
@@ -59,6 +62,22 @@ namespace com.ootii.Actors.AnimationControllers
                 if (m is T) return (T)m;
             }
             return null;
+        }
+
+        // The motions turn the actor to the heading of the camera (the main camera, the rig the actor's view
+        // follows); an actor that takes its rotation from its transform (seated) is not turned.
+        void Update()
+        {
+            if (m_actorController == null)
+                m_actorController = GetComponent<com.ootii.Actors.ActorController>();
+            if (m_camera == null)
+                m_camera = Camera.main;
+            if (!IsEnabled || m_camera == null || m_actorController == null || !m_actorController.IsEnabled || m_actorController.UseTransformRotation)
+                return;
+            Vector3 forward = m_camera.transform.forward;
+            forward.y = 0f;
+            if (forward.sqrMagnitude > 1e-6f)
+                m_actorController.SetYaw(Quaternion.LookRotation(forward));
         }
 
         void LateUpdate()

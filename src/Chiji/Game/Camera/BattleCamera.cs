@@ -3,6 +3,9 @@ using Chiji.Game;
 using Chiji.Game.Entity;
 using Chiji.Game.Player;
 using Chiji.Network;
+using Chiji.Game.Weapon;
+using Chiji.Gameplay.Utilities;
+using io.dranonix.chiji_protocol;
 
 /// <summary>
 /// The third-person battle camera: orbits the camera root of the entity it follows at the distance of its state
@@ -44,8 +47,32 @@ public class BattleCamera : MonoBehaviour
     private LockTargetMode m_lockMode;
     private SearchTargetMode m_searchMode = new SearchTargetMode();
 
-    /// <summary>Turn speed of the view, degrees per joystick pixel.</summary>
-    public float sensitivity = 0.25f;
+    /// <summary>Turn speed of the view, degrees per joystick pixel: the setting of the current view (normal, aiming,
+    /// or the scope of the sight in use).</summary>
+    public float sensitivity
+    {
+        get
+        {
+            if (m_state == ECameraStateType.Scope)
+                return SettingManager.instance.GetFloat(ScopeSpeedSetting());
+            return SettingManager.instance.GetFloat(m_state == ECameraStateType.Aim ? ESettingType.AimCameraSpeed : ESettingType.NormalCameraSpeed);
+        }
+    }
+
+    // The speed setting of the followed player's sight: 2x, 4x or 8x; another sight (red dot) turns as aiming does.
+    ESettingType ScopeSpeedSetting()
+    {
+        CtiAbstractPlayer player = AttachedEntity;
+        CtiBaseHotWeapon weapon = player != null ? player.WeaponModule.GetCurrentWeapon() as CtiBaseHotWeapon : null;
+        CtiWeaponComponentBase sight = weapon != null ? weapon.GetWeaponComponent(FirearmsAccessoriesType.SIGHT) : null;
+        switch (sight != null ? (ushort)sight.mWeaponComponentData.mbAimRate : 0)
+        {
+            case 2: return ESettingType.Scope2CameraSpeed;
+            case 4: return ESettingType.Scope4CameraSpeed;
+            case 8: return ESettingType.Scope8CameraSpeed;
+            default: return ESettingType.AimCameraSpeed;
+        }
+    }
 
     void Awake()
     {
@@ -136,8 +163,9 @@ public class BattleCamera : MonoBehaviour
     /// <summary>Looks around (eye button) without turning the body; dropped when the button is released.</summary>
     public void InputExtra(float dx, float dy)
     {
-        m_extraEuler.y += dx * sensitivity;
-        m_extraEuler.x = Mathf.Clamp(m_extraEuler.x + dy * sensitivity, c_minPitch - m_euler.x, c_maxPitch - m_euler.x);
+        float eye = SettingManager.instance.GetFloat(ESettingType.EyeCameraSpeed);
+        m_extraEuler.y += dx * eye;
+        m_extraEuler.x = Mathf.Clamp(m_extraEuler.x + dy * eye, c_minPitch - m_euler.x, c_maxPitch - m_euler.x);
     }
 
     public void IsControllingExtra(bool controlling)
@@ -243,7 +271,7 @@ public class BattleCamera : MonoBehaviour
         transform.position = CameraUtility.GetCameraPosition(root, rot, m_state);
     }
 
-    // The host's body turns with the camera: hand the new forward to its activity.
+    // The host's body turns with the camera: the view goes to its actor each frame, a new forward to its activity.
     void SubmitLookAt()
     {
         IEntity entity = AttachedEntity;
@@ -253,6 +281,9 @@ public class BattleCamera : MonoBehaviour
             return;
 
         Vector3 forward = Quaternion.Euler(m_euler) * Vector3.forward;
+        ActorEntityWrapper actor = m_attached as ActorEntityWrapper;
+        if (actor != null)
+            actor.SetView(m_euler, forward);
         if ((forward - m_lastLookForward).sqrMagnitude < 1e-6f)
             return;
         m_lastLookForward = forward;
