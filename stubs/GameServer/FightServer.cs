@@ -53,6 +53,7 @@ namespace Chiji.GameServer
         public DateTime diedAt;
         public readonly List<int> acks = new List<int>();
         public bool resultSent;
+        public Titan titan;         // Titan mode (FightTitan.cs)
     }
 
     public class Fight
@@ -249,6 +250,7 @@ namespace Chiji.GameServer
                     f.players.Add(fp);
                 }
             }
+            if (IsTitan(f)) TitanSetUp(f);
             LayOutItems(f);
             m_fights.Add(f.uid, f);
             Log.Info("fight " + f.uid + ": plane from " + (int)f.planeX0 + "," + (int)f.planeZ0 + " to " + (int)f.planeX1 + "," + (int)f.planeZ1
@@ -300,7 +302,7 @@ namespace Chiji.GameServer
         PmFields RemotePlayer(Fight f, FightPlayer fp)
         {
             Player p = fp.player;
-            return new PmFields()
+            return TitanFields(fp, new PmFields()
                 .Int(PMI.FightScenePM_remotePlayers_uid, fp.uid)
                 .Int(PMI.FightScenePM_remotePlayers_rid, p.equipAgent)
                 .Int(PMI.FightScenePM_remotePlayers_gameStatus, Player.kStatusFight)
@@ -318,7 +320,7 @@ namespace Chiji.GameServer
                 .Bytes(PMI.FightScenePM_remotePlayers_pos, Vec3Blob(fp.x, fp.y, fp.z))
                 .Int(PMI.FightScenePM_remotePlayers_myTeamIndex, fp.team)
                 .Elements(PMI.FightScenePM_remotePlayers_weaponSlot, fp.weapons.Select(kv => WeaponFields(kv.Key, kv.Value)))
-                .Elements(PMI.FightScenePM_remotePlayers_equipmentSlot, fp.equipment.Select(kv => EquipmentFields(kv.Key, kv.Value)));
+                .Elements(PMI.FightScenePM_remotePlayers_equipmentSlot, fp.equipment.Select(kv => EquipmentFields(kv.Key, kv.Value))));
         }
 
         PmFields FightScenePM(Fight f, FightPlayer me)
@@ -327,7 +329,7 @@ namespace Chiji.GameServer
             PlaneAt(f, out px, out pz);
             float fx, fz;
             ForceJumpPoint(f, out fx, out fz);
-            return new PmFields()
+            return TitanScene(f, new PmFields()
                 .Int(PMI.FightScenePM_sceneUId, f.uid)
                 .Str(PMI.FightScenePM_sceneUUId, f.uuid.ToString())
                 .Int(PMI.FightScenePM_magicPos, kMagicPos)
@@ -349,7 +351,7 @@ namespace Chiji.GameServer
                 .Int(PMI.FightScenePM_loadingEndPlayerCount, f.players.Count(p => p.loaded))
                 .Int(PMI.FightScenePM_remainPlayer, f.players.Count(p => !p.dead && !p.left))
                 .Int(PMI.FightScenePM_totalRank, f.players.Count)
-                .Bool(PMI.FightScenePM_allowParachute, f.sceneStatus == 2);
+                .Bool(PMI.FightScenePM_allowParachute, f.sceneStatus == 2));
         }
 
         PmFields FightPlayerPM(Fight f, FightPlayer fp)
@@ -597,6 +599,7 @@ namespace Chiji.GameServer
                 return;
             }
             if (c.CmdType != CMDType.NO_CMD) Log.Info("fight " + f.uid + ": " + fp.uid + " " + c.CmdType);
+            if (IsTitan(f) && TitanCmd(f, fp, c)) return;
             switch (c.CmdType)
             {
                 case CMDType.SHOOT:
@@ -700,6 +703,7 @@ namespace Chiji.GameServer
             if (attacker != t)
             {
                 attacker.kills++;
+                if (IsTitan(f)) TitanKill(f, attacker);
             }
             KillReportDTO kill = new KillReportDTO { Killer = attacker.uid, Deadman = t.uid, KillBy = by, IsHitHead = head, Weapon = weaponRid };
             ToAll(f, o => new PmUpdate(PMI.FightScenePM)
@@ -826,6 +830,7 @@ namespace Chiji.GameServer
                 return;
             }
             SendSnapshots(f);
+            if (IsTitan(f)) TitanTick(f);
             if (f.frame % (10000 / kTickMs) == 0)
             {
                 Log.Info("fight " + f.uid + ": " + string.Join("; ", f.players.Where(p => !p.left).Select(p =>
@@ -927,7 +932,7 @@ namespace Chiji.GameServer
                 IsHitHead = fp.killHead,
                 SceneUUId = f.uuid,
             };
-            SendPm(fp, new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_result, r));
+            SendPm(fp, IsTitan(f) ? TitanResult(r) : new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_result, r));
             if (fp.player.fight == f)
             {
                 m_lobby.FightEnded(fp.player, r, f.mode, f.players.Count);

@@ -24,6 +24,19 @@ namespace Chiji.GameServer
         public float itemSpread = 8f;
     }
 
+    public class Spot
+    {
+        public float x;
+        public float z;
+    }
+
+    public class TitanTable
+    {
+        public float energyPerSecond = 1f;
+        public int fightSeconds = 600;
+        public List<Spot> spawnPoints = new List<Spot>();
+    }
+
     public class ServerTables
     {
         public List<Goods> newAccount = new List<Goods>();
@@ -36,6 +49,7 @@ namespace Chiji.GameServer
         public int marqueeChestNotice;
         public List<int> marqueeChests = new List<int>();
         public FightTable fight = new FightTable();
+        public TitanTable titan = new TitanTable();
 
         public static ServerTables Load(string path)
         {

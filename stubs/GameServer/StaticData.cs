@@ -48,6 +48,9 @@ namespace Chiji.GameServer
         public readonly Dictionary<int, Equipment> equipments = new Dictionary<int, Equipment>();
         public readonly Dictionary<int, TutorialInfo> tutorials = new Dictionary<int, TutorialInfo>();
         public readonly List<RecommendSpot> recommendSpots = new List<RecommendSpot>();
+        public TitanFightConfig titanFightConfig;
+        public readonly List<TitanInfo> titans = new List<TitanInfo>();
+        public readonly List<TitanFirearm> titanFirearms = new List<TitanFirearm>();
 
         public StaticData(string folder)
         {
@@ -91,6 +94,9 @@ namespace Chiji.GameServer
             Rows<EquipmentList_FBS, Equipment>("EquipmentList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => equipments[r.Rid] = r);
             Rows<TutorialInfoList_FBS, TutorialInfo>("TutorialInfoList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => tutorials[r.Rid] = r);
             Rows<RecommendSpotList_FBS, RecommendSpot>("RecommendSpotList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => recommendSpots.Add(r));
+            titanFightConfig = Root<TitanFightConfig>("TitanFightConfig");
+            Rows<TitanInfoList_FBS, TitanInfo>("TitanInfoList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => titans.Add(r));
+            Rows<TitanFirearmList_FBS, TitanFirearm>("TitanFirearmList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => titanFirearms.Add(r));
 
             signRewards.Sort((a, b) => a.Day.CompareTo(b.Day));
             newSignRewards.Sort((a, b) => a.Day.CompareTo(b.Day));
