@@ -37,7 +37,7 @@ namespace Chiji.GameServer
         public bool active;
         public float x, y, z;
         public int quat;
-        public int activeSlot;
+        public int activeSlot = -1;     // no gun in hand before the Titan is summoned
         public readonly List<TitanGun> guns = new List<TitanGun>();
         public DateTime energySince;    // the energy fills from then on (the fight's start, the last summoning)
         public int energy;
@@ -194,11 +194,13 @@ namespace Chiji.GameServer
                     t.quat = d.Quat;
                     t.active = true;
                     t.energy = 0;
+                    t.activeSlot = 0;
                     ToAll(f, o => new PmUpdate(PMI.FightScenePM)
                         .Int(PMI.FightScenePM_remotePlayers_titanEnergy, 0, fp.uid)
                         .Int(PMI.FightScenePM_vehicles_driverUId, fp.uid, t.uid)
                         .Bytes(PMI.FightScenePM_vehicles_pos, Vec3Blob(t.x, t.y, t.z), t.uid)
                         .Int(PMI.FightScenePM_vehicles_dir, t.quat, t.uid)
+                        .Int(PMI.FightScenePM_vehicles_activeWeapon, t.activeSlot, t.uid)
                         .Bytes(PMI.FightScenePM_remotePlayers_spawnTitan_pos, Vec3Blob(t.x, t.y, t.z), fp.uid)
                         .Int(PMI.FightScenePM_remotePlayers_spawnTitan_quat, t.quat, fp.uid)
                         .Bool(PMI.FightScenePM_remotePlayers_spawnTitan_isActive, true, fp.uid));

@@ -35,6 +35,10 @@ namespace com.ootii.Actors.AnimationControllers
         /// <summary>Motions by layer index.</summary>
         public List<List<MotionControllerMotion>> MotionLayers = new List<List<MotionControllerMotion>>();
 
+        /// <summary>The motions as the asset keeps them serialized, "layer index:motion type" each; MotionLayers is
+        /// built from them on Awake.</summary>
+        public string[] MotionDefinitions;
+
         private Animator m_animator;
 
         public Animator Animator
@@ -59,6 +63,20 @@ namespace com.ootii.Actors.AnimationControllers
                 if (m is T) return (T)m;
             }
             return null;
+        }
+
+        void Awake()
+        {
+            for (int i = 0; MotionDefinitions != null && i < MotionDefinitions.Length; i++)
+            {
+                string[] d = MotionDefinitions[i].Split(':');
+                int layer = int.Parse(d[0]);
+                while (MotionLayers.Count <= layer)
+                    MotionLayers.Add(new List<MotionControllerMotion>());
+                MotionControllerMotion motion = (MotionControllerMotion)System.Activator.CreateInstance(GetType().Assembly.GetType(d[1], true));
+                motion.MotionController = this;
+                MotionLayers[layer].Add(motion);
+            }
         }
 
         void LateUpdate()
