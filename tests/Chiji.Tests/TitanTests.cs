@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using Chiji.cache.proxy_model;
+using Chiji.Game;
+using Chiji.Game.Data;
+using Chiji.Game.Entity;
+using Chiji.Game.Player;
+using Chiji.GameServer;
+using Chiji.Gameplay;
+using Chiji.Gameplay.UI;
+using Chiji.Gameplay.Utilities;
+using Chiji.Network;
+using Chiji.resources;
+using Chiji.Util;
+using io.dranonix.chiji.fbs;
+using Io.Dranonix.ChijiProtocol.Pb;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Chiji.Tests
+{
+    // A Titan match (J47) as a player plays it from the lobby's Titan button against the stand-in fight server: the
+    // match loads, the Titan energy fills, the Titan comes, its guns switch, fire and reload, the scoreboard and the
+    // notices show, and when the fight's time is up the Titan settlement leads back to the lobby.
+    public class TitanTests
+    {
+        static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
+        static Transform Ui(string path) { return UIWindowManager.instance.m_uiRoot.transform.Find(path); }
+
+        /// <summary>The server's tables with a short match wait, a quick energy and a short fight.</summary>
+        static string ShortTables()
+        {
+            ServerTables tables = ServerTables.Load(Path.Combine(AppContext.BaseDirectory, "ServerTables.json"));
+            tables.fight.matchWaitSeconds = 1;
+            tables.titan.energyPerSecond = 100;
+            tables.titan.fightSeconds = 14;
+            string path = Path.Combine(Path.GetTempPath(), "chiji-titan-tables-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, JsonSerializer.Serialize(tables, new JsonSerializerOptions { IncludeFields = true }));
+            return path;
+        }
+
+        [Fact]
+        public void TitanMatch_SummonsTheTitan_SwitchesAndReloadsItsGuns_AndItsSettlementReturnsToTheLobby()
+        {
+            // the game first: it puts in the RakNet link that the fight server then shares
+            TestGame.Fresh();
+            SettingManager.instance.SetEnum(ESettingType.GuideProgress, 2);
+            GameManager manager = new GameObject("GameManager").AddComponent<GameManager>();
+            TestGame.Frames(3);
+            using (GameServerHost server = GameServerHost.Start(GameServerHost.DefaultDataFolder, ShortTables(), true))
+            {
+                CheckPing.msFastUrl = server.LoginApi;
+                LoginModel.instance.ServerUrl = CheckPing.msFastUrl;
+                LoginModel.instance.Login("titan-" + Guid.NewGuid().ToString("N"));
+                Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is CreateCharaState));
+                CreateCharacterParam create = new CreateCharacterParam { Nickname = "Pilot", Gender = GenderType.Boy, Nation = 35001, Phone = "test" };
+                CtiLobbyClient.instance.Send(Packet.New((ushort)MessageId.CtLoCharecterCreateC, create), true, null);
+                Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is LobbyState && Ui("LobbyPanelNews/Mode/TitanBtn") != null));
+                Assert.True(GameServerTests.StepUntil(() => CtiLobbyClient.instance.ping < 200));   // no "network delay is high" box
+
+                // the lobby's Titan button: the match loads
+                Assert.True(PointerInput.Click(Ui("LobbyPanelNews/Mode/TitanBtn").gameObject));
+                Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is BattleState && MonoSingleton<BattleLoader>.instance.mbFinishLoad
+                    && CtiGameplayFramework.g_gameStage == CtiGameplayFramework.EGameStage.E_GAME_STAGE_BATTLE));
+                int host = CtiPlayerManager.instance.HostPlayerID;
+                int titan = Scene().remotePlayers[host].spawnTitan.uid;
+                Assert.Equal(21001, Scene().remotePlayers[host].spawnTitan.rid);
+                Transform root = Ui("BattleMainPanel_Titan/MonitorRoot/TitanRoot");
+                Assert.Equal("500", root.Find("BattleInfo/LeftWidget/MaxText").GetComponent<Text>().text);   // the scoreboard
+                Assert.True(Scene().fightCountdown > 0);
+                Assert.Equal(NumericStringManager.instance.GetTime(Scene().fightCountdown), root.Find("BattleInfo/TimeWidget/Time").GetComponent<Text>().text);
+
+                // the energy fills: the Titan button lights up, with the "ready" notice
+                Assert.True(GameServerTests.StepUntil(() => root.Find("TitanBtn/ActiveObj").gameObject.activeSelf));
+                Assert.Equal(StaticDataManager.instance.GetTitanFightConfig().TitanEnergy, Scene().remotePlayers[host].titanEnergy);
+                Assert.Equal("The Titan is ready", Ui("BattleTopPanel/TitanSceneNotify/0(Clone)").GetComponent<Text>().text);
+
+                // summoned, the host rides it with its first gun in hand
+                Assert.True(PointerInput.Click(root.Find("TitanBtn/Btn").gameObject));
+                Assert.True(GameServerTests.StepUntil(() => Scene().remotePlayers[host].spawnTitan.isActive && CtiUtility.GetHostTitan() != null
+                    && UIWindowManager.instance.m_uiRoot.activeSelf));   // the summoning's scene is over
+                CtiAbstractWeaponSystem guns = CtiPlayerManager.instance.GetPlayer(titan).playerEntity.WeaponModule;
+                Assert.Equal(0, Scene().vehicles[titan].activeWeapon);
+
+                // the other gun (the cannon): one shot, then a reload fills its magazine again
+                Assert.True(PointerInput.Click(root.Find("Weapons/OtherCell").gameObject));
+                Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].activeWeapon == 1 && guns.GetCurrentWeapon().Rid == 18002));
+                GameObject trigger = Ui("BattleMainPanel_Titan/JoystickRoot/TitanShootJoystick/OuterCircle").gameObject;
+                PointerInput.Down(trigger);
+                Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].weaponSlot[1].curAmmo == 4));
+                PointerInput.Up();
+                Assert.Equal("4", root.Find("Weapons/OtherCell/CurAmmo").GetComponent<Text>().text);
+                Assert.True(PointerInput.Click(root.Find("ReloadBtn/Btn").gameObject));
+                Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].weaponSlot[1].curAmmo == 5));
+
+                // the fight's time runs out: the Titan settlement, and back to the lobby
+                Assert.True(GameServerTests.StepUntil(() => Ui("TitanSettlementPanel") != null));
+                Assert.Equal(Scene().titanResult.SceneUUId.ToString(), Scene().sceneUUId);
+                Assert.True(PointerInput.Click(Ui("TitanSettlementPanel/ReturnBtn").gameObject));
+                Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is LobbyState));
+                CtiLobbyClient.instance.Close();
+                TestGame.Frames(2);
+            }
+        }
+    }
+}
