@@ -39,7 +39,6 @@ namespace Chiji.GameServer
         public int quat;
         public int activeSlot = -1;     // no gun in hand before the Titan is summoned
         public readonly List<TitanGun> guns = new List<TitanGun>();
-        public DateTime energySince;    // the energy fills from then on (the fight's start, the last summoning)
         public int energy;
         public int score;
         public int countdownSent = -1;  // the fight's countdown as last sent to the master
@@ -150,8 +149,7 @@ namespace Chiji.GameServer
             foreach (FightPlayer fp in f.players.Where(p => !p.left))
             {
                 Titan t = fp.titan;
-                if (t.energySince == default(DateTime)) t.energySince = f.started;
-                int energy = t.active ? 0 : Math.Min(max, (int)((now - t.energySince).TotalSeconds * m_tables.titan.energyPerSecond));
+                int energy = t.active ? 0 : Math.Min(max, (int)((now - f.started).TotalSeconds * m_tables.titan.energyPerSecond));
                 if (energy != t.energy)
                 {
                     t.energy = energy;
@@ -246,7 +244,7 @@ namespace Chiji.GameServer
         {
             killer.titan.score += m_data.titanFightConfig.KillManScore;
             ToAll(f, o => new PmUpdate(PMI.FightScenePM).Int(PMI.FightScenePM_remotePlayers_score, killer.titan.score, killer.uid));
-            if (f.players.Where(p => p.team == killer.team).Sum(p => p.titan.score) >= m_data.titanFightConfig.FightScore)
+            if (TeamScore(f, killer.team) >= m_data.titanFightConfig.FightScore)
             {
                 TitanEnd(f);
             }

@@ -50,8 +50,10 @@ namespace Chiji.Tests
             SettingManager.instance.SetEnum(ESettingType.GuideProgress, 2);
             GameManager manager = new GameObject("GameManager").AddComponent<GameManager>();
             TestGame.Frames(3);
-            using (GameServerHost server = GameServerHost.Start(GameServerHost.DefaultDataFolder, ShortTables(), true))
+            string tables = ShortTables();
+            using (GameServerHost server = GameServerHost.Start(GameServerHost.DefaultDataFolder, tables, true))
             {
+                File.Delete(tables);
                 CheckPing.msFastUrl = server.LoginApi;
                 LoginModel.instance.ServerUrl = CheckPing.msFastUrl;
                 LoginModel.instance.Login("titan-" + Guid.NewGuid().ToString("N"));
