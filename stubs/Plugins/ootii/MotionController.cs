@@ -65,6 +65,12 @@ namespace com.ootii.Actors.AnimationControllers
             return null;
         }
 
+        void LateUpdate()
+        {
+            if (IsEnabled && OnControllerPostLateUpdate != null)
+                OnControllerPostLateUpdate(this, Time.deltaTime, 1);
+        }
+
         void Awake()
         {
             for (int i = 0; MotionDefinitions != null && i < MotionDefinitions.Length; i++)
@@ -77,12 +83,6 @@ namespace com.ootii.Actors.AnimationControllers
                 motion.MotionController = this;
                 MotionLayers[layer].Add(motion);
             }
-        }
-
-        void LateUpdate()
-        {
-            if (IsEnabled && OnControllerPostLateUpdate != null)
-                OnControllerPostLateUpdate(this, Time.deltaTime, 1);
         }
     }
 
