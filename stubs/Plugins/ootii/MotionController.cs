@@ -36,6 +36,10 @@ namespace com.ootii.Actors.AnimationControllers
         /// <summary>Motions by layer index.</summary>
         public List<List<MotionControllerMotion>> MotionLayers = new List<List<MotionControllerMotion>>();
 
+        /// <summary>The motions as the asset keeps them serialized, "layer index:motion type" each; MotionLayers is
+        /// built from them on Awake.</summary>
+        public string[] MotionDefinitions;
+
         private Animator m_animator;
         private com.ootii.Actors.ActorController m_actorController;
         private Camera m_camera;
@@ -84,6 +88,20 @@ namespace com.ootii.Actors.AnimationControllers
         {
             if (IsEnabled && OnControllerPostLateUpdate != null)
                 OnControllerPostLateUpdate(this, Time.deltaTime, 1);
+        }
+
+        void Awake()
+        {
+            for (int i = 0; MotionDefinitions != null && i < MotionDefinitions.Length; i++)
+            {
+                string[] d = MotionDefinitions[i].Split(':');
+                int layer = int.Parse(d[0]);
+                while (MotionLayers.Count <= layer)
+                    MotionLayers.Add(new List<MotionControllerMotion>());
+                MotionControllerMotion motion = (MotionControllerMotion)System.Activator.CreateInstance(GetType().Assembly.GetType(d[1], true));
+                motion.MotionController = this;
+                MotionLayers[layer].Add(motion);
+            }
         }
     }
 
