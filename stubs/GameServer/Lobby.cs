@@ -416,7 +416,7 @@ namespace Chiji.GameServer
         void OnFetchStatus(Player p)
         {
             PmUpdate u = new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_status, p.status);
-            if (p.fight != null && p.redirect != null && (p.status == Player.kStatusFight || p.status == Player.kStatusLoading || p.status == Player.kStatusMatch))
+            if (p.fight != null && p.redirect != null && p.status == Player.kStatusMatch)
             {
                 u.Msg(PMI.PlayerPM_redirectFightServer, p.redirect);
             }

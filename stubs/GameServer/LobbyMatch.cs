@@ -183,9 +183,15 @@ namespace Chiji.GameServer
             {
                 fightServer.Leave(p.fight, p.uid);
             }
+            if (p.status != Player.kStatusLobby)
+            {
+                // a teammate still fights: the result waits for the team, the player is back in the lobby now
+                SetStatus(p, Player.kStatusLobby);
+            }
             else
             {
-                SetStatus(p, Player.kStatusLobby);
+                // the client's waiting box closes on the status, also when the fight had already ended
+                Push(p, new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_status, p.status));
             }
         }
 
