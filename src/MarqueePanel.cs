@@ -119,7 +119,7 @@ public class MarqueePanel : UIComponent
     
     public static MarqueePanel CreateWindow()
     {
-        UIWindow window = Singleton<UIWindowManager>.instance.CreateWindow(windowPath);
+        UIWindow window = Singleton<UIWindowManager>.instance.CreateWindow(windowPath, true);
         MarqueePanel ins = window.gameObject.AddComponent<MarqueePanel>();
         ins.Initialize(window);
         return ins;

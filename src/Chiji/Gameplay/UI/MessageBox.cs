@@ -27,7 +27,7 @@ namespace Chiji.Gameplay.UI
         {
             if (instance == null)
             {
-                UIWindow window = Singleton<UIWindowManager>.instance.CreateWindow(windowprefab);
+                UIWindow window = Singleton<UIWindowManager>.instance.CreateWindow(windowprefab, true);
                 instance = window.gameObject.AddComponent<MessageBox>();
                 instance.Initialize(window);
             }

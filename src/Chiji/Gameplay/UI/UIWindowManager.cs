@@ -38,7 +38,7 @@ namespace Chiji.Gameplay.UI
         /// <summary>
         /// 创建窗口：在界面根节点下实例化 path 的预制，挂上 UIWindow 并登记
         /// </summary>
-        public UIWindow CreateWindow(string path, bool isImmortal = true)
+        public UIWindow CreateWindow(string path, bool isImmortal = false)
         {
             GameObject prefab = Resources.Load<GameObject>(path);
             GameObject go;
