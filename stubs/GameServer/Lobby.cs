@@ -98,7 +98,7 @@ namespace Chiji.GameServer
             {
                 if (a.Cash1 == 0 && a.Cash2 == 0)
                 {
-                    p.agents.Add(a.Rid);
+                    GiveAgent(p, a.Rid, new PmUpdate(PMI.PlayerPM));
                 }
             }
             if (Config.DefaultSkill != 0)

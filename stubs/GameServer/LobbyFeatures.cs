@@ -698,7 +698,12 @@ namespace Chiji.GameServer
 
         void TeamMemberChanged(Player p)
         {
-            if (p.team == null) return;
+            if (p.team == null)
+            {
+                // alone: the own avatar is drawn from the team model too (TeamMateContainer)
+                SendTeam(p);
+                return;
+            }
             foreach (Player m in p.team.members)
             {
                 Push(m, new PmUpdate(PMI.TeamPM).Add(PMI.TeamPM_member, MemberElement(p)));
