@@ -472,6 +472,7 @@ namespace Chiji.GameServer
                     .Ints(PMI.PlayerPM_weeklyRewards, p.weeklyRewards)
                     .Int(PMI.PlayerPM_weeklyEarnCash2, p.weeklyEarnCash2)
                     .Bool(PMI.PlayerPM_hasFreeChest, p.hasFreeChest));
+                p.connection.SendPm(ChestPM(p), PMI.ChestPM);
             }
         }
 

@@ -332,7 +332,7 @@ namespace Chiji.GameServer
         {
             return new PmFields()
                 .Int(PMI.ChestPM_chestShopFreshTime, p.chestShopFreshTime)
-                .Elements(PMI.ChestPM_chestShopItems, p.chestShop.Select(rid => ChestItem(rid)))
+                .Elements(PMI.ChestPM_chestShopItems, p.chestShop.Select(rid => ChestItem(p, rid)))
                 .Bool(PMI.ChestPM_getChestTrigger, false)
                 .Bool(PMI.ChestPM_getItemTrigger, false);
         }
@@ -348,14 +348,20 @@ namespace Chiji.GameServer
             return new Goods { rid = chest.Cash.Value.CashType, count = chest.Cash.Value.Count };
         }
 
-        PmFields ChestItem(int rid)
+        /// <summary>The day's first silver chest is free.</summary>
+        bool FreeChest(Player p, Goods price)
+        {
+            return p.hasFreeChest && price.rid == Config.Cash2RId;
+        }
+
+        PmFields ChestItem(Player p, int rid)
         {
             Goods price = ChestPrice(rid);
             return new PmFields()
                 .Int(PMI.ChestPM_chestShopItems_rid, rid)
                 .Msg(PMI.ChestPM_chestShopItems_data, new ChestShopItemDTO
                 {
-                    Cash = new CashDTO { CashType = price != null ? price.rid : 0, Count = price != null ? price.count : -1 },
+                    Cash = new CashDTO { CashType = price != null ? price.rid : 0, Count = price == null ? -1 : FreeChest(p, price) ? 0 : price.count },
                 });
         }
 
@@ -399,7 +405,7 @@ namespace Chiji.GameServer
                 return;
             }
             PmUpdate u = new PmUpdate(PMI.PlayerPM);
-            bool free = p.hasFreeChest && price.rid == Config.Cash2RId;
+            bool free = FreeChest(p, price);
             if (!free && (b.CashRId != price.rid || !Pay(p, price.rid, price.count, u)))
             {
                 Log.Info("lobby: " + p.uid + " chest " + b.ShopItemRId + " refused: cash short");
@@ -410,6 +416,7 @@ namespace Chiji.GameServer
             {
                 p.hasFreeChest = false;
                 u.Bool(PMI.PlayerPM_hasFreeChest, false);
+                p.connection.SendPm(ChestPM(p), PMI.ChestPM);
             }
             int total = 0;
             for (int i = 0; i < chest.ChestRandomLength; ++i) total += chest.ChestRandom(i).Value.Weight;

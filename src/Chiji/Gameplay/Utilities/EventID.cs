@@ -148,7 +148,7 @@ namespace Chiji.Gameplay.Utilities
 
         ChestItemShow,
 
-        ChestItemShowPop,
+        ChestItemShowPop = ChestItemShow,
 
         ChestShopPanelOpen,
 
