@@ -121,6 +121,10 @@ namespace Chiji.GameServer
                     GiveMail(p, rid);
                 }
             }
+            foreach (int rid in tables.newAccountMails)
+            {
+                GiveMail(p, rid);
+            }
             return p;
         }
 

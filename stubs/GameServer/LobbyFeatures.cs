@@ -483,7 +483,7 @@ namespace Chiji.GameServer
         NotGainRewardMailsDTO NotGained(Player p)
         {
             NotGainRewardMailsDTO dto = new NotGainRewardMailsDTO();
-            dto.NotGainRewardMails.AddRange(p.mails.Where(m => !m.gained && m.attach.Count > 0).Select(m => m.uid));
+            dto.NotGainRewardMails.AddRange(p.mails.Where(m => !m.gained).Select(m => m.uid));
             return dto;
         }
 

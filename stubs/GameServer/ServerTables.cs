@@ -30,6 +30,7 @@ namespace Chiji.GameServer
         public Dictionary<int, int> chestDropCount = new Dictionary<int, int>();
         public int chestShopFreshSeconds = 86400;
         public Dictionary<int, List<Goods>> mailAttachments = new Dictionary<int, List<Goods>>();
+        public List<int> newAccountMails = new List<int>();
         public Dictionary<int, List<Goods>> activityRewards = new Dictionary<int, List<Goods>>();
         public List<int> announcementNotices = new List<int>();
         public int marqueeWinNotice;
