@@ -5,6 +5,7 @@ using UnityEngine.UI;
 /// <summary>
 /// 本地化文本：按文本 id 从静态数据取当前语言的字符串，显示在同一物体的 Text 上
 /// </summary>
+[RequireComponent(typeof(Text))]
 public class LocalizationText : LocalizationWidget
 {
     private int id;
