@@ -14,6 +14,8 @@ public class GameObjectInventory : MonoBehaviour
     [NonSerialized] public int shapeCount = -1;
     [NonSerialized] public string[] shapeNames;
     [NonSerialized] public List<string> appliedShapes = new List<string>();
+    // 视图文件给出的放在另一个控件之下的控件：控件名 -> 其上级控件名
+    [NonSerialized] public Dictionary<string, string> slotHolders;
     private int shapedComponentCount = -1;
     // 预制上没有的控件（EWidget 成员名，视图文件的预制项给出）：取用时为 null，调用方以 ...Safely 处理
     public string[] absentNames;
@@ -65,20 +67,34 @@ public class GameObjectInventory : MonoBehaviour
         {
             return null;
         }
-        Transform child = FindDirectChild(name);
+        Transform holder = HolderOf(name);
+        Transform child = FindDirectChild(holder, name);
         if (child == null)
         {
             string indexName = index.ToString();
             if (name != indexName)
             {
-                child = FindDirectChild(indexName);
+                child = FindDirectChild(holder, indexName);
             }
         }
         if (child != null)
         {
             return child.gameObject;
         }
-        return CreateChild(name);
+        return CreateChild(name, holder);
+    }
+
+    // 控件所在的物体：本物体，或视图文件给出的上级控件（没有则创建）
+    private Transform HolderOf(string name)
+    {
+        string holderName;
+        if (slotHolders == null || !slotHolders.TryGetValue(name, out holderName))
+        {
+            return transform;
+        }
+        Transform holder = HolderOf(holderName);
+        Transform slot = FindDirectChild(holder, holderName);
+        return slot != null ? slot : CreateChild(holderName, holder).transform;
     }
 
     /// <summary>
@@ -119,18 +135,23 @@ public class GameObjectInventory : MonoBehaviour
     /// </summary>
     public GameObject CreateChild(string name)
     {
+        return CreateChild(name, transform);
+    }
+
+    private GameObject CreateChild(string name, Transform parent)
+    {
         GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(transform, false);
+        go.transform.SetParent(parent, false);
         go.AddComponent<GameObjectInventory>();
         UIView.Shape(go);
         return go;
     }
 
-    private Transform FindDirectChild(string name)
+    private static Transform FindDirectChild(Transform parent, string name)
     {
-        for (int i = 0; i < transform.childCount; i++)
+        for (int i = 0; i < parent.childCount; i++)
         {
-            Transform child = transform.GetChild(i);
+            Transform child = parent.GetChild(i);
             if (child.name == name)
             {
                 return child;
