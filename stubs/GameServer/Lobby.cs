@@ -98,7 +98,7 @@ namespace Chiji.GameServer
             {
                 if (a.Cash1 == 0 && a.Cash2 == 0)
                 {
-                    p.agents.Add(a.Rid);
+                    GiveAgent(p, a.Rid, new PmUpdate(PMI.PlayerPM));
                 }
             }
             if (Config.DefaultSkill != 0)
@@ -120,6 +120,10 @@ namespace Chiji.GameServer
                 {
                     GiveMail(p, rid);
                 }
+            }
+            foreach (int rid in tables.newAccountMails)
+            {
+                GiveMail(p, rid);
             }
             return p;
         }
@@ -416,7 +420,7 @@ namespace Chiji.GameServer
         void OnFetchStatus(Player p)
         {
             PmUpdate u = new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_status, p.status);
-            if (p.fight != null && p.redirect != null && (p.status == Player.kStatusFight || p.status == Player.kStatusLoading || p.status == Player.kStatusMatch))
+            if (p.fight != null && p.redirect != null && p.status == Player.kStatusMatch)
             {
                 u.Msg(PMI.PlayerPM_redirectFightServer, p.redirect);
             }
@@ -472,6 +476,7 @@ namespace Chiji.GameServer
                     .Ints(PMI.PlayerPM_weeklyRewards, p.weeklyRewards)
                     .Int(PMI.PlayerPM_weeklyEarnCash2, p.weeklyEarnCash2)
                     .Bool(PMI.PlayerPM_hasFreeChest, p.hasFreeChest));
+                p.connection.SendPm(ChestPM(p), PMI.ChestPM);
             }
         }
 
