@@ -1,0 +1,328 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.WebSockets;
+using System.Threading;
+using Chiji.cache.proxy_model;
+using Chiji.Game.Data;
+using io.dranonix.chiji.fbs;
+using Chiji.GameServer;
+using Chiji.Gameplay;
+using Chiji.Gameplay.UI;
+using Chiji.Gameplay.Utilities;
+using Chiji.Network;
+using Chiji.resources;
+using Google.FlatBuffers;
+using Google.Protobuf;
+using io.dranonix.common_protocol;
+using Io.Dranonix.ChijiProtocol.Pb;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using CC = io.dranonix.chiji_protocol.ChijiChannel;
+
+namespace Chiji.Tests
+{
+    // The lobby's jobs as a player does them: the GameManager on the player loop, the stand-in servers in this process,
+    // clicks on the real panels' widgets (by the paths the host Player uses), results read from the panels.
+    public class LobbyFlowTests
+    {
+        internal static Transform UIRoot { get { return UIWindowManager.instance.m_uiRoot.transform; } }
+
+        /// <summary>A widget by path, the Player's way: the top window of that name, then widget names.</summary>
+        internal static GameObject Find(string path)
+        {
+            int slash = path.IndexOf('/');
+            string first = slash < 0 ? path : path.Substring(0, slash);
+            for (int i = UIRoot.childCount - 1; i >= 0; i--)
+            {
+                Transform w = UIRoot.GetChild(i);
+                if (w.name != first) continue;
+                Transform t = slash < 0 ? w : w.Find(path.Substring(slash + 1));
+                return t == null ? null : t.gameObject;
+            }
+            return null;
+        }
+
+        internal static bool Shown(string path)
+        {
+            GameObject go = Find(path);
+            return go != null && go.activeInHierarchy;
+        }
+
+        internal static void Click(string path)
+        {
+            GameObject go = null;
+            Assert.True(GameServerTests.StepUntil(() => (go = Find(path)) != null && go.activeInHierarchy), "no widget " + path);
+            Assert.True(PointerInput.Click(go), "nothing took the click on " + path);
+            TestGame.Frames(1);
+        }
+
+        internal static string Text(string path)
+        {
+            GameObject go = Find(path);
+            Assert.True(go != null, "no widget " + path);
+            return go.GetComponent<Text>().text;
+        }
+
+        /// <summary>Every text below a widget.</summary>
+        internal static List<string> Texts(string path)
+        {
+            GameObject go = Find(path);
+            return go == null ? new List<string>() : go.GetComponentsInChildren<Text>(true).Select(t => t.text).ToList();
+        }
+
+        internal static string Localized(int id)
+        {
+            return Singleton<StaticDataManager>.instance.GetLocalizationText(id);
+        }
+
+        internal static PlayerPM Player() { return GameServerTests.Player(); }
+
+        /// <summary>Lets the game run (the servers answer) for some frames.</summary>
+        internal static void Run(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                TestGame.Frames(1);
+                Thread.Sleep(5);
+            }
+        }
+
+        internal static void Until(Func<bool> done, string what)
+        {
+            Assert.True(GameServerTests.StepUntil(done), what);
+        }
+
+        internal static GameManager Boot()
+        {
+            TestGame.Fresh();
+            Singleton<LoginModel>.DestroyInstance();
+            GameManager manager = new GameObject("GameManager").AddComponent<GameManager>();
+            TestGame.Frames(3);
+            return manager;
+        }
+
+        /// <summary>Boots the game and logs the account of this key in (LoginPanel's call), creating its character when
+        /// new; the lobby is open. The tutorial box is taken (guide progress 1) unless asked for.</summary>
+        internal static GameManager EnterLobby(GameServerHost server, string key, string name, int guideProgress = 1)
+        {
+            SettingManager.instance.SetEnum(ESettingType.GuideProgress, guideProgress);
+            GameManager manager = Boot();
+            CheckPing.msFastUrl = server.LoginApi;
+            LoginModel.instance.ServerUrl = CheckPing.msFastUrl;
+            LoginModel.instance.Login(key);
+            ItemDataManager.instance.Parse();
+            Until(() => manager.stateMachine.currentState is CreateCharaState || manager.stateMachine.currentState is LobbyState, "login");
+            if (manager.stateMachine.currentState is CreateCharaState)
+            {
+                CreateCharacterParam create = new CreateCharacterParam { Nickname = name, Gender = GenderType.Boy, Nation = 35001, Phone = "test" };
+                CtiLobbyClient.instance.Send(Packet.New((ushort)MessageId.CtLoCharecterCreateC, create), true, null);
+            }
+            Until(() => manager.stateMachine.currentState is LobbyState && Shown("LobbyPanelNews"), "lobby");
+            Run(10);
+            return manager;
+        }
+
+        internal static void CloseSignPanel()
+        {
+            if (Shown("SignPanel/ReturnBtn")) Click("SignPanel/ReturnBtn");
+        }
+
+        /// <summary>The engine log while the action runs.</summary>
+        internal static string Log(Action action)
+        {
+            StringWriter log = new StringWriter();
+            EngineHost.logWriter = log;
+            try { action(); }
+            finally { EngineHost.logWriter = null; }
+            return log.ToString();
+        }
+
+        // J01: the notice shows the announcement of the server list's status with its Confirm button; Refresh, once its
+        // countdown has run, fetches it again; Confirm (the client's version is the list's) hides the notice. The
+        // client reads GameConfig's login address, so the servers take GameConfig's own ports here.
+        [Fact]
+        public void Notice_ShowsTheAnnouncement_RefreshFetchesItAgain_ConfirmHidesIt()
+        {
+            using (GameServerHost server = GameServerHost.Start(GameServerHost.DefaultDataFolder, Path.Combine(AppContext.BaseDirectory, "ServerTables.json"), false))
+            {
+                Boot();
+                string announcement = null;
+                Until(() => (announcement = Text("NoticePanel/Text")).Length > 0 && Shown("NoticePanel/ConfirmBtn"), "announcement");
+                Assert.DoesNotContain("Network Error", announcement);
+
+                Run(330);   // the refresh's countdown (10 s of game time)
+                Click("NoticePanel/RefreshBtn");
+                Assert.Equal(string.Empty, Text("NoticePanel/Text"));
+                Until(() => Text("NoticePanel/Text") == announcement, "announcement again");
+
+                Click("NoticePanel/ConfirmBtn");
+                Assert.False(Shown("NoticePanel"));
+                Assert.Equal(server.LoginApi, CheckPing.msFastUrl);   // the ping found the list's zone
+            }
+        }
+
+        // J05: a new account's first start asks for the language; its Confirm opens the creation panel, whose name,
+        // Create and country choice bring the lobby with that name.
+        [Fact]
+        public void FirstStart_LanguageChoice_OpensCreation_WhichBringsTheLobby()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                SettingManager.instance.SetEnum(ESettingType.GuideProgress, 1);
+                GameManager manager = Boot();
+                CheckPing.msFastUrl = server.LoginApi;
+                Click("LoginPanel/StartBtn");
+                Until(() => Shown("LanguageChoosePanel/ConfirmBtn"), "language choice");
+                Assert.False(Shown("CreateCharaPanel"));
+
+                Click("LanguageChoosePanel/ConfirmBtn");
+                Assert.True(Shown("CreateCharaPanel/NameInput"));
+                InputField name = Find("CreateCharaPanel/NameInput").GetComponent<InputField>();
+                name.text = "Lena";
+                name.onEndEdit.Invoke(name.text);
+                Click("CreateCharaPanel/CreateBtn");
+                Click("ChooseCountry/FlagList/2");
+                Click("ChooseCountry/BtnSelect");
+                Until(() => manager.stateMachine.currentState is LobbyState, "lobby");
+                Until(() => Texts("LobbyTopPanelNew/NameText").Contains("Lena"), "name in the lobby");
+                GameServerTests.LogOut();
+            }
+        }
+
+        // J07: the first lobby entry asks about the tutorial; Cancel asks whether to skip, whose Cancel asks again; skipping
+        // leaves the lobby; the lobby's guide button then offers the tutorial, and its Confirm enters the tutorial battle.
+        [Fact]
+        public void TutorialBox_SkipAsksAgain_AndTheGuideButtonEntersTheTutorial()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                GameManager manager = EnterLobby(server, "tutorial-box-" + Guid.NewGuid().ToString("N"), "Tom", 0);
+                string offer = Localized(80074), skip = Localized(80075);
+                Until(() => Shown("MessageBox") && Text("MessageBox/ContentText") == offer, "the tutorial box");
+                Click("MessageBox/ButtonGroup/1");
+                Assert.Equal(skip, Text("MessageBox/ContentText"));
+                Click("MessageBox/ButtonGroup/1");
+                Assert.True(Shown("MessageBox"));
+                Assert.Equal(offer, Text("MessageBox/ContentText"));
+                Click("MessageBox/ButtonGroup/1");
+                Click("MessageBox/ButtonGroup/0");
+                Assert.False(Shown("MessageBox"));
+                Assert.Equal(1, SettingManager.instance.GetEnum(ESettingType.GuideProgress));
+                Assert.IsType<LobbyState>(manager.stateMachine.currentState);
+
+                CloseSignPanel();
+                Click("LobbyPanelNews/Guide");
+                Click("BeforeGuide/ConfirmBtn");
+                Until(() => manager.stateMachine.currentState is BattleState && CtiGameplayFrameworkStage() == Chiji.Game.CtiGameplayFramework.EGameStage.E_GAME_STAGE_BATTLE, "tutorial battle");
+                TutorialBattleTests.LeaveTutorial();
+            }
+        }
+
+        static Chiji.Game.CtiGameplayFramework.EGameStage CtiGameplayFrameworkStage() { return Chiji.Game.CtiGameplayFramework.g_gameStage; }
+
+        // J08: the event panel's sign-in shows the week; another day's cell does nothing, today's cell credits its
+        // reward (the reward dialog shows it) once: pressed again after, nothing more comes.
+        [Fact]
+        public void DailySignIn_TodaysCellCreditsItsRewardOnce_AnotherDaysCellNothing()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                EnterLobby(server, "sign-" + Guid.NewGuid().ToString("N"), "Sia");
+                CloseSignPanel();
+                SignRewardInfo first = new SignRewardInfo();
+                first.Adapt(StaticDataManager.instance.newSignMap[1]);   // the first week's day 1, as the panel shows it
+                int silver = Player().cash2;
+                Click("LobbyPanelNews/EventBtn");
+                Click("EventPanel/SignBtn");
+                Click("SignPanel/GridRoot/1");
+                Run(30);
+                Assert.Equal(silver, Player().cash2);
+
+                Click("SignPanel/GridRoot/0");
+                Until(() => Player().cash2 != silver, "reward");
+                Assert.Equal(silver + first.count, Player().cash2);
+                Until(() => Shown("GetItemDialog/Grid/0"), "reward dialog");
+                Assert.Contains(first.count.ToString(), Texts("GetItemDialog/Grid/0"));
+
+                Click("EventPanel/SignBtn");
+                Click("SignPanel/GridRoot/0");
+                Click("SignPanel/GridRoot/1");
+                Run(30);
+                Assert.Equal(silver + first.count, Player().cash2);
+                Assert.True(Shown("SignPanel/TimeText"));   // the count down to the next day's sign-in
+                GameServerTests.LogOut();
+            }
+        }
+
+        // J11: the profile's bind buttons ask the sign-in stand-ins, which are not available: both stay "Not bound".
+        [Fact]
+        public void Binding_ReachesTheSignInStandIns_AndTheProfileStaysNotBound()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                EnterLobby(server, "bind-" + Guid.NewGuid().ToString("N"), "Ben");
+                CloseSignPanel();
+                Click("LobbyTopPanelNew/NameText/MaleIcon");
+                string notBound = Localized(19195);
+                Assert.Equal(notBound, Text("LobbyTopPanelNew/PersonRoot/Facebook/BindImage/Info/Text"));
+                string log = Log(() =>
+                {
+                    Click("LobbyTopPanelNew/PersonRoot/Facebook");
+                    Click("LobbyTopPanelNew/PersonRoot/Google");
+                    Run(30);
+                });
+                Assert.Contains("[FacebookCtrl] sign-in failed", log);
+                Assert.Contains("[GoogleCtrl] sign-in failed", log);
+                Assert.False(Player().facebookBind || Player().googleBind);
+                Assert.Equal(notBound, Text("LobbyTopPanelNew/PersonRoot/Facebook/BindImage/Info/Text"));
+                Assert.Equal(notBound, Text("LobbyTopPanelNew/PersonRoot/Google/BindImage/Info/Text"));
+                GameServerTests.LogOut();
+            }
+        }
+
+        // J12: the shop's hat tab lists the hats; each cell shows its static price, and selecting it shows its static
+        // name in the description.
+        [Fact]
+        public void Shop_HatTab_CellsShowTheStaticNamesAndPrices()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                EnterLobby(server, "shop-" + Guid.NewGuid().ToString("N"), "Sam");
+                CloseSignPanel();
+                StaticDataManager data = Singleton<StaticDataManager>.instance;
+                int silver = data.GetGameConfig().Cash2RId;
+                Click("LobbyPanelNews/ShopBtn");
+                Click("ShopPanel/TypeList/Hat");
+                Run(5);
+                Transform grid = Find("ShopPanel/ItemGrid").transform;
+                int shown = 0;
+                for (int i = 0; i < grid.childCount; i++)
+                {
+                    ShopItemCell cell = grid.GetChild(i).GetComponent<ShopItemCell>();
+                    if (!cell.gameObject.activeSelf) continue;
+                    ShopItem item = data.GetShopItem(cell.info.id);
+                    Assert.Equal((int)EShopItemType.Hat, item.ShopItemType);
+                    Click("ShopPanel/ItemGrid/" + cell.name);
+                    Assert.Equal(Localized(data.getHatInfo(item.ItemID).Title), Text("ShopDescPanel/NameText"));
+                    for (int c = 0; c < item.CashLength; c++)
+                    {
+                        if (item.Cash(c).Value.CashType == silver && !cell.info.isOwned)
+                        {
+                            Assert.Equal(item.Cash(c).Value.Count.ToString(), Text("ShopPanel/ItemGrid/" + cell.name + "/MoneyRect/Money1Text"));
+                            Assert.Equal(item.Cash(c).Value.Count.ToString(), Text("ShopPanel/PriceRoot/SilverText"));
+                        }
+                    }
+                    shown++;
+                }
+                Assert.True(shown > 1, "hats shown: " + shown);
+                GameServerTests.LogOut();
+            }
+        }
+    }
+}
