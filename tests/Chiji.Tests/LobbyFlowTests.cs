@@ -324,5 +324,244 @@ namespace Chiji.Tests
                 GameServerTests.LogOut();
             }
         }
-    }
+    
+        /// <summary>The name of the grid's cell whose texts include this one.</summary>
+        internal static string CellWith(string grid, string text)
+        {
+            string found = null;
+            Until(() =>
+            {
+                GameObject g = Find(grid);
+                for (int i = 0; g != null && i < g.transform.childCount && found == null; i++)
+                {
+                    Transform c = g.transform.GetChild(i);
+                    if (c.gameObject.activeSelf && Texts(grid + "/" + c.name).Contains(text)) found = c.name;
+                }
+                return found != null;
+            }, "a cell with " + text + " in " + grid);
+            return found;
+        }
+
+        /// <summary>The goods of each chest opened (ChestPM.getItemTrigger, what the chest's item pop shows).</summary>
+        static List<GoodsExchangePackDTO> ChestDrops()
+        {
+            List<GoodsExchangePackDTO> drops = new List<GoodsExchangePackDTO>();
+            Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().eventHandlers[29007].BubbleEventHandler += e => drops.Add((GoodsExchangePackDTO)e.attachData);
+            return drops;
+        }
+
+        static int[] Currencies()
+        {
+            GameConfig c = StaticDataManager.instance.GetGameConfig();
+            return new[] { c.Cash1RId, c.Cash2RId, c.Cash3RId, c.Cash4RId };
+        }
+
+        static int Owned(int rid)
+        {
+            GameConfig config = StaticDataManager.instance.GetGameConfig();
+            if (rid == config.Cash1RId) return Player().cash1;
+            if (rid == config.Cash2RId) return Player().cash2;
+            int n;
+            return Player().chipMap.TryGetValue(rid, out n) ? n : 0;
+        }
+
+        /// <summary>Buys a chest of the supply shop as the player does: the chest's cell, then the pop's confirm.</summary>
+        static void BuyChest(string cell)
+        {
+            Click("SupplyPanel/chestFrame/" + cell);
+            Click("SupplyPanel/goldChestBuy/confirm");
+        }
+
+        // J16 and J38: a supply chest bought with gold takes its price and credits its drop, which the item pop shows;
+        // its opening is broadcast and the marquee shows it. The advanced chest costs more gold than is left: refused,
+        // nothing taken or given.
+        [Fact]
+        public void Chest_BoughtAndOpened_CreditsItsDrop_TakesItsPrice_TheMarqueeAnnouncesIt_RefusedWhenCashIsShort()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                EnterLobby(server, "chest-" + Guid.NewGuid().ToString("N"), "Cid");
+                CloseSignPanel();
+                List<GoodsExchangePackDTO> drops = ChestDrops();
+                ChestShopInfo supply = StaticDataManager.instance.getChestShopInfo(51003);
+                int gold = StaticDataManager.instance.GetGameConfig().Cash1RId;
+                Assert.Equal(gold, supply.Cash.Value.CashType);
+                Click("LobbyPanelNews/SupplyBtn");
+                string cell = CellWith("SupplyPanel/chestFrame", Localized(supply.Title));
+                Dictionary<int, int> before = Currencies().ToDictionary(r => r, Owned);
+
+                BuyChest(cell);
+                Until(() => drops.Count == 1, "the chest's drop");
+                GoodsExchangeDTO drop = drops[0].Goods.Single();
+                Run(5);
+                foreach (int rid in before.Keys)
+                {
+                    int expected = before[rid] - (rid == gold ? supply.Cash.Value.Count : 0) + (rid == drop.Rid ? drop.Count : 0);
+                    Assert.Equal(expected, Owned(rid));
+                }
+                Until(() => Shown("SupplyPanel/ChestItemGet/gridCon/0"), "the item pop");
+                Assert.Equal(drop.Count.ToString(), Text("SupplyPanel/ChestItemGet/gridCon/0/NumText"));
+                Until(() => Shown("Marquee") && Text("Marquee/Text").Contains("Cid"), "the marquee");
+
+                ChestShopInfo advanced = StaticDataManager.instance.getChestShopInfo(51004);
+                Assert.True(Player().cash1 < advanced.Cash.Value.Count);
+                int left = Player().cash1;
+                if (Shown("SupplyPanel/ChestItemGet/close")) Click("SupplyPanel/ChestItemGet/close");
+                BuyChest(CellWith("SupplyPanel/chestFrame", Localized(advanced.Title)));
+                Run(30);
+                Assert.Single(drops);
+                Assert.Equal(left, Player().cash1);
+                GameServerTests.LogOut();
+            }
+        }
+
+        /// <summary>The stand-in servers with the shipped tables, a new account starting with these goods too.</summary>
+        internal static GameServerHost StartServer(int rid, int count)
+        {
+            string shipped = Path.Combine(AppContext.BaseDirectory, "ServerTables.json");
+            string tables = Path.Combine(Path.GetTempPath(), "chiji-tests-tables-" + Guid.NewGuid().ToString("N") + ".json");
+            string text = File.ReadAllText(shipped);
+            int start = text.IndexOf("\"newAccount\": [", StringComparison.Ordinal) + "\"newAccount\": [".Length;
+            File.WriteAllText(tables, text.Insert(start, " { \"rid\": " + rid + ", \"count\": " + count + " },"));
+            try { return GameServerHost.Start(GameServerHost.DefaultDataFolder, tables, true); }
+            finally { File.Delete(tables); }
+        }
+
+        // J17: the upgrade panel's refine on the backpack tab takes the level's chips and raises the level; the next
+        // level's chips are lacking: refused (the box offers the supply shop), nothing taken.
+        [Fact]
+        public void Refine_RaisesTheLevelAndTakesTheChips_RefusedWithoutChips()
+        {
+            GameConfig config = StaticDataManager.instance.GetGameConfig();
+            BackpackLevelInfo one = StaticDataManager.instance.getBackPackLevelInfo(1);
+            using (GameServerHost server = StartServer(config.Cash4RId, one.Cash.Value.Count))
+            {
+                EnterLobby(server, "refine-" + Guid.NewGuid().ToString("N"), "Rex");
+                CloseSignPanel();
+                Assert.Equal(0, Player().backpackLevel);
+                Assert.Equal(one.Cash.Value.Count, Owned(config.Cash4RId));
+                Click("LobbyPanelNews/UpGradeGate");
+                Assert.Equal(one.Cash.Value.Count.ToString(), Text("UpgradePanel/BuyBtn/NumBag"));
+
+                Click("UpgradePanel/BuyBtn");
+                Until(() => Player().backpackLevel == 1, "level 1");
+                Run(5);
+                Assert.Equal(0, Owned(config.Cash4RId));
+                Assert.False(Shown("MessageBox"));
+
+                Click("UpgradePanel/BuyBtn");
+                Assert.True(Shown("MessageBox"));
+                Run(30);
+                Assert.Equal(1, Player().backpackLevel);
+                Assert.Equal(0, Owned(config.Cash4RId));
+                GameServerTests.LogOut();
+            }
+        }
+
+        // J21: the lobby's rewarded video: the press asks the ad stand-in, which has no video ready; nothing is credited
+        // and no reward shows.
+        [Fact]
+        public void RewardedVideo_WithNoVideoReady_CreditsNothing()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                EnterLobby(server, "video-" + Guid.NewGuid().ToString("N"), "Vic");
+                CloseSignPanel();
+                int[] before = Currencies().Select(Owned).ToArray();
+                string log = Log(() =>
+                {
+                    Click("LobbyPanelNews/AdvBtn/Btn");
+                    Run(30);
+                });
+                Assert.Contains("[AdmobCtrl] no reward video is ready", log);
+                Assert.Equal(before, Currencies().Select(Owned).ToArray());
+                Assert.False(Shown("GetItemDialog"));
+                GameServerTests.LogOut();
+            }
+        }
+
+        // J23: the mail with attachments: reading it and receiving credits its goods (the reward box lists them); the
+        // panel's receive-all then finds nothing: "Nothing to receive.", nothing credited again.
+        [Fact]
+        public void MailRewards_AreCreditedOnce()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                EnterLobby(server, "mail-" + Guid.NewGuid().ToString("N"), "Mia");
+                CloseSignPanel();
+                int[] before = Currencies().Select(Owned).ToArray();
+                Click("LobbyTopPanelNew/MailBtn");
+                string mail = null;
+                Until(() =>
+                {
+                    Transform list = Find("MailPanel/MailList").transform;
+                    for (int i = 0; i < list.childCount && mail == null; i++)
+                    {
+                        if (list.GetChild(i).Find("Attachment").gameObject.activeSelf) mail = list.GetChild(i).name;
+                    }
+                    return mail != null;
+                }, "a mail with attachments");
+                Click("MailPanel/MailList/" + mail);
+                Click("MailPanel/MessageBox1/BtnConfirm");
+                Until(() => !Currencies().Select(Owned).SequenceEqual(before), "the mail's goods");
+                Run(5);
+                List<string> shown = Texts("MailPanel/MessageBox/ItemList");
+                int[] gained = Currencies().Select(Owned).Zip(before, (a, b) => a - b).ToArray();
+                Assert.All(gained.Where(g => g != 0), g => Assert.Contains(g.ToString(), shown));
+                Click("MailPanel/MessageBox/BtnConfirm");
+
+                int[] after = Currencies().Select(Owned).ToArray();
+                Click("MailPanel/BtnReceive");
+                Until(() => Shown("MessageBox"), "the box");
+                Assert.Equal(Localized(16066), Text("MessageBox/ContentText"));
+                Run(30);
+                Assert.Equal(after, Currencies().Select(Owned).ToArray());
+                GameServerTests.LogOut();
+            }
+        }
+
+        // J32 and J33: a chest bought moves the daily task "buy a supply chest" to done, whose Receive adds its activity;
+        // with the login task's, the first activity box opens: its reward is credited once, a second press gives nothing.
+        [Fact]
+        public void DailyTaskProgressAndReward_ThenAnActivityBoxClaimedOnce()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                EnterLobby(server, "tasks-" + Guid.NewGuid().ToString("N"), "Tia");
+                CloseSignPanel();
+                DailyTask login = StaticDataManager.instance.dailyTaskMap.Values.Single(t => t.Type == (int)DailyTaskType.DailytaskLogin);
+                DailyTask chest = StaticDataManager.instance.dailyTaskMap.Values.Single(t => t.Type == (int)DailyTaskType.DailytaskBuychest);
+                Click("LobbyPanelNews/EventBtn");
+                string grid = "EventPanel/QuestRoot/GridAdapter";
+                string cell = CellWith(grid, Localized(chest.Taskname));
+                Assert.Equal("0/" + chest.Number, Text(grid + "/" + cell + "/CountWidget/CountText"));
+                Assert.False(Shown(grid + "/" + cell + "/ReceiveBtn"));
+                Click("EventPanel/ReturnBtn");
+
+                Click("LobbyPanelNews/SupplyBtn");
+                BuyChest("0");
+                Run(10);
+                Click("SupplyPanel/returnBtn");
+                Click("LobbyPanelNews/EventBtn");
+                cell = CellWith(grid, Localized(chest.Taskname));
+                Until(() => Text(grid + "/" + cell + "/CountWidget/CountText") == chest.Number + "/" + chest.Number, "the task done");
+                Click(grid + "/" + cell + "/ReceiveBtn");
+                Until(() => Player().dailyActivity == chest.Active, "the task's activity");
+                Click(grid + "/" + CellWith(grid, Localized(login.Taskname)) + "/ReceiveBtn");
+                Until(() => Player().dailyActivity == chest.Active + login.Active, "the login task's activity");
+                Assert.Equal((chest.Active + login.Active).ToString(), Text("EventPanel/QuestRoot/DailyWidget/ActiveText"));
+
+                int[] before = Currencies().Select(Owned).ToArray();
+                Click("EventPanel/QuestRoot/DailyWidget/BoxRoot/0/Icon");
+                Until(() => !Currencies().Select(Owned).SequenceEqual(before), "the box's reward");
+                Until(() => Shown("GetItemDialog/Grid/0"), "the reward dialog");
+                int[] after = Currencies().Select(Owned).ToArray();
+                Click("GetItemDialog/ConfirmBtn");
+                Click("EventPanel/QuestRoot/DailyWidget/BoxRoot/0/Icon");
+                Run(30);
+                Assert.Equal(after, Currencies().Select(Owned).ToArray());
+                GameServerTests.LogOut();
+            }
+        }
+}
 }
