@@ -563,5 +563,124 @@ namespace Chiji.Tests
                 GameServerTests.LogOut();
             }
         }
+
+        internal static void Type(string path, string text)
+        {
+            InputField field = Find(path).GetComponent<InputField>();
+            field.text = text;
+            field.onEndEdit.Invoke(field.text);
+            TestGame.Frames(1);
+        }
+
+        /// <summary>The box's text, then its first button (Confirm / Yes).</summary>
+        internal static string AnswerBox()
+        {
+            Until(() => Shown("MessageBox/ButtonGroup/0"), "a box");
+            string text = Text("MessageBox/ContentText");
+            Click("MessageBox/ButtonGroup/0");
+            return text;
+        }
+
+        const string Friends = "LobbyPanelNews/FriendPanel";
+
+        /// <summary>The friend panel on one of its tabs (All, Add, Search, Delete).</summary>
+        internal static void FriendTab(string tab)
+        {
+            if (!Shown(Friends)) Click("LobbyTopPanelNew/FriendBtn");
+            Click(Friends + "/TitleGroup/" + tab);
+            Run(5);
+        }
+
+        /// <summary>The names in a friend list (AllOrDelete or Add).</summary>
+        internal static List<string> FriendNames(string list, params string[] names)
+        {
+            List<string> shown = new List<string>();
+            GameServerTests.StepUntil(() =>
+            {
+                shown.Clear();
+                Transform t = Find(Friends + "/" + list).transform;
+                for (int i = 0; i < t.childCount; i++)
+                {
+                    if (t.GetChild(i).gameObject.activeSelf) shown.AddRange(Texts(Friends + "/" + list + "/" + t.GetChild(i).name).Where(n => n.Length > 0));
+                }
+                return names.All(shown.Contains) && (names.Length > 0 || shown.Count == 0);
+            });
+            return shown;
+        }
+
+        /// <summary>Closes the friend panel (its up button) and logs out.</summary>
+        internal static void LeaveFriends()
+        {
+            if (Shown(Friends + "/UpBtn")) Click(Friends + "/UpBtn");
+            GameServerTests.LogOut();
+        }
+
+        internal static int NewAccount(GameServerHost server, string key, string name)
+        {
+            EnterLobby(server, key, name);
+            int uid = Player().uid;
+            GameServerTests.LogOut();
+            return uid;
+        }
+
+        // J24-J26 with two accounts, one at a time: a search of one's own uid or of an unknown uid is refused; a search of
+        // the other's uid shows the player, Add sends the request; the other account sees it under Add and accepts;
+        // both All lists show the friend; Delete removes it from both.
+        [Fact]
+        public void Friends_SearchRequestAcceptBothListsDelete_OwnOrUnknownUidRefused()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                string ann = "friend-a-" + Guid.NewGuid().ToString("N"), bea = "friend-b-" + Guid.NewGuid().ToString("N");
+                int beaUid = NewAccount(server, bea, "Bea");
+
+                EnterLobby(server, ann, "Ann");
+                CloseSignPanel();
+                FriendTab("Search");
+                Type(Friends + "/Search/InputField", Player().uid.ToString());
+                Click(Friends + "/Search/SearchBtn");
+                Assert.Equal(Localized(19171), AnswerBox());
+                FriendTab("Search");
+                Type(Friends + "/Search/InputField", "999999");
+                Click(Friends + "/Search/SearchBtn");
+                Assert.Equal(Localized(18036), AnswerBox());
+                Assert.False(Shown(Friends + "/Search/Contain"));
+
+                FriendTab("Search");
+                Type(Friends + "/Search/InputField", beaUid.ToString());
+                Click(Friends + "/Search/SearchBtn");
+                Until(() => Shown(Friends + "/Search/Contain") && Texts(Friends + "/Search/Friend").Contains("Bea"), "the player found");
+                Click(Friends + "/Search/Add");
+                Assert.Equal(Localized(18037), AnswerBox());
+                Run(10);
+                LeaveFriends();
+
+                EnterLobby(server, bea, "Bea");
+                CloseSignPanel();
+                FriendTab("Add");
+                Assert.Contains("Ann", FriendNames("Add", "Ann"));
+                Click(Friends + "/Add/0/Confirm");
+                FriendTab("All");
+                Assert.Contains("Ann", FriendNames("AllOrDelete", "Ann"));
+                LeaveFriends();
+
+                EnterLobby(server, ann, "Ann");
+                CloseSignPanel();
+                FriendTab("All");
+                Assert.Contains("Bea", FriendNames("AllOrDelete", "Bea"));
+                FriendTab("Delete");
+                Click(Friends + "/AllOrDelete/0/Delete");
+                Assert.Equal(Localized(18039), AnswerBox());
+                FriendTab("All");
+                Assert.Empty(FriendNames("AllOrDelete"));
+                LeaveFriends();
+
+                EnterLobby(server, bea, "Bea");
+                CloseSignPanel();
+                FriendTab("All");
+                Assert.Empty(FriendNames("AllOrDelete"));
+                LeaveFriends();
+            }
+        }
 }
 }
