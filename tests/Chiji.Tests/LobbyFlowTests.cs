@@ -682,5 +682,109 @@ namespace Chiji.Tests
                 LeaveFriends();
             }
         }
+
+        /// <summary>A second account online beside the one the test drives, at the server level: it logs in at the
+        /// stand-in's login API and sends its requests on its own lobby socket (what comes down is read and dropped).</summary>
+        internal sealed class OtherAccount : IDisposable
+        {
+            readonly ClientWebSocket socket = new ClientWebSocket();
+            readonly CancellationTokenSource stop = new CancellationTokenSource();
+            public readonly int uid;
+
+            public OtherAccount(GameServerHost server, string name)
+            {
+                using (HttpClient http = new HttpClient())
+                {
+                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, server.LoginApi);
+                    request.Headers.Add("UUID", "other-" + Guid.NewGuid().ToString("N"));
+                    LoginResultDTO login = LoginResultDTO.Parser.ParseFrom(http.Send(request).Content.ReadAsByteArrayAsync().Result);
+                    uid = login.Uid;
+                    socket.Options.SetRequestHeader("Cookie", "TOKEN=" + WebUtility.UrlEncode(Convert.ToBase64String(login.Token.ToByteArray())) + "; PLATFORM_ID=" + uid);
+                    socket.ConnectAsync(new Uri("ws://" + login.LobbyNodeAddress.Ip + ":" + login.LobbyNodeAddress.Port + "/"), CancellationToken.None).Wait();
+                }
+                System.Threading.Tasks.Task.Run(async () =>
+                {
+                    byte[] buffer = new byte[64 * 1024];
+                    try { while (socket.State == WebSocketState.Open) await socket.ReceiveAsync(new ArraySegment<byte>(buffer), stop.Token); }
+                    catch (Exception) { }
+                });
+                Send(CC.E_LOBBY_LOGIN, null);
+                Send(CC.E_CREATE_CHARACTER, new CreateCharacterParam { Nickname = name, Gender = GenderType.Girl, Nation = 35001, Phone = "test" });
+            }
+
+            public void Send(CC channel, IMessage message)
+            {
+                byte[] data = message == null ? new byte[0] : message.ToByteArray();
+                FlatBufferBuilder b = new FlatBufferBuilder(64 + data.Length);
+                VectorOffset payload = NetMessageI.CreateDataVector(b, data);
+                b.Finish(NetMessageI.CreateNetMessageI(b, (short)channel, default(Offset<IdentifyI>), payload).Value);
+                socket.SendAsync(new ArraySegment<byte>(b.SizedByteArray()), WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
+            }
+
+            public void Dispose()
+            {
+                stop.Cancel();
+                socket.Dispose();
+            }
+        }
+
+        static TeamMateContainer Team() { return TemplateForContainer<TeamMateContainer, TeamPlayer>.GetInstance(); }
+
+        static TeamPM TeamModel() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().TeamPM(); }
+
+        // J27-J29, and J30's refusal: the friend's invite from the All list reaches the other account, whose answer makes
+        // the team; a match with the member not ready is refused; Leave (confirmed) ends the team. The other account's
+        // invitation shows the invite box, Join joins its team; Ready marks the player ready; the leader's kick leaves
+        // the player alone again.
+        [Fact]
+        public void Team_InviteAnswerReadyKickLeave_AndAMatchWithAMemberNotReadyIsRefused()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            using (OtherAccount oda = new OtherAccount(server, "Oda"))
+            {
+                EnterLobby(server, "team-" + Guid.NewGuid().ToString("N"), "Ann");
+                CloseSignPanel();
+                int ann = Player().uid;
+                oda.Send(CC.E_ADD_INVITATION, new AddInvitationParam { PlayerUId = ann });
+                FriendTab("Add");
+                FriendNames("Add", "Oda");
+                Click(Friends + "/Add/0/Confirm");
+                FriendTab("All");
+                FriendNames("AllOrDelete", "Oda");
+
+                Click(Friends + "/AllOrDelete/0/Invite");
+                Until(() => TeamModel().uid != 0 && TeamModel().leader == ann, "the team made by the invite");
+                oda.Send(CC.E_TEAM_INVITATION_RESULT, new TeamInvitationResultParam { TeamUId = TeamModel().uid, WhoInviteYou = ann, Answer = true });
+                Until(() => Team().IsDoubleTeam(), "the friend in the team");
+                Assert.True(Team().IsPlayerLeader());
+
+                if (Shown(Friends + "/UpBtn")) Click(Friends + "/UpBtn");
+                Click("LobbyPanelNews/Mode/ChiJiBtn");
+                Click("LobbyPanelNews/Mode/DoubleBtn");
+                Assert.Equal(Localized(18033), AnswerBox());
+                Run(10);
+                Assert.Equal((int)io.dranonix.chiji_protocol.PlayerGameStatus.LOBBY, Player().status);
+
+                Click("LeaveTheTeam/LeaderLeave");
+                Assert.Equal(Localized(18032), AnswerBox());
+                Until(() => Team().IsSoloTeam(), "alone after leaving");
+
+                oda.Send(CC.E_TEAM_INVITATION, new TeamInvitationParam { WhoYouWantToInvite = ann });
+                Until(() => Shown("InvitateMatePanel/JoinBtn"), "the invitation");
+                Assert.Contains("Oda", Texts("InvitateMatePanel").SelectMany(t => t.Split(' ')).Concat(Texts("InvitateMatePanel")));
+                Click("InvitateMatePanel/JoinBtn");
+                Until(() => Team().IsDoubleTeam() && !Team().IsPlayerLeader(), "in the other's team");
+                Until(() => Shown("LeaveTheTeam/Ready"), "the ready button");
+                Assert.Equal(Localized(19144), Text("LeaveTheTeam/ReadyText"));
+
+                Click("LeaveTheTeam/Ready");
+                Until(() => Team().GetPlayer().isReady, "ready");
+                Until(() => Text("LeaveTheTeam/ReadyText") == Localized(19184), "the ready text");
+
+                oda.Send(CC.E_TICK_TEAM_PLAYER, new TickTeamMemberParam { WhoToTick = ann });
+                Until(() => Team().IsSoloTeam(), "alone after the kick");
+                GameServerTests.LogOut();
+            }
+        }
 }
 }
