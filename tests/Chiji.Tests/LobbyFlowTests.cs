@@ -112,7 +112,11 @@ namespace Chiji.Tests
         internal static GameManager EnterLobby(GameServerHost server, string key, string name, int guideProgress = 1)
         {
             SettingManager.instance.SetEnum(ESettingType.GuideProgress, guideProgress);
-            GameManager manager = Boot();
+            return LogInToLobby(Boot(), server, key, name);
+        }
+
+        internal static GameManager LogInToLobby(GameManager manager, GameServerHost server, string key, string name)
+        {
             CheckPing.msFastUrl = server.LoginApi;
             LoginModel.instance.ServerUrl = CheckPing.msFastUrl;
             LoginModel.instance.Login(key);
@@ -157,8 +161,8 @@ namespace Chiji.Tests
                 Assert.DoesNotContain("Network Error", announcement);
 
                 Run(330);   // the refresh's countdown (10 s of game time)
-                Click("NoticePanel/RefreshBtn");
-                Assert.Equal(string.Empty, Text("NoticePanel/Text"));
+                Assert.True(PointerInput.Click(Find("NoticePanel/RefreshBtn")));
+                Assert.Equal(string.Empty, Text("NoticePanel/Text"));   // cleared until the answer comes
                 Until(() => Text("NoticePanel/Text") == announcement, "announcement again");
 
                 Click("NoticePanel/ConfirmBtn");
@@ -784,6 +788,35 @@ namespace Chiji.Tests
                 oda.Send(CC.E_TICK_TEAM_PLAYER, new TickTeamMemberParam { WhoToTick = ann });
                 Until(() => Team().IsSoloTeam(), "alone after the kick");
                 GameServerTests.LogOut();
+            }
+        }
+
+        // J30-J31: the Solo button starts the match (the match widget shows it counting), Cancel takes the player out
+        // of it; started again, the match's countdown ends in the fight and the battle state. (A team whose member is
+        // not ready is refused in the team test.)
+        [Fact]
+        public void SoloMatch_StartsAndCancels_ThenRunsToTheBattle()
+        {
+            GameManager manager = BattleFlowTests.BootForBattle();
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                LogInToLobby(manager, server, "match-" + Guid.NewGuid().ToString("N"), "Max");
+                Until(() => CtiLobbyClient.instance.ping < 200, "the lobby's ping measured");
+                Click("LobbyPanelNews/Mode/ChiJiBtn");
+                Click("LobbyPanelNews/Mode/SoloBtn");
+                Until(() => Shown("LobbyTopPanelNew/MatchRoot/CancelBtn"), "the match widget");
+                Assert.True(Shown("LobbyTopPanelNew/MatchRoot/Solo"));
+                Assert.Equal((int)io.dranonix.chiji_protocol.PlayerGameStatus.MATCH, Player().status);
+
+                Click("LobbyTopPanelNew/MatchRoot/CancelBtn");
+                Until(() => Player().status == (int)io.dranonix.chiji_protocol.PlayerGameStatus.LOBBY && !Shown("LobbyTopPanelNew/MatchRoot"), "the match cancelled");
+                Run(30);
+                Assert.IsType<LobbyState>(manager.stateMachine.currentState);
+
+                Click("LobbyPanelNews/Mode/SoloBtn");
+                Until(() => manager.stateMachine.currentState is BattleState, "the battle state");
+                Assert.True(Shown("LoadingPanel"));
+                BattleFlowTests.LeaveBattle();
             }
         }
 }
