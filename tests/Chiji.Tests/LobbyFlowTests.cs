@@ -591,6 +591,7 @@ namespace Chiji.Tests
         internal static void FriendTab(string tab)
         {
             if (!Shown(Friends)) Click("LobbyTopPanelNew/FriendBtn");
+            if (!Shown(Friends)) Click("LobbyTopPanelNew/FriendBtn");   // the button toggles what it last did
             Click(Friends + "/TitleGroup/" + tab);
             Run(5);
         }
