@@ -132,6 +132,23 @@ namespace Chiji.Tests
             return manager;
         }
 
+        /// <summary>The stand-in servers, and a new account of this name in the lobby, the sign-in panel closed.</summary>
+        internal static GameServerHost OpenLobby(string name)
+        {
+            GameServerHost server = GameServerTests.StartServer();
+            try
+            {
+                EnterLobby(server, name + "-" + Guid.NewGuid().ToString("N"), name);
+                CloseSignPanel();
+                return server;
+            }
+            catch
+            {
+                server.Dispose();
+                throw;
+            }
+        }
+
         internal static void CloseSignPanel()
         {
             if (Shown("SignPanel/ReturnBtn")) Click("SignPanel/ReturnBtn");
@@ -235,10 +252,8 @@ namespace Chiji.Tests
         [Fact]
         public void DailySignIn_TodaysCellCreditsItsRewardOnce_AnotherDaysCellNothing()
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            using (GameServerHost server = OpenLobby("Sia"))
             {
-                EnterLobby(server, "sign-" + Guid.NewGuid().ToString("N"), "Sia");
-                CloseSignPanel();
                 SignRewardInfo first = new SignRewardInfo();
                 first.Adapt(StaticDataManager.instance.newSignMap[1]);   // the first week's day 1, as the panel shows it
                 int silver = Player().cash2;
@@ -268,10 +283,8 @@ namespace Chiji.Tests
         [Fact]
         public void Binding_ReachesTheSignInStandIns_AndTheProfileStaysNotBound()
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            using (GameServerHost server = OpenLobby("Ben"))
             {
-                EnterLobby(server, "bind-" + Guid.NewGuid().ToString("N"), "Ben");
-                CloseSignPanel();
                 Click("LobbyTopPanelNew/NameText/MaleIcon");
                 string notBound = Localized(19195);
                 Assert.Equal(notBound, Text("LobbyTopPanelNew/PersonRoot/Facebook/BindImage/Info/Text"));
@@ -295,10 +308,8 @@ namespace Chiji.Tests
         [Fact]
         public void Shop_HatTab_CellsShowTheStaticNamesAndPrices()
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            using (GameServerHost server = OpenLobby("Sam"))
             {
-                EnterLobby(server, "shop-" + Guid.NewGuid().ToString("N"), "Sam");
-                CloseSignPanel();
                 StaticDataManager data = Singleton<StaticDataManager>.instance;
                 int silver = data.GetGameConfig().Cash2RId;
                 Click("LobbyPanelNews/ShopBtn");
@@ -333,17 +344,20 @@ namespace Chiji.Tests
         internal static string CellWith(string grid, string text)
         {
             string found = null;
-            Until(() =>
-            {
-                GameObject g = Find(grid);
-                for (int i = 0; g != null && i < g.transform.childCount && found == null; i++)
-                {
-                    Transform c = g.transform.GetChild(i);
-                    if (c.gameObject.activeSelf && Texts(grid + "/" + c.name).Contains(text)) found = c.name;
-                }
-                return found != null;
-            }, "a cell with " + text + " in " + grid);
+            Until(() => (found = CellNow(grid, text)) != null, "a cell with " + text + " in " + grid);
             return found;
+        }
+
+        /// <summary>The grid's cell showing this text now (cells are rebound when the list changes), or null.</summary>
+        internal static string CellNow(string grid, string text)
+        {
+            GameObject g = Find(grid);
+            for (int i = 0; g != null && i < g.transform.childCount; i++)
+            {
+                Transform c = g.transform.GetChild(i);
+                if (c.gameObject.activeSelf && Texts(grid + "/" + c.name).Contains(text)) return c.name;
+            }
+            return null;
         }
 
         /// <summary>The goods of each chest opened (ChestPM.getItemTrigger, what the chest's item pop shows).</summary>
@@ -382,10 +396,8 @@ namespace Chiji.Tests
         [Fact]
         public void Chest_BoughtAndOpened_CreditsItsDrop_TakesItsPrice_TheMarqueeAnnouncesIt_RefusedWhenCashIsShort()
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            using (GameServerHost server = OpenLobby("Cid"))
             {
-                EnterLobby(server, "chest-" + Guid.NewGuid().ToString("N"), "Cid");
-                CloseSignPanel();
                 List<GoodsExchangePackDTO> drops = ChestDrops();
                 ChestShopInfo supply = StaticDataManager.instance.getChestShopInfo(51003);
                 int gold = StaticDataManager.instance.GetGameConfig().Cash1RId;
@@ -467,10 +479,8 @@ namespace Chiji.Tests
         [Fact]
         public void RewardedVideo_WithNoVideoReady_CreditsNothing()
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            using (GameServerHost server = OpenLobby("Vic"))
             {
-                EnterLobby(server, "video-" + Guid.NewGuid().ToString("N"), "Vic");
-                CloseSignPanel();
                 int[] before = Currencies().Select(Owned).ToArray();
                 string log = Log(() =>
                 {
@@ -489,10 +499,8 @@ namespace Chiji.Tests
         [Fact]
         public void MailRewards_AreCreditedOnce()
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            using (GameServerHost server = OpenLobby("Mia"))
             {
-                EnterLobby(server, "mail-" + Guid.NewGuid().ToString("N"), "Mia");
-                CloseSignPanel();
                 int[] before = Currencies().Select(Owned).ToArray();
                 Click("LobbyTopPanelNew/MailBtn");
                 string mail = null;
@@ -529,10 +537,8 @@ namespace Chiji.Tests
         [Fact]
         public void DailyTaskProgressAndReward_ThenAnActivityBoxClaimedOnce()
         {
-            using (GameServerHost server = GameServerTests.StartServer())
+            using (GameServerHost server = OpenLobby("Tia"))
             {
-                EnterLobby(server, "tasks-" + Guid.NewGuid().ToString("N"), "Tia");
-                CloseSignPanel();
                 DailyTask login = StaticDataManager.instance.dailyTaskMap.Values.Single(t => t.Type == (int)DailyTaskType.DailytaskLogin);
                 DailyTask chest = StaticDataManager.instance.dailyTaskMap.Values.Single(t => t.Type == (int)DailyTaskType.DailytaskBuychest);
                 Click("LobbyPanelNews/EventBtn");
@@ -547,9 +553,9 @@ namespace Chiji.Tests
                 Run(10);
                 Click("SupplyPanel/returnBtn");
                 Click("LobbyPanelNews/EventBtn");
-                cell = CellWith(grid, Localized(chest.Taskname));
-                Until(() => Text(grid + "/" + cell + "/CountWidget/CountText") == chest.Number + "/" + chest.Number, "the task done");
-                Click(grid + "/" + cell + "/ReceiveBtn");
+                Until(() => (cell = CellNow(grid, Localized(chest.Taskname))) != null
+                    && Text(grid + "/" + cell + "/CountWidget/CountText") == chest.Number + "/" + chest.Number, "the task done");
+                Click(grid + "/" + CellWith(grid, Localized(chest.Taskname)) + "/ReceiveBtn");
                 Until(() => Player().dailyActivity == chest.Active, "the task's activity");
                 Click(grid + "/" + CellWith(grid, Localized(login.Taskname)) + "/ReceiveBtn");
                 Until(() => Player().dailyActivity == chest.Active + login.Active, "the login task's activity");
