@@ -776,7 +776,7 @@ namespace Chiji.Tests
                 Run(10);
                 Assert.Equal((int)io.dranonix.chiji_protocol.PlayerGameStatus.LOBBY, Player().status);
 
-                Click("LeaveTheTeam/LeaderLeave");
+                Click("LeaveTheTeam/TeamRoot/LeaderLeave");
                 Assert.Equal(Localized(18032), AnswerBox());
                 Until(() => Team().IsSoloTeam(), "alone after leaving");
 
@@ -785,15 +785,16 @@ namespace Chiji.Tests
                 Assert.Contains("Oda", Texts("InvitateMatePanel").SelectMany(t => t.Split(' ')).Concat(Texts("InvitateMatePanel")));
                 Click("InvitateMatePanel/JoinBtn");
                 Until(() => Team().IsDoubleTeam() && !Team().IsPlayerLeader(), "in the other's team");
-                Until(() => Shown("LeaveTheTeam/Ready"), "the ready button");
-                Assert.Equal(Localized(19144), Text("LeaveTheTeam/ReadyText"));
+                Until(() => Shown("LeaveTheTeam/TeamRoot/Ready"), "the ready button");
+                Assert.Equal(Localized(19144), Text("LeaveTheTeam/TeamRoot/Ready/ReadyText"));
 
-                Click("LeaveTheTeam/Ready");
+                Click("LeaveTheTeam/TeamRoot/Ready");
                 Until(() => Team().GetPlayer().isReady, "ready");
-                Until(() => Text("LeaveTheTeam/ReadyText") == Localized(19184), "the ready text");
+                Until(() => Text("LeaveTheTeam/TeamRoot/Ready/ReadyText") == Localized(19184), "the ready text");
 
                 oda.Send(CC.E_TICK_TEAM_PLAYER, new TickTeamMemberParam { WhoToTick = ann });
                 Until(() => Team().IsSoloTeam(), "alone after the kick");
+                Until(() => !Shown("LeaveTheTeam/TeamRoot/Ready"), "the ready button hidden");
                 GameServerTests.LogOut();
             }
         }
