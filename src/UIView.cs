@@ -318,6 +318,13 @@ public static class UIView
                 if (field != null) field.SetValue(component, ReadValue(value.Value, field.FieldType, go));
                 else property.SetValue(component, ReadValue(value.Value, property.PropertyType, go));
             }
+            // a widget script placed on a window's widget starts with the window, as a prefab's own scripts do
+            Chiji.Gameplay.UI.UIComponent widget = component as Chiji.Gameplay.UI.UIComponent;
+            Chiji.Gameplay.UI.UIWindow window = widget != null ? go.GetComponentInParent<Chiji.Gameplay.UI.UIWindow>() : null;
+            if (window != null)
+            {
+                widget.Initialize(window);
+            }
         }
     }
 

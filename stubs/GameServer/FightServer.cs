@@ -482,15 +482,17 @@ namespace Chiji.GameServer
         void Handshake(ulong guid, InMessage m)
         {
             Player p = m_lobby.Find(m.sessionUid);
-            bool ok = p != null && p.token != null && m.token != null && p.token.SequenceEqual(m.token) && p.fight != null && !p.fight.over;
-            if (!ok)
-            {
-                Log.Warn("fight: link " + guid + " refused (uid " + m.sessionUid + ")");
-                return;
-            }
-            FightPlayer fp = p.fight.Get(p.uid);
+            bool known = p != null && p.token != null && m.token != null && p.token.SequenceEqual(m.token);
+            bool ok = known && p.fight != null && !p.fight.over;
+            FightPlayer fp = ok ? p.fight.Get(p.uid) : null;
             if (fp == null || fp.left)
             {
+                Log.Warn("fight: link " + guid + " refused (uid " + m.sessionUid + ")");
+                if (known)
+                {
+                    // the player's fight has ended (or the player has left it)
+                    m_lobby.PushSystemStatus(p, m_data.gameConfig.ErrorMapping.Value.FightIsNotLasted);
+                }
                 return;
             }
             if (fp.guid != 0 && fp.guid != guid)

@@ -179,17 +179,15 @@ namespace Chiji.GameServer
             ctx.Response.OutputStream.Close();
         }
 
-        /// <summary>The zone list: this server's one zone, running, for this build's version.</summary>
+        /// <summary>The zone list: this server's one zone, with the status and client version of the server's tables.</summary>
         ServiceListDTO ServiceList()
         {
             ServiceListDTO dto = new ServiceListDTO
             {
-                GameStatus = GameServiceStatus.Running,
+                GameStatus = (GameServiceStatus)m_lobby.tables.gameStatus,
                 GooglePlayAppId = string.Empty,
             };
-            dto.Version.Add(Chiji.Update.CtiVersion.kMajor);
-            dto.Version.Add(Chiji.Update.CtiVersion.kMinor);
-            dto.Version.Add(Chiji.Update.CtiVersion.kBuild);
+            dto.Version.Add(m_lobby.tables.version);
             dto.Zones.Add(new GameZoneDTO { ZoneName = m_host + ":" + m_port, LoginAPI = LoginApi });
             return dto;
         }

@@ -324,6 +324,12 @@ namespace Chiji.GameServer
             }
         }
 
+        /// <summary>The platform's GameSystemPM (cache 1001): its status (field 1002) is the ErrorMapping id of a refusal.</summary>
+        public void PushSystemStatus(Player p, int errorId)
+        {
+            Push(p, new PmUpdate(barreleye.cache.proxy_model.ProxyModelHandler.kGameSystemPM).Int(barreleye.cache.proxy_model.ProxyModelHandler.kGameSystemPM_status, errorId));
+        }
+
         #endregion
 
         #region login, character, status

@@ -999,9 +999,11 @@ namespace Chiji.GameServer
             return i < 0 ? 0 : i + 1;
         }
 
+        /// <summary>The board of a section: the qualifying players whose fight count lies in the section (more than
+        /// its min, at most its max), as the client places its own player (RankFieldInfo.IsInField).</summary>
         LeaderboardDTO Board(LeaderboardType type, LeaderboardSectionType section)
         {
-            int min = 1;
+            int min = 0;
             int max = int.MaxValue;
             for (int i = 0; i < Config.LeaderboardSectionsLength; ++i)
             {
@@ -1013,8 +1015,8 @@ namespace Chiji.GameServer
                 }
             }
             LeaderboardDTO dto = new LeaderboardDTO();
-            List<Player> ranking = Ranking(type);
-            for (int i = min - 1; i < ranking.Count && i < max; ++i)
+            List<Player> ranking = Ranking(type).Where(o => StatFor(o, type).FightCount > min && StatFor(o, type).FightCount <= max).ToList();
+            for (int i = 0; i < ranking.Count; ++i)
             {
                 Player o = ranking[i];
                 PlayerTotalStatDTO s = StatFor(o, type);

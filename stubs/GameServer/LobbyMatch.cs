@@ -66,6 +66,10 @@ namespace Chiji.GameServer
             if (why != null)
             {
                 Log.Info("lobby: " + p.uid + " match refused: " + why);
+                if (group.Any(m => m != p && (m.status == Player.kStatusFight || m.status == Player.kStatusLoading)))
+                {
+                    PushSystemStatus(p, Config.ErrorMapping.Value.TeammateBattle);
+                }
                 Push(p, new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_status, p.status));
                 return;
             }

@@ -36,6 +36,8 @@ namespace Chiji.GameServer
         public int marqueeChestNotice;
         public List<int> marqueeChests = new List<int>();
         public FightTable fight = new FightTable();
+        public int gameStatus;
+        public List<int> version = new List<int>();
 
         public static ServerTables Load(string path)
         {

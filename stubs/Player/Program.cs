@@ -174,6 +174,7 @@ static class Program
             else if (!(mb is Graphic)) sb.Append(' ').Append(mb.GetType().Name);
         }
         if (t.root != UIRoot.root) sb.Append(" at ").Append(t.position.ToString());
+        else if (t.localPosition != Vector3.zero) sb.Append(" at ").Append(t.localPosition.ToString());
         Console.WriteLine(sb.ToString());
         if (level >= depth) return;
         for (int i = 0; i < t.childCount; i++) Show(t.GetChild(i), level + 1, depth);
