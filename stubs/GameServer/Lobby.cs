@@ -422,8 +422,7 @@ namespace Chiji.GameServer
         void OnFetchStatus(Player p)
         {
             PmUpdate u = new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_status, p.status);
-            // no way back into a fight the player has left (the fight server refuses the link)
-            if (p.fight != null && p.redirect != null && !p.fight.Get(p.uid).left && (p.status == Player.kStatusFight || p.status == Player.kStatusLoading || p.status == Player.kStatusMatch))
+            if (p.fight != null && p.redirect != null && (p.status == Player.kStatusFight || p.status == Player.kStatusLoading || p.status == Player.kStatusMatch))
             {
                 u.Msg(PMI.PlayerPM_redirectFightServer, p.redirect);
             }

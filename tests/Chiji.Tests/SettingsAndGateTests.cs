@@ -18,8 +18,8 @@ using Xunit;
 
 namespace Chiji.Tests
 {
-    // The login gate, the match modes, the leaderboard, the graphics quality, the battle HUD layout and the error
-    // popups, each as a player reaches it: the game started by its GameManager against the stand-in servers.
+    // The login gate, the match modes, the leaderboard, the graphics quality, the battle HUD layout and the refusal
+    // notices, each through the panels and requests a player's session goes through, against the stand-in servers.
     public class SettingsAndGateTests
     {
         /// <summary>A copy of the server's tables with one value changed.</summary>
@@ -153,10 +153,10 @@ namespace Chiji.Tests
                     Assert.Equal(1, QualitySettings.masterTextureLimit);
                     Assert.Equal(0.7f, QualitySettings.lodBias);
                     Assert.Equal((int)(width * 0.7f), Screen.width);
-                    TutorialBattleTests.LeaveTutorial();
                 }
                 finally
                 {
+                    TutorialBattleTests.LeaveTutorial();
                     SettingManager.instance.SetEnum(ESettingType.Quality, (int)EQuality.High);
                     SystemUtility.SetResolution(EQuality.High);
                 }
@@ -174,12 +174,18 @@ namespace Chiji.Tests
                 using (GameServerHost server = GameServerTests.StartServer())
                 {
                     TutorialBattleTests.EnterTutorial(server);
-                    jump.Position = new Vector3(120f, 60f, 0f);
-                    jump.Apply = true;
-                    jump.SaveValue();
-                    EventManager.instance.BroadCast(EventID.BattleUISetPanel_ApplyChange);
-                    Assert.Equal(new Vector3(120f, 60f, 0f), Widget("BattleMainPanel/BattleRoot/JumpBtn").localPosition);
-                    TutorialBattleTests.LeaveTutorial();
+                    try
+                    {
+                        jump.Position = new Vector3(120f, 60f, 0f);
+                        jump.Apply = true;
+                        jump.SaveValue();
+                        EventManager.instance.BroadCast(EventID.BattleUISetPanel_ApplyChange);
+                        Assert.Equal(new Vector3(120f, 60f, 0f), Widget("BattleMainPanel/BattleRoot/JumpBtn").localPosition);
+                    }
+                    finally
+                    {
+                        TutorialBattleTests.LeaveTutorial();
+                    }
                 }
             }
             finally
@@ -197,13 +203,19 @@ namespace Chiji.Tests
             using (GameServerHost server = GameServerTests.StartServer())
             {
                 TutorialBattleTests.EnterTutorial(server);
-                Assert.True(CtiCommoncmd.instance.UseItem(15001));      // a bandage: its progress bar runs
-                TestGame.Frames(2);
-                Assert.True(BattleProgressBar.isStart);
-                InputHandler.instance.Aid(0);
-                string unable = StaticDataManager.instance.GetLocalizationText(19401);
-                Assert.True(GameServerTests.StepUntil(() => Widget("BattleTopPanel").GetComponentsInChildren<Text>(true).Any(t => t.text == unable)));
-                TutorialBattleTests.LeaveTutorial();
+                try
+                {
+                    CtiCommoncmd.instance.UseItem(15001);      // a bandage: its progress bar runs
+                    TestGame.Frames(2);
+                    Assert.True(BattleProgressBar.isStart);
+                    InputHandler.instance.Aid(0);
+                    string unable = StaticDataManager.instance.GetLocalizationText(19401);
+                    Assert.True(GameServerTests.StepUntil(() => Widget("BattleTopPanel").GetComponentsInChildren<Text>(true).Any(t => t.text == unable)));
+                }
+                finally
+                {
+                    TutorialBattleTests.LeaveTutorial();
+                }
             }
         }
     }
