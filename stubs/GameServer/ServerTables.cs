@@ -51,6 +51,8 @@ namespace Chiji.GameServer
         public List<int> marqueeChests = new List<int>();
         public FightTable fight = new FightTable();
         public TitanTable titan = new TitanTable();
+        public int gameStatus;
+        public List<int> version = new List<int>();
 
         public static ServerTables Load(string path)
         {
