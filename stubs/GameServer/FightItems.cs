@@ -351,7 +351,7 @@ namespace Chiji.GameServer
             PmUpdate u = new PmUpdate(PMI.FightPlayerPM);
             if (bag == null)
             {
-                bag = new SceneItem { uid = fp.fight.nextItemUid++, rid = rid, count = count };
+                bag = new SceneItem { uid = rid, rid = rid, count = count };   // keyed by rid, as the client looks items up
                 fp.backpack.Add(bag.uid, bag);
                 u.Add(PMI.FightPlayerPM_backpack_items, BackpackItemFields(bag), bag.uid);
             }

@@ -22,7 +22,7 @@ using PMI = Chiji.cache.proxy_model.ProxyModelIndex;
 
 namespace Chiji.GameServer
 {
-    public class FightPlayer
+    public partial class FightPlayer
     {
         public Player player;
         public int uid;
@@ -304,7 +304,7 @@ namespace Chiji.GameServer
                 .Int(PMI.FightScenePM_remotePlayers_uid, fp.uid)
                 .Int(PMI.FightScenePM_remotePlayers_rid, p.equipAgent)
                 .Int(PMI.FightScenePM_remotePlayers_gameStatus, Player.kStatusFight)
-                .Int(PMI.FightScenePM_remotePlayers_playerState, fp.dead ? (int)PlayerState.PLAYER_ST_DEAD : (int)PlayerState.PLAYER_ST_STAND)
+                .Int(PMI.FightScenePM_remotePlayers_playerState, fp.dead ? (int)PlayerState.PLAYER_ST_DEAD : fp.dying ? (int)PlayerState.PLAYER_ST_DYING : (int)PlayerState.PLAYER_ST_STAND)
                 .Int(PMI.FightScenePM_remotePlayers_activeWeaponSlot, fp.activeSlot)
                 .Str(PMI.FightScenePM_remotePlayers_nickname, p.nickname)
                 .Int(PMI.FightScenePM_remotePlayers_hp, fp.hp)
@@ -463,6 +463,7 @@ namespace Chiji.GameServer
                 case CC.E_CMD4:
                     return;
                 case CC.E_WATCH_FIGHT:
+                    Watch(f, fp, m.Parse(WatchFightParam.Parser));
                     return;
             }
             switch ((CH)m.channel)
@@ -597,12 +598,16 @@ namespace Chiji.GameServer
                 return;
             }
             if (c.CmdType != CMDType.NO_CMD) Log.Info("fight " + f.uid + ": " + fp.uid + " " + c.CmdType);
+            if (Act(f, fp, c)) return;
             switch (c.CmdType)
             {
                 case CMDType.SHOOT:
                 {
                     WeaponSlot w = Shoot(fp);
-                    if (w == null || c.CmdDataLength == 0) return; // a shot that hit no one carries no target list
+                    if (w == null) return;
+                    int slot = fp.activeSlot;
+                    ToAll(f, o => new PmUpdate(PMI.FightScenePM).Int(PMI.FightScenePM_remotePlayers_weaponSlot_rest_ammo, w.ammo, fp.uid, slot));
+                    if (c.CmdDataLength == 0) return; // a shot that hit no one carries no target list
                     CMD_SHOOT_Data_1 shot = CMD_SHOOT_Data_1.GetRootAsCMD_SHOOT_Data_1(Sub(c));
                     for (int i = 0; i < shot.TargetListLength; ++i)
                     {
@@ -686,7 +691,7 @@ namespace Chiji.GameServer
                 .Int(PMI.FightScenePM_remotePlayers_hp, t.hp, t.uid)
                 .Msg(PMI.FightScenePM_hit, hit));
             SendPm(t, new PmUpdate(PMI.FightPlayerPM).Int(PMI.FightPlayerPM_hp, t.hp));
-            if (t.hp > 0)
+            if (t.hp > 0 || KnockDown(f, attacker, t, weaponRid, by))
             {
                 return;
             }
@@ -831,6 +836,7 @@ namespace Chiji.GameServer
                 Log.Info("fight " + f.uid + ": " + string.Join("; ", f.players.Where(p => !p.left).Select(p =>
                     p.uid + " at " + (int)p.x + "," + (int)p.y + "," + (int)p.z + " hp " + p.hp)));
             }
+            UpdateActions(f);
             foreach (FightPlayer fp in f.players)
             {
                 if (fp.acks.Count > 0 && fp.authed && !fp.left)
@@ -905,12 +911,12 @@ namespace Chiji.GameServer
             {
                 return;
             }
-            if (fp.dead && !f.over && f.players.Any(o => o.team == fp.team && !o.dead && !o.left))
+            // a teammate still fights: the result now, amended when the team is out
+            bool teamFights = fp.dead && !f.over && f.players.Any(o => o.team == fp.team && !o.dead && !o.left);
+            if (teamFights && fp.shownResult != null)
             {
-                // a teammate still fights: the result waits for the team
                 return;
             }
-            fp.resultSent = true;
             bool weeklyMax;
             int cash2 = m_lobby.Cash2For(fp.player, fp.rank, fp.kills, out weeklyMax);
             DateTime end = fp.dead ? fp.diedAt : DateTime.UtcNow;
@@ -927,11 +933,19 @@ namespace Chiji.GameServer
                 IsHitHead = fp.killHead,
                 SceneUUId = f.uuid,
             };
-            SendPm(fp, new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_result, r));
+            if (teamFights)
+            {
+                fp.shownResult = r;
+                SendPm(fp, new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_result, r));
+                return;
+            }
+            fp.resultSent = true;
+            SendPm(fp, ResultUpdate(f, fp, r));
             if (fp.player.fight == f)
             {
                 m_lobby.FightEnded(fp.player, r, f.mode, f.players.Count);
             }
+            AmendTeam(f, fp);
         }
 
         #endregion

@@ -22,6 +22,8 @@ namespace Chiji.GameServer
         public int matchWaitSeconds = 5;
         public int matchMaxPlayers = 100;
         public float itemSpread = 8f;
+        public float dyingSeconds = 30f;
+        public int revivedHp = 10;
     }
 
     public class ServerTables
