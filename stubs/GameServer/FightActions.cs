@@ -319,16 +319,16 @@ namespace Chiji.GameServer
             }
         }
 
-        /// <summary>The result (FightScenePM.result), or its amend (resultAmend: the team's rank and the cash
-        /// that rank adds) to a player who had it at his death.</summary>
-        PmUpdate ResultUpdate(Fight f, FightPlayer fp, FightResultDTO r)
+        /// <summary>The amend of the result a player had at his death (resultAmend: the team's rank and the cash
+        /// that rank adds), and the lobby's status, stats and cash by the team's rank.</summary>
+        void Amend(Fight f, FightPlayer fp, FightResultDTO r)
         {
-            if (fp.shownResult == null)
-            {
-                return new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_result, r);
-            }
             FightAmendResultDTO amend = new FightAmendResultDTO { SceneUUId = f.uuid, AmendCash2 = r.Cash2 - fp.shownResult.Cash2, EndRank = r.Rank };
-            return new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_resultAmend, amend);
+            SendPm(fp, new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_resultAmend, amend));
+            if (fp.player.fight == f)
+            {
+                m_lobby.FightEnded(fp.player, r, f.mode, f.players.Count);
+            }
         }
 
         #endregion

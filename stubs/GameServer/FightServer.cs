@@ -597,8 +597,8 @@ namespace Chiji.GameServer
             {
                 return;
             }
-            if (c.CmdType != CMDType.NO_CMD) Log.Info("fight " + f.uid + ": " + fp.uid + " " + c.CmdType);
             if (Act(f, fp, c)) return;
+            if (c.CmdType != CMDType.NO_CMD) Log.Info("fight " + f.uid + ": " + fp.uid + " " + c.CmdType);
             switch (c.CmdType)
             {
                 case CMDType.SHOOT:
@@ -940,7 +940,12 @@ namespace Chiji.GameServer
                 return;
             }
             fp.resultSent = true;
-            SendPm(fp, ResultUpdate(f, fp, r));
+            if (fp.shownResult != null)
+            {
+                Amend(f, fp, r);
+                return;
+            }
+            SendPm(fp, new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_result, r));
             if (fp.player.fight == f)
             {
                 m_lobby.FightEnded(fp.player, r, f.mode, f.players.Count);
