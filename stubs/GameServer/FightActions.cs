@@ -228,11 +228,12 @@ namespace Chiji.GameServer
 
         #region knock-down and first aid
 
-        /// <summary>A player at hp 0 while a teammate still stands is knocked down (PLAYER_ST_DYING) rather than
-        /// killed: full hp that bleeds away over the dying time. False when the player dies.</summary>
+        /// <summary>In the team modes (Team2, Team4), a player at hp 0 while a teammate still stands is knocked down
+        /// (PLAYER_ST_DYING) rather than killed: full hp that bleeds away over the dying time. False when the player dies.</summary>
         bool KnockDown(Fight f, FightPlayer attacker, FightPlayer t, int weaponRid, KillByType by)
         {
-            if (t.dying || !f.players.Any(o => o.team == t.team && o != t && !o.dead && !o.left && !o.dying))
+            if ((f.mode != (int)FightMode.Team2 && f.mode != (int)FightMode.Team4)
+                || t.dying || !f.players.Any(o => o.team == t.team && o != t && !o.dead && !o.left && !o.dying))
             {
                 return false;
             }
