@@ -206,7 +206,11 @@ public static class UIView
         {
             foreach (JsonProperty root in roots.EnumerateObject())
             {
-                SetConfigs(new GameObject(root.Name), root.Value);
+                // 先不激活：字段值在 Awake 之前就位（如 Unity 的序列化值）
+                GameObject go = new GameObject(root.Name);
+                go.SetActive(false);
+                SetConfigs(go, root.Value);
+                go.SetActive(true);
             }
         }
     }

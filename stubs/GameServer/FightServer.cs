@@ -55,7 +55,7 @@ namespace Chiji.GameServer
         public bool resultSent;
     }
 
-    public class Fight
+    public partial class Fight
     {
         public int uid;
         public long uuid;
@@ -509,7 +509,7 @@ namespace Chiji.GameServer
         void FetchScene(Fight f, FightPlayer fp)
         {
             fp.fetched = true;
-            Send(fp, (int)CH.E_PM_DATA, FightScenePM(f, fp).Pack(PMI.FightScenePM));
+            Send(fp, (int)CH.E_PM_DATA, FightMapScene(f, FightScenePM(f, fp)).Pack(PMI.FightScenePM));
             Send(fp, (int)CH.E_PM_DATA, FightPlayerPM(f, fp).Pack(PMI.FightPlayerPM));
             m_lobby.SetStatus(fp.player, Player.kStatusFight);
         }
@@ -650,6 +650,9 @@ namespace Chiji.GameServer
                 case CMDType.PARACHUTING:
                     Jump(f, fp, CMD_PARACHUTING_Data.GetRootAsCMD_PARACHUTING_Data(Sub(c)).Method);
                     return;
+                default:
+                    FightMapCmd(f, fp, c);
+                    return;
             }
         }
 
@@ -717,9 +720,10 @@ namespace Chiji.GameServer
 
         #region plane
 
-        /// <summary>The plane crosses the parachuting area (FightConfig.parachutingArgs) from its south edge to its
-        /// north edge over the first team's recommended spot (where its items lie), at the parachuting height, in the
-        /// plane's travel time.</summary>
+        /// <summary>The plane crosses the map (AutoParachuteUI.s_map_world_size) from south to north through the
+        /// parachuting area's centre (FightConfig.parachutingArgs), over the first team's recommended spot (where its
+        /// items lie), at the parachuting height, in the plane's travel time: the recommended spots lie beyond the
+        /// auto-parachute's start circle (AutoParachuteUI.s_begin_range).</summary>
         void PlanePath(Fight f)
         {
             FightConfig fc = m_data.fightConfig;
@@ -743,8 +747,8 @@ namespace Chiji.GameServer
             List<RecommendSpot> spots = m_data.recommendSpots;
             float x = spots.Count > 0 ? spots[0].X : left + width / 2;
             f.planeX0 = f.planeX1 = Math.Max(left, Math.Min(left + width, x));
-            f.planeZ0 = top - depth;
-            f.planeZ1 = top;
+            f.planeZ0 = top - depth / 2 - Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
+            f.planeZ1 = top - depth / 2 + Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
         }
 
         /// <summary>Where the plane is now: it takes off when the fight starts.</summary>
@@ -821,6 +825,7 @@ namespace Chiji.GameServer
                 return;
             }
             UpdateGrenades(f);
+            UpdateFightMap(f);
             if (f.over)
             {
                 return;

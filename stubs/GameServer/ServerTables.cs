@@ -22,6 +22,9 @@ namespace Chiji.GameServer
         public int matchWaitSeconds = 5;
         public int matchMaxPlayers = 100;
         public float itemSpread = 8f;
+        public List<int> doors = new List<int>();
+        public int poisonDamage;
+        public List<Goods> airDropItems = new List<Goods>();
     }
 
     public class ServerTables

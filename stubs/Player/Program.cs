@@ -174,6 +174,8 @@ static class Program
             else if (!(mb is Graphic)) sb.Append(' ').Append(mb.GetType().Name);
         }
         if (t.root != UIRoot.root) sb.Append(" at ").Append(t.position.ToString());
+        Collider collider = go.GetComponent<Collider>();
+        if (collider != null && t.root != UIRoot.root) sb.Append(collider.isTrigger ? " (passable)" : " (solid)");
         Console.WriteLine(sb.ToString());
         if (level >= depth) return;
         for (int i = 0; i < t.childCount; i++) Show(t.GetChild(i), level + 1, depth);
