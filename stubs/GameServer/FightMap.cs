@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Chiji.Util;
 using io.dranonix.chiji.fbs;
 using io.dranonix.chiji_protocol;
 using Io.Dranonix.ChijiProtocol.Pb;
@@ -22,6 +23,17 @@ namespace Chiji.GameServer
         public float safeX, safeZ;      // the step's safe circle centre (its radius: SafeZone.radius)
         public float poisonX, poisonZ;  // the step's poison circle centre (its radius: SafeZone.poisonRadius)
         public DateTime nextPoisonAt;
+        public readonly SortedDictionary<int, FightVehicle> vehicles = new SortedDictionary<int, FightVehicle>();
+    }
+
+    public class FightVehicle
+    {
+        public int uid;
+        public int rid;
+        public int hp;
+        public int gas;
+        public float x, y, z;
+        public int dir;             // compressed_quaternion
     }
 
     public partial class FightServer
@@ -34,6 +46,11 @@ namespace Chiji.GameServer
                 foreach (int uid in m_tables.fight.doors) f.doors[uid] = (int)DoorStatus.CLOSE;
             }
             scene.Map(PMI.FightScenePM_doors, f.doors);
+            if (f.vehicles.Count == 0)
+            {
+                SpawnVehicles(f);
+            }
+            scene.Elements(PMI.FightScenePM_vehicles, f.vehicles.Values.Select(VehicleFields));
             if (f.zoneStep > 0)
             {
                 scene.Msg(PMI.FightScenePM_safeZoneStep, ZoneStep(f)).Bool(PMI.FightScenePM_safeZoneShrinkStart, f.zoneShrinking);
@@ -58,6 +75,36 @@ namespace Chiji.GameServer
             ToAll(f, o => new PmUpdate(PMI.FightScenePM).MapSet(PMI.FightScenePM_doors, d.Uid, f.doors[d.Uid]));
             Log.Info("fight " + f.uid + ": door " + d.Uid + " " + (DoorStatus)f.doors[d.Uid]);
         }
+
+        #region vehicles
+
+        /// <summary>The fight's vehicles: one at each of the map's vehicle spawn points, the rows of VehicleInfoList
+        /// in turn, full of fuel and hp.</summary>
+        void SpawnVehicles(Fight f)
+        {
+            List<VehicleInfo> rows = m_data.vehicles.Values.OrderBy(v => v.Rid).ToList();
+            for (int i = 0; i < m_tables.fight.vehicleSpawns.Count && rows.Count > 0; ++i)
+            {
+                VehicleInfo info = rows[i % rows.Count];
+                float[] at = m_tables.fight.vehicleSpawns[i];
+                FightVehicle v = new FightVehicle { uid = f.nextItemUid++, rid = info.Rid, hp = info.Hp, gas = info.Gasoline, x = at[0], z = at[1] };
+                v.dir = new compressed_quaternion().QuaternionToI32(UnityEngine.Quaternion.identity);
+                f.vehicles.Add(v.uid, v);
+            }
+        }
+
+        PmFields VehicleFields(FightVehicle v)
+        {
+            return new PmFields()
+                .Int(PMI.FightScenePM_vehicles_uid, v.uid)
+                .Int(PMI.FightScenePM_vehicles_rid, v.rid)
+                .Int(PMI.FightScenePM_vehicles_hp, v.hp)
+                .Int(PMI.FightScenePM_vehicles_gasAmount, v.gas)
+                .Bytes(PMI.FightScenePM_vehicles_pos, Vec3Blob(v.x, v.y, v.z))
+                .Int(PMI.FightScenePM_vehicles_dir, v.dir);
+        }
+
+        #endregion
 
         #region safe zone
 

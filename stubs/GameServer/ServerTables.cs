@@ -25,6 +25,7 @@ namespace Chiji.GameServer
         public List<int> doors = new List<int>();
         public int poisonDamage;
         public List<Goods> airDropItems = new List<Goods>();
+        public List<float[]> vehicleSpawns = new List<float[]>();
     }
 
     public class ServerTables

@@ -48,6 +48,7 @@ namespace Chiji.GameServer
         public readonly Dictionary<int, Equipment> equipments = new Dictionary<int, Equipment>();
         public readonly Dictionary<int, TutorialInfo> tutorials = new Dictionary<int, TutorialInfo>();
         public readonly List<RecommendSpot> recommendSpots = new List<RecommendSpot>();
+        public readonly Dictionary<int, VehicleInfo> vehicles = new Dictionary<int, VehicleInfo>();
 
         public StaticData(string folder)
         {
@@ -91,6 +92,7 @@ namespace Chiji.GameServer
             Rows<EquipmentList_FBS, Equipment>("EquipmentList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => equipments[r.Rid] = r);
             Rows<TutorialInfoList_FBS, TutorialInfo>("TutorialInfoList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => tutorials[r.Rid] = r);
             Rows<RecommendSpotList_FBS, RecommendSpot>("RecommendSpotList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => recommendSpots.Add(r));
+            Rows<VehicleInfoList_FBS, VehicleInfo>("VehicleInfoList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => vehicles[r.Rid] = r);
 
             signRewards.Sort((a, b) => a.Day.CompareTo(b.Day));
             newSignRewards.Sort((a, b) => a.Day.CompareTo(b.Day));
