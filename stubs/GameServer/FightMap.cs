@@ -1,8 +1,9 @@
 // Stand-in for the game's servers: the fight map's parts of the fight server. The doors of the map (their keys in
 // ServerTables' fight.doors, as the scene's PhysxDynamicWrapper.miUid), toggled on TOGGLE_DOOR as the client's own
-// local server (CtiDedicateServer) toggles them, for everyone (FightScenePM.doors); the safe zone's steps from
-// FightConfig.safeZone (safeZoneStep, safeZoneShrinkStart, safeZoneSync), its poison damage outside the shrinking
-// circle, and an air drop (FightConfig.airDropPackageRid with ServerTables' fight.airDropItems) at each step.
+// local server (CtiDedicateServer) toggles them, for everyone (FightScenePM.doors); the vehicles of VehicleInfoList at
+// the map's vehicle spawn points (ServerTables' fight.vehicleSpawns; FightScenePM.vehicles); the safe zone's steps
+// from FightConfig.safeZone (safeZoneStep, safeZoneShrinkStart), its poison damage outside the shrinking circle, and an
+// air drop (FightConfig.airDropPackageRid with ServerTables' fight.airDropItems) at each step.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,18 +39,17 @@ namespace Chiji.GameServer
 
     public partial class FightServer
     {
-        /// <summary>The map's parts of the fight scene's full data: doors, the safe zone's step.</summary>
+        /// <summary>A new fight's map: its doors closed, its vehicles spawned.</summary>
+        void LayOutFightMap(Fight f)
+        {
+            foreach (int uid in m_tables.fight.doors) f.doors[uid] = (int)DoorStatus.CLOSE;
+            SpawnVehicles(f);
+        }
+
+        /// <summary>The map's parts of the fight scene's full data: doors, vehicles, the safe zone's step.</summary>
         PmFields FightMapScene(Fight f, PmFields scene)
         {
-            if (f.doors.Count == 0)
-            {
-                foreach (int uid in m_tables.fight.doors) f.doors[uid] = (int)DoorStatus.CLOSE;
-            }
             scene.Map(PMI.FightScenePM_doors, f.doors);
-            if (f.vehicles.Count == 0)
-            {
-                SpawnVehicles(f);
-            }
             scene.Elements(PMI.FightScenePM_vehicles, f.vehicles.Values.Select(VehicleFields));
             if (f.zoneStep > 0)
             {

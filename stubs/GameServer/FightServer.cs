@@ -250,6 +250,7 @@ namespace Chiji.GameServer
                 }
             }
             LayOutItems(f);
+            LayOutFightMap(f);
             m_fights.Add(f.uid, f);
             Log.Info("fight " + f.uid + ": plane from " + (int)f.planeX0 + "," + (int)f.planeZ0 + " to " + (int)f.planeX1 + "," + (int)f.planeZ1
                 + " in " + (int)f.planeSeconds + " s");
