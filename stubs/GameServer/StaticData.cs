@@ -46,9 +46,9 @@ namespace Chiji.GameServer
         public readonly Dictionary<int, Supply> supplies = new Dictionary<int, Supply>();
         public readonly Dictionary<int, Bullet> bullets = new Dictionary<int, Bullet>();
         public readonly Dictionary<int, Equipment> equipments = new Dictionary<int, Equipment>();
+        public readonly Dictionary<int, VehicleInfo> vehicles = new Dictionary<int, VehicleInfo>();
         public readonly Dictionary<int, TutorialInfo> tutorials = new Dictionary<int, TutorialInfo>();
         public readonly List<RecommendSpot> recommendSpots = new List<RecommendSpot>();
-        public readonly Dictionary<int, VehicleInfo> vehicles = new Dictionary<int, VehicleInfo>();
 
         public StaticData(string folder)
         {
@@ -90,9 +90,9 @@ namespace Chiji.GameServer
             Rows<SupplyList_FBS, Supply>("SupplyList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => supplies[r.Rid] = r);
             Rows<BulletList_FBS, Bullet>("BulletList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => bullets[r.Rid] = r);
             Rows<EquipmentList_FBS, Equipment>("EquipmentList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => equipments[r.Rid] = r);
+            Rows<VehicleInfoList_FBS, VehicleInfo>("VehicleInfoList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => vehicles[r.Rid] = r);
             Rows<TutorialInfoList_FBS, TutorialInfo>("TutorialInfoList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => tutorials[r.Rid] = r);
             Rows<RecommendSpotList_FBS, RecommendSpot>("RecommendSpotList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => recommendSpots.Add(r));
-            Rows<VehicleInfoList_FBS, VehicleInfo>("VehicleInfoList_FBS", (l, i) => l.DataList(i), l => l.DataListLength, r => vehicles[r.Rid] = r);
 
             signRewards.Sort((a, b) => a.Day.CompareTo(b.Day));
             newSignRewards.Sort((a, b) => a.Day.CompareTo(b.Day));
