@@ -56,7 +56,7 @@ namespace Chiji.GameServer
         public Titan titan;         // Titan mode (FightTitan.cs)
     }
 
-    public class Fight
+    public partial class Fight
     {
         public int uid;
         public long uuid;
@@ -252,6 +252,7 @@ namespace Chiji.GameServer
             }
             if (IsTitan(f)) TitanSetUp(f);
             LayOutItems(f);
+            LayOutFightMap(f);
             m_fights.Add(f.uid, f);
             Log.Info("fight " + f.uid + ": plane from " + (int)f.planeX0 + "," + (int)f.planeZ0 + " to " + (int)f.planeX1 + "," + (int)f.planeZ1
                 + " in " + (int)f.planeSeconds + " s");
@@ -514,7 +515,7 @@ namespace Chiji.GameServer
         void FetchScene(Fight f, FightPlayer fp)
         {
             fp.fetched = true;
-            Send(fp, (int)CH.E_PM_DATA, FightScenePM(f, fp).Pack(PMI.FightScenePM));
+            Send(fp, (int)CH.E_PM_DATA, FightMapScene(f, FightScenePM(f, fp)).Pack(PMI.FightScenePM));
             Send(fp, (int)CH.E_PM_DATA, FightPlayerPM(f, fp).Pack(PMI.FightPlayerPM));
             m_lobby.SetStatus(fp.player, Player.kStatusFight);
         }
@@ -660,6 +661,9 @@ namespace Chiji.GameServer
                 case CMDType.PARACHUTING:
                     Jump(f, fp, CMD_PARACHUTING_Data.GetRootAsCMD_PARACHUTING_Data(Sub(c)).Method);
                     return;
+                default:
+                    FightMapCmd(f, fp, c);
+                    return;
             }
         }
 
@@ -728,9 +732,10 @@ namespace Chiji.GameServer
 
         #region plane
 
-        /// <summary>The plane crosses the parachuting area (FightConfig.parachutingArgs) from its south edge to its
-        /// north edge over the first team's recommended spot (where its items lie), at the parachuting height, in the
-        /// plane's travel time.</summary>
+        /// <summary>The plane crosses the map (AutoParachuteUI.s_map_world_size) from south to north through the
+        /// parachuting area's centre (FightConfig.parachutingArgs), over the first team's recommended spot (where its
+        /// items lie), at the parachuting height, in the plane's travel time: the recommended spots lie beyond the
+        /// auto-parachute's start circle (AutoParachuteUI.s_begin_range).</summary>
         void PlanePath(Fight f)
         {
             FightConfig fc = m_data.fightConfig;
@@ -754,8 +759,8 @@ namespace Chiji.GameServer
             List<RecommendSpot> spots = m_data.recommendSpots;
             float x = spots.Count > 0 ? spots[0].X : left + width / 2;
             f.planeX0 = f.planeX1 = Math.Max(left, Math.Min(left + width, x));
-            f.planeZ0 = top - depth;
-            f.planeZ1 = top;
+            f.planeZ0 = top - depth / 2 - Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
+            f.planeZ1 = top - depth / 2 + Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
         }
 
         /// <summary>Where the plane is now: it takes off when the fight starts.</summary>
@@ -832,6 +837,7 @@ namespace Chiji.GameServer
                 return;
             }
             UpdateGrenades(f);
+            UpdateFightMap(f);
             if (f.over)
             {
                 return;

@@ -24,6 +24,10 @@ namespace Chiji.GameServer
         public float itemSpread = 8f;
         public float dyingSeconds = 30f;
         public int revivedHp = 10;
+        public List<int> doors = new List<int>();
+        public int poisonDamage;
+        public List<Goods> airDropItems = new List<Goods>();
+        public List<float[]> vehicleSpawns = new List<float[]>();
     }
 
     public class Spot

@@ -175,6 +175,8 @@ static class Program
         }
         if (t.root != UIRoot.root) sb.Append(" at ").Append(t.position.ToString());
         else if (t.localPosition != Vector3.zero) sb.Append(" at ").Append(t.localPosition.ToString());
+        Collider collider = go.GetComponent<Collider>();
+        if (collider != null && t.root != UIRoot.root) sb.Append(collider.isTrigger ? " (passable)" : " (solid)");
         Console.WriteLine(sb.ToString());
         if (level >= depth) return;
         for (int i = 0; i < t.childCount; i++) Show(t.GetChild(i), level + 1, depth);
