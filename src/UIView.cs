@@ -206,7 +206,11 @@ public static class UIView
         {
             foreach (JsonProperty root in roots.EnumerateObject())
             {
-                SetConfigs(new GameObject(root.Name), root.Value);
+                // 场景物体的字段在 Awake 之前就位（如 Unity 载入场景时）：先不激活，配置后再激活
+                GameObject go = new GameObject(root.Name);
+                go.SetActive(false);
+                SetConfigs(go, root.Value);
+                go.SetActive(true);
             }
         }
     }

@@ -88,6 +88,7 @@ namespace Chiji.Game.Entity
             }
             targetList.Clear();
             vehicleHitTargetList.Clear();
+            unmergable = false;
         }
 
         public CtiUserCommand Clone()
