@@ -88,7 +88,6 @@ namespace Chiji.Game.Entity
             }
             targetList.Clear();
             vehicleHitTargetList.Clear();
-            unmergable = false;
         }
 
         public CtiUserCommand Clone()
