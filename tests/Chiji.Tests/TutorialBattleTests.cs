@@ -25,9 +25,9 @@ namespace Chiji.Tests
     {
         const int TutorialId = 900001;   // CtiGameplayFramework.EnterGuideGame
 
-        static FightPlayerPM Fighter() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightPlayerPM(); }
+        internal static FightPlayerPM Fighter() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightPlayerPM(); }
         static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
-        static CtiAbstractPlayer Host() { return Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity; }
+        internal static CtiAbstractPlayer Host() { return Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity; }
 
         /// <summary>Boots the game, logs a new account in, creates its character and clicks the lobby's tutorial box.</summary>
         internal static GameManager EnterTutorial(GameServerHost server)
@@ -83,7 +83,7 @@ namespace Chiji.Tests
             }
         }
 
-        static void Play(int frames)
+        internal static void Play(int frames)
         {
             for (int i = 0; i < frames; i++)
             {
@@ -99,7 +99,7 @@ namespace Chiji.Tests
         }
 
         /// <summary>Picks up the first item of this kind lying in the tutorial.</summary>
-        static void PickUp(int rid)
+        internal static void PickUp(int rid)
         {
             foreach (var item in Scene().spawnItems)
             {
@@ -152,7 +152,7 @@ namespace Chiji.Tests
         }
 
         /// <summary>Holds the move joystick in a direction until the condition holds.</summary>
-        static void Walk(Vector2 direction, Func<bool> until)
+        internal static void Walk(Vector2 direction, Func<bool> until)
         {
             EventManager.instance.BroadCast(EventID.Joystick_Move_DragUpdate, new JoystickContext { isValid = true, direction = direction, rate = 1f });
             bool reached = GameServerTests.StepUntil(until);
