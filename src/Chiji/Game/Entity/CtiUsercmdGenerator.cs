@@ -332,7 +332,8 @@ namespace Chiji.Game.Entity
 
                 bool movementEvt =
                     e.eventID == (int)EventID.EVT_MOVE || e.eventID == (int)EventID.EVT_MOVE_SLOW || e.eventID == (int)EventID.EVT_CROUCH ||
-                    e.eventID == (int)EventID.EVT_JUMP || e.eventID == (int)EventID.EVT_NETWORKMESSAGE || e.eventID == (int)EventID.EVT_GROVEL;
+                    e.eventID == (int)EventID.EVT_JUMP || e.eventID == (int)EventID.EVT_NETWORKMESSAGE || e.eventID == (int)EventID.EVT_GROVEL ||
+                    e.eventID == (int)EClientEventType.EVT_ELAPSED_TIME_CMD_MOVE_WALK || e.eventID == (int)EClientEventType.EVT_ELAPSED_TIME_CMD_MOVE_RUN || e.eventID == (int)EClientEventType.EVT_ELAPSED_TIME_CMD_MOVE_SPRINT;
 
                 CtiUserCommand cmd = null;
                 bool needMoveCommand = true;

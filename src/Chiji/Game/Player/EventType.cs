@@ -13,8 +13,7 @@ namespace Chiji.Game.Player
         ProcessEvent_Crouch = 3,
         ProcessEvent_Grovel = 4,
         ProcessEvent_Stand = 5,
-        /// <summary>Walk (= EventID.EVT_MOVE_SLOW, a movement event of the user command).</summary>
-        ProcessEvent_Walk = 2,
+        ProcessEvent_Walk = 6,
         ProcessEvent_Run = 7,
         ProcessEvent_Sprint = 8,
         ProcessEvent_Jump = 9,
