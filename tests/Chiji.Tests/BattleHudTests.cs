@@ -100,23 +100,29 @@ namespace Chiji.Tests
             }
         }
 
-        // J43: the backpack lists what was picked up; Drop with a count leaves the rest.
+        // J43: the backpack lists what was picked up; Use spends one item on its effect, Drop with a count leaves the rest.
         [Fact]
-        public void Backpack_DropWithACount_LeavesTheRest()
+        public void Backpack_UseAndDropWithACount()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {
                 T.EnterTutorial(server);
                 try
                 {
-                T.PickUp(15001);
-                int count = T.Fighter().backpack.items[15001].count;
-                SelectInBackpack("Bandage");
-                Click("PackPanel.prefab/BottomRoot/DescRoot/DropBtn");
-                Ui("PackPanel.prefab/BottomRoot/DropRoot/CountSlider").GetComponent<Slider>().value = 2;
-                Click("PackPanel.prefab/BottomRoot/DropRoot/ConfirmBtn");
+                    T.PickUp(15004);
+                    T.PickUp(15001);
+                    int energy = T.Fighter().energy;
+                    SelectInBackpack("Energy Drink");
+                    Click("PackPanel.prefab/BottomRoot/DescRoot/UseBtn");
+                    Assert.True(GameServerTests.StepUntil(() => T.Fighter().energy > energy), "energy " + T.Fighter().energy);
+                    Assert.False(T.Fighter().backpack.items.ContainsKey(15004) && T.Fighter().backpack.items[15004].count > 0);
 
-                Assert.Equal(count - 2, T.Fighter().backpack.items[15001].count);
+                    int count = T.Fighter().backpack.items[15001].count;
+                    SelectInBackpack("Bandage");
+                    Click("PackPanel.prefab/BottomRoot/DescRoot/DropBtn");
+                    Ui("PackPanel.prefab/BottomRoot/DropRoot/CountSlider").GetComponent<Slider>().value = 2;
+                    Click("PackPanel.prefab/BottomRoot/DropRoot/ConfirmBtn");
+                    Assert.Equal(count - 2, T.Fighter().backpack.items[15001].count);
                 }
                 finally { T.LeaveTutorial(); }
             }
