@@ -205,6 +205,7 @@ namespace Chiji.Tests
                 TutorialBattleTests.EnterTutorial(server);
                 try
                 {
+                    TutorialBattleTests.Host().entityData.Hp = TutorialBattleTests.Host().entityData.MaxHp / 2;   // wounded: under the bandage's use limit
                     CtiCommoncmd.instance.UseItem(15001);      // a bandage: its progress bar runs
                     TestGame.Frames(2);
                     Assert.True(BattleProgressBar.isStart);

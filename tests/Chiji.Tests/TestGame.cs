@@ -26,6 +26,7 @@ namespace Chiji.Tests
             Singleton<UIWindowManager>.DestroyInstance();
             Singleton<EventManager>.DestroyInstance();
             Singleton<LoginModel>.DestroyInstance();
+            Singleton<Chiji.Game.BattlePrefabPreload>.DestroyInstance();   // a battle a test left without its exit keeps it
         }
 
         public static void Frames(int count)
