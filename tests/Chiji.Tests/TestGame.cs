@@ -1,4 +1,5 @@
 using System.IO;
+using Chiji.Gameplay;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
@@ -22,11 +23,12 @@ namespace Chiji.Tests
 
         public static void Fresh()
         {
+            if (MonoSingleton<GameManager>.HasInstance() && MonoSingleton<GameManager>.instance.stateMachine.currentState is BattleState)
+                MonoSingleton<GameManager>.instance.stateMachine.currentState.OnExit();   // a battle the test left: the game's exit from it
             EngineHost.Reset();
             Singleton<UIWindowManager>.DestroyInstance();
             Singleton<EventManager>.DestroyInstance();
             Singleton<LoginModel>.DestroyInstance();
-            Singleton<Chiji.Game.BattlePrefabPreload>.DestroyInstance();   // a battle a test left without its exit keeps it
         }
 
         public static void Frames(int count)
