@@ -91,7 +91,7 @@ namespace Chiji.Tests
                 Assert.True(Jump());
                 Transform host = Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity.cachedTrans;
                 host.position = leaf.transform.position + new Vector3(-1.5f, -1.1f, 0f);
-                TestGame.Frames(15);
+                Assert.True(GameServerTests.StepUntil(() => host.GetComponent<CtiColliderCollector>().doorList.Count > 0));   // its look-around (every half second) has found the door
 
                 PointerInput.Click(Widget("BattleMainPanel/BattleRoot/DoorBtn"));
                 Assert.True(GameServerTests.StepUntil(() => Scene().doors[1] != 0));
