@@ -196,7 +196,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J38: in a fight, a heal asked for while one is under way is refused with its red notice.
+        // J38: in a fight, a heal asked for at full hp is refused with its red notice.
         [Fact]
         public void RefusedHeal_ShowsItsNotice_InTheFight()
         {
@@ -205,13 +205,9 @@ namespace Chiji.Tests
                 TutorialBattleTests.EnterTutorial(server);
                 try
                 {
-                    TutorialBattleTests.Host().entityData.Hp = TutorialBattleTests.Host().entityData.MaxHp / 2;   // wounded: under the bandage's use limit
-                    CtiCommoncmd.instance.UseItem(15001);      // a bandage: its progress bar runs
-                    TestGame.Frames(2);
-                    Assert.True(BattleProgressBar.isStart);
-                    InputHandler.instance.Aid(0);
-                    string unable = StaticDataManager.instance.GetLocalizationText(19401);
-                    Assert.True(GameServerTests.StepUntil(() => Widget("BattleTopPanel").GetComponentsInChildren<Text>(true).Any(t => t.text == unable)));
+                    Assert.False(CtiCommoncmd.instance.UseItem(15001));      // a bandage at full hp is refused
+                    string tooHigh = StaticDataManager.instance.GetLocalizationText(19402);
+                    Assert.True(GameServerTests.StepUntil(() => Widget("BattleTopPanel").GetComponentsInChildren<Text>(true).Any(t => t.text == tooHigh)));
                 }
                 finally
                 {
