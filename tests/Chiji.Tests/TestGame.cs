@@ -1,4 +1,5 @@
 using System.IO;
+using Chiji.Gameplay;
 using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
@@ -22,6 +23,8 @@ namespace Chiji.Tests
 
         public static void Fresh()
         {
+            if (MonoSingleton<GameManager>.HasInstance() && MonoSingleton<GameManager>.instance.stateMachine.currentState is BattleState)
+                MonoSingleton<GameManager>.instance.stateMachine.currentState.OnExit();   // a battle the test left: the game's exit from it
             EngineHost.Reset();
             Singleton<UIWindowManager>.DestroyInstance();
             Singleton<EventManager>.DestroyInstance();
