@@ -27,7 +27,7 @@ namespace Chiji.GameServer
         public readonly SortedDictionary<int, FightVehicle> vehicles = new SortedDictionary<int, FightVehicle>();
     }
 
-    public class FightVehicle
+    public partial class FightVehicle
     {
         public int uid;
         public int rid;
@@ -65,6 +65,14 @@ namespace Chiji.GameServer
             {
                 ToggleDoor(f, CMD_TOGGLE_DOOR_Data.GetRootAsCMD_TOGGLE_DOOR_Data(Sub(c)));
             }
+            else if (c.CmdType == CMDType.USE_VEHICLE)
+            {
+                UseVehicle(f, fp, CMD_USE_VEHICLE.GetRootAsCMD_USE_VEHICLE(Sub(c)));
+            }
+            else if (c.CmdType == CMDType.VEHICLE_HIT)
+            {
+                HitVehicle(f, fp, CMD_VEHICLE_HIT_Data.GetRootAsCMD_VEHICLE_HIT_Data(Sub(c)));
+            }
         }
 
         /// <summary>TOGGLE_DOOR: a closed door opens the asked way, an open one closes (CtiDedicateServer's rule).</summary>
@@ -89,19 +97,20 @@ namespace Chiji.GameServer
                 float[] at = m_tables.fight.vehicleSpawns[i];
                 FightVehicle v = new FightVehicle { uid = f.nextItemUid++, rid = info.Rid, hp = info.Hp, gas = info.Gasoline, x = at[0], z = at[1] };
                 v.dir = new compressed_quaternion().QuaternionToI32(UnityEngine.Quaternion.identity);
+                SeatVehicle(v);
                 f.vehicles.Add(v.uid, v);
             }
         }
 
         PmFields VehicleFields(FightVehicle v)
         {
-            return new PmFields()
+            return VehicleSeatFields(v, new PmFields()
                 .Int(PMI.FightScenePM_vehicles_uid, v.uid)
                 .Int(PMI.FightScenePM_vehicles_rid, v.rid)
                 .Int(PMI.FightScenePM_vehicles_hp, v.hp)
                 .Int(PMI.FightScenePM_vehicles_gasAmount, v.gas)
                 .Bytes(PMI.FightScenePM_vehicles_pos, Vec3Blob(v.x, v.y, v.z))
-                .Int(PMI.FightScenePM_vehicles_dir, v.dir);
+                .Int(PMI.FightScenePM_vehicles_dir, v.dir));
         }
 
         #endregion

@@ -558,6 +558,7 @@ namespace Chiji.GameServer
                 fp.y = at.y;
                 fp.z = at.z;
                 fp.hasSnapshot = true;
+                DriveVehicles(f, fp, own);
             }
             for (int i = 0; i < msg.CmdsLength; ++i)
             {
@@ -573,7 +574,7 @@ namespace Chiji.GameServer
             {
                 ServerFrameNo = f.frame,
                 ServerTime = f.frame * kTickMs,
-                Snapshots = f.players.Where(p => p.hasSnapshot && !p.left).Select(p => p.snapshot).ToArray(),
+                Snapshots = f.players.Where(p => p.hasSnapshot && !p.left).Select(p => p.snapshot).Concat(VehicleSnapshots(f)).ToArray(),
             };
             byte[] buffer = new byte[snap.size];
             int offset = 0;

@@ -28,6 +28,9 @@ namespace Chiji.GameServer
         public int poisonDamage;
         public List<Goods> airDropItems = new List<Goods>();
         public List<float[]> vehicleSpawns = new List<float[]>();
+        public Dictionary<int, int> vehicleSeats = new Dictionary<int, int>();
+        public float vehicleGasPerKm;
+        public float vehicleHitDamage;
     }
 
     public class Spot

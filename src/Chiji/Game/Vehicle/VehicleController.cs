@@ -44,7 +44,8 @@ namespace EVP
                 float turn = Mathf.Clamp(steerInput, -1f, 1f) * maxSteerRate * dt * Mathf.Sign(m_speed);
                 transform.rotation = Quaternion.AngleAxis(turn, Vector3.up) * transform.rotation;
             }
-            transform.position += transform.forward * m_speed * dt;
+            Vector3 level = new Vector3(transform.forward.x, 0f, transform.forward.z).normalized;   // on level ground
+            transform.position += level * m_speed * dt;
         }
     }
 }

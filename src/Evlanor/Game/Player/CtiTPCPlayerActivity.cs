@@ -374,6 +374,7 @@ namespace Chiji.Game.Player
                     point.Owner.EnableSteer();
                 }
                 Singleton<CameraSystem>.instance.EnableEntity(point.Owner, point.m_ActionType == ActionPoint.Action_Type.E_Vehicle_Steer);
+                Singleton<EventManager>.instance.BroadCast<bool, int>(EventID.HostActor_VehicleState_Update, IsSeatTitan, (int)(IsDriver ? io.dranonix.chiji_protocol.VehicleUseType.Drive : io.dranonix.chiji_protocol.VehicleUseType.Sit));
             }
             return id;
         }
@@ -420,7 +421,11 @@ namespace Chiji.Game.Player
                 master.playerController.Transform.parent = null;                   //改成世界根节点之下的节点
                 master.playerController.Transform.localScale = Vector3.one;
             }
-            return base.Ride_AbilityStopped(to_outside) ;
+            bool isTitan = IsSeatTitan;
+            ActionID stopped = base.Ride_AbilityStopped(to_outside);
+            if (stopped == ActionID.None)
+                Singleton<EventManager>.instance.BroadCast<bool, int>(EventID.HostActor_VehicleState_Update, isTitan, (int)io.dranonix.chiji_protocol.VehicleUseType.Leave);
+            return stopped;
         }
 
         public override bool ProcessEvent(CtiClientEvent e)
