@@ -386,12 +386,7 @@ namespace Chiji.GameServer
                 {
                     m_byGuid.Remove(c.guid);
                     Log.Info("fight: " + fp.uid + " link closed");
-                    Fight f = fp.player.fight;
-                    if (f != null && !f.over && f.sceneStatus == 2)
-                    {
-                        // a player who drops out of a running fight has left it
-                        PlayerLeaves(f, fp);
-                    }
+                    // a player who drops out of a running fight stays in it until he returns or gives it up (E_LEAVE_FIGHT)
                     fp.authed = false;
                 }
             }
