@@ -180,11 +180,11 @@ namespace Chiji.GameServer
             r = conf.PoisonRadius + (conf.Radius - conf.PoisonRadius) * k;
         }
 
-        /// <summary>Each tick of a started fight: the zone waits, shrinks, goes to its next step; once a second the
-        /// players out of the plane and outside the poison circle lose hp.</summary>
+        /// <summary>Each tick of a started fight (a Titan fight has no zone): the zone waits, shrinks, goes to its next
+        /// step; once a second the players out of the plane and outside the poison circle lose hp.</summary>
         void UpdateFightMap(Fight f)
         {
-            if (ZoneConf(1) == null)
+            if (IsTitan(f) || ZoneConf(1) == null)
             {
                 return;
             }

@@ -621,6 +621,11 @@ namespace Chiji.GameServer
                 case CMDType.BULLET_HIT:
                 {
                     CMD_BULLET_HIT_Data hit = CMD_BULLET_HIT_Data.GetRootAsCMD_BULLET_HIT_Data(Sub(c));
+                    if (IsTitan(f) && fp.titan.active)
+                    {
+                        TitanBulletHit(f, fp, hit);
+                        return;
+                    }
                     WeaponSlot w;
                     if (!fp.weapons.TryGetValue(hit.WeaponSlot != 0 ? hit.WeaponSlot : fp.activeSlot, out w) || !m_data.firearms.ContainsKey(w.rid)) return;
                     for (int i = 0; i < hit.TargetListLength; ++i)
@@ -710,7 +715,7 @@ namespace Chiji.GameServer
             if (attacker != t)
             {
                 attacker.kills++;
-                if (IsTitan(f)) TitanKill(f, attacker);
+                if (IsTitan(f)) TitanKill(f, attacker, m_data.titanFightConfig.KillManScore);
             }
             KillReportDTO kill = new KillReportDTO { Killer = attacker.uid, Deadman = t.uid, KillBy = by, IsHitHead = head, Weapon = weaponRid };
             ToAll(f, o => new PmUpdate(PMI.FightScenePM)

@@ -2,8 +2,10 @@
 // start (TitanInfoList's row, TitanFirearmList's guns as its weapon modules, FightScenePM.remotePlayers[uid].spawnTitan
 // and FightScenePM.vehicles) and stands on the team's spawn point of the titan map; the Titan energy fills with time
 // up to TitanFightConfig.titanEnergy; SUMMON_TITAN brings the Titan where its master stands; the Titan's guns switch
-// (VEHICLE_WEAPON_CHANGE), fire (VEHICLE_WEAPON_SHOOT) and reload (VEHICLE_WEAPON_RELOAD, in TitanFirearm.reloadTime).
-// A kill scores killManScore; the fight ends when a team's score reaches fightScore, when its time runs out (the
+// (VEHICLE_WEAPON_CHANGE), fire (VEHICLE_WEAPON_SHOOT) and reload (VEHICLE_WEAPON_RELOAD, in TitanFirearm.reloadTime);
+// their bullets' hits (BULLET_HIT) take ServerTables' titan.gunDamage off the players hit and off the Titans hit (shield
+// first, then hp); a destroyed Titan is out (spawnTitan.isActive) until its next summon brings it whole. A kill scores
+// killManScore, a Titan destroyed killTitanScore; the fight ends when a team's score reaches fightScore, when its time runs out (the
 // higher score wins) or when one team is left, with each player's TitanFightResultDTO (FightScenePM.titanResult).
 using System;
 using System.Collections.Generic;
@@ -41,6 +43,7 @@ namespace Chiji.GameServer
         public readonly List<TitanGun> guns = new List<TitanGun>();
         public int energy;
         public int score;
+        public int killTitans;
         public int countdownSent = -1;  // the fight's countdown as last sent to the master
     }
 
@@ -91,6 +94,7 @@ namespace Chiji.GameServer
             return r
                 .Int(PMI.FightScenePM_remotePlayers_titanEnergy, t.energy)
                 .Int(PMI.FightScenePM_remotePlayers_score, t.score)
+                .Int(PMI.FightScenePM_remotePlayers_killTitanCount, t.killTitans)
                 .Child(PMI.FightScenePM_remotePlayers_spawnTitan, new PmFields()
                     .Int(PMI.FightScenePM_remotePlayers_spawnTitan_uid, t.uid)
                     .Int(PMI.FightScenePM_remotePlayers_spawnTitan_rid, t.data.Rid)
@@ -190,12 +194,16 @@ namespace Chiji.GameServer
                     t.y = at.y;
                     t.z = at.z;
                     t.quat = d.Quat;
+                    t.hp = t.data.Hp;
+                    t.shield = t.data.Shield;
                     t.active = true;
                     t.energy = 0;
                     t.activeSlot = 0;
                     ToAll(f, o => new PmUpdate(PMI.FightScenePM)
                         .Int(PMI.FightScenePM_remotePlayers_titanEnergy, 0, fp.uid)
                         .Int(PMI.FightScenePM_vehicles_driverUId, fp.uid, t.uid)
+                        .Int(PMI.FightScenePM_vehicles_hp, t.hp, t.uid)
+                        .Int(PMI.FightScenePM_vehicles_shield, t.shield, t.uid)
                         .Bytes(PMI.FightScenePM_vehicles_pos, Vec3Blob(t.x, t.y, t.z), t.uid)
                         .Int(PMI.FightScenePM_vehicles_dir, t.quat, t.uid)
                         .Int(PMI.FightScenePM_vehicles_activeWeapon, t.activeSlot, t.uid)
@@ -239,10 +247,60 @@ namespace Chiji.GameServer
             return false;
         }
 
-        /// <summary>A kill in Titan mode: the killer's score; the team that reaches the fight's score wins.</summary>
-        void TitanKill(Fight f, FightPlayer killer)
+        /// <summary>BULLET_HIT of a Titan's gun: the gun's damage to each player and each Titan hit.</summary>
+        void TitanBulletHit(Fight f, FightPlayer fp, CMD_BULLET_HIT_Data hit)
         {
-            killer.titan.score += m_data.titanFightConfig.KillManScore;
+            if (hit.WeaponSlot < 0 || hit.WeaponSlot >= fp.titan.guns.Count) return;
+            int rid = fp.titan.guns[hit.WeaponSlot].data.Rid;
+            int damage;
+            m_tables.titan.gunDamage.TryGetValue(rid, out damage);
+            for (int i = 0; i < hit.TargetListLength; ++i)
+            {
+                int uid = hit.TargetList(i).Value.TargetUId;
+                FightPlayer owner = f.players.FirstOrDefault(p => p.titan.uid == uid);
+                if (owner != null) HitTitan(f, fp, owner, rid, damage);
+                else Hit(f, fp, uid, rid, damage, false, KillByType.Weapon);
+            }
+        }
+
+        /// <summary>A hit on a Titan: its shield takes the damage first, then its hp; at hp 0 it is destroyed.</summary>
+        void HitTitan(Fight f, FightPlayer attacker, FightPlayer owner, int rid, int damage)
+        {
+            Titan t = owner.titan;
+            if (!t.active || damage <= 0 || owner.team == attacker.team)
+            {
+                return;
+            }
+            int onShield = Math.Min(t.shield, damage);
+            t.shield -= onShield;
+            t.hp = Math.Max(0, t.hp - (damage - onShield));
+            Log.Info("fight " + f.uid + ": " + attacker.uid + " hits Titan " + t.uid + " for " + damage + ", shield " + t.shield + ", hp " + t.hp);
+            HitDTO hit = new HitDTO { Attack = attacker.uid, Target = t.uid, WeaponRId = rid, HitX = t.x, HitY = t.y, HitZ = t.z };
+            ToAll(f, o => new PmUpdate(PMI.FightScenePM)
+                .Int(PMI.FightScenePM_vehicles_hp, t.hp, t.uid)
+                .Int(PMI.FightScenePM_vehicles_shield, t.shield, t.uid)
+                .Int(PMI.FightScenePM_remotePlayers_spawnTitan_hp, t.hp, owner.uid)
+                .Int(PMI.FightScenePM_remotePlayers_spawnTitan_shield, t.shield, owner.uid)
+                .Msg(PMI.FightScenePM_hit, hit));
+            if (t.hp > 0)
+            {
+                return;
+            }
+            t.active = false;
+            attacker.titan.killTitans++;
+            ToAll(f, o => new PmUpdate(PMI.FightScenePM)
+                .Int(PMI.FightScenePM_vehicles_driverUId, 0, t.uid)
+                .Bool(PMI.FightScenePM_remotePlayers_spawnTitan_isActive, false, owner.uid)
+                .Int(PMI.FightScenePM_remotePlayers_killTitanCount, attacker.titan.killTitans, attacker.uid));
+            Log.Info("fight " + f.uid + ": " + attacker.uid + " destroys Titan " + t.uid);
+            TitanKill(f, attacker, m_data.titanFightConfig.KillTitanScore);
+        }
+
+        /// <summary>A kill in Titan mode (a player or a Titan): the killer's score; the team that reaches the fight's
+        /// score wins.</summary>
+        void TitanKill(Fight f, FightPlayer killer, int points)
+        {
+            killer.titan.score += points;
             ToAll(f, o => new PmUpdate(PMI.FightScenePM).Int(PMI.FightScenePM_remotePlayers_score, killer.titan.score, killer.uid));
             if (TeamScore(f, killer.team) >= m_data.titanFightConfig.FightScore)
             {

@@ -44,6 +44,7 @@ namespace Chiji.GameServer
         public float energyPerSecond = 1f;
         public int fightSeconds = 600;
         public List<Spot> spawnPoints = new List<Spot>();
+        public Dictionary<int, int> gunDamage = new Dictionary<int, int>();
     }
 
     public class ServerTables

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using Chiji.cache.proxy_model;
 using Chiji.Game;
@@ -13,7 +16,9 @@ using Chiji.Gameplay.Utilities;
 using Chiji.Network;
 using Chiji.resources;
 using Chiji.Util;
+using Google.FlatBuffers;
 using io.dranonix.chiji.fbs;
+using io.dranonix.chiji_protocol;
 using Io.Dranonix.ChijiProtocol.Pb;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -24,11 +29,15 @@ namespace Chiji.Tests
 {
     // A Titan match (J47) as a player plays it from the lobby's Titan button against the stand-in fight server: the
     // match loads, the Titan energy fills, the Titan comes, its guns switch, fire and reload, the scoreboard and the
-    // notices show, and when the fight's time is up the Titan settlement leads back to the lobby.
+    // notices show; the other team's player (the fight server's own state, whose doings go through its own methods)
+    // destroys the Titan with his cannon, and when the fight's time is up the Titan settlement, lost on the scores,
+    // leads back to the lobby.
     public class TitanTests
     {
         static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
         static Transform Ui(string path) { return UIWindowManager.instance.m_uiRoot.transform.Find(path); }
+        static object Private(object o, string field) { return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
+        static void Call(object o, string name, params object[] args) { o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args); }
 
         /// <summary>The server's tables with a short match wait, a quick energy and a short fight.</summary>
         static string ShortTables()
@@ -65,6 +74,19 @@ namespace Chiji.Tests
 
                 // the lobby's Titan button: the match loads
                 Assert.True(PointerInput.Click(Ui("LobbyPanelNews/Mode/TitanBtn").gameObject));
+                Assert.True(GameServerTests.StepUntil(() => GameServerTests.Player().redirectFightServer != null && GameServerTests.Player().redirectFightServer.FightUId > 0));
+                FightServer fights = (FightServer)Private(server, "m_fight");
+                object gate = ((Lobby)Private(server, "m_lobby")).Gate;
+                FightPlayer foe;
+                lock (gate)
+                {
+                    Fight fight = ((Dictionary<int, Fight>)Private(fights, "m_fights"))[GameServerTests.Player().redirectFightServer.FightUId];
+                    FightPlayer me = fight.players.Single();
+                    foe = new FightPlayer { uid = me.uid + 1, team = 1, fight = fight, loaded = true };
+                    foe.player = new Player { uid = foe.uid, nickname = "Foe", created = true, fight = fight, equipAgent = me.player.equipAgent };
+                    fight.players.Add(foe);
+                    Call(fights, "TitanSetUp", fight);
+                }
                 Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is BattleState && MonoSingleton<BattleLoader>.instance.mbFinishLoad
                     && CtiGameplayFramework.g_gameStage == CtiGameplayFramework.EGameStage.E_GAME_STAGE_BATTLE));
                 int host = CtiPlayerManager.instance.HostPlayerID;
@@ -98,9 +120,29 @@ namespace Chiji.Tests
                 Assert.True(PointerInput.Click(root.Find("ReloadBtn/Btn").gameObject));
                 Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].weaponSlot[1].curAmmo == 5));
 
+                // the foe's cannon (250 a hit): the shield first, then the hp, on the HUD; destroyed, it scores for his team
+                FlatBufferBuilder b = new FlatBufferBuilder(64);
+                VectorOffset targets = CMD_BULLET_HIT_Data.CreateTargetListVector(b, new[] { SHOOT_HIT_TARGET_Data.CreateSHOOT_HIT_TARGET_Data(b, titan, 0, 2) });
+                b.Finish(CMD_BULLET_HIT_Data.CreateCMD_BULLET_HIT_Data(b, targets, 1, 0, 0).Value);
+                CMD_BULLET_HIT_Data hit = CMD_BULLET_HIT_Data.GetRootAsCMD_BULLET_HIT_Data(new ByteBuffer(b.SizedByteArray()));
+                lock (gate) { foe.titan.active = true; Call(fights, "TitanBulletHit", foe.fight, foe, hit); }
+                Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].shield == 250));
+                Assert.Equal(0.5f, root.Find("HpWidget/EpBarImage").GetComponent<Image>().fillAmount);
+                for (int i = 0; i < 9; ++i) lock (gate) Call(fights, "TitanBulletHit", foe.fight, foe, hit);
+                Assert.True(GameServerTests.StepUntil(() => !Scene().remotePlayers[host].spawnTitan.isActive && Scene().remotePlayers[foe.uid].score == 50));
+                Assert.Equal(0, Scene().vehicles[titan].hp);
+                Transform board = Ui("BattleInfoPanel");
+                Assert.Equal("Pilot", board.Find("LeftTeam/MemberRoot/0/NameText").GetComponent<Text>().text);
+                Assert.Equal("Foe", board.Find("RightTeam/MemberRoot/0/NameText").GetComponent<Text>().text);
+                Assert.Equal("50", board.Find("RightTeam/ScoreText").GetComponent<Text>().text);
+                Assert.Equal("1", board.Find("RightTeam/MemberRoot/0/DestroyCountText").GetComponent<Text>().text);
+
                 // the fight's time runs out: the Titan settlement, and back to the lobby
                 Assert.True(GameServerTests.StepUntil(() => Ui("TitanSettlementPanel") != null));
                 Assert.Equal(Scene().titanResult.SceneUUId.ToString(), Scene().sceneUUId);
+                Assert.False(Scene().titanResult.IsWin);
+                Assert.Equal("Defeat", Ui("TitanSettlementPanel/LeftCell/ResultText").GetComponent<Text>().text);
+                Assert.Equal("Victory", Ui("TitanSettlementPanel/RightCell/ResultText").GetComponent<Text>().text);
                 Assert.True(PointerInput.Click(Ui("TitanSettlementPanel/ReturnBtn").gameObject));
                 Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is LobbyState));
                 CtiLobbyClient.instance.Close();
