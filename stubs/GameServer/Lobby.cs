@@ -452,7 +452,7 @@ namespace Chiji.GameServer
                 return;
             }
             p.nation = c.Nation;
-            Push(p, new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_nation, p.nation));
+            Push(p, new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_nation, p.nation).Str(PMI.PlayerPM_nickname, p.nickname));
         }
 
         void CheckDailyReset(Player p)

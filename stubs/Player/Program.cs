@@ -4,7 +4,7 @@
 //
 //   windows                      the open windows (children of the UI root), with the panels on them
 //   state                        the state machine's current state
-//   show PATH [DEPTH]            a window's or widget's tree: texts, input texts, toggles, sliders, inactive ones
+//   show PATH [DEPTH]            a window's or widget's tree: texts, input texts, toggles, sliders, sprites, inactive ones
 //   click PATH                   press and release the pointer on a widget
 //   type PATH TEXT...            type TEXT into an input field and end the edit
 //   toggle PATH [on|off]         click a toggle (only when it is not already in the asked state)
@@ -170,6 +170,7 @@ static class Program
             else if (mb is UnityEngine.UI.Toggle) sb.Append(" Toggle=").Append(((UnityEngine.UI.Toggle)mb).isOn ? "on" : "off");
             else if (mb is Slider) sb.Append(" Slider=").Append(((Slider)mb).value.ToString(CultureInfo.InvariantCulture));
             else if (mb is Image && ((Image)mb).fillAmount < 1f) sb.Append(" Fill=").Append(((Image)mb).fillAmount.ToString(CultureInfo.InvariantCulture));
+            else if (mb is Image && ((Image)mb).sprite != null) sb.Append(" Sprite=").Append(((Image)mb).sprite.name);
             else if (mb is Selectable && !((Selectable)mb).interactable) sb.Append(' ').Append(mb.GetType().Name).Append("(disabled)");
             else if (!(mb is Graphic)) sb.Append(' ').Append(mb.GetType().Name);
         }

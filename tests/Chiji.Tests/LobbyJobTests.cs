@@ -123,7 +123,7 @@ namespace Chiji.Tests
             }
         }
         // J10: the country picker of the character creation closes with it; in the lobby the flag button opens one
-        // picker, and its OK changes the nation.
+        // picker, and its OK changes the nation and the top bar's flag.
         [Fact]
         public void J10_ChangeFlag_OnePickerInTheLobby_ChangesTheNation()
         {
@@ -149,6 +149,7 @@ namespace Chiji.Tests
                 Assert.NotEqual(created, chosen);
                 Click("ChooseCountry/BtnSelectChange");
                 Assert.True(GameServerTests.StepUntil(() => GameServerTests.Player().nation == chosen));
+                Assert.True(GameServerTests.StepUntil(() => Widget("LobbyTopPanelNew/ChooseFlagBtn").GetComponent<Image>().sprite.name == chosen.ToString()));
                 Assert.False(Shown("ChooseCountry"));
                 GameServerTests.LogOut();
             }
