@@ -113,14 +113,6 @@ namespace Chiji.GameServer
             ResetDailyTasks(p);
             p.chestShopFreshTime = Now() + tables.chestShopFreshSeconds;
             p.chestShop.AddRange(data.chests.Keys.OrderBy(r => data.chests[r].Sort));
-            foreach (string s in (Config.InitMails ?? string.Empty).Split(','))
-            {
-                int rid;
-                if (int.TryParse(s.Trim(), out rid) && data.mailTemplates.ContainsKey(rid))
-                {
-                    GiveMail(p, rid);
-                }
-            }
             foreach (int rid in tables.newAccountMails)
             {
                 GiveMail(p, rid);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Calrorel.Network;
 using Chiji.cache.proxy_model;
 using Chiji.Game.Data;
@@ -227,7 +228,8 @@ namespace Chiji.Tests
             }
         }
 
-        // J22: a plain mail (no attachments) shows Delete in its detail; deleting it takes it off the list for good.
+        // J22: the client's welcome notice, the server's gift and a plain mail, each titled its own way; the plain mail
+        // (no attachments) shows Delete in its detail; deleting it takes it off the list for good.
         [Fact]
         public void J22_PlainMail_DeleteTakesItOffTheList()
         {
@@ -239,6 +241,7 @@ namespace Chiji.Tests
                 int plain = -1;
                 Assert.True(GameServerTests.StepUntil(() => (plain = mails.GetAllElement().FindIndex(m => m.type == 11)) >= 0));
                 int uid = mails.GetAllElement()[plain].uid;
+                Assert.Equal(3, mails.GetAllElement().Select(m => Text(m.title)).Distinct().Count());
 
                 Click("MailPanel/MailList/" + plain);
                 Assert.True(Shown("MailPanel/MessageBox1/BtnDelete"));
