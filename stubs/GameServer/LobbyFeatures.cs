@@ -1156,11 +1156,16 @@ namespace Chiji.GameServer
             }
         }
 
-        /// <summary>The announcement in a language: the texts of the lobby's announcement notices.</summary>
+        /// <summary>The announcement in a language: the texts of the lobby's announcement and maintenance notices.</summary>
         public AnnouncementDTO Announcement(int language)
         {
+            return new AnnouncementDTO { Login = NoticeText(tables.announcementNotices, language), Maintain = NoticeText(tables.maintainNotices, language) };
+        }
+
+        string NoticeText(List<int> notices, int language)
+        {
             List<string> lines = new List<string>();
-            foreach (NoticeInfo n in data.notices.Where(x => tables.announcementNotices.Contains(x.Rid)))
+            foreach (NoticeInfo n in data.notices.Where(x => notices.Contains(x.Rid)))
             {
                 string t = data.Text(n.Text, language);
                 if (!string.IsNullOrEmpty(t))
@@ -1168,8 +1173,7 @@ namespace Chiji.GameServer
                     lines.Add(t);
                 }
             }
-            string text = string.Join("\n", lines);
-            return new AnnouncementDTO { Login = text, Maintain = text };
+            return string.Join("\n", lines);
         }
 
         #endregion

@@ -55,6 +55,7 @@ namespace Chiji.GameServer
         public List<int> newAccountMails = new List<int>();
         public Dictionary<int, List<Goods>> activityRewards = new Dictionary<int, List<Goods>>();
         public List<int> announcementNotices = new List<int>();
+        public List<int> maintainNotices = new List<int>();
         public int marqueeWinNotice;
         public int marqueeChestNotice;
         public List<int> marqueeChests = new List<int>();

@@ -69,8 +69,8 @@ namespace Chiji.Tests
         }
 
         // J01: the server list carries the status and the client version of the server's own tables; NoticePanel
-        // (which asks GameConfig.LoginUrl, so the server takes GameConfig's ports) keeps the way in closed while the
-        // servers are maintained, and asks for an update when the server wants a newer client.
+        // (which asks GameConfig.LoginUrl, so the server takes GameConfig's ports) keeps the way in closed and shows the
+        // maintenance text while the servers are maintained, and asks for an update when the server wants a newer client.
         [Fact]
         public void ServerList_FromTheServerTables_ClosesTheGate_ForMaintenanceAndForAnOlderClient()
         {
@@ -83,6 +83,7 @@ namespace Chiji.Tests
                 Assert.True(GameServerTests.StepUntil(() => list != null));
                 Assert.Equal(GameServiceStatus.Maintain, list.GameStatus);
                 Assert.False(panel.confirmBtn.activeSelf);
+                Assert.True(GameServerTests.StepUntil(() => Widget("NoticePanel/Text").GetComponent<Text>().text == StaticDataManager.instance.GetLocalizationText(50173)));
             }
             using (GameServerHost server = GameServerHost.Start(GameServerHost.DefaultDataFolder, Tables("\"version\": [ 1, 0, 0 ]", "\"version\": [ 1, 0, 1 ]")))
             {
