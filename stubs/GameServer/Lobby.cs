@@ -113,14 +113,6 @@ namespace Chiji.GameServer
             ResetDailyTasks(p);
             p.chestShopFreshTime = Now() + tables.chestShopFreshSeconds;
             p.chestShop.AddRange(data.chests.Keys.OrderBy(r => data.chests[r].Sort));
-            foreach (string s in (Config.InitMails ?? string.Empty).Split(','))
-            {
-                int rid;
-                if (int.TryParse(s.Trim(), out rid) && data.mailTemplates.ContainsKey(rid))
-                {
-                    GiveMail(p, rid);
-                }
-            }
             foreach (int rid in tables.newAccountMails)
             {
                 GiveMail(p, rid);
@@ -452,7 +444,7 @@ namespace Chiji.GameServer
                 return;
             }
             p.nation = c.Nation;
-            Push(p, new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_nation, p.nation));
+            Push(p, new PmUpdate(PMI.PlayerPM).Int(PMI.PlayerPM_nation, p.nation).Str(PMI.PlayerPM_nickname, p.nickname));
         }
 
         void CheckDailyReset(Player p)

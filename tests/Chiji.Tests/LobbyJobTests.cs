@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Calrorel.Network;
 using Chiji.cache.proxy_model;
 using Chiji.Game.Data;
@@ -123,7 +124,7 @@ namespace Chiji.Tests
             }
         }
         // J10: the country picker of the character creation closes with it; in the lobby the flag button opens one
-        // picker, and its OK changes the nation.
+        // picker, and its OK changes the nation and the top bar's flag.
         [Fact]
         public void J10_ChangeFlag_OnePickerInTheLobby_ChangesTheNation()
         {
@@ -149,6 +150,7 @@ namespace Chiji.Tests
                 Assert.NotEqual(created, chosen);
                 Click("ChooseCountry/BtnSelectChange");
                 Assert.True(GameServerTests.StepUntil(() => GameServerTests.Player().nation == chosen));
+                Assert.True(GameServerTests.StepUntil(() => Widget("LobbyTopPanelNew/ChooseFlagBtn").GetComponent<Image>().sprite.name == chosen.ToString()));
                 Assert.False(Shown("ChooseCountry"));
                 GameServerTests.LogOut();
             }
@@ -226,7 +228,8 @@ namespace Chiji.Tests
             }
         }
 
-        // J22: a plain mail (no attachments) shows Delete in its detail; deleting it takes it off the list for good.
+        // J22: the client's welcome notice, the server's gift and a plain mail, each titled its own way; the plain mail
+        // (no attachments) shows Delete in its detail; deleting it takes it off the list for good.
         [Fact]
         public void J22_PlainMail_DeleteTakesItOffTheList()
         {
@@ -238,6 +241,7 @@ namespace Chiji.Tests
                 int plain = -1;
                 Assert.True(GameServerTests.StepUntil(() => (plain = mails.GetAllElement().FindIndex(m => m.type == 11)) >= 0));
                 int uid = mails.GetAllElement()[plain].uid;
+                Assert.Equal(3, mails.GetAllElement().Select(m => Text(m.title)).Distinct().Count());
 
                 Click("MailPanel/MailList/" + plain);
                 Assert.True(Shown("MailPanel/MessageBox1/BtnDelete"));
