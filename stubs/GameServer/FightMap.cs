@@ -148,7 +148,7 @@ namespace Chiji.GameServer
             {
                 ParachuteConf a = m_data.fightConfig.ParachutingArgs.Value;
                 f.safeX = a.CParachutingAreaLeft + a.CParachutingAreaWidth / 2;
-                f.safeZ = a.CParachutingAreaTop - a.CParachutingAreaHeight / 2;
+                f.safeZ = a.CParachutingAreaTop + a.CParachutingAreaHeight / 2;
             }
             f.poisonX = f.safeX;
             f.poisonZ = f.safeZ;

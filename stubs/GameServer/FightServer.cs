@@ -735,7 +735,7 @@ namespace Chiji.GameServer
         void PlanePath(Fight f)
         {
             FightConfig fc = m_data.fightConfig;
-            float left = -1000f, top = 1000f, width = 2000f, depth = 2000f;
+            float left = 500f, top = 500f, width = 2000f, depth = 2000f;
             f.planeY = 500f;
             f.planeSeconds = 120f;
             if (fc.ByteBuffer != null)
@@ -755,8 +755,8 @@ namespace Chiji.GameServer
             List<RecommendSpot> spots = m_data.recommendSpots;
             float x = spots.Count > 0 ? spots[0].X : left + width / 2;
             f.planeX0 = f.planeX1 = Math.Max(left, Math.Min(left + width, x));
-            f.planeZ0 = top - depth / 2 - Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
-            f.planeZ1 = top - depth / 2 + Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
+            f.planeZ0 = top + depth / 2 - Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
+            f.planeZ1 = top + depth / 2 + Chiji.Gameplay.UI.AutoParachuteUI.s_map_world_size / 2;
         }
 
         /// <summary>Where the plane is now: it takes off when the fight starts.</summary>
