@@ -474,22 +474,16 @@ namespace Chiji.Tests
             }
         }
 
-        // J21: the lobby's rewarded video: the press asks the ad stand-in, which has no video ready; nothing is credited
-        // and no reward shows.
+        // J21: the lobby's rewarded video: the server's ad data is off (AdvDataDTO.Toggle) and the ad stand-in has no
+        // video ready, so the button stays hidden (nothing to press, nothing credited).
         [Fact]
-        public void RewardedVideo_WithNoVideoReady_CreditsNothing()
+        public void RewardedVideo_WithNoVideoReady_StaysHidden()
         {
             using (GameServerHost server = OpenLobby("Vic"))
             {
-                int[] before = Currencies().Select(Owned).ToArray();
-                string log = Log(() =>
-                {
-                    Click("LobbyPanelNews/AdvBtn/Btn");
-                    Run(30);
-                });
-                Assert.Contains("[AdmobCtrl] no reward video is ready", log);
-                Assert.Equal(before, Currencies().Select(Owned).ToArray());
-                Assert.False(Shown("GetItemDialog"));
+                Run(30);
+                Assert.NotNull(Find("LobbyPanelNews/AdvBtn"));
+                Assert.False(Shown("LobbyPanelNews/AdvBtn"));
                 GameServerTests.LogOut();
             }
         }
