@@ -15,12 +15,12 @@ public class SimpleToggleGroup : UIComponent
     private int index;
 
     /// <summary>
-    /// 选中的页签序号
+    /// 选中的页签序号（设置时如点击该页签：高亮并回调）
     /// </summary>
     public int Index
     {
         get { return index; }
-        set { SetHighlight(value); }
+        set { OnCellClicked(value); }
     }
 
     protected override bool Init()

@@ -113,8 +113,8 @@ namespace Chiji.Tests
             }
         }
 
-        // J34: after one fight (a solo match given up) the rank page opens on the section of one to a hundred fights,
-        // and the server's board of that section holds the player (a win).
+        // J34: after one fight (a solo match given up) the rank page opens, no tab pressed, on the kill board of the
+        // section of one to a hundred fights (loaded: the host's row), and the win board of that section holds the player.
         [Fact]
         public void Leaderboard_AfterOneFight_OpensOnTheFirstSection_WhichHoldsThePlayer()
         {
@@ -129,8 +129,9 @@ namespace Chiji.Tests
                 Assert.True(GameServerTests.StepUntil(() => GameServerTests.Player().soloStat.FightCount == 1));
 
                 LobbyStatisticsPanel.CreateWindow().SetActive(true);      // as the lobby's statistics button opens it
-                Assert.True(GameServerTests.StepUntil(() => Widget("RankPanel/Content/Rank/RankFieldGrid/5/Highlight") != null
-                    && Widget("RankPanel/Content/Rank/RankFieldGrid/5/Highlight").gameObject.activeSelf));          // Field6 = Section1
+                Assert.True(GameServerTests.StepUntil(() => Widget("RankPanel/Content/Rank").gameObject.activeInHierarchy
+                    && Widget("RankPanel/Content/Rank/HostCell/NameText").GetComponent<Text>().text == "Ranked"));
+                Assert.True(Widget("RankPanel/Content/Rank/RankFieldGrid/5/Highlight").gameObject.activeSelf);          // Field6 = Section1
                 Click("RankPanel/Content/Rank/RankTypeGrid/1");                                                     // wins
                 Assert.True(GameServerTests.StepUntil(() => Widget("RankPanel/Content/Rank/Grid/0/NameText") != null
                     && Widget("RankPanel/Content/Rank/Grid/0/NameText").GetComponent<Text>().text == "Ranked"));
