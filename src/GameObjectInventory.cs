@@ -84,13 +84,17 @@ public class GameObjectInventory : MonoBehaviour
         return CreateChild(name, holder);
     }
 
-    // 控件所在的物体：本物体，或视图文件给出的上级控件（没有则创建）
+    // 控件所在的物体：本物体，或视图文件给出的上级控件（没有则创建；".." 为本物体的上一级）
     private Transform HolderOf(string name)
     {
         string holderName;
         if (slotHolders == null || !slotHolders.TryGetValue(name, out holderName))
         {
             return transform;
+        }
+        if (holderName == "..")
+        {
+            return transform.parent;
         }
         Transform holder = HolderOf(holderName);
         Transform slot = FindDirectChild(holder, holderName);

@@ -12,7 +12,7 @@ using UnityEngine;
 ///   单段的键也可以是将要添加的控件脚本类名（"MultiToggle"），
 ///   值可含 "count"（子物体个数，名为 "0".."n-1"）或 "names"（子物体名），
 ///   "components"（每个子物体上添加的组件类名）、"configs"（本物体上的组件及其字段值），
-///   "active": false（预制上初始隐藏的物体），"under"（上级控件名 -> 放在其下的本物体控件名）。
+///   "active": false（预制上初始隐藏的物体），"under"（上级控件名 -> 放在其下的本物体控件名，".." 为本物体的上一级）。
 /// "prefabs": 键为资源路径，值为该预制上的组件及其字段值（"BattleMapConfig"），"children" 给出按名字查找的子物体。
 /// "scenes": 键为场景名，值为场景的根物体（名字 -> 同 "prefabs" 的内容，"position" 为其位置）。
 /// </summary>

@@ -107,7 +107,7 @@ namespace Chiji.Tests
 
         // J45: the plane's path across the map puts a recommended spot (RecommendSpotList) within the auto-parachute's
         // rules: the big map's recommended mark is on it, the recommend button turns auto-parachute on with the jump
-        // point on the plane's line, and the big button cancels it.
+        // point on the plane's line, and the big button on the HUD cancels it once the big map is closed.
         [Fact]
         public void AutoParachute_RecommendsASpotOfTheList_AndIsCancelled()
         {
@@ -126,12 +126,16 @@ namespace Chiji.Tests
                 PointerInput.Click(Widget("BattleMainPanel/BigMap/AutoParachutePanel/Item_recommend/Btn"));
                 TestGame.Frames(2);
                 Assert.True(Widget("BattleMainPanel/BigMap/AirLine/JumpPos").activeSelf);
-                Assert.Equal(16099, Widget("BattleMainPanel/BigMap/AutoParachuteTexts/OpenAutoParaBtn/Text").GetComponent<LocalizationText>().Id);
+                Assert.Equal(16099, Widget("BattleMainPanel/AutoParachuteTexts/OpenAutoParaBtn/Text").GetComponent<LocalizationText>().Id);
+                PointerInput.Click(Widget("BattleMainPanel/BigMap/ReturnBtn"));
+                TestGame.Frames(2);
+                Assert.False(map.gameObject.activeSelf);
+                Assert.True(Widget("BattleMainPanel/AutoParachuteTexts/OpenAutoParaBtn").activeInHierarchy);
 
-                PointerInput.Click(Widget("BattleMainPanel/BigMap/AutoParachuteTexts/OpenAutoParaBtn"));
+                PointerInput.Click(Widget("BattleMainPanel/AutoParachuteTexts/OpenAutoParaBtn"));
                 TestGame.Frames(2);
                 Assert.False(Widget("BattleMainPanel/BigMap/AirLine/JumpPos").activeSelf);
-                Assert.Equal(16101, Widget("BattleMainPanel/BigMap/AutoParachuteTexts/OpenAutoParaBtn/Text").GetComponent<LocalizationText>().Id);
+                Assert.Equal(16101, Widget("BattleMainPanel/AutoParachuteTexts/OpenAutoParaBtn/Text").GetComponent<LocalizationText>().Id);
                 LeaveFight();
             }
         }
