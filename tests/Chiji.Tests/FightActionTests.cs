@@ -194,7 +194,8 @@ namespace Chiji.Tests
 
                 duo.Hit(duo.enemy, duo.me, 1000);
                 Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_DYING));
-                Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_DEAD));
+                // the result comes in a message of its own after the dead state, not always in the same frame
+                Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_DEAD && Scene().result.WhoKillYou != 0));
                 Assert.Equal(duo.enemy.uid, Scene().result.WhoKillYou);
             }
         }
