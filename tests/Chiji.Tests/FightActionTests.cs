@@ -170,9 +170,8 @@ namespace Chiji.Tests
 
                 Assert.True(CtiCommoncmd.instance.UseItem(bandage));
                 Assert.True(BattleProgressBar.isStart);
-                Assert.True(GameServerTests.StepUntil(() => Fighter().hp == 75));
+                Assert.True(GameServerTests.StepUntil(() => Fighter().hp == 75 && !BattleProgressBar.isStart));   // useItem_ACK comes after the hp
                 Assert.Equal(1, Fighter().backpack.items[bandage].count);
-                Assert.False(BattleProgressBar.isStart);
 
                 Assert.False(CtiCommoncmd.instance.UseItem(bandage));
             }
