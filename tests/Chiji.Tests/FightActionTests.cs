@@ -170,9 +170,8 @@ namespace Chiji.Tests
 
                 Assert.True(CtiCommoncmd.instance.UseItem(bandage));
                 Assert.True(BattleProgressBar.isStart);
-                Assert.True(GameServerTests.StepUntil(() => Fighter().hp == 75));
+                Assert.True(GameServerTests.StepUntil(() => Fighter().hp == 75 && !BattleProgressBar.isStart));   // useItem_ACK comes after the hp
                 Assert.Equal(1, Fighter().backpack.items[bandage].count);
-                Assert.False(BattleProgressBar.isStart);
 
                 Assert.False(CtiCommoncmd.instance.UseItem(bandage));
             }
@@ -194,7 +193,8 @@ namespace Chiji.Tests
 
                 duo.Hit(duo.enemy, duo.me, 1000);
                 Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_DYING));
-                Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_DEAD));
+                // the result comes in a message of its own after the dead state, not always in the same frame
+                Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_DEAD && Scene().result.WhoKillYou != 0));
                 Assert.Equal(duo.enemy.uid, Scene().result.WhoKillYou);
             }
         }
