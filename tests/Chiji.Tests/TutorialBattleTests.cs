@@ -244,10 +244,11 @@ namespace Chiji.Tests
             }
         }
 
-        // A frag grenade thrown at the first bot: nothing happens until its life time is over, then the bot beside it
-        // is hurt (here killed: the inner radius takes the full damage) while the host and the far bot are not.
+        // A frag grenade thrown at the first bot from out of its range: it flies the arc the throw path shows and comes
+        // to rest on the ground where it ends (the path's mark is where its 0.3 m ball first touches, a little short),
+        // beside the bot; nothing happens until its life time is over, then the bot is hurt (here killed: the inner radius takes the full damage) while the host and the far bot are not.
         [Fact]
-        public void Tutorial_Grenade_ExplodesAfterItsLifeTime_AndDamagesInRangeOnly()
+        public void Tutorial_Grenade_LandsWhereItsArcEnds_ExplodesAfterItsLifeTime_AndDamagesInRangeOnly()
         {
             using (new Tutorial())
             {
@@ -264,15 +265,30 @@ namespace Chiji.Tests
                     InputHandler.instance.ChangeWeapon(4);
                     Assert.True(GameServerTests.StepUntil(() => Host().WeaponModule.GetCurrentWeaponSlotIndex() == 4));
 
-                    // up to the first bot, drop the grenade there (the engine stand-in has no dynamics: it stays where
-                    // it is thrown), and back out of its range before it goes off
+                    // up to just out of its range, then lift or lower the view until the throw path's end mark is
+                    // on the ground 1.5 m short of the bot
                     AimAt(bots[0]);
-                    Walk(Vector2.up, () => Vector3.Distance(Host().cachedTrans.position, near) < 3f);
+                    Walk(Vector2.up, () => Vector3.Distance(Host().cachedTrans.position, near) < radius + 4f);
+                    AimAt(bots[0]);
+                    BattleCamera camera = Singleton<CameraSystem>.instance.battleCamera;
                     FireButton(EInputState.Down);
-                    Play(2);
+                    Play(1);
+                    GameObject mark = GameObject.Find("GrenedePath(Clone)").GetComponent<GameObjectInventory>().Get(1);
+                    for (int i = 0; i < 8; i++)
+                    {
+                        Vector3 host = Host().cachedTrans.position;
+                        float over = Vector3.Distance(mark.transform.position, host) - Vector3.Distance(near, host) + 1.5f;
+                        camera.InputCamera(0f, over * 0.7f / camera.sensitivity);
+                        FireButton(EInputState.Down);
+                        Play(1);
+                    }
+                    Vector3 shown = mark.transform.position;
                     FireButton(EInputState.Up);
                     System.Diagnostics.Stopwatch thrown = System.Diagnostics.Stopwatch.StartNew();
-                    Walk(Vector2.down, () => Vector3.Distance(Host().cachedTrans.position, near) > radius + 4f);
+                    Play(45);
+                    Rigidbody grenade = Array.Find(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), b => !b.isKinematic);
+                    Assert.True(Vector3.Distance(grenade.position, shown) < 2.5f, "at " + grenade.position + ", the mark at " + shown);
+                    Assert.Equal(near.y, grenade.position.y, 1);
                     Assert.Single(Scene().throwGrenades);
                     Assert.Equal(nearHp, Remote(bots[0]).hp);
                     Assert.True(GameServerTests.StepUntil(() => Remote(bots[0]) == null || Remote(bots[0]).playerState == (int)PMState.DEAD));

@@ -351,6 +351,7 @@ namespace UnityEngine
                     s_FixedAccumulator -= fixedDt;
                     Time.s_DeltaTime = fixedDt;
                     RunPhase(s_FixedUpdaters, m => m.FixedUpdate);
+                    Rigidbody.Simulate(fixedDt);
                     FixedStepCount++;
                     Coroutines.StepFixedUpdate();
                 }

@@ -1,8 +1,19 @@
-// Stand-in for Unity's UnityEngine.Rigidbody: holds its values (there is no dynamics solver); MovePosition/MoveRotation move the transform.
+// Stand-in for Unity's UnityEngine.Rigidbody: holds its values; on each physics step a non-kinematic body falls under
+// gravity, slows by its drag and moves by its velocity, stopping at the first solid collider in its way (no solver,
+// no bounce, no rotation).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Rigidbody : Component
     {
+        private static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
+
+        public Rigidbody()
+        {
+            s_Bodies.Add(this);
+        }
+
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float drag { get; set; }
@@ -36,5 +47,27 @@ namespace UnityEngine
         }
 
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
+
+        // The physics step, after FixedUpdate: a ray from the body's position along its move finds what stops it.
+        internal static void Simulate(float dt)
+        {
+            s_Bodies.RemoveAll(b => b == null);
+            foreach (Rigidbody b in s_Bodies.ToArray())
+            {
+                if (b.isKinematic || !b.gameObject.IsLive) continue;
+                b.velocity = (b.velocity + Physics.gravity * dt) * Mathf.Clamp01(1f - b.drag * dt);
+                Vector3 move = b.velocity * dt;
+                RaycastHit hit;
+                if (Physics.Raycast(b.position, move, out hit, move.magnitude, Physics.GetLayerCollisionMask(b.gameObject.layer), QueryTriggerInteraction.Ignore))
+                {
+                    b.position = hit.point + hit.normal * PhysicsGeometry.kSkin;
+                    b.velocity = Vector3.zero;
+                }
+                else
+                {
+                    b.position += move;
+                }
+            }
+        }
     }
 }
