@@ -21,7 +21,8 @@ namespace Chiji.Tests
         static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
 
         // Beside a car the Drive button seats the host at the wheel through the server (FightVehiclePM.passengers,
-        // driverUId) and the host's vehicle state is told (the camera follows the car); the drive widget's up button drives the car forward; its change button moves the host
+        // driverUId) and the host's vehicle state is told (the camera follows the car); the drive widget's up button drives the car forward,
+        // the driver staying in her seat; its change button moves the host
         // to a free seat and its get-off button lets the host out, the seats free again on the server.
         [Fact]
         public void DriveButton_SeatsTheHostAtTheWheel_TheWidgetDrivesTheCar_ChangesSeat_AndGetsOff()
@@ -52,6 +53,8 @@ namespace Chiji.Tests
                 TestGame.Frames(60);
                 PointerInput.Up();
                 Assert.True(car.transform.position.z - from.z > 1f, "from " + from + " to " + car.transform.position);
+                Vector3 body = Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity.cachedTrans.position;
+                Assert.True(Vector3.Distance(body, car.SteerPoint.transform.position) < 0.01f, "driver at " + body + ", seat at " + car.SteerPoint.transform.position);
 
                 Run(20);   // the change button takes one press in 0.3 s
                 Click("BattleMainPanel/DriveRoot/ChangeBtn");

@@ -1,6 +1,7 @@
 // Stand-in for ootii's com.ootii.Actors.ActorController (Actor Controller asset, with this project's additions
 // CollisionOverlapEX, GetGroundDistance, IgnoreUseTransform, ForceGroundingDistance): a kinematic character
-// body moved through the engine's Transform, kept on the ground found by physics rays, pulled by gravity.
+// body moved through the engine's Transform, kept on the ground found by physics rays, pulled by gravity; while
+// UseTransformPosition it stays where others place its Transform (a seat).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -156,11 +157,19 @@ namespace com.ootii.Actors
             Vector3 pos = start + m_pendingMove;
             m_pendingMove = Vector3.zero;
 
+            Vector3 carried = Vector3.zero;
             if (m_ground != null)
             {
-                pos += m_ground.position - m_groundLastPos;
+                carried = m_ground.position - m_groundLastPos;
                 m_groundLastPos = m_ground.position;
             }
+            if (UseTransformPosition)
+            {
+                // placed by others (the seat it is a child of): it stays there, moving as its ground moves
+                m_velocity = carried / dt;
+                return;
+            }
+            pos += carried;
 
             if (IsGravityEnabled && !(State.IsGrounded && m_fallVelocity.y <= 0f))
                 m_fallVelocity += Physics.gravity * dt;
