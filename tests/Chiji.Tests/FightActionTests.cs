@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Chiji.cache.proxy_model;
 using Chiji.Game;
 using Chiji.Game.Data;
@@ -53,8 +52,8 @@ namespace Chiji.Tests
                 manager = new GameObject("GameManager").AddComponent<GameManager>();
                 TestGame.Frames(3);
                 server = GameServerHost.Start(GameServerHost.DefaultDataFolder, tables, true);
-                fights = (FightServer)Private(server, "m_fight");
-                lobby = (Lobby)Private(server, "m_lobby");
+                fights = (FightServer)GameServerTests.Private(server, "m_fight");
+                lobby = (Lobby)GameServerTests.Private(server, "m_lobby");
                 try { Enter(); }
                 catch { server.Dispose(); throw; }
             }
@@ -75,7 +74,7 @@ namespace Chiji.Tests
                 Assert.True(GameServerTests.StepUntil(() => GameServerTests.Player().redirectFightServer != null && GameServerTests.Player().redirectFightServer.FightUId > 0));
                 Do(() =>
                 {
-                    fight = ((Dictionary<int, Fight>)Private(fights, "m_fights"))[GameServerTests.Player().redirectFightServer.FightUId];
+                    fight = ((Dictionary<int, Fight>)GameServerTests.Private(fights, "m_fights"))[GameServerTests.Player().redirectFightServer.FightUId];
                     me = fight.players.Single();
                     mate = Join(me.team, "Mate");
                     enemy = Join(me.team + 1, "Foe");
@@ -103,18 +102,13 @@ namespace Chiji.Tests
             public object Call(string name, params object[] args)
             {
                 object r = null;
-                Do(() => r = fights.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fights, args));
+                Do(() => r = GameServerTests.CallPrivate(fights, name, args));
                 return r;
             }
 
             public void Hit(FightPlayer attacker, FightPlayer target, int damage)
             {
                 Call("Hit", fight, attacker, target.uid, 0, damage, false, KillByType.Weapon);
-            }
-
-            static object Private(object o, string field)
-            {
-                return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
             }
 
             public void Dispose()

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Chiji.cache.proxy_model;
 using Chiji.GameServer;
@@ -38,6 +39,17 @@ namespace Chiji.Tests
                 Thread.Sleep(5);
             }
             return true;
+        }
+
+        // A private field of a server part, and a call of its private method (the caller holds the lobby's Gate).
+        internal static object Private(object o, string field)
+        {
+            return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        internal static object CallPrivate(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         }
 
         // LoginPanel's path: the login API of the zone the ping picked, LoginModel.Login, the lobby socket, the PlayerPM.

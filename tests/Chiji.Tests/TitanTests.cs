@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 using Chiji.cache.proxy_model;
 using Chiji.Game;
@@ -36,8 +35,6 @@ namespace Chiji.Tests
     {
         static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
         static Transform Ui(string path) { return UIWindowManager.instance.m_uiRoot.transform.Find(path); }
-        static object Private(object o, string field) { return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
-        static void Call(object o, string name, params object[] args) { o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args); }
 
         /// <summary>The server's tables with a short match wait, a quick energy and a short fight.</summary>
         static string ShortTables()
@@ -75,17 +72,17 @@ namespace Chiji.Tests
                 // the lobby's Titan button: the match loads
                 Assert.True(PointerInput.Click(Ui("LobbyPanelNews/Mode/TitanBtn").gameObject));
                 Assert.True(GameServerTests.StepUntil(() => GameServerTests.Player().redirectFightServer != null && GameServerTests.Player().redirectFightServer.FightUId > 0));
-                FightServer fights = (FightServer)Private(server, "m_fight");
-                object gate = ((Lobby)Private(server, "m_lobby")).Gate;
+                FightServer fights = (FightServer)GameServerTests.Private(server, "m_fight");
+                object gate = ((Lobby)GameServerTests.Private(server, "m_lobby")).Gate;
                 FightPlayer foe;
                 lock (gate)
                 {
-                    Fight fight = ((Dictionary<int, Fight>)Private(fights, "m_fights"))[GameServerTests.Player().redirectFightServer.FightUId];
+                    Fight fight = ((Dictionary<int, Fight>)GameServerTests.Private(fights, "m_fights"))[GameServerTests.Player().redirectFightServer.FightUId];
                     FightPlayer me = fight.players.Single();
                     foe = new FightPlayer { uid = me.uid + 1, team = 1, fight = fight, loaded = true };
                     foe.player = new Player { uid = foe.uid, nickname = "Foe", created = true, fight = fight, equipAgent = me.player.equipAgent };
                     fight.players.Add(foe);
-                    Call(fights, "TitanSetUp", fight);
+                    GameServerTests.CallPrivate(fights, "TitanSetUp", fight);
                 }
                 Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is BattleState && MonoSingleton<BattleLoader>.instance.mbFinishLoad
                     && CtiGameplayFramework.g_gameStage == CtiGameplayFramework.EGameStage.E_GAME_STAGE_BATTLE));
@@ -125,10 +122,10 @@ namespace Chiji.Tests
                 VectorOffset targets = CMD_BULLET_HIT_Data.CreateTargetListVector(b, new[] { SHOOT_HIT_TARGET_Data.CreateSHOOT_HIT_TARGET_Data(b, titan, 0, 2) });
                 b.Finish(CMD_BULLET_HIT_Data.CreateCMD_BULLET_HIT_Data(b, targets, 1, 0, 0).Value);
                 CMD_BULLET_HIT_Data hit = CMD_BULLET_HIT_Data.GetRootAsCMD_BULLET_HIT_Data(new ByteBuffer(b.SizedByteArray()));
-                lock (gate) { foe.titan.active = true; Call(fights, "TitanBulletHit", foe.fight, foe, hit); }
+                lock (gate) { foe.titan.active = true; GameServerTests.CallPrivate(fights, "TitanBulletHit", foe.fight, foe, hit); }
                 Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].shield == 250));
                 Assert.Equal(0.5f, root.Find("HpWidget/EpBarImage").GetComponent<Image>().fillAmount);
-                for (int i = 0; i < 9; ++i) lock (gate) Call(fights, "TitanBulletHit", foe.fight, foe, hit);
+                for (int i = 0; i < 9; ++i) lock (gate) GameServerTests.CallPrivate(fights, "TitanBulletHit", foe.fight, foe, hit);
                 Assert.True(GameServerTests.StepUntil(() => !Scene().remotePlayers[host].spawnTitan.isActive && Scene().remotePlayers[foe.uid].score == 50));
                 Assert.Equal(0, Scene().vehicles[titan].hp);
                 Transform board = Ui("BattleInfoPanel");
