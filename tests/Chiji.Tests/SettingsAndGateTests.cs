@@ -83,6 +83,10 @@ namespace Chiji.Tests
                 Assert.True(GameServerTests.StepUntil(() => list != null));
                 Assert.Equal(GameServiceStatus.Maintain, list.GameStatus);
                 Assert.False(panel.confirmBtn.activeSelf);
+                // the list and the announcement are asked at once, and the text follows the status known when the
+                // announcement comes; Refresh, free after its 10 s countdown, asks both again with the status known
+                TestGame.Frames(310);
+                Click("NoticePanel/RefreshBtn");
                 Assert.True(GameServerTests.StepUntil(() => Widget("NoticePanel/Text").GetComponent<Text>().text == StaticDataManager.instance.GetLocalizationText(50173)));
             }
             using (GameServerHost server = GameServerHost.Start(GameServerHost.DefaultDataFolder, Tables("\"version\": [ 1, 0, 0 ]", "\"version\": [ 1, 0, 1 ]")))
