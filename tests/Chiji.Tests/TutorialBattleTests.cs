@@ -295,7 +295,7 @@ namespace Chiji.Tests
 
                     float lifeTime = Singleton<StaticDataManager>.instance.GetGrenade(19001).LifeTime;
                     Assert.True(thrown.ElapsedMilliseconds >= lifeTime * 1000f - 50f, "exploded after " + thrown.ElapsedMilliseconds + " ms");
-                    Assert.Equal(hostHp, Fighter().hp);
+                    Assert.True(Fighter().hp >= hostHp, "host hp " + Fighter().hp);   // energy left by an earlier fight heals
                     Assert.Equal(farHp, Remote(bots[1]).hp);
                 }
                 finally
