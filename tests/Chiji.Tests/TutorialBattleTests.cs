@@ -257,7 +257,7 @@ namespace Chiji.Tests
                 {
                     PickUp(19001);
                     int[] bots = SpawnBots();
-                    int hostHp = Fighter().hp;
+                    int hostHp = Remote(Fighter().uid).hp;   // the scene's, which the grenade takes; the guide bot's shots (step 13 on) take Fighter().hp
                     int nearHp = Remote(bots[0]).hp;
                     int farHp = Remote(bots[1]).hp;
                     Vector3 near = Singleton<CtiPlayerManager>.instance.GetPlayer(bots[0]).playerEntity.cachedTrans.position;
@@ -295,7 +295,7 @@ namespace Chiji.Tests
 
                     float lifeTime = Singleton<StaticDataManager>.instance.GetGrenade(19001).LifeTime;
                     Assert.True(thrown.ElapsedMilliseconds >= lifeTime * 1000f - 50f, "exploded after " + thrown.ElapsedMilliseconds + " ms");
-                    Assert.True(Fighter().hp >= hostHp, "host hp " + Fighter().hp);   // energy left by an earlier fight heals
+                    Assert.Equal(hostHp, Remote(Fighter().uid).hp);
                     Assert.Equal(farHp, Remote(bots[1]).hp);
                 }
                 finally
