@@ -199,11 +199,9 @@ namespace Chiji.GameServer
                     t.active = true;
                     t.energy = 0;
                     t.activeSlot = 0;
-                    ToAll(f, o => new PmUpdate(PMI.FightScenePM)
+                    ToAll(f, o => TitanHealth(fp)
                         .Int(PMI.FightScenePM_remotePlayers_titanEnergy, 0, fp.uid)
                         .Int(PMI.FightScenePM_vehicles_driverUId, fp.uid, t.uid)
-                        .Int(PMI.FightScenePM_vehicles_hp, t.hp, t.uid)
-                        .Int(PMI.FightScenePM_vehicles_shield, t.shield, t.uid)
                         .Bytes(PMI.FightScenePM_vehicles_pos, Vec3Blob(t.x, t.y, t.z), t.uid)
                         .Int(PMI.FightScenePM_vehicles_dir, t.quat, t.uid)
                         .Int(PMI.FightScenePM_vehicles_activeWeapon, t.activeSlot, t.uid)
@@ -276,12 +274,7 @@ namespace Chiji.GameServer
             t.hp = Math.Max(0, t.hp - (damage - onShield));
             Log.Info("fight " + f.uid + ": " + attacker.uid + " hits Titan " + t.uid + " for " + damage + ", shield " + t.shield + ", hp " + t.hp);
             HitDTO hit = new HitDTO { Attack = attacker.uid, Target = t.uid, WeaponRId = rid, HitX = t.x, HitY = t.y, HitZ = t.z };
-            ToAll(f, o => new PmUpdate(PMI.FightScenePM)
-                .Int(PMI.FightScenePM_vehicles_hp, t.hp, t.uid)
-                .Int(PMI.FightScenePM_vehicles_shield, t.shield, t.uid)
-                .Int(PMI.FightScenePM_remotePlayers_spawnTitan_hp, t.hp, owner.uid)
-                .Int(PMI.FightScenePM_remotePlayers_spawnTitan_shield, t.shield, owner.uid)
-                .Msg(PMI.FightScenePM_hit, hit));
+            ToAll(f, o => TitanHealth(owner).Msg(PMI.FightScenePM_hit, hit));
             if (t.hp > 0)
             {
                 return;
@@ -294,6 +287,17 @@ namespace Chiji.GameServer
                 .Int(PMI.FightScenePM_remotePlayers_killTitanCount, attacker.titan.killTitans, attacker.uid));
             Log.Info("fight " + f.uid + ": " + attacker.uid + " destroys Titan " + t.uid);
             TitanKill(f, attacker, m_data.titanFightConfig.KillTitanScore);
+        }
+
+        /// <summary>A Titan's hp and shield, on its vehicle and on its master's spawnTitan.</summary>
+        static PmUpdate TitanHealth(FightPlayer owner)
+        {
+            Titan t = owner.titan;
+            return new PmUpdate(PMI.FightScenePM)
+                .Int(PMI.FightScenePM_vehicles_hp, t.hp, t.uid)
+                .Int(PMI.FightScenePM_vehicles_shield, t.shield, t.uid)
+                .Int(PMI.FightScenePM_remotePlayers_spawnTitan_hp, t.hp, owner.uid)
+                .Int(PMI.FightScenePM_remotePlayers_spawnTitan_shield, t.shield, owner.uid);
         }
 
         /// <summary>A kill in Titan mode (a player or a Titan): the killer's score; the team that reaches the fight's
