@@ -440,6 +440,7 @@ public class ActorEntityWrapper : CtiEntityWrapper
         if (this._motionController != null)
         {
             this._motionController.enabled = true;
+            this._motionController.InputSource = InputHandler.instance.EntityInput;
             if (_motionController.CameraRig != null)
             {
                 this._motionController.CameraRig.Anchor

@@ -153,7 +153,8 @@ public class CtiEntityWrapper : MonoBehaviour
         for (int index = 0;_actPoints != null && index < _actPoints.Length; ++index)
         {
             _actPoints[index].Owner = this;
-            if (_actPoints[index].m_ActionType == Chiji.Game.Player.ActionPoint.Action_Type.E_Vehicle_Steer)
+            if (_actPoints[index].m_ActionType == Chiji.Game.Player.ActionPoint.Action_Type.E_Vehicle_Steer
+                || _actPoints[index].m_ActionType == Chiji.Game.Player.ActionPoint.Action_Type.E_Titan_Enter)
             {
                 _steerPoint = _actPoints[index];
             }

@@ -848,7 +848,8 @@ namespace Chiji.GameServer
             if (f.frame % (10000 / kTickMs) == 0)
             {
                 Log.Info("fight " + f.uid + ": " + string.Join("; ", f.players.Where(p => !p.left).Select(p =>
-                    p.uid + " at " + (int)p.x + "," + (int)p.y + "," + (int)p.z + " hp " + p.hp)));
+                    p.uid + " at " + (int)p.x + "," + (int)p.y + "," + (int)p.z + " hp " + p.hp
+                    + (p.titan != null && p.titan.active ? ", Titan at " + (int)p.titan.x + "," + (int)p.titan.z : ""))));
             }
             UpdateActions(f);
             foreach (FightPlayer fp in f.players)

@@ -39,6 +39,7 @@ namespace Chiji.GameServer
         public bool active;
         public float x, y, z;
         public int quat;
+        public z_ServerSnapShot snapshot;   // its master's client's last state of it, while summoned
         public int activeSlot = -1;     // no gun in hand before the Titan is summoned
         public readonly List<TitanGun> guns = new List<TitanGun>();
         public int energy;
@@ -202,6 +203,7 @@ namespace Chiji.GameServer
                     ToAll(f, o => TitanHealth(fp)
                         .Int(PMI.FightScenePM_remotePlayers_titanEnergy, 0, fp.uid)
                         .Int(PMI.FightScenePM_vehicles_driverUId, fp.uid, t.uid)
+                        .Int(PMI.FightScenePM_vehicles_recentOwnerUId, fp.uid, t.uid)
                         .Bytes(PMI.FightScenePM_vehicles_pos, Vec3Blob(t.x, t.y, t.z), t.uid)
                         .Int(PMI.FightScenePM_vehicles_dir, t.quat, t.uid)
                         .Int(PMI.FightScenePM_vehicles_activeWeapon, t.activeSlot, t.uid)

@@ -2,8 +2,9 @@
 // the driver's seat (ActionPoint E_Vehicle_Steer, key 0) or the first free seat (keys 1..), moves it to the next
 // free seat or lets it out (FightVehiclePM.passengers[seat].ownerUId, driverUId); the driver's client moves the
 // vehicle (recentOwnerUId) and sends its state in its snapshots (z_ClientSyncSnapshot.vehicleData), which go to
-// everyone in the fight's snapshots; driving uses gasoline (ServerTables' fight.vehicleGasPerKm), a VEHICLE_HIT
-// takes hp (fight.vehicleHitDamage for each m/s of the impact).
+// everyone in the fight's snapshots, as a summoned Titan's state from its master's client does; driving uses
+// gasoline (ServerTables' fight.vehicleGasPerKm), a VEHICLE_HIT takes hp (fight.vehicleHitDamage for each m/s of the
+// impact).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,13 +104,24 @@ namespace Chiji.GameServer
             for (int i = 0; own.vehicleData != null && i < own.vehicleData.Length; ++i)
             {
                 z_VehicleData d = own.vehicleData[i];
+                z_ServerSnapShot snapshot = new z_ServerSnapShot { Uid = d.uid, pos = d.pos, quat = d.quat, velocity = d.velocity, param0 = d.param0, param1 = d.param1 };
+                UnityEngine.Vector3 at = new compressed_64bit_postion().FromI64ToVector(d.pos);
+                Titan t = fp.titan;
+                if (t != null && t.active && t.uid == d.uid)
+                {
+                    t.snapshot = snapshot;
+                    t.x = at.x;
+                    t.y = at.y;
+                    t.z = at.z;
+                    t.quat = d.quat;
+                    continue;
+                }
                 FightVehicle v;
                 if (!f.vehicles.TryGetValue(d.uid, out v) || v.recentOwner != fp.uid)
                 {
                     continue;
                 }
-                v.snapshot = new z_ServerSnapShot { Uid = v.uid, pos = d.pos, quat = d.quat, velocity = d.velocity, param0 = d.param0, param1 = d.param1 };
-                UnityEngine.Vector3 at = new compressed_64bit_postion().FromI64ToVector(d.pos);
+                v.snapshot = snapshot;
                 float dx = at.x - v.x, dz = at.z - v.z;
                 v.x = at.x;
                 v.y = at.y;
@@ -131,7 +143,8 @@ namespace Chiji.GameServer
 
         IEnumerable<z_ServerSnapShot> VehicleSnapshots(Fight f)
         {
-            return f.vehicles.Values.Where(v => v.snapshot != null).Select(v => v.snapshot);
+            return f.vehicles.Values.Where(v => v.snapshot != null).Select(v => v.snapshot)
+                .Concat(f.players.Where(p => p.titan != null && p.titan.active && p.titan.snapshot != null).Select(p => p.titan.snapshot));
         }
 
         /// <summary>VEHICLE_HIT: the driven vehicle loses hp for the impact's speed; at none it is destroyed.</summary>

@@ -106,6 +106,17 @@ namespace Chiji.Tests
                 CtiAbstractWeaponSystem guns = CtiPlayerManager.instance.GetPlayer(titan).playerEntity.WeaponModule;
                 Assert.Equal(0, Scene().vehicles[titan].activeWeapon);
 
+                // the move stick walks the Titan along the view; the server takes its place from the snapshots
+                Transform body = CtiPlayerManager.instance.GetPlayer(titan).playerEntity.cachedTrans;
+                Vector3 from = body.position;
+                GameObject stick = Ui("BattleMainPanel_Titan/JoystickRoot/MoveTouchArea").gameObject;
+                PointerInput.Drag(stick, new Vector2(0f, 100f));
+                TestGame.Frames(30);
+                PointerInput.Up();
+                Assert.True(Vector3.Distance(from, body.position) > 3f);
+                Titan mine = foe.fight.players.Single(p => p.uid == host).titan;
+                Assert.True(GameServerTests.StepUntil(() => { lock (gate) return Mathf.Abs(mine.x - body.position.x) + Mathf.Abs(mine.z - body.position.z) < 0.1f; }));
+
                 // the other gun (the cannon): one shot, then a reload fills its magazine again
                 Assert.True(PointerInput.Click(root.Find("Weapons/OtherCell").gameObject));
                 Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].activeWeapon == 1 && guns.GetCurrentWeapon().Rid == 18002));
@@ -128,6 +139,7 @@ namespace Chiji.Tests
                 for (int i = 0; i < 9; ++i) lock (gate) GameServerTests.CallPrivate(fights, "TitanBulletHit", foe.fight, foe, hit);
                 Assert.True(GameServerTests.StepUntil(() => !Scene().remotePlayers[host].spawnTitan.isActive && Scene().remotePlayers[foe.uid].score == 50));
                 Assert.Equal(0, Scene().vehicles[titan].hp);
+                Assert.False(((CtiAbstractActivity)CtiPlayerManager.instance.HostPlayer.entityActivity).IsSteer);   // out of it, to be hit
                 Transform board = Ui("BattleInfoPanel");
                 Assert.Equal("Pilot", board.Find("LeftTeam/MemberRoot/0/NameText").GetComponent<Text>().text);
                 Assert.Equal("Foe", board.Find("RightTeam/MemberRoot/0/NameText").GetComponent<Text>().text);

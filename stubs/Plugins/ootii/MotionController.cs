@@ -1,8 +1,19 @@
 // Stand-in for ootii's com.ootii.Actors.AnimationControllers.MotionController (Motion Controller asset) and the
 // motions this project reaches through it: WalkStrafe, BasicAimShooterAttack, BasicShooterReload,
-// BasicWeaponEquip (the project names that one under com.ootii.AnimationControllers), and the camera rig anchor.
+// BasicWeaponEquip (the project names that one under com.ootii.AnimationControllers), the camera rig anchor and the
+// input source the motions read.
 using System.Collections.Generic;
 using UnityEngine;
+
+namespace com.ootii.Input
+{
+    /// <summary>The movement input (x right, y forward, -1..1) that a MotionController's motions read.</summary>
+    public interface IInputSource
+    {
+        float MovementX { get; }
+        float MovementY { get; }
+    }
+}
 
 namespace com.ootii.Cameras
 {
@@ -23,8 +34,8 @@ namespace com.ootii.Actors.AnimationControllers
 
     public delegate void ControllerLateUpdateDelegate(MotionController rController, float rDeltaTime, int rUpdateIndex);
 
-    /// <summary>Drives the actor's animator through layers of motions, turns the actor to the camera's heading; calls
-    /// OnControllerPostLateUpdate after each late update.</summary>
+    /// <summary>Drives the actor's animator through layers of motions, turns the actor to the camera's heading, walks
+    /// it with layer 0's WalkStrafe from its input source; calls OnControllerPostLateUpdate after each late update.</summary>
     public class MotionController : MonoBehaviour
     {
         public bool IsEnabled = true;
@@ -32,6 +43,8 @@ namespace com.ootii.Actors.AnimationControllers
         public ControllerLateUpdateDelegate OnControllerPostLateUpdate;
 
         public com.ootii.Cameras.IBaseCameraRig CameraRig;
+
+        public com.ootii.Input.IInputSource InputSource;
 
         /// <summary>Motions by layer index.</summary>
         public List<List<MotionControllerMotion>> MotionLayers = new List<List<MotionControllerMotion>>();
@@ -69,7 +82,8 @@ namespace com.ootii.Actors.AnimationControllers
         }
 
         // The motions turn the actor to the heading of the camera (the main camera, the rig the actor's view
-        // follows); an actor that takes its rotation from its transform (seated) is not turned.
+        // follows); an actor that takes its rotation from its transform (seated) is not turned. WalkStrafe moves it
+        // along that heading by the input's movement at its RunSpeed.
         void Update()
         {
             if (m_actorController == null)
@@ -82,6 +96,9 @@ namespace com.ootii.Actors.AnimationControllers
             forward.y = 0f;
             if (forward.sqrMagnitude > 1e-6f)
                 m_actorController.SetYaw(Quaternion.LookRotation(forward));
+            WalkStrafe walk = GetMotion<WalkStrafe>(0);
+            if (walk != null && InputSource != null)
+                m_actorController.RelativeMove(new Vector3(InputSource.MovementX, 0f, InputSource.MovementY) * walk.RunSpeed * Time.deltaTime);
         }
 
         void LateUpdate()

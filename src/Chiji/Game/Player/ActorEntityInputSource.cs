@@ -5,9 +5,10 @@ namespace Chiji.Game.Player
 {
     /// <summary>
     /// The host actor's input as the battle UI feeds it: the movement of the move joystick and the named
-    /// buttons/axes the actor listens to, and the ramp that turns a held button into a smooth axis value.
+    /// buttons/axes the actor listens to, and the ramp that turns a held button into a smooth axis value. It is the
+    /// input source of the host's ootii actors (a Titan walks by it).
     /// </summary>
-    public class ActorEntityInputSource
+    public class ActorEntityInputSource : com.ootii.Input.IInputSource
     {
         /// <summary>Units per second an axis moves towards a held direction.</summary>
         public const float c_sensitivity = 3f;
@@ -25,6 +26,10 @@ namespace Chiji.Game.Player
                 m_axes.Add(name, 0f);
             }
         }
+
+        public float MovementX { get { return m_movement.x; } }
+
+        public float MovementY { get { return m_movement.y; } }
 
         /// <summary>Sets the movement input (x right, y forward).</summary>
         public void SetMovementXY(Vector2 movement)
