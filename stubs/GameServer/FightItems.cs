@@ -466,7 +466,8 @@ namespace Chiji.GameServer
 
         #region weapons
 
-        /// <summary>RELOAD_WEAPON: the active firearm filled from the backpack's bullets of its kind.</summary>
+        /// <summary>RELOAD_WEAPON: the active firearm filled from the backpack's bullets of its kind (in a Titan fight,
+        /// which has no pack ammo, refilled).</summary>
         void Reload(Fight f, FightPlayer fp)
         {
             WeaponSlot w;
@@ -476,7 +477,7 @@ namespace Chiji.GameServer
                 return;
             }
             int bullet = BulletOf(gun);
-            int n = TakeFromBackpack(fp, bullet, gun.AmmoPerMag - w.ammo);
+            int n = IsTitan(f) ? gun.AmmoPerMag - w.ammo : TakeFromBackpack(fp, bullet, gun.AmmoPerMag - w.ammo);
             if (n <= 0)
             {
                 return;

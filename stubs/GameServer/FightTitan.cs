@@ -1,10 +1,15 @@
 // Stand-in for the game's servers: the fight server's Titan mode (FightMode.TITAN). Each player owns a Titan from the
 // start (TitanInfoList's row, TitanFirearmList's guns as its weapon modules, FightScenePM.remotePlayers[uid].spawnTitan
-// and FightScenePM.vehicles) and stands on the team's spawn point of the titan map; the Titan energy fills with time
-// up to TitanFightConfig.titanEnergy; SUMMON_TITAN brings the Titan where its master stands; the Titan's guns switch
+// and FightScenePM.vehicles), stands on the team's spawn point of the titan map with TitanFightConfig's initial hp and
+// a loaded firearm in slot 1 (ServerTables' titan.playerFirearm; its reload refills it, as there is no pack ammo); the
+// Titan energy fills with time up to TitanFightConfig.titanEnergy, from the fight's start and again from the Titan's
+// destruction; SUMMON_TITAN brings the Titan where its master stands; the Titan's guns switch
 // (VEHICLE_WEAPON_CHANGE), fire (VEHICLE_WEAPON_SHOOT) and reload (VEHICLE_WEAPON_RELOAD, in TitanFirearm.reloadTime);
 // their bullets' hits (BULLET_HIT) take ServerTables' titan.gunDamage off the players hit and off the Titans hit (shield
-// first, then hp); a destroyed Titan is out (spawnTitan.isActive) until its next summon brings it whole. A kill scores
+// first, then hp); a gun with no bullet class (the gatling) sends no hits, so its shot is traced here: from the Titan's
+// muzzle (TitanInfo.muzzleOffset) along the shot's direction up to the gun's range, the first other-team Titan or
+// player on foot within kShotRadius of that line takes the gun's damage the same way; a destroyed Titan is out
+// (spawnTitan.isActive) until its next summon brings it whole. A kill scores
 // killManScore, a Titan destroyed killTitanScore; the fight ends when a team's score reaches fightScore, when its time runs out (the
 // higher score wins) or when one team is left, with each player's TitanFightResultDTO (FightScenePM.titanResult).
 using System;
@@ -42,6 +47,7 @@ namespace Chiji.GameServer
         public int activeSlot = -1;     // no gun in hand before the Titan is summoned
         public readonly List<TitanGun> guns = new List<TitanGun>();
         public int energy;
+        public DateTime destroyed;      // the energy fills again from then
         public int score;
         public int killTitans;
         public int countdownSent = -1;  // the fight's countdown as last sent to the master
@@ -50,6 +56,7 @@ namespace Chiji.GameServer
     public partial class FightServer
     {
         const int kTitanUidBase = 700000;
+        const float kShotRadius = 2f;   // metres from a traced shot's line within which a Titan or a player is hit
 
         static bool IsTitan(Fight f)
         {
@@ -68,6 +75,11 @@ namespace Chiji.GameServer
                 fp.x = (spots.Count > 0 ? spots[fp.team % spots.Count].x : 0f) + 3f * n;
                 fp.z = spots.Count > 0 ? spots[fp.team % spots.Count].z : 0f;
                 fp.spawned = true;
+                Firearms hand;
+                if (m_data.firearms.TryGetValue(m_tables.titan.playerFirearm, out hand))
+                {
+                    fp.weapons[(int)WeaponSlotType.SLOT1] = new WeaponSlot { uid = f.nextItemUid++, rid = hand.Rid, ammo = hand.AmmoPerMag };
+                }
                 Titan t = new Titan { uid = kTitanUidBase + f.players.IndexOf(fp) + 1 };
                 if (m_data.titans.Count > 0)
                 {
@@ -153,7 +165,8 @@ namespace Chiji.GameServer
             foreach (FightPlayer fp in f.players.Where(p => !p.left))
             {
                 Titan t = fp.titan;
-                int energy = t.active ? 0 : Math.Min(max, (int)((now - f.started).TotalSeconds * m_tables.titan.energyPerSecond));
+                DateTime from = t.destroyed > f.started ? t.destroyed : f.started;
+                int energy = t.active ? 0 : Math.Min(max, (int)((now - from).TotalSeconds * m_tables.titan.energyPerSecond));
                 if (energy != t.energy)
                 {
                     t.energy = energy;
@@ -228,6 +241,7 @@ namespace Chiji.GameServer
                     ToAll(f, o => new PmUpdate(PMI.FightScenePM)
                         .Int(PMI.FightScenePM_vehicles_weaponSlot_curAmmo, g.ammo, t.uid, g.slot)
                         .Int(PMI.FightScenePM_vehicles_weaponSlot_shootNotify, d.Dir, t.uid, g.slot));
+                    if (!g.data.BulletBeh.HasValue || string.IsNullOrEmpty(g.data.BulletBeh.Value.BehClass)) TitanShot(f, fp, g, d.Dir);
                     return true;
                 }
                 case CMDType.VEHICLE_WEAPON_RELOAD:
@@ -261,6 +275,35 @@ namespace Chiji.GameServer
             }
         }
 
+        /// <summary>A traced shot (a gun with no bullet class): from the Titan's muzzle (its place and
+        /// TitanInfo.muzzleOffset, the client's fire point) along the shot's direction (a compressed_quaternion, as the
+        /// client sends it) up to the gun's range, the gun's damage to the first other-team Titan (at its muzzle) or
+        /// player on foot (at his body's middle, 1 m up) within kShotRadius of the line.</summary>
+        void TitanShot(Fight f, FightPlayer fp, TitanGun g, int dir)
+        {
+            Titan t = fp.titan;
+            io.dranonix.chiji.fbs.Vec3? m = t.data.MuzzleOffset;
+            UnityEngine.Vector3 muzzle = m.HasValue ? new UnityEngine.Vector3(m.Value.X, m.Value.Y, m.Value.Z) : UnityEngine.Vector3.zero;
+            UnityEngine.Vector3 from = new UnityEngine.Vector3(t.x, t.y, t.z) + muzzle;
+            UnityEngine.Vector3 along = new compressed_quaternion().FromI32ToQuaternion(dir) * UnityEngine.Vector3.forward;
+            FightPlayer first = null;
+            float nearest = g.data.Range;
+            foreach (FightPlayer o in f.players.Where(p => p.team != fp.team && !p.left && (p.titan.active || !p.dead)))
+            {
+                UnityEngine.Vector3 at = o.titan.active ? new UnityEngine.Vector3(o.titan.x, o.titan.y, o.titan.z) + muzzle : new UnityEngine.Vector3(o.x, o.y + 1f, o.z);
+                float s = UnityEngine.Vector3.Dot(at - from, along);
+                if (s >= 0 && s <= nearest && (at - from - along * s).magnitude <= kShotRadius)
+                {
+                    first = o;
+                    nearest = s;
+                }
+            }
+            int damage;
+            m_tables.titan.gunDamage.TryGetValue(g.data.Rid, out damage);
+            if (first != null && first.titan.active) HitTitan(f, fp, first, g.data.Rid, damage);
+            else if (first != null) Hit(f, fp, first.uid, g.data.Rid, damage, false, KillByType.Weapon);
+        }
+
         /// <summary>A hit on a Titan: its shield takes the damage first, then its hp; at hp 0 it is destroyed.</summary>
         void HitTitan(Fight f, FightPlayer attacker, FightPlayer owner, int rid, int damage)
         {
@@ -280,6 +323,7 @@ namespace Chiji.GameServer
                 return;
             }
             t.active = false;
+            t.destroyed = DateTime.UtcNow;
             attacker.titan.killTitans++;
             ToAll(f, o => new PmUpdate(PMI.FightScenePM)
                 .Int(PMI.FightScenePM_vehicles_driverUId, 0, t.uid)

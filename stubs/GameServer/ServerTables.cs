@@ -45,6 +45,7 @@ namespace Chiji.GameServer
         public int fightSeconds = 600;
         public List<Spot> spawnPoints = new List<Spot>();
         public Dictionary<int, int> gunDamage = new Dictionary<int, int>();
+        public int playerFirearm;
     }
 
     public class ServerTables

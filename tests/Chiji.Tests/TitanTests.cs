@@ -27,10 +27,11 @@ using Xunit;
 namespace Chiji.Tests
 {
     // A Titan match (J47) as a player plays it from the lobby's Titan button against the stand-in fight server: the
-    // match loads, the Titan energy fills, the Titan comes, its guns switch, fire and reload, the scoreboard and the
-    // notices show; the other team's player (the fight server's own state, whose doings go through its own methods)
-    // destroys the Titan with his cannon, and when the fight's time is up the Titan settlement, lost on the scores,
-    // leads back to the lobby.
+    // match loads with a gun in hand, the Titan energy fills, the Titan comes, its guns switch, fire and reload, the
+    // scoreboard and the notices show; the other team's player (the fight server's own state, whose doings go through
+    // its own methods) hits the host on foot and his Titan with the gatling, destroys the Titan with his cannon (its
+    // energy fills again from 0) and reloads his own gun on foot, and when the fight's time is up the Titan settlement,
+    // lost on the scores, leads back to the lobby.
     public class TitanTests
     {
         static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
@@ -74,15 +75,28 @@ namespace Chiji.Tests
                 Assert.True(GameServerTests.StepUntil(() => GameServerTests.Player().redirectFightServer != null && GameServerTests.Player().redirectFightServer.FightUId > 0));
                 FightServer fights = (FightServer)GameServerTests.Private(server, "m_fight");
                 object gate = ((Lobby)GameServerTests.Private(server, "m_lobby")).Gate;
-                FightPlayer foe;
+                FightPlayer me, foe;
                 lock (gate)
                 {
                     Fight fight = ((Dictionary<int, Fight>)GameServerTests.Private(fights, "m_fights"))[GameServerTests.Player().redirectFightServer.FightUId];
-                    FightPlayer me = fight.players.Single();
+                    me = fight.players.Single();
                     foe = new FightPlayer { uid = me.uid + 1, team = 1, fight = fight, loaded = true };
                     foe.player = new Player { uid = foe.uid, nickname = "Foe", created = true, fight = fight, equipAgent = me.player.equipAgent };
                     fight.players.Add(foe);
                     GameServerTests.CallPrivate(fights, "TitanSetUp", fight);
+                    foe.titan.x = foe.x;
+                    foe.titan.z = foe.z;
+                    foe.titan.active = true;
+                }
+                // the foe's gatling (no bullet class: the server traces the shot) fired from his Titan's muzzle at a point
+                Vector3 Muzzle(Titan t) { var m = t.data.MuzzleOffset.Value; return new Vector3(t.x + m.X, t.y + m.Y, t.z + m.Z); }
+                void Gatling(Vector3 at)
+                {
+                    FlatBufferBuilder shot = new FlatBufferBuilder(32);
+                    shot.Finish(CMD_VEHICLE_Shoot.CreateCMD_VEHICLE_Shoot(shot, 0, new compressed_quaternion().QuaternionToI32(Quaternion.LookRotation(at - Muzzle(foe.titan)))).Value);
+                    FlatBufferBuilder cmd = new FlatBufferBuilder(64);
+                    cmd.Finish(CMDData.CreateCMDData(cmd, CMDType.VEHICLE_WEAPON_SHOOT, CMDData.CreateCmdDataVector(cmd, (sbyte[])(Array)shot.SizedByteArray())).Value);
+                    lock (gate) GameServerTests.CallPrivate(fights, "TitanCmd", foe.fight, foe, CMDData.GetRootAsCMDData(new ByteBuffer(cmd.SizedByteArray())));
                 }
                 Assert.True(GameServerTests.StepUntil(() => manager.stateMachine.currentState is BattleState && MonoSingleton<BattleLoader>.instance.mbFinishLoad
                     && CtiGameplayFramework.g_gameStage == CtiGameplayFramework.EGameStage.E_GAME_STAGE_BATTLE));
@@ -93,6 +107,13 @@ namespace Chiji.Tests
                 Assert.Equal("500", root.Find("BattleInfo/LeftWidget/MaxText").GetComponent<Text>().text);   // the scoreboard
                 Assert.True(Scene().fightCountdown > 0);
                 Assert.Equal(NumericStringManager.instance.GetTime(Scene().fightCountdown), root.Find("BattleInfo/TimeWidget/Time").GetComponent<Text>().text);
+
+                // on foot the host holds the fight's firearm, its clip shown as its reserve; a gatling hit takes 25 of his
+                // hp, and his hp bar (out of FightConfig's cMaxHp) shows it
+                Assert.True(GameServerTests.StepUntil(() => Ui("BattleMainPanel_Titan/BattleRoot/WeaponsRoot/CurCell").gameObject.activeSelf));
+                Assert.Equal("30", Ui("BattleMainPanel_Titan/BattleRoot/WeaponsRoot/CurCell/MaxAmmo").GetComponent<Text>().text);
+                Gatling(new Vector3(me.x, me.y + 1f, me.z));
+                Assert.True(GameServerTests.StepUntil(() => Ui("BattleMainPanel_Titan/MonitorRoot/HpWidget/HpBarImage").GetComponent<Image>().fillAmount == 0.75f));
 
                 // the energy fills: the Titan button lights up, with the "ready" notice
                 Assert.True(GameServerTests.StepUntil(() => root.Find("TitanBtn/ActiveObj").gameObject.activeSelf));
@@ -117,15 +138,28 @@ namespace Chiji.Tests
                 Assert.True(PointerInput.Click(root.Find("ReloadBtn/Btn").gameObject));
                 Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].weaponSlot[1].curAmmo == 5));
 
+                // the foe's gatling (25 a hit) on the Titan's shield
+                Gatling(Muzzle(me.titan));
+                Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].shield == 475));
+
                 // the foe's cannon (250 a hit): the shield first, then the hp, on the HUD; destroyed, it scores for his team
                 FlatBufferBuilder b = new FlatBufferBuilder(64);
                 VectorOffset targets = CMD_BULLET_HIT_Data.CreateTargetListVector(b, new[] { SHOOT_HIT_TARGET_Data.CreateSHOOT_HIT_TARGET_Data(b, titan, 0, 2) });
                 b.Finish(CMD_BULLET_HIT_Data.CreateCMD_BULLET_HIT_Data(b, targets, 1, 0, 0).Value);
                 CMD_BULLET_HIT_Data hit = CMD_BULLET_HIT_Data.GetRootAsCMD_BULLET_HIT_Data(new ByteBuffer(b.SizedByteArray()));
-                lock (gate) { foe.titan.active = true; GameServerTests.CallPrivate(fights, "TitanBulletHit", foe.fight, foe, hit); }
-                Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].shield == 250));
-                Assert.Equal(0.5f, root.Find("HpWidget/EpBarImage").GetComponent<Image>().fillAmount);
+                lock (gate) GameServerTests.CallPrivate(fights, "TitanBulletHit", foe.fight, foe, hit);
+                Assert.True(GameServerTests.StepUntil(() => Scene().vehicles[titan].shield == 225));
+                Assert.Equal(0.45f, root.Find("HpWidget/EpBarImage").GetComponent<Image>().fillAmount);
                 for (int i = 0; i < 9; ++i) lock (gate) GameServerTests.CallPrivate(fights, "TitanBulletHit", foe.fight, foe, hit);
+                lock (gate)
+                {
+                    GameServerTests.CallPrivate(fights, "TitanTick", foe.fight);
+                    Assert.InRange(me.titan.energy, 0, StaticDataManager.instance.GetTitanFightConfig().TitanEnergy / 2);   // from 0 again
+                    foe.activeSlot = 1;
+                    foe.weapons[1].ammo = 10;
+                    GameServerTests.CallPrivate(fights, "Reload", foe.fight, foe);   // on foot, with no pack ammo
+                    Assert.Equal(30, foe.weapons[1].ammo);
+                }
                 Assert.True(GameServerTests.StepUntil(() => !Scene().remotePlayers[host].spawnTitan.isActive && Scene().remotePlayers[foe.uid].score == 50));
                 Assert.Equal(0, Scene().vehicles[titan].hp);
                 Transform board = Ui("BattleInfoPanel");
