@@ -326,6 +326,7 @@ namespace Chiji.GameServer
             }
             t.active = false;
             t.destroyed = DateTime.UtcNow;
+            t.snapshot = null;
             attacker.titan.killTitans++;
             ToAll(f, o => new PmUpdate(PMI.FightScenePM)
                 .Int(PMI.FightScenePM_vehicles_driverUId, 0, t.uid)
