@@ -142,9 +142,13 @@ static class Program
         }
         if (start == null)
         {
+            // "Name#2": the second root object of that name
+            int hash = first.LastIndexOf('#');
+            int nth = hash > 0 ? int.Parse(first.Substring(hash + 1)) : 1;
+            if (hash > 0) first = first.Substring(0, hash);
             foreach (GameObject go in EngineHost.GetRootGameObjects())
             {
-                if (go.name == first) { start = go.transform; break; }
+                if (go.name == first && --nth == 0) { start = go.transform; break; }
             }
         }
         Transform t = start == null ? null : slash < 0 ? start : start.Find(path.Substring(slash + 1));

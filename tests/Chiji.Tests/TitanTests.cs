@@ -135,8 +135,7 @@ namespace Chiji.Tests
                 TestGame.Frames(30);
                 PointerInput.Up();
                 Assert.True(Vector3.Distance(from, body.position) > 3f);
-                Titan mine = foe.fight.players.Single(p => p.uid == host).titan;
-                Assert.True(GameServerTests.StepUntil(() => { lock (gate) return Mathf.Abs(mine.x - body.position.x) + Mathf.Abs(mine.z - body.position.z) < 0.1f; }));
+                Assert.True(GameServerTests.StepUntil(() => { lock (gate) return Mathf.Abs(me.titan.x - body.position.x) + Mathf.Abs(me.titan.z - body.position.z) < 0.1f; }));
 
                 // the other gun (the cannon): one shot, then a reload fills its magazine again
                 Assert.True(PointerInput.Click(root.Find("Weapons/OtherCell").gameObject));
