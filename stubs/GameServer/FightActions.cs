@@ -221,7 +221,7 @@ namespace Chiji.GameServer
             {
                 SendPm(o, new PmUpdate(PMI.FightScenePM).Msg(PMI.FightScenePM_mark, mark));
             }
-            Log.Info("fight " + f.uid + ": " + fp.uid + " marks " + d.MarkType + " at " + (int)d.X + "," + (int)d.Y);
+            Log.Info("fight " + f.uid + ": " + fp.uid + " marks " + d.MarkType + " at " + d.X + "," + d.Y + " of the map");
         }
 
         #endregion

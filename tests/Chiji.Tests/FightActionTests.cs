@@ -199,14 +199,14 @@ namespace Chiji.Tests
             using (Duo duo = new Duo())
             {
                 List<string> drawn = new List<string>();
-                Action<int, Vector2> onMap = (uid, at) => drawn.Add("map " + uid);
+                Action<int, Vector2> onMap = (uid, at) => drawn.Add("map " + uid + " " + at);
                 Action<int, Vector2, int> onAlarm = (uid, at, dir) => drawn.Add("alarm " + uid);
                 Action<int, Vector2, int> onItem = (uid, at, item) => drawn.Add("item " + uid + " " + item);
                 EventManager.instance.RegisterListener(EventID.BattleMap_ClickableSignal_Draw, onMap);
                 EventManager.instance.RegisterListener(EventID.BattleMap_WarnSignal_Draw, onAlarm);
                 EventManager.instance.RegisterListener(EventID.BattleMap_ItemSignal_Draw, onItem);
 
-                CtiCommoncmd.instance.SendMark(ESignalBtnType.MapSignal, new Vector2(0.5f, 0.5f));
+                PointerInput.Click(Widget("BattleMainPanel/BigMap/0"));   // the big map's image at its centre: world (1500,1500)
                 CtiCommoncmd.instance.SendMark(ESignalBtnType.Item, new Vector2(0.2f, 0.3f), 15001);
                 CtiCommoncmd.instance.SendMark(ESignalBtnType.Alarm, new Vector2(0.4f, 0.6f), 90);
                 Assert.True(GameServerTests.StepUntil(() => drawn.Count == 3));
@@ -215,7 +215,7 @@ namespace Chiji.Tests
                 EventManager.instance.RemoveListener(EventID.BattleMap_ItemSignal_Draw, onItem);
 
                 int me = duo.me.uid;
-                Assert.Equal(new[] { "map " + me, "item " + me + " 15001", "alarm " + me }, drawn);
+                Assert.Equal(new[] { "map " + me + " " + new Vector2(0.5f, 0.5f), "item " + me + " 15001", "alarm " + me }, drawn);
             }
         }
 

@@ -1,15 +1,17 @@
-// Stand-in for Unity's UnityEngine.RectTransform: a Transform with a size. Anchors and pivot sit at the
-// centre (Unity's defaults), so anchoredPosition is the local x/y and rect is centred on the local origin.
+// Stand-in for Unity's UnityEngine.RectTransform: a Transform with a size and a pivot. Anchors sit on the parent's
+// origin, so anchoredPosition is the local x/y; the pivot (Unity's default the centre) is the local origin's place
+// in the rect, which starts at -pivot x size.
 namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
         private Vector2 m_SizeDelta = new Vector2(100f, 100f);
+        private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
         internal override void CopyLocalValues(Transform from)
         {
             base.CopyLocalValues(from);
-            if (from is RectTransform r) m_SizeDelta = r.m_SizeDelta;
+            if (from is RectTransform r) { m_SizeDelta = r.m_SizeDelta; m_Pivot = r.m_Pivot; }
         }
 
         public Vector2 anchoredPosition
@@ -24,10 +26,16 @@ namespace UnityEngine
             set { m_SizeDelta = value; }
         }
 
-        // The rectangle in local space, centred on the pivot.
+        public Vector2 pivot
+        {
+            get { return m_Pivot; }
+            set { m_Pivot = value; }
+        }
+
+        // The rectangle in local space, around the pivot.
         public Rect rect
         {
-            get { return new Rect(-0.5f * m_SizeDelta.x, -0.5f * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); }
+            get { return new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); }
         }
     }
 }
