@@ -1060,15 +1060,13 @@ namespace Chiji.GameServer
             PmFields element = new PmFields()
                 .Int(PMI.LeaderboardSystemPM_leaderboards_uid, key)
                 .Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardMD5, new Leaderboard_MD5_DTO { Md5 = Md5(board) });
+            PmUpdate u = new PmUpdate(PMI.LeaderboardSystemPM);
+            // The rank page listens to the board's field updates (data, then md5), keyed by the board. The element is
+            // added only with its data: an md5-only answer updates the md5 alone and leaves the board the client holds.
             if (f.NeedData)
             {
                 element.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board);
-            }
-            PmUpdate u = new PmUpdate(PMI.LeaderboardSystemPM).Add(PMI.LeaderboardSystemPM_leaderboards, element);
-            // The rank page listens to the board's field updates (data, then md5), keyed by the board.
-            if (f.NeedData)
-            {
-                u.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board, key);
+                u.Add(PMI.LeaderboardSystemPM_leaderboards, element).Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board, key);
             }
             u.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardMD5, new Leaderboard_MD5_DTO { Md5 = Md5(board) }, key);
             foreach (LeaderboardType t in s_boards)

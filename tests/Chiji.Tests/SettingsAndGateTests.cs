@@ -119,7 +119,8 @@ namespace Chiji.Tests
         }
 
         // J34: after one fight (a solo match given up) the rank page opens, no tab pressed, on the kill board of the
-        // section of one to a hundred fights (loaded: the host's row), and the win board of that section holds the player.
+        // section of one to a hundred fights (loaded: the host's row), the win board of that section holds the player, and
+        // the kill tab pressed again shows the kill board it holds.
         [Fact]
         public void Leaderboard_AfterOneFight_OpensOnTheFirstSection_WhichHoldsThePlayer()
         {
@@ -140,6 +141,8 @@ namespace Chiji.Tests
                 Click("RankPanel/Content/Rank/RankTypeGrid/1");                                                     // wins
                 Assert.True(GameServerTests.StepUntil(() => Widget("RankPanel/Content/Rank/Grid/0/NameText") != null
                     && Widget("RankPanel/Content/Rank/Grid/0/NameText").GetComponent<Text>().text == "Ranked"));
+                Click("RankPanel/Content/Rank/RankTypeGrid/0");                                                     // back to kills: its own board
+                Assert.True(GameServerTests.StepUntil(() => Widget("RankPanel/Content/Rank/Title/CountText").GetComponent<LocalizationText>().Id == 70078));
                 GameServerTests.LogOut();
             }
         }
