@@ -3,15 +3,15 @@
 // and FightScenePM.vehicles), stands on the team's spawn point of the titan map with TitanFightConfig's initial hp and
 // a loaded firearm in slot 1 (ServerTables' titan.playerFirearm; its reload refills it, as there is no pack ammo); the
 // Titan energy fills with time up to TitanFightConfig.titanEnergy, from the fight's start and again from the Titan's
-// destruction; SUMMON_TITAN brings the Titan where its master stands; the Titan's guns switch
-// (VEHICLE_WEAPON_CHANGE), fire (VEHICLE_WEAPON_SHOOT) and reload (VEHICLE_WEAPON_RELOAD, in TitanFirearm.reloadTime);
+// destruction; SUMMON_TITAN brings the Titan where its master stands, whose client then drives it (recentOwnerUId) and
+// sends its place in its snapshots; the Titan's guns switch (VEHICLE_WEAPON_CHANGE), fire (VEHICLE_WEAPON_SHOOT) and reload (VEHICLE_WEAPON_RELOAD, in TitanFirearm.reloadTime);
 // their bullets' hits (BULLET_HIT) take ServerTables' titan.gunDamage off the players hit and off the Titans hit (shield
 // first, then hp); a gun with no bullet class (the gatling) sends no hits, so its shot is traced here: from the Titan's
 // muzzle (TitanInfo.muzzleOffset) along the shot's direction up to the gun's range, the first other-team Titan or
 // player on foot within kShotRadius of that line takes the gun's damage the same way; a destroyed Titan is out
-// (spawnTitan.isActive) until its next summon brings it whole. A kill scores
-// killManScore, a Titan destroyed killTitanScore; the fight ends when a team's score reaches fightScore, when its time runs out (the
-// higher score wins) or when one team is left, with each player's TitanFightResultDTO (FightScenePM.titanResult).
+// (spawnTitan.isActive, its master let out at its last place) until its next summon brings it whole. A kill scores
+// killManScore, a Titan destroyed killTitanScore; the fight ends when a team's score reaches fightScore, when its time
+// runs out (the higher score wins) or when one team is left, with each player's TitanFightResultDTO (FightScenePM.titanResult).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -330,6 +330,8 @@ namespace Chiji.GameServer
             attacker.titan.killTitans++;
             ToAll(f, o => new PmUpdate(PMI.FightScenePM)
                 .Int(PMI.FightScenePM_vehicles_driverUId, 0, t.uid)
+                .Bytes(PMI.FightScenePM_remotePlayers_spawnTitan_pos, Vec3Blob(t.x, t.y, t.z), owner.uid)
+                .Int(PMI.FightScenePM_remotePlayers_spawnTitan_quat, t.quat, owner.uid)
                 .Bool(PMI.FightScenePM_remotePlayers_spawnTitan_isActive, false, owner.uid)
                 .Int(PMI.FightScenePM_remotePlayers_killTitanCount, attacker.titan.killTitans, attacker.uid));
             Log.Info("fight " + f.uid + ": " + attacker.uid + " destroys Titan " + t.uid);
