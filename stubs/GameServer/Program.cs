@@ -62,7 +62,7 @@ namespace Chiji.GameServer
                 login = new UriBuilder(login) { Port = FreePort(ip, SocketType.Stream, ProtocolType.Tcp) }.Uri;
                 backup = SameServer(backup, old, login);
                 announcement = SameServer(announcement, old, login);
-                lobbyPort = FreePort(ip, SocketType.Stream, ProtocolType.Tcp);
+                do lobbyPort = FreePort(ip, SocketType.Stream, ProtocolType.Tcp); while (lobbyPort == login.Port);   // the system may hand the same port out twice
                 fightPort = FreePort(ip, SocketType.Dgram, ProtocolType.Udp);
             }
 
