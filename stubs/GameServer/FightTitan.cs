@@ -4,7 +4,8 @@
 // a loaded firearm in slot 1 (ServerTables' titan.playerFirearm; its reload refills it, as there is no pack ammo); the
 // Titan energy fills with time up to TitanFightConfig.titanEnergy, from the fight's start and again from the Titan's
 // destruction; SUMMON_TITAN brings the Titan where its master stands, whose client then drives it (recentOwnerUId) and
-// sends its place in its snapshots; the Titan's guns switch (VEHICLE_WEAPON_CHANGE), fire (VEHICLE_WEAPON_SHOOT) and reload (VEHICLE_WEAPON_RELOAD, in TitanFirearm.reloadTime);
+// sends its place in its snapshots; the Titan's guns switch (VEHICLE_WEAPON_CHANGE), fire (VEHICLE_WEAPON_SHOOT) and
+// reload (VEHICLE_WEAPON_RELOAD, in TitanFirearm.reloadTime);
 // their bullets' hits (BULLET_HIT) take ServerTables' titan.gunDamage off the players hit and off the Titans hit (shield
 // first, then hp); a gun with no bullet class (the gatling) sends no hits, so its shot is traced here: from the Titan's
 // muzzle (TitanInfo.muzzleOffset) along the shot's direction up to the gun's range, the first other-team Titan or
@@ -44,7 +45,7 @@ namespace Chiji.GameServer
         public bool active;
         public float x, y, z;
         public int quat;
-        public z_ServerSnapShot snapshot;   // its master's client's last state of it, while summoned
+        public z_ServerSnapShot snapshot;   // its master's client's last state of it, while summoned (none once destroyed)
         public int activeSlot = -1;     // no gun in hand before the Titan is summoned
         public readonly List<TitanGun> guns = new List<TitanGun>();
         public int energy;

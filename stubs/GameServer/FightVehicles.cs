@@ -144,7 +144,7 @@ namespace Chiji.GameServer
         IEnumerable<z_ServerSnapShot> VehicleSnapshots(Fight f)
         {
             return f.vehicles.Values.Where(v => v.snapshot != null).Select(v => v.snapshot)
-                .Concat(f.players.Where(p => p.titan != null && p.titan.active && p.titan.snapshot != null).Select(p => p.titan.snapshot));
+                .Concat(f.players.Where(p => p.titan != null && p.titan.snapshot != null).Select(p => p.titan.snapshot));
         }
 
         /// <summary>VEHICLE_HIT: the driven vehicle loses hp for the impact's speed; at none it is destroyed.</summary>

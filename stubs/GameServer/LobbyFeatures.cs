@@ -1057,18 +1057,19 @@ namespace Chiji.GameServer
         {
             LeaderboardDTO board = Board(f.LeaderboardType, f.SectionType);
             int key = (int)f.LeaderboardType * 10 + (int)f.SectionType;
-            PmFields element = new PmFields()
-                .Int(PMI.LeaderboardSystemPM_leaderboards_uid, key)
-                .Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardMD5, new Leaderboard_MD5_DTO { Md5 = Md5(board) });
+            Leaderboard_MD5_DTO md5 = new Leaderboard_MD5_DTO { Md5 = Md5(board) };
             PmUpdate u = new PmUpdate(PMI.LeaderboardSystemPM);
             // The rank page listens to the board's field updates (data, then md5), keyed by the board. The element is
             // added only with its data: an md5-only answer updates the md5 alone and leaves the board the client holds.
             if (f.NeedData)
             {
-                element.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board);
+                PmFields element = new PmFields()
+                    .Int(PMI.LeaderboardSystemPM_leaderboards_uid, key)
+                    .Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardMD5, md5)
+                    .Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board);
                 u.Add(PMI.LeaderboardSystemPM_leaderboards, element).Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardData, board, key);
             }
-            u.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardMD5, new Leaderboard_MD5_DTO { Md5 = Md5(board) }, key);
+            u.Msg(PMI.LeaderboardSystemPM_leaderboards_leaderboardMD5, md5, key);
             foreach (LeaderboardType t in s_boards)
             {
                 u.Int(PMI.LeaderboardSystemPM_mySoloWinRank + Array.IndexOf(s_boards, t), MyRank(p, t));
