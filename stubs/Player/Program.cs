@@ -4,7 +4,8 @@
 //
 //   windows                      the open windows (children of the UI root), with the panels on them
 //   state                        the state machine's current state
-//   show PATH [DEPTH]            a window's or widget's tree: texts, input texts, toggles, sliders, sprites, inactive ones
+//   show PATH [DEPTH]            a window's or widget's tree: texts, input texts, toggles, sliders, sprites, inactive ones,
+//                                moved, turned and scaled ones
 //   click PATH                   press and release the pointer on a widget
 //   type PATH TEXT...            type TEXT into an input field and end the edit
 //   toggle PATH [on|off]         click a toggle (only when it is not already in the asked state)
@@ -180,6 +181,8 @@ static class Program
         }
         if (t.root != UIRoot.root) sb.Append(" at ").Append(t.position.ToString());
         else if (t.localPosition != Vector3.zero) sb.Append(" at ").Append(t.localPosition.ToString());
+        if (t.rotation != Quaternion.identity) sb.Append(" turned ").Append(t.eulerAngles.ToString());
+        if (t.localScale != Vector3.one) sb.Append(" scaled ").Append(t.localScale.ToString());
         Collider collider = go.GetComponent<Collider>();
         if (collider != null && t.root != UIRoot.root) sb.Append(collider.isTrigger ? " (passable)" : " (solid)");
         Console.WriteLine(sb.ToString());

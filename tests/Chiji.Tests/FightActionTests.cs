@@ -16,6 +16,7 @@ using io.dranonix.chiji.fbs;
 using Io.Dranonix.ChijiProtocol.Pb;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Chiji.Tests
@@ -216,6 +217,50 @@ namespace Chiji.Tests
 
                 int me = duo.me.uid;
                 Assert.Equal(new[] { "map " + me + " " + new Vector2(0.5f, 0.5f), "item " + me + " 15001", "alarm " + me }, drawn);
+            }
+        }
+
+        // J43 and J46 by the finger: a tap in the unfolded quick supply list keeps it, a tap beside it (on the mini map)
+        // folds it; the big map that tap opens pans with the finger within its edges, its marks' and zone's roots with
+        // it, and its zoom slider enlarges it three times and brings it back to the size it opened at.
+        [Fact]
+        public void J43_ATapBesideTheQuickSupplyListFoldsIt_J46_TheBigMapPansWithinItsEdgesAndZooms()
+        {
+            using (Duo duo = new Duo())
+            {
+                Action<string, float, float> drag = (path, dx, dy) =>
+                {
+                    PointerInput.Down(Widget(path));
+                    TestGame.Frames(1);
+                    PointerInput.Drag(Widget(path), new Vector2(dx, dy));
+                    TestGame.Frames(1);
+                    PointerInput.Up();
+                    TestGame.Frames(1);
+                };
+                PointerInput.Click(Widget("BattleMainPanel/BattleRoot/SupplyWidget/OpenBtn"));
+                PointerInput.Click(Widget("BattleMainPanel/BattleRoot/SupplyWidget/GridAdapter"));
+                Assert.True(Widget("BattleMainPanel/BattleRoot/SupplyWidget/CloseBtn").activeSelf);
+                PointerInput.Click(Widget("BattleMainPanel/MiniMap/0"));
+                TestGame.Frames(2);
+                Assert.False(Widget("BattleMainPanel/BattleRoot/SupplyWidget/CloseBtn").activeSelf);
+                Assert.True(Widget("BattleMainPanel/BattleRoot/SupplyWidget/OpenBtn").activeSelf);
+
+                RectTransform map = Widget("BattleMainPanel/BigMap/0").GetComponent<RectTransform>();
+                Vector2 halfMask = Widget("BattleMainPanel/BigMap/8").GetComponent<RectTransform>().rect.size / 2f;
+                drag("BattleMainPanel/BigMap/0", -200f, 0f);
+                Assert.Equal(new Vector2(-700f, -500f), map.anchoredPosition);
+                Assert.Equal(map.anchoredPosition, Widget("BattleMainPanel/BigMap/1").GetComponent<RectTransform>().anchoredPosition);
+                Assert.Equal(map.anchoredPosition, Widget("BattleMainPanel/BigMap/9").GetComponent<RectTransform>().anchoredPosition);
+                drag("BattleMainPanel/BigMap/0", -2000f, 2000f);
+                Assert.Equal(new Vector2(-1000f + halfMask.x, -halfMask.y), map.anchoredPosition);
+
+                Slider zoom = Widget("BattleMainPanel/BigMap/ScaleSlider").GetComponent<Slider>();
+                Assert.Equal(1f, zoom.value);
+                drag("BattleMainPanel/BigMap/ScaleSlider", 2000f, 0f);
+                Assert.Equal(3f, zoom.value);
+                Assert.Equal(Vector3.one * 3f, map.localScale);
+                drag("BattleMainPanel/BigMap/ScaleSlider", -2000f, 0f);
+                Assert.Equal(Vector3.one, map.localScale);
             }
         }
 

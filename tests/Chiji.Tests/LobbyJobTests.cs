@@ -183,6 +183,33 @@ namespace Chiji.Tests
             }
         }
 
+        // The lobby's avatar (PlayerMainDisplay's ModelRotate on the show camera): a finger dragged across it, where
+        // the show camera sees it, turns it with the hat it wears; a drag beside it turns nothing.
+        [Fact]
+        public void LobbyAvatar_ADragAcrossItTurnsIt_ADragBesideItDoesNot()
+        {
+            using (GameServerHost server = GameServerTests.StartServer())
+            {
+                Boot(server, "avatar-" + Guid.NewGuid().ToString("N"));
+                Transform avatar = Widget("LobbyPanelNews/playerMain/PlayerOne/Show_20001(Clone)");
+                Action<GameObject> swipe = go =>
+                {
+                    PointerInput.Down(go);
+                    TestGame.Frames(1);
+                    PointerInput.Drag(go, new Vector2(27f, 0f));
+                    TestGame.Frames(1);
+                    PointerInput.Up();
+                    TestGame.Frames(1);
+                };
+                swipe(Widget("LobbyPanelNews/playerMain/PlayerRoot").gameObject);
+                Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, avatar.rotation), 2);
+                swipe(avatar.gameObject);
+                Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, avatar.rotation), 2);
+                Assert.Equal(0f, Quaternion.Angle(avatar.rotation, avatar.Find("HatPoint").GetChild(0).rotation), 2);
+                GameServerTests.LogOut();
+            }
+        }
+
         // J15: the day's first silver chest: the buy pop shows its contents and "Free", and opening it costs nothing.
         [Fact]
         public void J15_SilverChest_ThePopShowsItsContentsAndFree_OpeningCostsNothing()

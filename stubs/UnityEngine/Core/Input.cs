@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Input, Touch, TouchPhase and KeyCode. The values come from the host
-// (EngineHost.SetKey, SetTouches).
+// (EngineHost.SetKey, SetTouches, and PointerInput's finger, which Input reports as touch 0 while it is down).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -43,6 +43,7 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> s_DownThisFrame = new HashSet<KeyCode>();
         private static Touch[] s_PendingTouches = new Touch[0];
         private static Touch[] s_Touches = new Touch[0];
+        private static bool s_FingerDown;
 
         public static bool GetKey(KeyCode key) { return s_Held.Contains(key) || s_DownThisFrame.Contains(key); }
 
@@ -70,6 +71,19 @@ namespace UnityEngine
 
         internal static void SetTouches(Touch[] touches) { s_PendingTouches = touches ?? new Touch[0]; }
 
+        // The host's finger (PointerInput): the touch is seen at once (by the events it brings, as Unity's input
+        // module sends them in the frame of the touch) and in the next frame; a held finger is then stationary.
+        // A move before the next frame adds to its delta, and a press not yet seen in a frame stays Began.
+        internal static void SetFinger(Vector2 position, Vector2 delta, TouchPhase phase)
+        {
+            s_FingerDown = phase != TouchPhase.Ended;
+            s_Touches = new[] { new Touch { position = position, deltaPosition = delta, phase = phase } };
+            Touch pending = s_PendingTouches.Length == 1 ? s_PendingTouches[0] : new Touch { phase = phase };
+            if (phase == TouchPhase.Moved && pending.phase != TouchPhase.Stationary) delta += pending.deltaPosition;
+            if (phase == TouchPhase.Moved && pending.phase == TouchPhase.Began) phase = TouchPhase.Began;
+            s_PendingTouches = new[] { new Touch { position = position, deltaPosition = delta, phase = phase } };
+        }
+
         internal static void BeginFrame()
         {
             s_DownThisFrame.Clear();
@@ -77,6 +91,8 @@ namespace UnityEngine
             s_PressedSinceFrame.Clear();
             s_Touches = s_PendingTouches;
             s_PendingTouches = new Touch[0];
+            if (s_FingerDown && s_Touches.Length == 1)
+                s_PendingTouches = new[] { new Touch { position = s_Touches[0].position, phase = TouchPhase.Stationary } };
         }
 
         internal static void EndFrame()
@@ -92,6 +108,7 @@ namespace UnityEngine
             s_DownThisFrame.Clear();
             s_PendingTouches = new Touch[0];
             s_Touches = new Touch[0];
+            s_FingerDown = false;
         }
     }
 }

@@ -3,6 +3,7 @@
 // here the host names the GameObject under its finger and this class delivers the events a touch on it brings,
 // in the order Unity's touch input sends them: enter and down on press, initialize-potential-drag, begin-drag and
 // drag on moves, then up, click (when released on the object that took the press), end-drag and exit on release.
+// While the finger is down, Input reports it as touch 0: Began on the press, Moved, Stationary, Ended on release.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -12,16 +13,29 @@ namespace UnityEngine.EventSystems
         private static PointerEventData s_Data;
         private static GameObject s_Over;
 
-        // Screen position of an object's centre: a UI rectangle's centre (screen-space overlay), or the camera
-        // projection of a world object.
+        // Screen position of an object's centre: a UI rectangle's centre (screen-space overlay), or the projection
+        // of a world object by the camera that shows it (the main camera, else the topmost one that has it in view).
         public static Vector2 ScreenPositionOf(GameObject target)
         {
             if (target == null) return Vector2.zero;
             RectTransform rt = target.transform as RectTransform;
             if (rt != null) return RectTransformUtility.WorldToScreenPoint(null, rt.TransformPoint(rt.rect.center));
-            Camera cam = Camera.main;
+            Camera cam = CameraShowing(target.transform.position);
             if (cam != null) return cam.WorldToScreenPoint(target.transform.position);
             return target.transform.position;
+        }
+
+        private static Camera CameraShowing(Vector3 position)
+        {
+            Camera shows = null;
+            foreach (Camera cam in Object.FindObjectsOfType<Camera>())
+            {
+                Vector3 v = cam.WorldToViewportPoint(position);
+                if (!cam.isActiveAndEnabled || v.z <= 0f || v.x < 0f || v.x > 1f || v.y < 0f || v.y > 1f) continue;
+                if (cam == Camera.main) return cam;
+                if (shows == null || cam.depth > shows.depth) shows = cam;
+            }
+            return shows ?? Camera.main;
         }
 
         // Press, release and click on the target at its centre. Returns true when a click handler took the click.
@@ -54,6 +68,7 @@ namespace UnityEngine.EventSystems
             data.clickCount = 1;
             s_Data = data;
             s_Over = target;
+            Input.SetFinger(screenPosition, Vector2.zero, TouchPhase.Began);
             RaycastGraphics(screenPosition);
             if (target == null) return;
 
@@ -76,6 +91,7 @@ namespace UnityEngine.EventSystems
             PointerEventData data = s_Data;
             data.position += delta;
             data.delta = delta;
+            Input.SetFinger(data.position, delta, TouchPhase.Moved);
             if (data.pointerDrag == null) return;
             if (!data.dragging)
             {
@@ -98,6 +114,7 @@ namespace UnityEngine.EventSystems
             if (data == null) return false;
             GameObject over = s_Over;
             data.delta = Vector2.zero;
+            Input.SetFinger(data.position, Vector2.zero, TouchPhase.Ended);
             bool clicked = false;
 
             if (data.pointerPress != null)
