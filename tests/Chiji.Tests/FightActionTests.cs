@@ -228,15 +228,6 @@ namespace Chiji.Tests
         {
             using (Duo duo = new Duo())
             {
-                Action<string, float, float> drag = (path, dx, dy) =>
-                {
-                    PointerInput.Down(Widget(path));
-                    TestGame.Frames(1);
-                    PointerInput.Drag(Widget(path), new Vector2(dx, dy));
-                    TestGame.Frames(1);
-                    PointerInput.Up();
-                    TestGame.Frames(1);
-                };
                 PointerInput.Click(Widget("BattleMainPanel/BattleRoot/SupplyWidget/OpenBtn"));
                 PointerInput.Click(Widget("BattleMainPanel/BattleRoot/SupplyWidget/GridAdapter"));
                 Assert.True(Widget("BattleMainPanel/BattleRoot/SupplyWidget/CloseBtn").activeSelf);
@@ -247,19 +238,19 @@ namespace Chiji.Tests
 
                 RectTransform map = Widget("BattleMainPanel/BigMap/0").GetComponent<RectTransform>();
                 Vector2 halfMask = Widget("BattleMainPanel/BigMap/8").GetComponent<RectTransform>().rect.size / 2f;
-                drag("BattleMainPanel/BigMap/0", -200f, 0f);
+                TestGame.Swipe(Widget("BattleMainPanel/BigMap/0"), new Vector2(-200f, 0f));
                 Assert.Equal(new Vector2(-700f, -500f), map.anchoredPosition);
                 Assert.Equal(map.anchoredPosition, Widget("BattleMainPanel/BigMap/1").GetComponent<RectTransform>().anchoredPosition);
                 Assert.Equal(map.anchoredPosition, Widget("BattleMainPanel/BigMap/9").GetComponent<RectTransform>().anchoredPosition);
-                drag("BattleMainPanel/BigMap/0", -2000f, 2000f);
+                TestGame.Swipe(Widget("BattleMainPanel/BigMap/0"), new Vector2(-2000f, 2000f));
                 Assert.Equal(new Vector2(-1000f + halfMask.x, -halfMask.y), map.anchoredPosition);
 
                 Slider zoom = Widget("BattleMainPanel/BigMap/ScaleSlider").GetComponent<Slider>();
                 Assert.Equal(1f, zoom.value);
-                drag("BattleMainPanel/BigMap/ScaleSlider", 2000f, 0f);
+                TestGame.Swipe(Widget("BattleMainPanel/BigMap/ScaleSlider"), new Vector2(2000f, 0f));
                 Assert.Equal(3f, zoom.value);
                 Assert.Equal(Vector3.one * 3f, map.localScale);
-                drag("BattleMainPanel/BigMap/ScaleSlider", -2000f, 0f);
+                TestGame.Swipe(Widget("BattleMainPanel/BigMap/ScaleSlider"), new Vector2(-2000f, 0f));
                 Assert.Equal(Vector3.one, map.localScale);
             }
         }

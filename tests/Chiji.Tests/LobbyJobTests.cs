@@ -192,18 +192,9 @@ namespace Chiji.Tests
             {
                 Boot(server, "avatar-" + Guid.NewGuid().ToString("N"));
                 Transform avatar = Widget("LobbyPanelNews/playerMain/PlayerOne/Show_20001(Clone)");
-                Action<GameObject> swipe = go =>
-                {
-                    PointerInput.Down(go);
-                    TestGame.Frames(1);
-                    PointerInput.Drag(go, new Vector2(27f, 0f));
-                    TestGame.Frames(1);
-                    PointerInput.Up();
-                    TestGame.Frames(1);
-                };
-                swipe(Widget("LobbyPanelNews/playerMain/PlayerRoot").gameObject);
+                TestGame.Swipe(Widget("LobbyPanelNews/playerMain/PlayerRoot").gameObject, new Vector2(27f, 0f));
                 Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, avatar.rotation), 2);
-                swipe(avatar.gameObject);
+                TestGame.Swipe(avatar.gameObject, new Vector2(27f, 0f));
                 Assert.Equal(90f, Quaternion.Angle(Quaternion.identity, avatar.rotation), 2);
                 Assert.Equal(0f, Quaternion.Angle(avatar.rotation, avatar.Find("HatPoint").GetChild(0).rotation), 2);
                 GameServerTests.LogOut();

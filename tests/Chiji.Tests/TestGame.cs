@@ -4,6 +4,7 @@ using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.Network;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Chiji.resources;
 using Xunit;
 
@@ -34,6 +35,17 @@ namespace Chiji.Tests
         public static void Frames(int count)
         {
             for (int i = 0; i < count; i++) EngineHost.Step(1f / 30f);
+        }
+
+        // A finger's swipe over an object: pressed, moved by delta, released, a frame after each.
+        public static void Swipe(GameObject go, Vector2 delta)
+        {
+            PointerInput.Down(go);
+            Frames(1);
+            PointerInput.Drag(go, delta);
+            Frames(1);
+            PointerInput.Up();
+            Frames(1);
         }
     }
 }

@@ -27,15 +27,15 @@ namespace UnityEngine.EventSystems
 
         private static Camera CameraShowing(Vector3 position)
         {
-            Camera shows = null;
+            Camera main = Camera.main, shows = null;
             foreach (Camera cam in Object.FindObjectsOfType<Camera>())
             {
                 Vector3 v = cam.WorldToViewportPoint(position);
                 if (!cam.isActiveAndEnabled || v.z <= 0f || v.x < 0f || v.x > 1f || v.y < 0f || v.y > 1f) continue;
-                if (cam == Camera.main) return cam;
+                if (cam == main) return cam;
                 if (shows == null || cam.depth > shows.depth) shows = cam;
             }
-            return shows ?? Camera.main;
+            return shows ?? main;
         }
 
         // Press, release and click on the target at its centre. Returns true when a click handler took the click.
