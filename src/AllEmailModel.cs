@@ -165,10 +165,30 @@ public class AllEmailModel : TemplateForContainer<AllEmailModel, EmailInfo>, ICo
 
     public void SetRewardEmails(ProxyModelUpdateEvent bubbleevent)
     {
+        var readKeys = new HashSet<string>();
+        for (var i = 0; i < GetAllElementCount(); i++)
+        {
+            if (elementList[i].hasReadIt)
+            {
+                readKeys.Add(ReadKey(elementList[i]));
+            }
+        }
         ClearAllElement();
         SetFirstEmail();
         SetRewardEmailsInit();
+        for (var i = 0; i < GetAllElementCount(); i++)
+        {
+            if (readKeys.Contains(ReadKey(elementList[i])))
+            {
+                elementList[i].hasReadIt = true;
+            }
+        }
         SortContainer();
+    }
+
+    private static string ReadKey(EmailInfo email)
+    {
+        return email.uid + "|" + email.title;
     }
 
     public void SetFirstEmail()
