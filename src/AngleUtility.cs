@@ -50,9 +50,10 @@ public static class AngleUtility
         {
             max += 360f;
         }
+        angle = RestrictInnerAngle(angle);
         if (angle < max - 360f) { angle += 360f; }
         else if (angle > min + 360f) { angle -= 360f; }
 
-        return Mathf.Clamp(RestrictInnerAngle(angle), min, max);
+        return Mathf.Clamp(angle, min, max);
     }
 }
