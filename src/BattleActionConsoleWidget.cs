@@ -108,7 +108,6 @@ public class BattleActionConsoleWidget : Chiji.Gameplay.UI.UIComponent
 		Chiji.Gameplay.UI.UIEventListener.Get(gO5).SetEventSafely(Chiji.Gameplay.UI.UIEventType.PointerClick, OnGrovelBtnClick);
 		Chiji.Gameplay.UI.UIEventListener.Get(gO6).SetEventSafely(Chiji.Gameplay.UI.UIEventType.PointerClick, OnStandBtnClick);
 		Chiji.Gameplay.UI.UIEventListener.Get(gO7).SetEventSafely(Chiji.Gameplay.UI.UIEventType.PointerClick, OnStandBtnClick);
-		Chiji.Gameplay.UI.UIEventListener.Get(gO8).SetEvent(Chiji.Gameplay.UI.UIEventType.PointerClick, OnStandBtnClick);
 		Chiji.Gameplay.UI.UIEventListener.Get(gO8).SetEvent(Chiji.Gameplay.UI.UIEventType.PointerDown, OnShootBtnDown);
 		Chiji.Gameplay.UI.UIEventListener.Get(gO8).SetEvent(Chiji.Gameplay.UI.UIEventType.PointerUp, OnShootBtnUp);
 		Chiji.Gameplay.UI.UIEventListener.Get(gO9).SetEvent(Chiji.Gameplay.UI.UIEventType.PointerClick, OnCancleBtnClick);

@@ -3,6 +3,7 @@ using Chiji.Gameplay.UI;
 using Chiji.Gameplay.Utilities;
 using Chiji.resources;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Chiji.Tests
@@ -45,8 +46,8 @@ namespace Chiji.Tests
             }
         }
 
-        // J41: crouch, prone and stand from the HUD's buttons change the host's stance; jump lifts it off the ground
-        // and it lands again.
+        // J41: crouch, prone and stand from the HUD's buttons change the host's stance (a tap on the fire button keeps
+        // it); jump lifts it off the ground and it lands again.
         [Fact]
         public void Tutorial_CrouchProneStandAndJump_ChangeTheHostsStance()
         {
@@ -55,6 +56,9 @@ namespace Chiji.Tests
                 Play(10);
                 InputHandler.instance.Crouch();
                 Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_CROUCH), Host().playerState.ToString());
+                PointerInput.Click(UIWindowManager.instance.m_uiRoot.transform.Find("BattleMainPanel/BattleRoot/ShootBtn").gameObject);
+                Play(10);
+                Assert.Equal(EPlayerState.E_PLAYER_ST_CROUCH, Host().playerState);
                 InputHandler.instance.Grovel();
                 Assert.True(GameServerTests.StepUntil(() => Host().playerState == EPlayerState.E_PLAYER_ST_GROVEL), Host().playerState.ToString());
                 InputHandler.instance.Stand();
