@@ -69,7 +69,7 @@ public class BattleInfoTeamMemberCell : UIComponent
 
 	private void OnPlayerStateUpdate(ProxyModelUpdateEvent bubbleevent)
 	{
-		if (bubbleevent.curs[0] == Singleton<CtiPlayerManager>.instance.HostPlayerID)
+		if (bubbleevent.curs[0] == playerId)
 		{
 			UpdatePlayerState();
 		}
