@@ -210,8 +210,8 @@ public class BattleMapSoundSignalWidget : UIComponent, IUpdatable
 		float dir = 0f;
 		float alpha = 1f;
 		var player = Singleton<Chiji.Game.Player.CtiPlayerManager>.instance.GetPlayer(id);
-		if (this.CalcDir(player.playerEntity.cachedTrans.transform.position, out dir) &&
-			this.CalcAlpha(player.playerEntity.cachedTrans.transform.position, maxDist, value, out alpha))
+		if (this.CalcDir(srcPos, out dir) &&
+			this.CalcAlpha(srcPos, maxDist, value, out alpha))
 		{
 			SoundCell soundCell = null;
 			if (!this.playerMap.TryGetValue(id, out soundCell))
