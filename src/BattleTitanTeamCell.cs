@@ -106,7 +106,7 @@ public class BattleTitanTeamCell : UIComponent
             if (ProxyModelManager.instance.chijiProxyModelHandler().FightScenePM().remotePlayers.TryGetValue(memberList[i], out pm))
             {
                 curScore += pm.score;
-                if (!notifyed && curScore >= endScore / 0.9f && preScore < endScore / 0.9f)
+                if (!notifyed && curScore >= endScore * 0.9f && preScore < endScore * 0.9f)
                 {
                     EventManager.instance.BroadCast<int>(EventID.BattleSceneNotify, isHost ? 5 : 6);
                     notifyed = true;
