@@ -515,6 +515,7 @@ namespace Calrorel.Network
                     {
                         if (_pluginList[i].ProcessBeforeSent(msg, ref _sharedSendBuffer, out bytesCount))
                         {
+                            data = _sharedSendBuffer;
                             return bytesCount;
                         }
                     }
