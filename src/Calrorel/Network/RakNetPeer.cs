@@ -224,6 +224,7 @@ namespace Calrorel.Network
 					InternalClose(conn, true, orderingChannel, priority);
 				}
 				RakNetNativeHelper.RkN_Shutdown(_handle, blockDuration, orderingChannel, (int)priority);
+				_connectionList.Clear();
 				_started = false;
 			}
 		}
