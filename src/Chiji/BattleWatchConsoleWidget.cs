@@ -64,9 +64,10 @@ namespace Chiji
                 Singleton<CtiPlayerManager>.instance.TeamMemberList[watchIndex] != watchPlayer)
             {
                 // reset watch index for team changed
-                Watch(0);
+                watchIndex = Singleton<CtiPlayerManager>.instance.TeamMemberList.Count - 1;
+                watchPlayer = null;
             }
-            else if (watchPlayer == null || watchPlayer.playerEntity == null || watchPlayer.playerEntity.playerState == ECombatEntityState.Dead)
+            if (watchPlayer == null || watchPlayer.playerEntity == null || watchPlayer.playerEntity.playerState == ECombatEntityState.Dead)
             {// cur watching player dead
                 bool foundTarget = false;
                 for (int i = 0; i < Singleton<CtiPlayerManager>.instance.TeamMemberList.Count; ++i)
