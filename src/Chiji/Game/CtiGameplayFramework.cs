@@ -341,6 +341,7 @@ namespace Chiji.Game {
             else if (e.eventID == (long)EClientGameplayEvent.e_ClientGameplayEvt_PlayerEnterRoom)
             {
                 Player.CtiPlayerManager.SpawnContext spawnCtx = e.Get<Player.CtiPlayerManager.SpawnContext>("player");
+                m_playerRemovalList.RemoveAll(raw => raw.playerUid == spawnCtx.uid);
                 Player.CtiPlayerManager.instance.SpawnPlayer(spawnCtx);
             }
             else if (e.eventID == (long)EClientGameplayEvent.e_ClientGameplayEvt_PlayerLeaveRoom)
@@ -704,7 +705,9 @@ namespace Chiji.Game {
                         {
                             Vec3 pos = Vec3.GetRootAsVec3(new FlatBuffers.ByteBuffer(grenadePM.pos));
                             Vec3 dir = Vec3.GetRootAsVec3(new FlatBuffers.ByteBuffer(grenadePM.dir));
-                            Player.CtiAbstractPlayer player = Player.CtiPlayerManager.instance.GetPlayer(grenadePM.ownerUid).playerEntity;
+                            Player.CtiPlayerHandle ownerHandle = Player.CtiPlayerManager.instance.GetPlayer(grenadePM.ownerUid);
+                            if (ownerHandle == null || ownerHandle.playerEntity == null) continue;
+                            Player.CtiAbstractPlayer player = ownerHandle.playerEntity;
                             Weapon.CtiBaseCombatWeapon baseGrenade;
                             if (player.WeaponModule.GetWeapon(4, out baseGrenade))
                             {
@@ -786,6 +789,7 @@ namespace Chiji.Game {
         {
             int uid = e.curs[0];
             Weapon.ItemEntity itemEntity = ItemDataManager.instance.GetItemEntity(uid);
+            if (itemEntity == null) return;
             itemEntity.miCount = (int)e.Value;
         }
 
