@@ -603,7 +603,7 @@ namespace Chiji.Game.Data
 					}
 				}
 			}
-			return default(BuffArtInfo);
+			return null;
 		}
 
 		private void WriteHash(string path, string hash)
@@ -751,6 +751,7 @@ namespace Chiji.Game.Data
 				var mi = t.GetMethod( "GetRootAs" + sname, new Type[] { typeof(ByteBuffer) } );
 
 				vx = mi.Invoke( null, new object[] { new ByteBuffer( decodedData ) } );
+				_cached_objects.RemoveAll( o => o != null && o.GetType() == t );
 				_cached_objects.Add( vx as IFlatbufferObject );
 			}
 
@@ -934,7 +935,7 @@ namespace Chiji.Game.Data
 					if(_gameConfig.RankParachute(j).HasValue)
 					{
 						RankParachute rp = (RankParachute)_gameConfig.RankParachute(j);	
-						RankParachuteMap.Add(rp.Rank,rp);
+						RankParachuteMap[rp.Rank] = rp;
 					}
 				}
 			}else if( sname.Equals( "TitanFightConfig" ) )
@@ -1399,7 +1400,7 @@ namespace Chiji.Game.Data
 				{
 					TitanInfo? tp = _titanInfoList.DataList(j);
 					if( tp.HasValue )
-						_titanInfoMap.Add( tp.Value.Rid , tp.Value );
+						_titanInfoMap[ tp.Value.Rid ] = tp.Value;
 				}
 			}else if( sname.Equals( "TitanFirearmList_FBS" ) )
 			{
@@ -1408,7 +1409,7 @@ namespace Chiji.Game.Data
 				{
 					TitanFirearm? tp = _titanFirearmList.DataList(j);
 					if( tp.HasValue )
-						_titanFirearmMap.Add( tp.Value.Rid , tp.Value );
+						_titanFirearmMap[ tp.Value.Rid ] = tp.Value;
 				}
 			}
 		}
