@@ -477,7 +477,7 @@ namespace Chiji.Game.Entity
                 }
                 else if (e.eventID == (int)EventID.EVT_RELOAD)
                 {
-                    cmd.actionButton = (int)ActionButton.e_Action_Button_Action;
+                    cmd.actionButton = (int)ActionButton.e_Action_Button_Reload;
                 }
                 else if (e.eventID == (int)EventID.EVT_CHANGE_WEAPON)
                 {
@@ -1032,7 +1032,7 @@ namespace Chiji.Game.Entity
                         short shootPitch = 0;
                         CtiUtility.Vec3ToYawPitch(cmd.shootDir[0], cmd.shootDir[1], cmd.shootDir[2], out shootYaw, out shootPitch);
                         sbyte shootLerpDeltaTime = (sbyte)(cmd.shootLerpDeltaTime * 100f);
-                        Offset<CMD_SHOOT_Data> data = CMD_SHOOT_Data.CreateCMD_SHOOT_Data(tempBuilder, targetListVector, shootPitch << 16 | shootYaw, shootLerpDeltaTime);
+                        Offset<CMD_SHOOT_Data> data = CMD_SHOOT_Data.CreateCMD_SHOOT_Data(tempBuilder, targetListVector, shootPitch << 16 | (shootYaw & 0xFFFF), shootLerpDeltaTime);
                         tempBuilder.Finish(data.Value);
                     }
                     else
