@@ -193,7 +193,7 @@ namespace Chiji.Game.Player
                 int uid = frIt.Current.Key;
                 FightVehiclePM vehicle = frIt.Current.Value;
                 CtiPlayerHandle handle = this.GetPlayer(uid);
-                if (handle.playerEntity is CtiVehicle)
+                if (handle != null && handle.playerEntity is CtiVehicle)
                 {
                     VehicleController playerController = handle.playerEntity.playerController as VehicleController;
                     ActionPoint[] seats = playerController.LinkPoints;
@@ -485,7 +485,7 @@ namespace Chiji.Game.Player
                 }
             }
 
-            if ((filter & (uint)InquireFiliter.e_IF_HostPlayer) != 0)
+            if (~filter != 0 && (filter & (uint)InquireFiliter.e_IF_HostPlayer) != 0 && HostPlayer != null)
             {
                 if ((filter & (uint)InquireFiliter.e_IF_OnlyAlive) == 0 ||
                      HostPlayer.playerEntity.playerState != EPlayerState.E_PLAYER_ST_DEAD)
