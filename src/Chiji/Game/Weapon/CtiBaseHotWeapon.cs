@@ -933,7 +933,7 @@ namespace Chiji.Game.Weapon
             bool isHave = false;
             foreach (CtiWeaponComponentBase comp in mWeaponComponent.Values)
             {
-                if (comp.miRid == rid)
+                if (comp != null && comp.miRid == rid)
                 {
                     isHave = true;
                     break;
