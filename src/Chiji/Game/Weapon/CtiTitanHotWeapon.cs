@@ -254,7 +254,7 @@ namespace Chiji.Game.Weapon
 
         public override void Deploy()
         {
-            bool bLocalPlayerInCtrl = (CtiUtility.GetVehicleDriver(mOwner.entityUid) == Singleton<CtiPlayerManager>.instance.HostPlayerID);
+            bool bLocalPlayerInCtrl = mOwner != null && (CtiUtility.GetVehicleDriver(mOwner.entityUid) == Singleton<CtiPlayerManager>.instance.HostPlayerID);
 
             ResetKickOff();
             m_flDecreaseShotsFired = CtiGameplayFramework.instance.realGameTime * 0.001f; // 现在使用不同玩家的不同的NetworkTime了. 
