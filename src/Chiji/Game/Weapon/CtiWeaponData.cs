@@ -394,7 +394,7 @@ namespace Chiji.Game.Weapon
 		}
 
 		public Vector3 mOffsetPos = new Vector3(); 
-		public Quaternion mOffsetRot = new Quaternion();
+		public Quaternion mOffsetRot = Quaternion.identity;
 
 		public virtual void ParseWeaponComponent()
 		{
