@@ -211,7 +211,7 @@ namespace Chiji.Gameplay
             float sr = Mathf.Lerp( mAreaEx.poisonRadius, mAreaEx.safeRadius, t );
 
             m_duration = Mathf.Max( trackTime - mAreaEx.serverElapsedTime, 0.0f );
-            m_scaleFrom = s_defaultSize * sr;
+            m_scaleFrom = s_defaultSize * mAreaEx.poisonRadius;
             m_scaleFrom.y = 100.0f;
             m_scaleTo = s_defaultSize * mAreaEx.safeRadius;
             m_scaleTo.y = 100.0f;
