@@ -71,9 +71,13 @@ namespace Chiji.Gameplay.UI
                                 tgttrans = titan.playerEntity.cachedTrans;
                             }
                         }
-                        Vector3 dir = (CtiPlayerManager.instance.GetPlayer(hitinfo.Attack).playerEntity.cachedTrans.position - tgttrans.position).normalized;
-                        Vector3 tgtdir = tgttrans.forward;
-                        mHitEffectTrm.rotation = Quaternion.Euler(0, 0, CtiUtility.CalculateAngle(tgtdir, dir, tgttrans.right));
+                        CtiPlayerHandle attacker = CtiPlayerManager.instance.GetPlayer(hitinfo.Attack);
+                        if (attacker != null)
+                        {
+                            Vector3 dir = (attacker.playerEntity.cachedTrans.position - tgttrans.position).normalized;
+                            Vector3 tgtdir = tgttrans.forward;
+                            mHitEffectTrm.rotation = Quaternion.Euler(0, 0, CtiUtility.CalculateAngle(tgtdir, dir, tgttrans.right));
+                        }
                     }
                     this.PlayEfx();
                 }
