@@ -2,6 +2,8 @@
 // (perspective or orthographic) against the fixed Screen size.
 namespace UnityEngine
 {
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
+
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
@@ -11,6 +13,7 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
 
         // Normalised viewport rectangle on the screen.

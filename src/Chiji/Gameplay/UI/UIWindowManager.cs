@@ -32,6 +32,8 @@ namespace Chiji.Gameplay.UI
             go.transform.SetParent(m_uiRoot.transform, false);
             Camera cam = go.AddComponent<Camera>();
             cam.depth = depth;
+            cam.clearFlags = CameraClearFlags.Depth;
+            cam.cullingMask = LayerMask.GetMask("UI");
             return cam;
         }
 
