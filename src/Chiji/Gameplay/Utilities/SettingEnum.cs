@@ -95,6 +95,8 @@ namespace Chiji.Gameplay.Utilities
             {
                 m_curIndex = 0;
             }
+            IsDirty = true;
+            BroadCast();
         }
 
         public void MovePre()
@@ -103,6 +105,8 @@ namespace Chiji.Gameplay.Utilities
             if(m_curIndex < 0){
                 m_curIndex = m_valueList.Count - 1;
             }
+            IsDirty = true;
+            BroadCast();
         }
 
         /// <summary>
