@@ -78,7 +78,7 @@ namespace Chiji.Network
 		public int serverTimeLate { get { return m_serverFrameLate * c_client_tick_interval; } }
 
 		/// 游戏是否已初始化
-		public bool gameInitialized { get { return !m_gameInit; } }
+		public bool gameInitialized { get { return m_gameInit; } }
 
 		#endregion
 

@@ -64,7 +64,7 @@ namespace Chiji.Network
 		public int snapshotSequence { get { return m_snapshotSequence++; } }
 		public int serverFrameLate { get { return m_serverFrameLate; } }
 		public int serverTimeLate { get { return m_serverFrameLate * c_client_tick_interval; } }
-		public bool gameInitialized { get { return !m_gameInit; } }
+		public bool gameInitialized { get { return m_gameInit; } }
 
 		#endregion
 
