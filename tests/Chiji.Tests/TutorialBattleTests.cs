@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Chiji.cache.proxy_model;
 using Chiji.Game;
 using Chiji.Game.Data;
@@ -198,7 +199,7 @@ namespace Chiji.Tests
         }
 
         [Fact]
-        public void Tutorial_PickingUpAmmo_PutsItInTheBackpack_AndTakesItOffTheGround()
+        public void Tutorial_PickingUpAmmo_PutsItInTheBackpack_AndTakesItOffTheGround_DroppingItPutsItBack()
         {
             using (new Tutorial())
             {
@@ -216,6 +217,16 @@ namespace Chiji.Tests
                 Assert.True(Fighter().backpack.items.ContainsKey(11004));
                 Assert.Equal(count, Fighter().backpack.items[11004].count);
                 Assert.False(Scene().spawnItems.ContainsKey(uid));
+
+                // dropped twice in part, then the rest: each drop lies on the ground on its own, the last empties the backpack
+                CtiCommoncmd.instance.DropItem(11004, 10);
+                CtiCommoncmd.instance.DropItem(11004, 10);
+                Play(5);
+                Assert.Equal(count - 20, Fighter().backpack.items[11004].count);
+                Assert.Equal(2, Scene().spawnItems.Values.Count(item => item.rid == 11004 && item.count == 10));
+                CtiCommoncmd.instance.DropItem(11004, count - 20);
+                Play(5);
+                Assert.False(Fighter().backpack.items.ContainsKey(11004));
             }
         }
 
@@ -252,56 +263,48 @@ namespace Chiji.Tests
         {
             using (new Tutorial())
             {
-                CtiDedicateServer.instance.g_playerCanDie = true;   // the tutorial turns damage off; a battle has it on
-                try
-                {
-                    PickUp(19001);
-                    int[] bots = SpawnBots();
-                    int hostHp = Remote(Fighter().uid).hp;   // the scene's, which the grenade takes; the guide bot's shots (step 13 on) take Fighter().hp
-                    int nearHp = Remote(bots[0]).hp;
-                    int farHp = Remote(bots[1]).hp;
-                    Vector3 near = Singleton<CtiPlayerManager>.instance.GetPlayer(bots[0]).playerEntity.cachedTrans.position;
-                    float radius = Singleton<StaticDataManager>.instance.GetGrenade(19001).ExplodeRadius;
-                    InputHandler.instance.ChangeWeapon(4);
-                    Assert.True(GameServerTests.StepUntil(() => Host().WeaponModule.GetCurrentWeaponSlotIndex() == 4));
+                PickUp(19001);
+                int[] bots = SpawnBots();
+                int hostHp = Remote(Fighter().uid).hp;   // the scene's, which the grenade takes; the guide bot's shots (step 13 on) take Fighter().hp
+                int nearHp = Remote(bots[0]).hp;
+                int farHp = Remote(bots[1]).hp;
+                Vector3 near = Singleton<CtiPlayerManager>.instance.GetPlayer(bots[0]).playerEntity.cachedTrans.position;
+                float radius = Singleton<StaticDataManager>.instance.GetGrenade(19001).ExplodeRadius;
+                InputHandler.instance.ChangeWeapon(4);
+                Assert.True(GameServerTests.StepUntil(() => Host().WeaponModule.GetCurrentWeaponSlotIndex() == 4));
 
-                    // up to just out of its range, then lift or lower the view until the throw path's end mark is
-                    // on the ground 1.5 m short of the bot
-                    AimAt(bots[0]);
-                    Walk(Vector2.up, () => Vector3.Distance(Host().cachedTrans.position, near) < radius + 4f);
-                    AimAt(bots[0]);
-                    BattleCamera camera = Singleton<CameraSystem>.instance.battleCamera;
+                // up to just out of its range, then lift or lower the view until the throw path's end mark is
+                // on the ground 1.5 m short of the bot
+                AimAt(bots[0]);
+                Walk(Vector2.up, () => Vector3.Distance(Host().cachedTrans.position, near) < radius + 4f);
+                AimAt(bots[0]);
+                BattleCamera camera = Singleton<CameraSystem>.instance.battleCamera;
+                FireButton(EInputState.Down);
+                Play(1);
+                GameObject mark = GameObject.Find("GrenedePath(Clone)").GetComponent<GameObjectInventory>().Get(1);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 host = Host().cachedTrans.position;
+                    float over = Vector3.Distance(mark.transform.position, host) - Vector3.Distance(near, host) + 1.5f;
+                    camera.InputCamera(0f, over * 0.7f / camera.sensitivity);
                     FireButton(EInputState.Down);
                     Play(1);
-                    GameObject mark = GameObject.Find("GrenedePath(Clone)").GetComponent<GameObjectInventory>().Get(1);
-                    for (int i = 0; i < 8; i++)
-                    {
-                        Vector3 host = Host().cachedTrans.position;
-                        float over = Vector3.Distance(mark.transform.position, host) - Vector3.Distance(near, host) + 1.5f;
-                        camera.InputCamera(0f, over * 0.7f / camera.sensitivity);
-                        FireButton(EInputState.Down);
-                        Play(1);
-                    }
-                    Vector3 shown = mark.transform.position;
-                    FireButton(EInputState.Up);
-                    System.Diagnostics.Stopwatch thrown = System.Diagnostics.Stopwatch.StartNew();
-                    Play(45);
-                    Rigidbody grenade = Array.Find(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), b => !b.isKinematic);
-                    Assert.True(Vector3.Distance(grenade.position, shown) < 2.5f, "at " + grenade.position + ", the mark at " + shown);
-                    Assert.Equal(near.y, grenade.position.y, 1);
-                    Assert.Single(Scene().throwGrenades);
-                    Assert.Equal(nearHp, Remote(bots[0]).hp);
-                    Assert.True(GameServerTests.StepUntil(() => Remote(bots[0]) == null || Remote(bots[0]).playerState == (int)PMState.DEAD));
+                }
+                Vector3 shown = mark.transform.position;
+                FireButton(EInputState.Up);
+                System.Diagnostics.Stopwatch thrown = System.Diagnostics.Stopwatch.StartNew();
+                Play(45);
+                Rigidbody grenade = Array.Find(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), b => !b.isKinematic);
+                Assert.True(Vector3.Distance(grenade.position, shown) < 2.5f, "at " + grenade.position + ", the mark at " + shown);
+                Assert.Equal(near.y, grenade.position.y, 1);
+                Assert.Single(Scene().throwGrenades);
+                Assert.Equal(nearHp, Remote(bots[0]).hp);
+                Assert.True(GameServerTests.StepUntil(() => Remote(bots[0]) == null || Remote(bots[0]).playerState == (int)PMState.DEAD));
 
-                    float lifeTime = Singleton<StaticDataManager>.instance.GetGrenade(19001).LifeTime;
-                    Assert.True(thrown.ElapsedMilliseconds >= lifeTime * 1000f - 50f, "exploded after " + thrown.ElapsedMilliseconds + " ms");
-                    Assert.Equal(hostHp, Remote(Fighter().uid).hp);
-                    Assert.Equal(farHp, Remote(bots[1]).hp);
-                }
-                finally
-                {
-                    CtiDedicateServer.instance.g_playerCanDie = false;
-                }
+                float lifeTime = Singleton<StaticDataManager>.instance.GetGrenade(19001).LifeTime;
+                Assert.True(thrown.ElapsedMilliseconds >= lifeTime * 1000f - 50f, "exploded after " + thrown.ElapsedMilliseconds + " ms");
+                Assert.Equal(hostHp, Remote(Fighter().uid).hp);
+                Assert.Equal(farHp, Remote(bots[1]).hp);
             }
         }
     }

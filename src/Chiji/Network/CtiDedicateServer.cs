@@ -409,11 +409,6 @@ namespace Chiji.Network
                             {
                                 int damageVal = g.damage(p.playerController.footPosition);
 
-                                if (!g_playerCanDie)
-                                {
-                                    damageVal = 0;
-                                }
-
                                 if (damageVal > 0)
                                 {
                                     RemoteFightPlayerPM rpm = null;
@@ -477,6 +472,11 @@ namespace Chiji.Network
                                     {
                                         FightPlayerPM pm = pmHandle.FightPlayerPM();
                                         pm.hp = Math.Max(pm.hp - damageVal, 0);
+
+                                        if (pm.hp == 0 && !g_playerCanDie)
+                                        {
+                                            pm.hp = Mathf.RoundToInt(g_playerInitalHP);
+                                        }
 
                                         if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_FIGHT_HP, out listener))
                                         {
@@ -578,7 +578,7 @@ namespace Chiji.Network
 
                     if (fallHeight > Singleton<StaticDataManager>.instance.GetFightSceneConfig().FallSafeHeight)
                     {
-                        float ratio = fallHeight / (Singleton<StaticDataManager>.instance.GetFightSceneConfig().FallDeadlyHeight - Singleton<StaticDataManager>.instance.GetFightSceneConfig().FallSafeHeight);
+                        float ratio = (fallHeight - Singleton<StaticDataManager>.instance.GetFightSceneConfig().FallSafeHeight) / (Singleton<StaticDataManager>.instance.GetFightSceneConfig().FallDeadlyHeight - Singleton<StaticDataManager>.instance.GetFightSceneConfig().FallSafeHeight);
 
                         ratio = Mathf.Min(ratio, 1.0f);
 
@@ -861,7 +861,7 @@ namespace Chiji.Network
             fsPM.battleConf.CSwimForwardSpeed = (int)(initData.CSwimForwardSpeed * 1000f);
             fsPM.battleConf.CSwimHorizontalSpeed = (int)(initData.CSwimHorizontalSpeed * 1000f);
             fsPM.battleConf.CSwimHeight = (int)(conf.SwimHeight * 1000f);
-            fsPM.battleConf.CJumpImpluse = (int)(conf.ClientAntiJumpImpluse * 1000f);
+            fsPM.battleConf.CJumpImpluse = (int)(conf.ClientJumpImpluse * 1000f);
             fsPM.battleConf.CSprintJumpImpluse = (int)(conf.ClientSprintJumpImpluse * 1000f);
             fsPM.battleConf.CAntiJumpImpluse = (int)(conf.ClientAntiJumpImpluse * 1000f);
 
@@ -1145,7 +1145,21 @@ namespace Chiji.Network
 
                     int dropWeight = Mathf.RoundToInt(weight * dropCount);
 
-                    if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_UPDATE, out listener))
+                    if (item.count <= 0)
+                    {
+                        fpPM.backpack.items.Remove(item.rid);
+
+                        if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_ADD_OR_REMOVE, out listener))
+                        {
+                            ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
+                            evt.curs.Clear();
+                            evt.curs.Add(item.rid);
+                            evt.updateWay = PMUpdatePackDTO.Types.CollectionUpdateWayENUM.Remove;
+                            listener.Bubble(evt);
+                            PoolHandleExtension.Release(evt);
+                        }
+                    }
+                    else if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_UPDATE, out listener))
                     {
                         ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
                         evt.curs.Clear();
@@ -1164,7 +1178,7 @@ namespace Chiji.Network
                         PoolHandleExtension.Release(evt);
                     }
 
-                    onRequest_SpawnItem(item.uid, item.rid, dropCount);
+                    onRequest_SpawnItem(-1, item.rid, dropCount);
                 }
             }
             else if (dropData.WeaponSlot != io.dranonix.chiji_protocol.WeaponSlotType.NO_WEAPON_SLOT)
@@ -1725,6 +1739,45 @@ namespace Chiji.Network
                 {
                     grenadeSlot.rid = rid;
                     grenadeSlot.rest_ammo = 1;
+
+                    FightPlayerPM packPM = pmHandle.FightPlayerPM();
+                    ItemPM packItem = null;
+                    if (packPM.backpack.items.TryGetValue(rid, out packItem))
+                    {
+                        packItem.count--;
+                        ItemDataManager.E_TYPE newType = Singleton<ItemDataManager>.instance.GetItemTypeFromRid(rid);
+                        packPM.backpack.currentLoad = Mathf.Max(packPM.backpack.currentLoad - Singleton<ItemDataManager>.instance.GetItemTypeWeight(newType), 0f);
+
+                        if (packItem.count <= 0)
+                        {
+                            packPM.backpack.items.Remove(rid);
+
+                            if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_ADD_OR_REMOVE, out listener))
+                            {
+                                ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
+                                evt.curs.Clear();
+                                evt.curs.Add(rid);
+                                evt.updateWay = PMUpdatePackDTO.Types.CollectionUpdateWayENUM.Remove;
+                                listener.Bubble(evt);
+                                PoolHandleExtension.Release(evt);
+                            }
+                        }
+                        else if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_UPDATE, out listener))
+                        {
+                            ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
+                            evt.curs.Clear();
+                            evt.curs.Add(rid);
+                            listener.Bubble(evt);
+                            PoolHandleExtension.Release(evt);
+                        }
+
+                        if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_WEIGHT, out listener))
+                        {
+                            ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
+                            listener.Bubble(evt);
+                            PoolHandleExtension.Release(evt);
+                        }
+                    }
                 }
 
                 if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_WEAPON_ADD, out listener))
@@ -1845,19 +1898,19 @@ namespace Chiji.Network
                 {
                     fpPM.backpack.items.Remove(rid);
 
-                    if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_UPDATE, out listener))
+                    if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_ADD_OR_REMOVE, out listener))
                     {
                         ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
+                        evt.updateWay = PMUpdatePackDTO.Types.CollectionUpdateWayENUM.Remove;
                         evt.curs.Clear();
                         evt.curs.Add(rid);
                         listener.Bubble(evt);
                         PoolHandleExtension.Release(evt);
                     }
                 }
-                else if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_ADD_OR_REMOVE, out listener))
+                else if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_BACKPACK_UPDATE, out listener))
                 {
                     ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
-                    evt.updateWay = PMUpdatePackDTO.Types.CollectionUpdateWayENUM.Update;
                     evt.curs.Clear();
                     evt.curs.Add(rid);
                     listener.Bubble(evt);
@@ -2160,6 +2213,17 @@ namespace Chiji.Network
                 else if (fsPM.spawnItems.ContainsKey(uid))
                 {
                     fsPM.spawnItems.Remove(uid);
+
+                    if (pmHandle.eventHandlers.TryGetValue((int)ProxyModelUpdateEvent.ETYPE.E_SPAWN_ITEM_ADD_OR_REMOVE, out listener))
+                    {
+                        ProxyModelUpdateEvent evt = Singleton<SmartReferencePool>.instance.Fetch<ProxyModelUpdateEvent>(32, 4);
+                        evt.curs.Clear();
+                        evt.curs.Add(uid);
+                        evt.updateObj = fsPM.spawnItems;
+                        evt.updateWay = PMUpdatePackDTO.Types.CollectionUpdateWayENUM.Remove;
+                        listener.Bubble(evt);
+                        PoolHandleExtension.Release(evt);
+                    }
                 }
 
                 if (containerParcel == null && parcelUid > 0 && fsPM.spawnParcels.ContainsKey(parcelUid))
@@ -2518,7 +2582,6 @@ namespace Chiji.Network
                 }
             }
 
-            onRequest_PickupItemFromParcel(parcelUid, uid);
             onRequest_PickToBackpack(parcelUid, uid, rid, consumed);
         }
 
