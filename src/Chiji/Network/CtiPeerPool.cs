@@ -8,6 +8,8 @@ namespace Chiji.Network
         
         public static CtiMessageHandler createPeer(int index, out int handleUid)
         {
+            for ( int i = 0; i < kMaxPeerCount && null != s_peers[s_alloc_index]; ++i )
+                s_alloc_index = ( s_alloc_index + 1 ) % kMaxPeerCount;
             if ( null == s_peers[s_alloc_index] ) {
                 CtiMessageHandler handler = new CtiMessageHandler(CtiMHFactory.GetInitializer(index));
                 s_peers[s_alloc_index] = handler;
