@@ -110,7 +110,12 @@ namespace Chiji.Network
         protected override void OnConnectedCallback()
         {
             this.m_disconnected = false;
-            if (this.m_step == CtiLobbyClientReconnection.EReconnectionStep.E_DEAD_CONNECTION || this.m_step == CtiLobbyClientReconnection.EReconnectionStep.E_WAIT_FOR_BEING_CONNECTED)
+            this.m_triedTimes = 0;
+            if (this.m_step == CtiLobbyClientReconnection.EReconnectionStep.E_WAIT_FOR_BEING_CONNECTED)
+            {
+                this.m_step = CtiLobbyClientReconnection.EReconnectionStep.E_SYNC_PLAYER_PM;
+            }
+            else if (this.m_step == CtiLobbyClientReconnection.EReconnectionStep.E_DEAD_CONNECTION)
             {
                 this.m_step = CtiLobbyClientReconnection.EReconnectionStep.E_NONE;
             }
@@ -269,6 +274,7 @@ namespace Chiji.Network
         protected override void OnConnectedCallback()
         {
             this.m_disconnected = false;
+            this.m_triedTimes = 0;
             if (this.m_step == CtiAsyncClientReconnection.EReconnectionStep.E_WAIT_FOR_BEING_CONNECTED)
             {
                 this.m_step = CtiAsyncClientReconnection.EReconnectionStep.E_FETCH_FIGHT_SCENE_DTO;
