@@ -371,7 +371,7 @@ namespace Chiji.Network
 
         public Packet Clone()
         {
-            Packet p = Packet.New(msgID, m_data.buffer, 0, m_dataLength);
+            Packet p = Packet.New(msgID, m_data != null ? m_data.buffer : null, 0, m_dataLength);
 
             return p;
         }
