@@ -290,7 +290,9 @@ namespace Chiji.Network
 		{
 			if (ar != null)
 			{
-				ar.Read(m_data, 0, kSnapshotSheetSize);
+				int total = 0, n;
+				while (total < kSnapshotSheetSize && (n = ar.Read(m_data, total, kSnapshotSheetSize - total)) > 0)
+					total += n;
 				m_pos = 0;
 			}
 		}
