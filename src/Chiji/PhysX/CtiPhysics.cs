@@ -82,6 +82,10 @@ namespace Chiji.PhysX
                     m_taskList.Add(ctx);
                 }
             }
+            else if (old1.m_mode == ETickableObjRegMode.e_TOReg_Tickable_Add)
+            {
+                m_taskList.Remove(old1);
+            }
         }
 
         public void RemoveFrameTickableObj(TickCallback cb)
@@ -98,6 +102,10 @@ namespace Chiji.PhysX
                     ctx.m_mode = ETickableObjRegMode.e_TOReg_FrameTickable_Remove;
                     m_taskList.Add(ctx);
                 }
+            }
+            else if (old1.m_mode == ETickableObjRegMode.e_TOReg_FrameTickable_Add)
+            {
+                m_taskList.Remove(old1);
             }
         }
 
