@@ -9,12 +9,12 @@ namespace Chiji.Util
 
         public static short ZigZag_Decode(short val)
         {
-            return (short) ((val >> 1) ^ -(val & 1));
+            return (short) (((ushort) val >> 1) ^ -(val & 1));
         }
 
         public static int PackShort2Int(short a, short b)
         {
-            return ((ZigZag_Encode(a) << 0x10) | ZigZag_Encode(b));
+            return ((ZigZag_Encode(a) << 0x10) | (ushort) ZigZag_Encode(b));
         }
 
         public static void UnpackInt2Short(int val, out short a, out short b)
