@@ -386,7 +386,7 @@ namespace Chiji.Util
         {
             if (IsHostPlayerValid())
             {
-                return (Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity.playerController as ActorEntityWrapper).ActorCtr;
+                return (Singleton<CtiPlayerManager>.instance.HostPlayer.playerEntity.playerController as ActorEntityWrapper)?.ActorCtr;
             }
             return null;
         }
