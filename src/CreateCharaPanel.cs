@@ -119,7 +119,10 @@ public class CreateCharaPanel : UIComponent
 
     void FlagHasSelected(SelectCountry.Country country)
     {
-        FinishInitSet();
+        if (this.canClick && !string.IsNullOrEmpty(this.nameInput.text))
+        {
+            FinishInitSet();
+        }
     }
 
     private void OnMaleToggleChanged(int pre, int cur)
