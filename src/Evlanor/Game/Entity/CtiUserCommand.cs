@@ -97,7 +97,9 @@ namespace Chiji.Game.Entity
             cmd.actionButton = this.actionButton;
             cmd.parachuteMode = this.parachuteMode;
             cmd.velocity = this.velocity;
+            cmd.upmoveVelocity = this.upmoveVelocity;
             cmd.viewDir = this.viewDir;
+            cmd.quat = this.quat;
             cmd.motionState = this.motionState;
             if (this.shootDir != null && this.shootDir.Length > 0)
             {
