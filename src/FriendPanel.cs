@@ -68,8 +68,8 @@ public class FriendPanel : UIBase<FriendPanel>
         EventManager.instance.RegisterListener(EventID.FriendPanelOpen, OpenFriendPanel);
         EventManager.instance.RegisterListener(EventID.FriendPanelClose, ClosePanel);
         
-        EventManager.instance.RegisterListener<List<Friend>>(EventID.InvitationDataChange, SetNoneSeeAndStrID);
-        EventManager.instance.RegisterListener<List<Friend>>(EventID.FriendDataChange, SetNoneSeeAndStrID);
+        EventManager.instance.RegisterListener<List<Friend>>(EventID.InvitationDataChange, OnInvitationDataChange);
+        EventManager.instance.RegisterListener<List<Friend>>(EventID.FriendDataChange, OnFriendDataChange);
         
         EventManager.instance.RegisterListener<List<Friend>>(EventID.InvitationDataChange, SetRedPoint);
 
@@ -88,8 +88,8 @@ public class FriendPanel : UIBase<FriendPanel>
     {
         EventManager.instance.RemoveListener(EventID.FriendPanelOpen, OpenFriendPanel);
         EventManager.instance.RemoveListener(EventID.FriendPanelClose, ClosePanel);
-        EventManager.instance.RemoveListener<List<Friend>>(EventID.InvitationDataChange, SetNoneSeeAndStrID);
-        EventManager.instance.RemoveListener<List<Friend>>(EventID.FriendDataChange, SetNoneSeeAndStrID);
+        EventManager.instance.RemoveListener<List<Friend>>(EventID.InvitationDataChange, OnInvitationDataChange);
+        EventManager.instance.RemoveListener<List<Friend>>(EventID.FriendDataChange, OnFriendDataChange);
 
         EventManager.instance.RemoveListener<List<Friend>>(EventID.InvitationDataChange, SetRedPoint);
 
@@ -146,6 +146,20 @@ public class FriendPanel : UIBase<FriendPanel>
             SetNoneSee(false);
         }
 
+    }
+    private void OnInvitationDataChange(List<Friend> list)
+    {
+        if (LastToggleName == "Add")
+        {
+            SetNoneSeeAndStrID(list);
+        }
+    }
+    private void OnFriendDataChange(List<Friend> list)
+    {
+        if (LastToggleName != "Add")
+        {
+            SetNoneSeeAndStrID(list);
+        }
     }
     void SetNoneSee(bool cansee)
     {
