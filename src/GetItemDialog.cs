@@ -237,7 +237,7 @@ public class GetItemDialog : UIComponent
         {
             SetActive(true);
 
-            for (int i = 0; i < count; ++i)
+            for (int i = 0; i < 1; ++i)
             {
                 ItemInfo info = SmartReferencePool.instance.Fetch<ItemInfo>();
                 info.id = id;
