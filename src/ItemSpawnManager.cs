@@ -20,6 +20,7 @@ public class ItemSpawnManager : MonoBehaviour
 	{
 		mItemCtx.Clear();
 		mItemSpawnManageDict.Clear();
+		mbConvert = false;
 	}
 
 	public void Add(int id, Transform item, Vector3 pos)
