@@ -361,6 +361,7 @@ public class LobbyPanelNew : UIBase<LobbyPanelNew>
             return;
         }
 
+        m_battleHostInfo = new HostInfo();
         m_battleHostInfo.uid = CtiBaseNetworkClient<CtiLobbyClient>.instance.HostInfo.uid;
         m_battleHostInfo.token = CtiBaseNetworkClient<CtiLobbyClient>.instance.HostInfo.token;
 
