@@ -189,7 +189,7 @@ public class MapScale : UIComponent
                     //调整横尺上数字位置
                     (textList[index].transform as RectTransform).anchoredPosition = newPosition;
                     //调整每一个数字所代表的信息
-                    if (startIndex + index < scaleNames.Length && startIndex >= 0)
+                    if (startIndex + index < scaleNames.Length && startIndex + index >= 0)
                     {
                         textList[index].text = scaleNames[startIndex + index];
                     }
