@@ -56,7 +56,7 @@ public class MonoSingleton<T> : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (_instance != null)
+        if (_instance == this)
         {
             UnInit();
             UnityEngine.Object.Destroy(base.gameObject);
