@@ -62,6 +62,7 @@ public class NoticePanel : UIComponent
     private float fTime = fTick;
     private bool bErrorVersion = false;
     private string timeStamp = string.Empty;
+    private bool bBackupLogin = false;
     protected override bool Init()
     {
         GameObjectInventory cmp = base.GetComponent<GameObjectInventory>();
@@ -160,6 +161,7 @@ public class NoticePanel : UIComponent
     {
         string url = string.Empty;
         url = StaticDataManager.instance.GetGameConfig().LoginUrl;
+        bBackupLogin = false;
         StartCoroutine(WebRequest(url+timeStamp, OnLoginDataRetrievedCallback, OnFirstLoginDataErrorCallback));
     }
 
@@ -171,7 +173,10 @@ public class NoticePanel : UIComponent
         }
         catch(System.Exception)
         {
-            OnFirstLoginDataErrorCallback("parse pb error! CDN data maybe broken!");
+            if (bBackupLogin)
+                OnBackupLoginDataErrorCallback("parse pb error! CDN data maybe broken!");
+            else
+                OnFirstLoginDataErrorCallback("parse pb error! CDN data maybe broken!");
             return;
         }
         mStatus = mServiceDTO.GameStatus;
@@ -179,10 +184,14 @@ public class NoticePanel : UIComponent
         if (mStatus == Io.Dranonix.ChijiProtocol.Pb.GameServiceStatus.Maintain)
         {
             confirmBtn.SetActiveSafely(false);
+            if (mAnnouncement != null)
+                noticeText.SetTextSafely(mAnnouncement.Maintain);
         }
         else if (mStatus == Io.Dranonix.ChijiProtocol.Pb.GameServiceStatus.Running)
         {
             confirmBtn.SetActiveSafely(true);
+            if (mAnnouncement != null)
+                noticeText.SetTextSafely(mAnnouncement.Login);
         }
         StartCoroutine(AutoPing());
         meUIState = E_STATE.E_IDLE;
@@ -193,6 +202,7 @@ public class NoticePanel : UIComponent
         Debug.LogWarning("First Login CDN Error: " + error);
         string url = string.Empty;
         url = StaticDataManager.instance.GetGameConfig().BackuploginUrl;
+        bBackupLogin = true;
         StartCoroutine(WebRequest(url + timeStamp, OnLoginDataRetrievedCallback, OnBackupLoginDataErrorCallback));
     }
 
@@ -348,6 +358,13 @@ public class NoticePanel : UIComponent
                     if (cb != null)
                     {
                         cb(data);
+                    }
+                }
+                else
+                {
+                    if (errCb != null)
+                    {
+                        errCb("HTTP " + request.responseCode);
                     }
                 }
             }
