@@ -93,7 +93,7 @@ public abstract class NotifyWidget<T,U> : UIComponent,IUpdatable where T : Notif
 
         if (config.interrupt && cellList.Count >= config.capacity)
         {
-            if (!config.usePrioritySort || (info.ComparerTo(cellList[0].Info) > 0))
+            if (!config.usePrioritySort || (info.ComparerTo(cellList[0].Info) < 0))
             {
                 cellList[0].InterruptNotify();
             }
