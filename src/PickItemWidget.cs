@@ -243,7 +243,10 @@ public class PickItemWidget : UIComponent
             if (panelState == EPanelState.UnFold)
                 RefreshItemList();
             else if(panelState == EPanelState.Fold)
+            {
+                Visible = true;
                 RefreshCountText();
+            }
         }
     }
 
