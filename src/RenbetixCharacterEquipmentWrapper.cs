@@ -26,7 +26,7 @@ public class RenbetixCharacterEquipmentWrapper : MonoBehaviour
         public void Init()
         {
             if (baseObj != null)
-                baseMat = baseObj.GetComponent<Renderer>().material;
+                baseMat = new Material(baseObj.GetComponent<Renderer>().material);
         }
     }
     /**
