@@ -224,7 +224,7 @@ public class CtiDoorManager : Singleton<CtiDoorManager> {
         if (fsPM.vehicles.TryGetValue(vehicleUid, out vehiclePM))
         {
             var vehicleWrapper = CtiPlayerManager.instance.GetPlayer(vehicleUid);
-            if ( vehicleWrapper.playerEntity is CtiVehicle )
+            if ( vehicleWrapper != null && vehicleWrapper.playerEntity is CtiVehicle )
             {
                 var linkPoints = vehicleWrapper.playerEntity.playerController.LinkPoints;
                 for( int i=0; linkPoints != null && i<linkPoints.Length; ++i )
