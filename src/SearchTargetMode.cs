@@ -42,7 +42,7 @@ public class SearchTargetMode
             int playerID = cache.aoi[i];
 
             IEntity entity = CtiEntityManager.instance.GetEntity(playerID);
-            if (entity != null && entity.Colliders != null)
+            if (entity != null && entity.Colliders != null && entity.Colliders.Length > 0 && entity.Colliders[0] != null)
             {
                 Vector3 dir = entity.cachedTrans.position - playerTransform.position;
                 float thisDist = dir.sqrMagnitude;
