@@ -262,7 +262,11 @@ public class ShopDisplayCamera : MonoBehaviour
     public static void SetRotate(float angles)
     {
         var pm = ProxyModelManager.instance.chijiProxyModelHandler().PlayerPM();
-        instance.charactorDisplay.ResetModel();
+        if (Instance == null)
+        {
+            return;
+        }
+        Instance.charactorDisplay.ResetModel();
         GetHero(pm.equipAgent, pm).transform.localRotation = Quaternion.Euler(0, angles, 0);
     }
 
