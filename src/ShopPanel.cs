@@ -687,6 +687,7 @@ public class ShopPanel : UIComponent
             }
             if (!StaticDataManager.instance.shopIdMap.ContainsKey(ownedSkills[i]))
             {
+                index = ownedSkills[i];
                 if (skillRid != -1)
                 {
                     if (!StaticDataManager.instance.getShopSkillMap().ContainsKey(skillRid)&&!StaticDataManager.instance.getShopAgentMap().ContainsKey(skillRid))
