@@ -59,7 +59,8 @@ public class StateMachine
 		curState.OnEnter();
 
 		for (int i = 0; i < stateStack.Count; ++i)
-			stateStack[i].OnExit();
+			if (stateStack[i] != curState)
+				stateStack[i].OnExit();
 		stateStack.Clear();
 	}
 
