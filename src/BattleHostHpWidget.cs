@@ -139,7 +139,7 @@ public class BattleHostHpWidget : UIComponent
 			}
 			else
 			{
-				for (int i = BattleHostHpWidget.ColorInfos.Length - 1; i >= 0; i--)
+				for (int i = BattleHostHpWidget.ColorInfos.Length - 2; i >= 0; i--)
 				{
 					if (num >= BattleHostHpWidget.ColorInfos[i].value)
 					{

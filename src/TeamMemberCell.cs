@@ -178,7 +178,7 @@ public class TeamMemberCell : UIComponent
 			}
 			else
 			{
-				for (var i = ColorInfos.Length - 1; i >= 0; i--)
+				for (var i = ColorInfos.Length - 2; i >= 0; i--)
 				{
 					if (per >= ColorInfos[i].value)
 					{
