@@ -34,6 +34,10 @@ public class TimerMap : AbstractSmartObj
     public void Start(int id, float duration)
     {
         m_remaining[id] = duration;
+        if (duration <= 0f)
+        {
+            TimeUp(id);
+        }
     }
 
     /// <summary>True while timer <paramref name="id"/> runs.</summary>
