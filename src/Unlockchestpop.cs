@@ -115,8 +115,10 @@ public class UnlockChestPop : UIBase<UnlockChestPop>
         freeText.Id = 18185;
         freeText.SetString(chest.levelDescrip + freeText.LocalizationStr);
 
-        siliverObj.SetActive(false);
+        siliverObj.SetActive(chest.isSiliverCoin);
+        goldObj.SetActive(!chest.isSiliverCoin);
 
+        siliverNum.text = chest.UnLockCost.ToString();
         goldNum.text = chest.UnLockCost.ToString();
 
         confirmText.Format(19193,chest.UnLockCost);
