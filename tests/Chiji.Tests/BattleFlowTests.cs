@@ -54,7 +54,7 @@ namespace Chiji.Tests
             return MonoSingleton<BattleLoader>.instance.mbFinishLoad && Scene().sceneStatus == 2;
         }
 
-        // J40: the loading screen counts the fight's players and those ready (the stand-in's count once this client has
+        // The loading screen counts the fight's players and those ready (the stand-in's count once this client has
         // loaded), shows 100 %, and hides when the fight starts, handing over to the battle's panel.
         [Fact]
         public void LoadingScreen_CountsPlayersReady_AndHandsOverToTheBattle()
@@ -73,7 +73,7 @@ namespace Chiji.Tests
             }
         }
     
-        // J45: in the plane (the player is not in the world yet) the jump button drops the player from the plane's
+        // In the plane (the player is not in the world yet) the jump button drops the player from the plane's
         // height; the parachute brings the player down to stand on the fight map's ground.
         [Fact]
         public void Parachute_JumpFromThePlane_AndLand()
@@ -99,7 +99,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J49: a Solo fight of two; the other player leaves once this one has loaded, which ends the fight: the
+        // A Solo fight of two; the other player leaves once this one has loaded, which ends the fight: the
         // settlement shows rank 1 of 2, no kills and the fight's silver; Return brings the lobby with that silver credited.
         [Fact]
         public void Settlement_ShowsRankKillsAndReward_AndReturnBringsTheLobbyWithTheCashCredited()

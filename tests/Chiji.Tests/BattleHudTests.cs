@@ -43,7 +43,7 @@ namespace Chiji.Tests
             Assert.Fail("no " + name + " in the backpack");
         }
 
-        // J39: from the box the guide runs its steps in order: walk to the first mark, open the door beside it, walk
+        // From the box the guide runs its steps in order: walk to the first mark, open the door beside it, walk
         // to the second mark and pick up every item from where the guide stops the player.
         [Fact]
         public void Tutorial_DoorAndPickUpSteps_RunInOrder()
@@ -72,7 +72,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J42: the red-dot sight picked up and fitted from the backpack; the scope button turns its camera on.
+        // The red-dot sight picked up and fitted from the backpack; the scope button turns its camera on.
         [Fact]
         public void RedDotSight_ScopeButton_TurnsTheSightCameraOn()
         {
@@ -100,7 +100,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J43: the backpack lists what was picked up; Use spends one item on its effect, Drop with a count leaves the rest.
+        // The backpack lists what was picked up; Use spends one item on its effect, Drop with a count leaves the rest.
         [Fact]
         public void Backpack_UseAndDropWithACount()
         {

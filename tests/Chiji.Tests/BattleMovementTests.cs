@@ -21,7 +21,7 @@ namespace Chiji.Tests
             EventManager.instance.BroadCast(drag, new JoystickContext { isValid = true, delta = new Vector2(dx, 0f) });
         }
 
-        // J41: a quarter turn of the camera joystick turns the body with the view, and the move stick's forward then
+        // A quarter turn of the camera joystick turns the body with the view, and the move stick's forward then
         // walks along the new view.
         [Fact]
         public void Tutorial_CameraTurnedAQuarter_TurnsTheBody_AndForwardWalksAlongTheView()
@@ -46,7 +46,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J41: crouch, prone and stand from the HUD's buttons change the host's stance (a tap on the fire button keeps
+        // Crouch, prone and stand from the HUD's buttons change the host's stance (a tap on the fire button keeps
         // it); jump lifts it off the ground and it lands again.
         [Fact]
         public void Tutorial_CrouchProneStandAndJump_ChangeTheHostsStance()
@@ -76,7 +76,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J36: the camera joystick turns the view by the normal speed of the settings, the eye (free look) by its own.
+        // The camera joystick turns the view by the normal speed of the settings, the eye (free look) by its own.
         [Fact]
         public void Tutorial_CameraSpeedSettings_SetHowFarADragTurnsTheView()
         {

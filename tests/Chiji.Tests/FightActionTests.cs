@@ -123,7 +123,7 @@ namespace Chiji.Tests
         }
 
         [Fact]
-        public void J42_ReloadFillsTheMagazineFromTheBackpacksAmmo_AndTheSkillCastsOnceUntilItsCooldownEnds()
+        public void ReloadFillsTheMagazineFromTheBackpacksAmmo_AndTheSkillCastsOnceUntilItsCooldownEnds()
         {
             using (Duo duo = new Duo())
             {
@@ -154,7 +154,7 @@ namespace Chiji.Tests
         }
 
         [Fact]
-        public void J43_ASupplyRaisesTheHpAfterItsUseTime_AndIsRefusedAtItsHpLimit()
+        public void ASupplyRaisesTheHpAfterItsUseTime_AndIsRefusedAtItsHpLimit()
         {
             using (Duo duo = new Duo())
             {
@@ -173,7 +173,7 @@ namespace Chiji.Tests
         }
 
         [Fact]
-        public void J44_AKnockedDownPlayerIsRevivedByHisTeammate_AndTheSecondTimeBleedsOut()
+        public void AKnockedDownPlayerIsRevivedByHisTeammate_AndTheSecondTimeBleedsOut()
         {
             using (Duo duo = new Duo())
             {
@@ -195,7 +195,7 @@ namespace Chiji.Tests
         }
 
         [Fact]
-        public void J46_MapItemAndAlarmMarks_ComeBackToTheTeam()
+        public void MapItemAndAlarmMarks_ComeBackToTheTeam()
         {
             using (Duo duo = new Duo())
             {
@@ -220,11 +220,11 @@ namespace Chiji.Tests
             }
         }
 
-        // J43 and J46 by the finger: a tap in the unfolded quick supply list keeps it, a tap beside it (on the mini map)
+        // By the finger: a tap in the unfolded quick supply list keeps it, a tap beside it (on the mini map)
         // folds it; the big map that tap opens pans with the finger within its edges, its marks' and zone's roots with
         // it, and its zoom slider enlarges it three times and brings it back to the size it opened at.
         [Fact]
-        public void J43_ATapBesideTheQuickSupplyListFoldsIt_J46_TheBigMapPansWithinItsEdgesAndZooms()
+        public void ATapBesideTheQuickSupplyListFoldsIt_TheBigMapPansWithinItsEdgesAndZooms()
         {
             using (Duo duo = new Duo())
             {
@@ -256,7 +256,7 @@ namespace Chiji.Tests
         }
 
         [Fact]
-        public void J48_ADeadPlayerHasHisResultAndWatchesHisTeammate_ThenTheAmendAtTheTeamsEnd()
+        public void ADeadPlayerHasHisResultAndWatchesHisTeammate_ThenTheAmendAtTheTeamsEnd()
         {
             using (Duo duo = new Duo())
             {

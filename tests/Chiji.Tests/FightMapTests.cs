@@ -77,7 +77,7 @@ namespace Chiji.Tests
             TutorialBattleTests.LeaveTutorial();
         }
 
-        // J44: the fight map's door beside the first recommended spot, toggled with the Door button: the server opens
+        // The fight map's door beside the first recommended spot, toggled with the Door button: the server opens
         // it for everyone (FightScenePM.doors), the door's leaf becomes passable, and a second press closes it.
         [Fact]
         public void DoorButton_BesideADoor_OpensItThroughTheServer_AndClosesItAgain()
@@ -105,7 +105,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J45: the plane's path across the map puts a recommended spot (RecommendSpotList) within the auto-parachute's
+        // The plane's path across the map puts a recommended spot (RecommendSpotList) within the auto-parachute's
         // rules: the big map's recommended mark is on it, the recommend button turns auto-parachute on with the jump
         // point on the plane's line, and the big button on the HUD cancels it once the big map is closed.
         [Fact]
@@ -140,7 +140,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J46: the safe zone's first step from FightConfig (the HUD's zone timer counts down), the air drop's crate
+        // The safe zone's first step from FightConfig (the HUD's zone timer counts down), the air drop's crate
         // with its items and its map mark, and poison damage to a player who jumps outside the poison circle.
         [Fact]
         public void SafeZone_CountsDown_DropsACrate_AndPoisonsAPlayerOutside()

@@ -164,7 +164,7 @@ namespace Chiji.Tests
             return log.ToString();
         }
 
-        // J01: the notice shows the announcement of the server list's status with its Confirm button; Refresh, once its
+        // The notice shows the announcement of the server list's status with its Confirm button; Refresh, once its
         // countdown has run, fetches it again; Confirm (the client's version is the list's) hides the notice. The
         // client reads GameConfig's login address, so the servers take GameConfig's own ports here.
         [Fact]
@@ -188,7 +188,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J05: a new account's first start asks for the language; its Confirm opens the creation panel, whose name,
+        // A new account's first start asks for the language; its Confirm opens the creation panel, whose name,
         // Create and country choice bring the lobby with that name.
         [Fact]
         public void FirstStart_LanguageChoice_OpensCreation_WhichBringsTheLobby()
@@ -216,7 +216,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J07: the first lobby entry asks about the tutorial; Cancel asks whether to skip, whose Cancel asks again; skipping
+        // The first lobby entry asks about the tutorial; Cancel asks whether to skip, whose Cancel asks again; skipping
         // leaves the lobby; the lobby's guide button then offers the tutorial, and its Confirm enters the tutorial battle.
         [Fact]
         public void TutorialBox_SkipAsksAgain_AndTheGuideButtonEntersTheTutorial()
@@ -247,7 +247,7 @@ namespace Chiji.Tests
 
         static Chiji.Game.CtiGameplayFramework.EGameStage CtiGameplayFrameworkStage() { return Chiji.Game.CtiGameplayFramework.g_gameStage; }
 
-        // J08: the event panel's sign-in shows the week; another day's cell does nothing, today's cell credits its
+        // The event panel's sign-in shows the week; another day's cell does nothing, today's cell credits its
         // reward (the reward dialog shows it) once: pressed again after, nothing more comes.
         [Fact]
         public void DailySignIn_TodaysCellCreditsItsRewardOnce_AnotherDaysCellNothing()
@@ -279,7 +279,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J11: the profile's bind buttons ask the sign-in stand-ins, which are not available: both stay "Not bound".
+        // The profile's bind buttons ask the sign-in stand-ins, which are not available: both stay "Not bound".
         [Fact]
         public void Binding_ReachesTheSignInStandIns_AndTheProfileStaysNotBound()
         {
@@ -303,7 +303,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J12: the shop's hat tab lists the hats; each cell shows its static price, and selecting it shows its static
+        // The shop's hat tab lists the hats; each cell shows its static price, and selecting it shows its static
         // name in the description.
         [Fact]
         public void Shop_HatTab_CellsShowTheStaticNamesAndPrices()
@@ -390,7 +390,7 @@ namespace Chiji.Tests
             Click("SupplyPanel/goldChestBuy/confirm");
         }
 
-        // J16 and J38: a supply chest bought with gold takes its price and credits its drop, which the item pop shows;
+        // A supply chest bought with gold takes its price and credits its drop, which the item pop shows;
         // its opening is broadcast and the marquee shows it. The advanced chest costs more gold than is left: refused,
         // nothing taken or given.
         [Fact]
@@ -443,7 +443,7 @@ namespace Chiji.Tests
             finally { File.Delete(tables); }
         }
 
-        // J17: the upgrade panel's refine on the backpack tab takes the level's chips and raises the level; the next
+        // The upgrade panel's refine on the backpack tab takes the level's chips and raises the level; the next
         // level's chips are lacking: refused (the box offers the supply shop), nothing taken.
         [Fact]
         public void Refine_RaisesTheLevelAndTakesTheChips_RefusedWithoutChips()
@@ -474,7 +474,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J21: the lobby's rewarded video: the server's ad data is off (AdvDataDTO.Toggle) and the ad stand-in has no
+        // The lobby's rewarded video: the server's ad data is off (AdvDataDTO.Toggle) and the ad stand-in has no
         // video ready, so the button stays hidden (nothing to press, nothing credited).
         [Fact]
         public void RewardedVideo_WithNoVideoReady_StaysHidden()
@@ -488,7 +488,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J23: the mail with attachments: reading it and receiving credits its goods (the reward box lists them); the
+        // The mail with attachments: reading it and receiving credits its goods (the reward box lists them); the
         // panel's receive-all then finds nothing: "Nothing to receive.", nothing credited again.
         [Fact]
         public void MailRewards_AreCreditedOnce()
@@ -526,7 +526,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J32 and J33: a chest bought moves the daily task "buy a supply chest" to done, whose Receive adds its activity;
+        // A chest bought moves the daily task "buy a supply chest" to done, whose Receive adds its activity;
         // with the login task's, the first activity box opens: its reward is credited once, a second press gives nothing.
         [Fact]
         public void DailyTaskProgressAndReward_ThenAnActivityBoxClaimedOnce()
@@ -628,7 +628,7 @@ namespace Chiji.Tests
             return uid;
         }
 
-        // J24-J26 with two accounts, one at a time: a search of one's own uid or of an unknown uid is refused; a search of
+        // With two accounts, one at a time: a search of one's own uid or of an unknown uid is refused; a search of
         // the other's uid shows the player, Add sends the request; the other account sees it under Add and accepts;
         // both All lists show the friend; Delete removes it from both.
         [Fact]
@@ -737,7 +737,7 @@ namespace Chiji.Tests
 
         static TeamPM TeamModel() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().TeamPM(); }
 
-        // J27-J29, and J30's refusal: the friend's invite from the All list reaches the other account, whose answer makes
+        // The friend's invite from the All list reaches the other account, whose answer makes
         // the team; a match with the member not ready is refused; Leave (confirmed) ends the team. The other account's
         // invitation shows the invite box, Join joins its team; Ready marks the player ready; the leader's kick leaves
         // the player alone again.
@@ -793,7 +793,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J30-J31: the Solo button starts the match (the match widget shows it counting), Cancel takes the player out
+        // The Solo button starts the match (the match widget shows it counting), Cancel takes the player out
         // of it; started again, the match's countdown ends in the fight and the battle state. (A team whose member is
         // not ready is refused in the team test.)
         [Fact]

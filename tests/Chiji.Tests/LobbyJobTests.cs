@@ -85,10 +85,10 @@ namespace Chiji.Tests
             return Singleton<StaticDataManager>.instance.GetLocalizationText(id);
         }
 
-        // J09: a player quits in a running fight and logs in again; the box "return to it?" waits for the answer:
+        // A player quits in a running fight and logs in again; the box "return to it?" waits for the answer:
         // Yes returns to the fight, and after another quit, No gives it up and the player is back in the lobby.
         [Fact]
-        public void J09_UnfinishedBattle_TheBoxWaits_YesReturns_NoGivesUp()
+        public void UnfinishedBattle_TheBoxWaits_YesReturns_NoGivesUp()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {
@@ -123,10 +123,10 @@ namespace Chiji.Tests
                 GameServerTests.LogOut();
             }
         }
-        // J10: the country picker of the character creation closes with it; in the lobby the flag button opens one
+        // The country picker of the character creation closes with it; in the lobby the flag button opens one
         // picker, and its OK changes the nation and the top bar's flag.
         [Fact]
-        public void J10_ChangeFlag_OnePickerInTheLobby_ChangesTheNation()
+        public void ChangeFlag_OnePickerInTheLobby_ChangesTheNation()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {
@@ -156,10 +156,10 @@ namespace Chiji.Tests
             }
         }
 
-        // J14: a new account equips the skill of its free hero and the other free hat; the own avatar wears the hat.
+        // A new account equips the skill of its free hero and the other free hat; the own avatar wears the hat.
         // The month card's hero is not owned without a card.
         [Fact]
-        public void J14_Equip_FreeHerosSkillAndHat_TheAvatarWearsTheHat()
+        public void Equip_FreeHerosSkillAndHat_TheAvatarWearsTheHat()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {
@@ -201,9 +201,9 @@ namespace Chiji.Tests
             }
         }
 
-        // J15: the day's first silver chest: the buy pop shows its contents and "Free", and opening it costs nothing.
+        // The day's first silver chest: the buy pop shows its contents and "Free", and opening it costs nothing.
         [Fact]
-        public void J15_SilverChest_ThePopShowsItsContentsAndFree_OpeningCostsNothing()
+        public void SilverChest_ThePopShowsItsContentsAndFree_OpeningCostsNothing()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {
@@ -224,9 +224,9 @@ namespace Chiji.Tests
             }
         }
 
-        // J20: the month card panel opens with the card's offer; Buy goes to the store, which never pays.
+        // The month card panel opens with the card's offer; Buy goes to the store, which never pays.
         [Fact]
-        public void J20_MonthCard_OpensWithTheOffer_BuyCreditsNothing()
+        public void MonthCard_OpensWithTheOffer_BuyCreditsNothing()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {
@@ -246,10 +246,10 @@ namespace Chiji.Tests
             }
         }
 
-        // J22: the client's welcome notice, the server's gift and a plain mail, each titled its own way; the plain mail
+        // The client's welcome notice, the server's gift and a plain mail, each titled its own way; the plain mail
         // (no attachments) shows Delete in its detail; deleting it takes it off the list for good.
         [Fact]
-        public void J22_PlainMail_DeleteTakesItOffTheList()
+        public void PlainMail_DeleteTakesItOffTheList()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {

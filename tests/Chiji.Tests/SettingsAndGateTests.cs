@@ -68,7 +68,7 @@ namespace Chiji.Tests
             return manager;
         }
 
-        // J01: the server list carries the status and the client version of the server's own tables; NoticePanel
+        // The server list carries the status and the client version of the server's own tables; NoticePanel
         // (which asks GameConfig.LoginUrl, so the server takes GameConfig's ports) keeps the way in closed and shows the
         // maintenance text while the servers are maintained, and asks for an update when the server wants a newer client.
         [Fact]
@@ -100,7 +100,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J30: a player may start the squad mode (MatchRootPanel forbids no mode to a player alone); the server
+        // A player may start the squad mode (MatchRootPanel forbids no mode to a player alone); the server
         // queues the Team4 match.
         [Fact]
         public void QuadraButton_NotForbidden_StartsASquadMatch()
@@ -118,7 +118,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J34: after one fight (a solo match given up) the rank page opens, no tab pressed, on the kill board of the
+        // After one fight (a solo match given up) the rank page opens, no tab pressed, on the kill board of the
         // section of one to a hundred fights (loaded: the host's row), the win board of that section holds the player, and
         // the kill tab pressed again shows the kill board it holds.
         [Fact]
@@ -147,7 +147,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J35: the saved quality is applied when a battle scene loads (here the tutorial's): low quality renders at
+        // The saved quality is applied when a battle scene loads (here the tutorial's): low quality renders at
         // 70 % and lowers the texture and level-of-detail settings.
         [Fact]
         public void SavedQuality_IsApplied_WhenTheBattleSceneLoads()
@@ -172,7 +172,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J37: a layout saved in the HUD editor (the widget's SettingWidget, then the editor's apply event) is where
+        // A layout saved in the HUD editor (the widget's SettingWidget, then the editor's apply event) is where
         // the battle panel's widget stands (here in the tutorial battle, which applies it on the editor's event only).
         [Fact]
         public void SavedHudLayout_PlacesTheBattleWidget()
@@ -205,7 +205,7 @@ namespace Chiji.Tests
             }
         }
 
-        // J38: in a fight, a heal asked for at full hp is refused with its red notice.
+        // In a fight, a heal asked for at full hp is refused with its red notice.
         [Fact]
         public void RefusedHeal_ShowsItsNotice_InTheFight()
         {

@@ -26,7 +26,7 @@ using Xunit;
 
 namespace Chiji.Tests
 {
-    // A Titan match (J47) as a player plays it from the lobby's Titan button against the stand-in fight server: the
+    // A Titan match as a player plays it from the lobby's Titan button against the stand-in fight server: the
     // match loads with a gun in hand, the Titan energy fills, the Titan comes, its guns switch, fire and reload, the
     // scoreboard and the notices show; the other team's player (the fight server's own state, whose doings go through
     // its own methods) hits the host on foot and his Titan with the gatling, destroys the Titan with his cannon (its

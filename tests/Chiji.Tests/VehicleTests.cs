@@ -15,7 +15,7 @@ using static Chiji.Tests.LobbyFlowTests;
 
 namespace Chiji.Tests
 {
-    // J44: the fight map's vehicles in an online fight on the stand-in server, reached as a new player reaches them.
+    // The fight map's vehicles in an online fight on the stand-in server, reached as a new player reaches them.
     public class VehicleTests
     {
         static FightScenePM Scene() { return Singleton<ProxyModelManager>.instance.chijiProxyModelHandler().FightScenePM(); }
