@@ -209,7 +209,6 @@ public class BattleMapSoundSignalWidget : UIComponent, IUpdatable
 
 		float dir = 0f;
 		float alpha = 1f;
-		var player = Singleton<Chiji.Game.Player.CtiPlayerManager>.instance.GetPlayer(id);
 		if (this.CalcDir(srcPos, out dir) &&
 			this.CalcAlpha(srcPos, maxDist, value, out alpha))
 		{

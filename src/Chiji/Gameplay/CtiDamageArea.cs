@@ -207,9 +207,6 @@ namespace Chiji.Gameplay
             }
 
 
-            float t = Mathf.Clamp01( mAreaEx.serverElapsedTime / trackTime );
-            float sr = Mathf.Lerp( mAreaEx.poisonRadius, mAreaEx.safeRadius, t );
-
             m_duration = Mathf.Max( trackTime - mAreaEx.serverElapsedTime, 0.0f );
             m_scaleFrom = s_defaultSize * mAreaEx.poisonRadius;
             m_scaleFrom.y = 100.0f;
