@@ -237,13 +237,10 @@ public class GetItemDialog : UIComponent
         {
             SetActive(true);
 
-            for (int i = 0; i < 1; ++i)
-            {
-                ItemInfo info = SmartReferencePool.instance.Fetch<ItemInfo>();
-                info.id = id;
-                info.count = count;
-                infoList.Add(info);
-            }
+            ItemInfo info = SmartReferencePool.instance.Fetch<ItemInfo>();
+            info.id = id;
+            info.count = count;
+            infoList.Add(info);
             gridAdapter.Refresh(infoList);
         }
     }
