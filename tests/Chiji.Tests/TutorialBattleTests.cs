@@ -166,6 +166,24 @@ namespace Chiji.Tests
             EventManager.instance.BroadCast(EventID.Joystick_Shoot_StateChanged, new JoystickContext { state = state, isValid = state == EInputState.Up });
         }
 
+        /// <summary>Holds the fire button with the grenade out, lifts or lowers the view until the throw path's end mark
+        /// is where it should be (over: how much too far it lies), then lets go; returns where the mark was.</summary>
+        static Vector3 ThrowGrenade(Func<Vector3, float> over)
+        {
+            BattleCamera camera = Singleton<CameraSystem>.instance.battleCamera;
+            FireButton(EInputState.Down);
+            Play(1);
+            GameObject mark = GameObject.Find("GrenedePath(Clone)").GetComponent<GameObjectInventory>().Get(1);
+            for (int i = 0; i < 8; i++)
+            {
+                camera.InputCamera(0f, over(mark.transform.position) * 0.7f / camera.sensitivity);
+                FireButton(EInputState.Down);
+                Play(1);
+            }
+            FireButton(EInputState.Up);
+            return mark.transform.position;
+        }
+
         [Fact]
         public void Tutorial_HostSpawnsWithTheTutorialsHp_StandingOnTheGround()
         {
@@ -278,20 +296,7 @@ namespace Chiji.Tests
                 AimAt(bots[0]);
                 Walk(Vector2.up, () => Vector3.Distance(Host().cachedTrans.position, near) < radius + 4f);
                 AimAt(bots[0]);
-                BattleCamera camera = Singleton<CameraSystem>.instance.battleCamera;
-                FireButton(EInputState.Down);
-                Play(1);
-                GameObject mark = GameObject.Find("GrenedePath(Clone)").GetComponent<GameObjectInventory>().Get(1);
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 host = Host().cachedTrans.position;
-                    float over = Vector3.Distance(mark.transform.position, host) - Vector3.Distance(near, host) + 1.5f;
-                    camera.InputCamera(0f, over * 0.7f / camera.sensitivity);
-                    FireButton(EInputState.Down);
-                    Play(1);
-                }
-                Vector3 shown = mark.transform.position;
-                FireButton(EInputState.Up);
+                Vector3 shown = ThrowGrenade(mark => Vector3.Distance(mark, Host().cachedTrans.position) - Vector3.Distance(near, Host().cachedTrans.position) + 1.5f);
                 System.Diagnostics.Stopwatch thrown = System.Diagnostics.Stopwatch.StartNew();
                 Play(45);
                 Rigidbody grenade = Array.Find(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), b => !b.isKinematic);
@@ -305,6 +310,30 @@ namespace Chiji.Tests
                 Assert.True(thrown.ElapsedMilliseconds >= lifeTime * 1000f - 50f, "exploded after " + thrown.ElapsedMilliseconds + " ms");
                 Assert.Equal(hostHp, Remote(Fighter().uid).hp);
                 Assert.Equal(farHp, Remote(bots[1]).hp);
+            }
+        }
+
+        // A frag grenade thrown 5.5 m ahead of the host: its outer ring takes its share of the damage off the host, once.
+        [Fact]
+        public void Tutorial_AGrenadeBesideTheHost_HurtsHimOnce()
+        {
+            using (new Tutorial())
+            {
+                PickUp(19001);
+                int hostHp = Remote(Fighter().uid).hp;
+                InputHandler.instance.ChangeWeapon(4);
+                Assert.True(GameServerTests.StepUntil(() => Host().WeaponModule.GetCurrentWeaponSlotIndex() == 4));
+                ThrowGrenade(mark => Vector3.Distance(mark, Host().cachedTrans.position) - 5.5f);
+                Play(45);
+                Rigidbody grenade = Array.Find(UnityEngine.Object.FindObjectsOfType<Rigidbody>(), b => !b.isKinematic);
+                float distance = Vector3.Distance(Host().playerController.footPosition, grenade.position);
+                io.dranonix.chiji.fbs.Grenade config = Singleton<StaticDataManager>.instance.GetGrenade(19001);
+                Assert.InRange(distance, config.InnerDamageRadius + 1f, config.ExplodeRadius - 0.5f);
+                int damage = Mathf.RoundToInt(config.Damage * (1f - (distance - config.InnerDamageRadius) / (config.ExplodeRadius - config.InnerDamageRadius) * config.MaxDecayRatio));
+
+                Assert.True(GameServerTests.StepUntil(() => Remote(Fighter().uid).hp < hostHp));
+                Play(5);
+                Assert.InRange(Remote(Fighter().uid).hp, hostHp - damage - 2, hostHp - damage + 2);
             }
         }
     }
