@@ -348,7 +348,7 @@ public class CtiColliderCollector : MonoBehaviour
 
         Singleton<EventManager>.instance.BroadCast(EventID.Battle_Widget_HideFlag, (int)FunctionButtonType.FUNC_BUTTON_TYPE_DOOR, needDoorFlag);
         Singleton<EventManager>.instance.BroadCast(EventID.Battle_Widget_HideFlag, (int)FunctionButtonType.FUNC_BUTTON_TYPE_WAIT_FOR_AID, needAidFlag);
-        Singleton<EventManager>.instance.BroadCast(EventID.Battle_Widget_HideFlag, (int)FunctionButtonType.FUNC_BUTTON_TYPE_AID, needItemFlag);
+        Singleton<EventManager>.instance.BroadCast(EventID.Battle_Widget_HideFlag, (int)FunctionButtonType.FUNC_BUTTON_TYPE_AID, needAidFlag);
         Singleton<EventManager>.instance.BroadCast(EventID.Battle_Widget_HideFlag, (int)FunctionButtonType.FUNC_BUTTON_TYPE_GET_OFF_VEHICLE, needGetOffFlag);
         Singleton<EventManager>.instance.BroadCast(EventID.Battle_Widget_HideFlag, (int)FunctionButtonType.FUNC_BUTTON_TYPE_GET_ON_VEHICLE_1, needGetOnFlag);
     }

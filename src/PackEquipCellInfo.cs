@@ -24,6 +24,7 @@ public class PackEquipCellInfo : PackBaseCellInfo
 			if (data != null) {
 				equipSlot = (int)data.meEquipmentType;
 				maxDurability = data.miDurability;
+				durability = data.miDurability;
 			}
         }
     }

@@ -66,12 +66,14 @@ public class UpGradeGatePanel : UIBase<UpGradeGatePanel>
     {
         upGradePanel = UpGradePanel.CreateWindow("Exporter/UI/Lobby/Prefabs/UpgradePanel");
         Singleton<EventManager>.instance.BroadCast(EventID.OpenUpGradePanel);
+        Singleton<EventManager>.instance.BroadCast<int>(EventID.UpGradeSelected, 1);
     }
 
     void GotoBackPack(UIEvent obj)
     {
         upGradePanel = UpGradePanel.CreateWindow("Exporter/UI/Lobby/Prefabs/UpgradePanel");
         Singleton<EventManager>.instance.BroadCast(EventID.OpenUpGradePanel);
+        Singleton<EventManager>.instance.BroadCast<int>(EventID.UpGradeSelected, 0);
     }
 
 }

@@ -100,9 +100,10 @@ namespace Chiji.Tests
             }
         }
 
-        // The backpack lists what was picked up; Use spends one item on its effect, Drop with a count leaves the rest.
+        // The backpack lists what was picked up; Use spends one item on its effect, Drop with a count leaves the rest;
+        // a helmet put on shows its durability bar full.
         [Fact]
-        public void Backpack_UseAndDropWithACount()
+        public void Backpack_UseAndDropWithACount_AWornHelmetsDurabilityIsFull()
         {
             using (GameServerHost server = GameServerTests.StartServer())
             {
@@ -123,6 +124,10 @@ namespace Chiji.Tests
                     Ui("PackPanel.prefab/BottomRoot/DropRoot/CountSlider").GetComponent<Slider>().value = 2;
                     Click("PackPanel.prefab/BottomRoot/DropRoot/ConfirmBtn");
                     Assert.Equal(count - 2, T.Fighter().backpack.items[15001].count);
+
+                    T.PickUp(12001);
+                    T.Play(10);
+                    Assert.Equal(1f, Ui("PackPanel.prefab/EquipmentRoot/EquipmentStart/DurabilityImage").GetComponent<Image>().fillAmount);
                 }
                 finally { T.LeaveTutorial(); }
             }

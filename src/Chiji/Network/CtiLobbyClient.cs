@@ -12,7 +12,7 @@ namespace Chiji.Network
     /// </summary>
     public class CtiLobbyClient : CtiBaseNetworkClient<CtiLobbyClient>, INetworkClient
     {
-        const string loginURLFormat = "http://{0}/api/login";
+        const string loginURLFormat = "https://{0}/api/login";
 
         public delegate void LoginFailureCallback( LobbyStatus status );
 
@@ -110,8 +110,8 @@ namespace Chiji.Network
         /// </summary>
         public void Login( string uuid, string Addr, VoidCallback onLoginSuccessCb = null, LoginFailureCallback onLoginFailedCb = null )
         {
-            m_onLoginSuccess = null;
-            m_onLoginFailed = null;
+            m_onLoginSuccess = onLoginSuccessCb;
+            m_onLoginFailed = onLoginFailedCb;
 
             if ( m_state == E_LOBBY_STATE.E_STATE_NOT_LOGIN ) {
                 m_onLoginSuccess = onLoginSuccessCb;
@@ -135,8 +135,8 @@ namespace Chiji.Network
         /// </summary>
         public void LoginUrl( string uuid, string url, VoidCallback onLoginSuccessCb = null, LoginFailureCallback onLoginFailedCb = null )
         {
-            m_onLoginSuccess = null;
-            m_onLoginFailed = null;
+            m_onLoginSuccess = onLoginSuccessCb;
+            m_onLoginFailed = onLoginFailedCb;
 
             if ( m_state == E_LOBBY_STATE.E_STATE_NOT_LOGIN ) {
                 m_onLoginSuccess = onLoginSuccessCb;
@@ -160,8 +160,8 @@ namespace Chiji.Network
         /// </summary>
         public void LoginSDKUrl( string sdkid,int sdkType, string url, VoidCallback onLoginSuccessCb = null, LoginFailureCallback onLoginFailedCb = null )
         {
-            m_onLoginSuccess = null;
-            m_onLoginFailed = null;
+            m_onLoginSuccess = onLoginSuccessCb;
+            m_onLoginFailed = onLoginFailedCb;
 
             if ( m_state == E_LOBBY_STATE.E_STATE_NOT_LOGIN ) {
                 m_onLoginSuccess = onLoginSuccessCb;
