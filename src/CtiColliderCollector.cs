@@ -256,7 +256,6 @@ public class CtiColliderCollector : MonoBehaviour
         entityList.Clear();
         activeVehicle = null;
 
-        bool needItemFlag = false;
         bool needDoorFlag = false;
         bool needGetOffFlag = false;
         bool needGetOnFlag = false;
@@ -270,7 +269,6 @@ public class CtiColliderCollector : MonoBehaviour
             if (itemSpawnWrapper != null && itemSpawnWrapper.GetEntity() != null && itemSpawnWrapper.GetEntity().miCount > 0)
             {
                 #region Item
-                needItemFlag = true;
                 itemList.Add(itemSpawnWrapper);
 
                 #endregion

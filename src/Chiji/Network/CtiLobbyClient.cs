@@ -114,9 +114,6 @@ namespace Chiji.Network
             m_onLoginFailed = onLoginFailedCb;
 
             if ( m_state == E_LOBBY_STATE.E_STATE_NOT_LOGIN ) {
-                m_onLoginSuccess = onLoginSuccessCb;
-                m_onLoginFailed = onLoginFailedCb;
-
                 var request = new BestHTTP.HTTPRequest( new System.Uri( string.Format( loginURLFormat, Addr ) ), BestHTTP.HTTPMethods.Get, OnHttpRequestFinished );
                 request.DisableCache = true;
                 request.Timeout = System.TimeSpan.FromSeconds(loginTimeout);
@@ -139,9 +136,6 @@ namespace Chiji.Network
             m_onLoginFailed = onLoginFailedCb;
 
             if ( m_state == E_LOBBY_STATE.E_STATE_NOT_LOGIN ) {
-                m_onLoginSuccess = onLoginSuccessCb;
-                m_onLoginFailed = onLoginFailedCb;
-
                 var request = new BestHTTP.HTTPRequest( new System.Uri( url ), BestHTTP.HTTPMethods.Get, OnHttpRequestFinished );
                 request.DisableCache = true;
                 request.Timeout = System.TimeSpan.FromSeconds(loginTimeout);
@@ -164,9 +158,6 @@ namespace Chiji.Network
             m_onLoginFailed = onLoginFailedCb;
 
             if ( m_state == E_LOBBY_STATE.E_STATE_NOT_LOGIN ) {
-                m_onLoginSuccess = onLoginSuccessCb;
-                m_onLoginFailed = onLoginFailedCb;
-
                 var request = new BestHTTP.HTTPRequest( new System.Uri( url ), BestHTTP.HTTPMethods.Get, OnHttpRequestFinished );
                 request.DisableCache = true;
                 request.Timeout = System.TimeSpan.FromSeconds( loginTimeout );
